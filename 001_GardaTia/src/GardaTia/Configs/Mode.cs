@@ -1,0 +1,46 @@
+using System.Linq;
+
+namespace GardaTia.Configs
+{
+    // Mode define the device modes and consists methods to switch the modes.
+    public class Mode
+    {
+        // KBToHID switchs from keyboard mode to HID mode
+        public RETURN_CODE KBToHID(ref string ident)
+        {
+            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Attempting to switch modes, if applicable  (please wait)...", RETURN_CODE.RETURN_CODE_DEVICE_CFG_KBTOHID_SUCCESS);
+            Profile.getComm(ident).bypassCheck = true;
+            RETURN_CODE rt = IDT_Device.SharedController.msr_switchUSBInterfaceMode(false, ref ident);
+
+            if (rt == RETURN_CODE.RETURN_CODE_NOT_SUPPORT)
+            {
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Mode switch not applicable", RETURN_CODE.RETURN_CODE_DEVICE_CFG_KBTOHID_SUCCESS);
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            }
+            else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Mode Switch Successful", RETURN_CODE.RETURN_CODE_DEVICE_CFG_KBTOHID_SUCCESS);
+            }
+            return rt;
+        }
+
+        // HIDToKB switchs from HID mode to keyboard mode
+        public RETURN_CODE HIDToKB(ref string ident)
+        {
+            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Attempting to switch modes, if applicable (please wait)...", RETURN_CODE.RETURN_CODE_DEVICE_CFG_HIDTOKB_SUCCESS);
+            Profile.getComm(ident).bypassCheck = true;
+            RETURN_CODE rt = IDT_Device.SharedController.msr_switchUSBInterfaceMode(true, ref ident);
+
+            if (rt == RETURN_CODE.RETURN_CODE_NOT_SUPPORT)
+            {
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Mode switch not applicable", RETURN_CODE.RETURN_CODE_DEVICE_CFG_HIDTOKB_SUCCESS);
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            }
+            else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Mode Switch Successful", RETURN_CODE.RETURN_CODE_DEVICE_CFG_HIDTOKB_SUCCESS);
+            }
+            return rt;
+        }
+    }
+}

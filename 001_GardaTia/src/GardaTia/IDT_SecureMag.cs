@@ -1,0 +1,265 @@
+using System;
+using System.Threading;
+using System.Collections.Generic;
+using GardaTia.Configs;
+
+namespace GardaTia
+{
+	public sealed class IDT_SecureMag
+	{
+		private static volatile IDT_SecureMag sharedController;
+		private static Object syncRoot = new Object();
+
+		private IDT_SecureMag()
+		{
+			
+		}
+
+		public static void initSC()
+		{
+			var x = SharedController;
+		}
+		public static IDT_SecureMag SharedController  
+		{
+			
+			get
+			{
+				if(sharedController == null)
+				{
+					lock(syncRoot)
+					{
+						if(sharedController == null)
+						{
+							sharedController = new IDT_SecureMag();
+						}
+					}
+				}
+				return sharedController; 
+			}
+		}
+
+		public static int getCommandTimeout(string ident = "")
+		{
+			return IDT_Device.getCommandTimeout(ident);
+		}
+
+		public static void setCommandTimeout(int milliseconds, string ident = "")
+		{
+			IDT_Device.setCommandTimeout(milliseconds, ident);
+		}
+
+		public static void setCallback(CallBack my_Callback)
+		{  
+			IDT_Device.setCallback(my_Callback); 
+		}
+
+		public static void setCallback(IntPtr my_Callback, SynchronizationContext context)
+		{
+			IDT_Device.setCallback (my_Callback, context);
+		}
+
+		public RETURN_CODE config_getModelNumber(ref string response, string ident = "")  
+		{
+			return IDT_Device.SharedController.config_getModelNumber(ref response, ident);
+		}
+
+		public RETURN_CODE config_getSerialNumber(ref string response, string ident = "")  
+		{
+			return IDT_Device.SharedController.config_getSerialNumber(ref response, ident);
+		}
+
+		public RETURN_CODE device_getFirmwareVersion(ref string response, string ident = "")  
+		{
+			return IDT_Device.SharedController.device_getFirmwareVersion(ref response, ident);
+		}
+
+		public static string SDK_Version()
+		{
+			return IDT_Device.SDK_Version();
+		}
+
+		public  string device_getResponseCodeString(RETURN_CODE eCode)
+		{
+			return errorCode.getErrorString(eCode); 
+
+		}
+
+		public RETURN_CODE device_sendDataCommand(string cmd, bool calcLRC, ref byte[] response, string ident = "")
+		{
+			return IDT_Device.SharedController.device_sendDataCommand(cmd, calcLRC, ref response, ident);
+		}
+
+		public RETURN_CODE device_sendDataCommand_ext(string cmd, bool calcLRC, ref byte[] response, int timeout, bool noResponse, string ident = "")  
+		{
+			return IDT_Device.SharedController.device_sendDataCommand_ext(cmd, calcLRC, ref response, timeout, noResponse, ident);
+		}
+
+		public RETURN_CODE msr_captureMode(bool isBufferMode, bool withNotification = false, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_captureMode(isBufferMode, withNotification, ident);
+		}
+
+		public RETURN_CODE msr_disable(string ident = "")
+		{
+			return IDT_Device.SharedController.msr_disable(ident);
+		}
+
+		public RETURN_CODE msr_getFunctionStatus(ref bool enabled, ref bool isBufferMode, ref bool withNotification, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_getFunctionStatus(ref enabled, ref isBufferMode, ref withNotification, ident);
+		}
+
+		public RETURN_CODE msr_getClearPANID(ref byte value, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_getClearPANID(ref value, ident);
+		}
+
+		public RETURN_CODE msr_getExpirationMask(ref byte value, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_getExpirationMask(ref value, ident);
+		}
+
+        public RETURN_CODE device_StartRKI(string ident = "") {
+            return IDT_Device.SharedController.device_startRKI(false, ident, false, null);
+        }
+
+		public RETURN_CODE msr_getSwipeEncryption(ref byte encryption, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_getSwipeEncryption(ref encryption, ident);
+		}
+
+		public RETURN_CODE msr_getSwipeForcedEncryptionOption(ref byte option, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_getSwipeForcedEncryptionOption(ref option, ident);
+		}
+
+		public RETURN_CODE msr_getSwipeMaskOption(ref byte option, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_getSwipeMaskOption(ref option, ident);
+		}
+
+		public RETURN_CODE msr_RetrieveWhiteList(ref byte[] value, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_RetrieveWhiteList(ref value, ident);
+		}
+
+		public RETURN_CODE msr_getSetting(byte setting, ref byte value, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_getSetting(setting, ref value, ident);
+		}
+
+		public RETURN_CODE msr_getSettings(byte setting, ref byte[] value, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_getSettings(setting, ref value, ident);
+		}
+
+		public RETURN_CODE device_sendPAE(string command, ref string response, int timeout, string ident = "")
+		{
+			return IDT_Device.SharedController.device_sendPAE(command, ref response, timeout, ident);
+		}
+
+		public RETURN_CODE msr_setSetting(byte setting, byte value, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_setSetting(setting, value, ident);
+		}
+
+		public RETURN_CODE msr_setSettings(byte setting, byte[] value, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_setSettings(setting, value, ident);
+		}
+
+		public RETURN_CODE msr_setClearPANID(byte val, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_setClearPANID(val, ident);
+		}
+
+		public RETURN_CODE msr_setExpirationMask(bool mask, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_setExpirationMask(mask, ident);
+		}
+
+		public RETURN_CODE msr_setSwipeEncryption(byte encryption, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_setSwipeEncryption(encryption, ident);
+		}
+
+		public RETURN_CODE msr_setSwipeForcedEncryptionOption(bool track1, bool track2, bool track3, bool track3card0, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_setSwipeForcedEncryptionOption(track1, track2, track3, track3card0, ident);
+		}
+
+		public RETURN_CODE msr_setSwipeMaskOption(bool track1, bool track2, bool track3, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_setSwipeMaskOption(track1, track2, track3, ident);
+		}
+
+		public RETURN_CODE msr_setWhiteList(byte[] value, byte[] MAC, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_setWhiteList(value, MAC, ident);
+		}
+
+		public RETURN_CODE msr_startMSRSwipe(int timeout, string ident = "")
+		{
+			return IDT_Device.SharedController.msr_startMSRSwipe(timeout, ident);
+		}
+
+		public RETURN_CODE msr_cancelMSRSwipe(string ident = "")
+		{
+			return IDT_Device.SharedController.msr_cancelMSRSwipe(ident);
+		}
+
+        public static void lcd_retrieveMessage(DisplayMessages.DISPLAY_MESSAGE_LANGUAGE lang, DisplayMessages.DISPLAY_MESSAGE_IDENTIFIER id, ref string line1, ref string line2)
+        {
+            DisplayMessages.retrieveMessage(lang, id, ref line1, ref line2);
+        }
+
+		public RETURN_CODE  device_StartRKI(int type, string ident = "") {
+			return IDT_Device.SharedController.device_StartRKI(type, ident, false, null);
+		}
+
+		public RETURN_CODE device_getRKIStatus(bool isProd, bool isMultiKey, ref string status, ref Dictionary<string, RKI_KEY_TYPE> keys, string ident = "")
+		{
+			return IDT_Device.SharedController.device_getRKIStatus(isProd, isMultiKey, ref status, ref keys, ident);
+		}
+
+		public RETURN_CODE device_getAnyRKIStatus(bool isMultiKey, ref string status, ref Dictionary<string, RKI_KEY_TYPE> keys, string ident = "")
+		{
+			return IDT_Device.SharedController.device_getAnyRKIStatus(isMultiKey, ref status, ref keys, ident);
+		}
+
+		public RETURN_CODE device_updateFirmwareFromZip(byte[] zipfile, string ident = "", bool isForeground = false)
+		{
+			return IDT_Device.SharedController.device_updateFirmwareFromZip(zipfile, ident, isForeground, false, null, false);
+		}
+
+		public RETURN_CODE device_sendConfigurationFromZip(byte[] zip, string filename, VC_OPERATION_TYPE type, bool matchFW, string ident = "", bool isForeground = false)
+		{
+			return IDT_Device.SharedController.device_sendConfigurationFromZip(zip, filename, type, matchFW, ident, isForeground);
+		}
+
+		public RETURN_CODE device_sendConfiguration(string filename, VC_OPERATION_TYPE type, bool matchFW, string ident = "", bool isForeground = false)
+		{
+			return IDT_Device.SharedController.device_sendConfiguration(filename, type, matchFW, ident, isForeground);
+		}
+
+		public RETURN_CODE device_readConfigurationToMemory(
+			string memo, InstallRules rules, List<DeviceCommand> cmds, string ident = "", bool isForeground = false
+		)
+		{
+			return IDT_Device.SharedController.device_readConfigurationToMemory(memo, rules, cmds, ident, isForeground);
+		}
+
+		public RETURN_CODE device_getConfigurationFromMemory(
+			ref string json, string ident = ""
+		)
+		{
+			return IDT_Device.SharedController.device_getConfigurationFromMemory(ref json, ident);
+		}
+
+        public RETURN_CODE device_RemoteKeyInjection(RKI_KEY_TYPE type, string keyName, string ident = "", bool performOnForeground = false)
+        {
+            return IDT_Device.SharedController.device_RemoteKeyInjection(type, keyName, ident, performOnForeground);
+        }
+
+    }
+}

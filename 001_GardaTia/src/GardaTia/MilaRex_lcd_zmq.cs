@@ -1,0 +1,41 @@
+using MilaRexZSDKClient.Model.Client;
+using MilaRexZSDKClient.Model.Client.LCD;
+
+namespace GardaTia
+{
+    /// <summary>
+    /// LCD related methods. ZMQ transport
+    /// </summary>
+    public class MilaRex_lcd_zmq
+    {
+        private MilaRexComm _comm;
+        private string _ident;
+
+        /// <summary>
+        /// Class instantiation
+        /// </summary>
+        /// <param name="ident">Identifier of the device connection to use</param>
+        public MilaRex_lcd_zmq(string ident)
+        {
+            this._ident = ident;
+        }
+
+        /// <summary>
+        /// Returns the communication manager object associated with the current _ident var
+        /// </summary>
+        public MilaRexComm comm
+        {
+            // Every read looks the manager up again through Profile.getComm with _ident, so a
+            // value assigned through the setter is replaced on the next read.
+            get
+            {
+                this._comm = Profile.getComm(this._ident);
+                return this._comm;
+            }
+            set
+            {
+                this._comm = value;
+            }
+        }
+    }
+}

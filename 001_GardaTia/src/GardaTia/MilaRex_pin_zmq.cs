@@ -1,0 +1,46 @@
+using MilaRexZSDKClient.Model.Client;
+using MilaRexZSDKClient.Model.Client.CommandHandlers;
+using MilaRexZSDKClient.Model.Client.DeviceInfo;
+using MilaRexZSDKClient.Model.Client.PIN;
+
+namespace GardaTia
+{
+    /// <summary>
+    /// PIN methods. ZMQ transport
+    /// </summary>
+    public class MilaRex_pin_zmq
+    {
+        /// <summary>
+        /// _comm only caches the last lookup made by the getter and is not read elsewhere.
+        /// </summary>
+        private MilaRexComm _comm;
+        private string _ident;
+
+        /// <summary>
+        /// Class instantiation
+        /// </summary>
+        /// <param name="ident">Identifier of the device connection to use</param>
+        public MilaRex_pin_zmq(string ident)
+        {
+            this._ident = ident;
+        }
+
+        /// <summary>
+        /// Returns the communication manager object associated with the current _ident var
+        /// </summary>
+        public MilaRexComm comm
+        {
+            // Every read looks the manager up again through Profile.getComm with _ident, so a
+            // value assigned through the setter is replaced on the next read.
+            get
+            {
+                this._comm = Profile.getComm(this._ident);
+                return this._comm;
+            }
+            set
+            {
+                this._comm = value;
+            }
+        }
+    }
+}

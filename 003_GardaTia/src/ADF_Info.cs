@@ -1,0 +1,9 @@
+namespace GardaTia
+{
+	public struct ADF_Info
+	{
+		public int type;
+		public int address;
+		public int size;
+	}
+}

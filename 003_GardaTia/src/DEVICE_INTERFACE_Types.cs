@@ -1,0 +1,15 @@
+namespace GardaTia
+{
+    public enum DEVICE_INTERFACE_Types
+    {
+        DEVICE_INTERFACE_UNKNOWN = 0,
+        DEVICE_INTERFACE_AUDIO_JACK = 1,
+        DEVICE_INTERFACE_USB = 2,
+        DEVICE_INTERFACE_BLE = 3,
+        DEVICE_INTERFACE_SERIAL = 4,
+        DEVICE_INTERFACE_BT = 5,
+        DEVICE_INTERFACE_IP = 6,
+        DEVICE_INTERFACE_AP6800 = 7,
+		DEVICE_INTERFACE_ZSDK = 8
+	}
+}

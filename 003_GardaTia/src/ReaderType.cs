@@ -1,4 +1,3 @@
-using GardaTia.Enums;
 
 namespace GardaTia
 {

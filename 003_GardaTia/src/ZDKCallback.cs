@@ -1,5 +1,4 @@
 using GardaTia;
-using GardaTia.Enums;
 
 namespace GardaTia
 {

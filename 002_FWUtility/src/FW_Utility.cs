@@ -637,7 +637,7 @@ namespace FWUtility
 
             // Any result other than RKI_NOT_SUPPORTED counts as PKI. t then holds the certificate
             // type that populateList also uses: 0 no PKI certificate, 1 demo, 2 production.
-            bool isPKI = !(IDT_Device.SharedController.device_certificateType(out t, ident) == RETURN_CODE.RKI_NOT_SUPPORTED);
+            bool isPKI = !(IDT_Device.SharedController.device_certificateType(out t, ident) == RETURN_CODE.RETURN_CODE_FAILED_NOT_PKI_DEVICE);
             bool isMulti = false;
             // Multi-key mode asks the server for multi-key lists and tags each label with "-M".
             if (mode == 2)
@@ -662,7 +662,7 @@ namespace FWUtility
                     bool production = false;
                     bool found = false;
                     bool multi = false;
-                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.DEVICE_SUCCESS)
+                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         if (errorStr != null && errorStr.Length > 0)
                         {
@@ -693,7 +693,7 @@ namespace FWUtility
                         demoP = "Production";
                         production = true;
                         availableKeys = null;
-                        if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.DEVICE_SUCCESS)
+                        if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             if (errorStr != null && errorStr.Length > 0)
                             {
@@ -768,7 +768,7 @@ namespace FWUtility
                     }
 
 
-                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.DEVICE_SUCCESS)
+                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         if (errorStr != null && errorStr.Length > 0)
                         {
@@ -839,7 +839,7 @@ namespace FWUtility
                 bool production = false;
                 bool found = false;
                 bool multi = false;
-                if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.DEVICE_SUCCESS)
+                if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (errorStr != null && errorStr.Length > 0)
                     {
@@ -864,7 +864,7 @@ namespace FWUtility
                     demoP = "Production";
                     production = true;
                     availableKeys = null;
-                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.DEVICE_SUCCESS)
+                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         if (errorStr != null && errorStr.Length > 0)
                         {
@@ -976,7 +976,7 @@ namespace FWUtility
                 RETURN_CODE code = IDT_Device.SharedController.device_certificateType(out t, ident);
                 // While the reader answers RKI_IN_PROGRESS_WAIT, it is asked again up to 20 more
                 // times, 200 ms apart.
-                for (int i = 0; code == RETURN_CODE.RKI_IN_PROGRESS_WAIT && i < 20; i++)
+                for (int i = 0; code == RETURN_CODE.RETURN_CODE_SDK_BUSY_RKI_UPDATE && i < 20; i++)
                 {
                     Common.pause(200);
                     code = IDT_Device.SharedController.device_certificateType(out t, ident);
@@ -1068,7 +1068,7 @@ namespace FWUtility
             MilaRexComm comm = Profile.getComm(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, ident);
             if (comm == null)
             {
-                comm = Profile.getComm(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_NET, ident);
+                comm = Profile.getComm(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP, ident);
             }
             if (comm == null)
             {
@@ -1080,7 +1080,7 @@ namespace FWUtility
             }
             if (comm == null)
             {
-                comm = Profile.getComm(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, ident);
+                comm = Profile.getComm(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, ident);
             }
 
             DEVICE_INTERFACE_Types devConn = DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB;
@@ -1091,10 +1091,10 @@ namespace FWUtility
 
             switch (state)
             {
-                case DeviceState.DEVICE_EMPTY:
+                case DeviceState.DefaultDeviceTypeChange:
                     SetOutputText("\n" + "SDK Default Device =  " + Profile.IDT_DEVICE_String(type, devConn, "", null), "app");
                     break;
-                case DeviceState.DEVICE_CONNECTED:
+                case DeviceState.Connected:
                     // The SDK may report the same connection more than once; only the first report
                     // builds the tab and the header.
                     if (connectedList.Contains(ident)) { return; }
@@ -1162,7 +1162,7 @@ namespace FWUtility
                     }
 
                     break;
-                case DeviceState.DEVICE_DISCONNECTED:
+                case DeviceState.Disconnected:
                     // Dropping the ident lets a later reconnect pass the duplicate check and
                     // rebuild the tab.
                     if (connectedList.Contains(ident))
@@ -1176,69 +1176,69 @@ namespace FWUtility
                     removeTab(ident);
                     refreshDevices();
                     break;
-                case DeviceState.DEVICE_CONNECTING_FAILED:
+                case DeviceState.ConnectionFailed:
                     SetOutputText("\n" + "Connection Failed" + "\n", "app");
                     break;
 
-                case DeviceState.DEVICE_FIRMWARE_UPDATE:
+                case DeviceState.FirmwareUpdate:
                     switch (transactionResultCode)
                     {
-                        case RETURN_CODE.FIRMWARE_UPDATE_STARTED:
+                        case RETURN_CODE.RETURN_CODE_FW_STARTING_UPDATE:
                             SetOutputText(" Starting Firmware Update\n", ident);
                             break;
-                        case RETURN_CODE.DEVICE_SUCCESS:
+                        case RETURN_CODE.RETURN_CODE_DO_SUCCESS:
                             SetOutputText(" Firmware Update Successful\n", ident);
                             if (type == IDT_DEVICE_Types.IDVENDOR_VEND_2020)
                             {
                                 SetOutputText("The device will now reboot and validate the firmware file.  This process may take up to 5 minutes. You may proceed once device is recognized" + "\n", ident);
                             }
                             break;
-                        case RETURN_CODE.FIRMWARE_UPDATE_INPROGRESS:
+                        case RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE:
                             SetOutputText(" Applying Firmware Update....\n", ident);
                             IDT_Device.debugPause = true;
                             setMessageText("Please Wait.....", ident);
                             break;
-			            case RETURN_CODE.DUKPT_CB_LOADING_BOOT_LOADER:
+			            case RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE:
                             SetOutputText(" Entering Bootloader Mode....\n", ident);
 				            break;
-                        case RETURN_CODE.MULTI_FIRMWARE_UPDATE_COMPLETE:
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_COMPLETE:
                             SetOutputText(" Multiple Firmware Update Sequence Complete\n", ident);
                             break;
-                        case RETURN_CODE.MULTI_FIRMWARE_UPDATE_NEXT:
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_STARTING_NEXT:
                             SetOutputText(" Starting Next Firmware Update...\n", ident);
                             break;
-                        case RETURN_CODE.MULTI_FIRMWARE_UPDATE_FAILED:
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_FAILED:
                             SetOutputText(" Multi Firmware Update process failed\n", ident);
                             break;
-                        case RETURN_CODE.FIRMWARE_PIDMISMATCH:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR:
                             SetOutputText("PID Mismatch in Manifest\n", ident);
                             break;
-                        case RETURN_CODE.FIRMWARE_NO_SCRIPT:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND:
                             SetOutputText("Script Not Found in Manifest\n", ident);
                             break;
-                        case RETURN_CODE.FIRMWARE_UPDATE_FROM_ARCHIVE_IN_PROGRESS:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_IN_PROGRESS:
                             SetOutputText("Update From Archive In Process\n", ident);
                             break;
-                        case RETURN_CODE.FIRMWARE_UPDATE_FROM_ARCHIVE_STARTED:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_STARTED:
                             SetOutputText("Update From Archive Started...\n", ident);
                             setMessageText("Update Starting...", ident);
                             break;
-                        case RETURN_CODE.FIRMWARE_UPDATE_FROM_ARCHIVE_COMPLETE_SUCCESS:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS:
                             SetOutputText("Update From Archive Completed Successfully\n", ident);
                             setMessageText("Update Complete. Please disconnect device.", ident);
                             // Only the two archive-complete outcomes write a log file, into the
                             // success or failure folder respectively.
                             saveLog(ident, true);
                             break;
-                        case RETURN_CODE.FIRMWARE_UPDATE_FROM_ARCHIVE_COMPLETE_FAILURE:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE:
                             SetOutputText("Update From Archive Completed With Failure\n", ident);
                             setMessageText("Update Complete. Please disconnect device.", ident);
                             saveLog(ident, false);
                             break;
-                        case RETURN_CODE.FIRMWARE_UPDATE_FROM_ARCHIVE_COMM_INFO_FAILURE:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_COULD_NOT_RETRIEVE_DEVICE_INFO:
                             SetOutputText("Update From Archive Problem Retrieving Device Info\n", ident);
                             break;
-                        case RETURN_CODE.FIRMWARE_UPDATE_FROM_ARCHIVE_INFO:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE:
                             if (data != null && data.Length > 0)
                             {
                                 // Informational text from the update process arrives as ASCII
@@ -1251,7 +1251,7 @@ namespace FWUtility
                         // or more, each pair is a big-endian 16-bit value: {0x01, 0x2C, 0x03,
                         // 0xE8} gives 300 of 1000. A fifth byte names the firmware part through
                         // Common.FirmwareType. At least two bytes must be present.
-                        case RETURN_CODE.DEVICE_PROGRESS_VALUE:
+                        case RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS:
                             int pos = (int)data[0];
                             int end = (int)data[1];
 
@@ -1280,98 +1280,98 @@ namespace FWUtility
                 // connection is known. Every result except the start notice then re-queries the
                 // server, which refreshes the key list and re-enables the button that executeRKI
                 // disabled.
-                case DeviceState.DEVICE_PROCESS_REMOTE_KEY_INJECTION:
+                case DeviceState.RKI:
                     switch (transactionResultCode)                    
                     {
-                        case RETURN_CODE.RKI_IN_PROGRESS_STARTING:
+                        case RETURN_CODE.RETURN_CODE_RKI_STARTING_RKI_UPDATE:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  Staring RKI Process.  Please Wait....\n", ident); }
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_SN_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_NO_SERIAL_NUMBER:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: Could not retrieve serial number\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_CERT_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_CERTIFICATES:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: Could not retrieve certificates\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_KEYGROUP_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_KEY_DEVICE_GROUP:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: Could not retrieve key device group\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_PEDI_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDI_FAILED:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: PEDI Failed\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_BAD_RSA_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_INVALID_RSA:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: Invalid RSA\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_PEDK_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_FAILED:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: PEDK Failed\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_PEDK_SET_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_SET_KEYS_FAILED:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: PEDK Set Keys Failed\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_PEDV_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_FAILED:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: PEDV Failed\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_PEDV_VERIFY_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_VERIFY_KEYS_FAILED:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: PEDV Verify Keys Failed\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_COMPLETED_SUCCESS:
+                        case RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Update Finished: Success\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_COMPLETED_MORE_KEYS:
+                        case RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS_MORE_KEYS_AVAILABLE:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Update Finished:  More Keys Availble\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_END_TASK_MODE_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_ENDING_SECURE_TASK:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: Could not end secure task mode\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_IN_PROGRESS_UNKNOWN_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_UNKNOWN_FAILURE:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  RKI Error: Unknown Failure\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_DEVICE_KEY_REQUEST_FAILURE:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_REQUEST:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  Failed on device key request, symmetric RKI.\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_DEVICE_KEY_REQUEST_RESPONSE_FAILURE:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_RECEIVE_KEY:
                             if (comm != null) { SetOutputText(comm.serialNumber + ": Failed to get keys from the server, symmetric RKI.\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_DEVICE_KEY_SET_KEY_FAILURE:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_SET:
                             if (comm != null) { SetOutputText(comm.serialNumber + ":  Failed on device to set key, symmetric RKI.\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.RKI_DEVICE_KEY_VALIDATE_KEY_FAILURE:
+                        case RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_VALIDATE_KEY:
                             if (comm != null) { SetOutputText(comm.serialNumber + ": Failed to validate key with server, symmetric RKI.\n", ident); }
 
                             refreshRKIServer(ident);
                             break;
-                        case RETURN_CODE.DEVICE_RESPONSE_ERROR:
+                        case RETURN_CODE.RETURN_CODE_RKI_FAILURE:
                             if (comm != null) { SetOutputText(comm.serialNumber + ": FW Failure.\n", ident); }
 
                             refreshRKIServer(ident);
@@ -1386,17 +1386,17 @@ namespace FWUtility
                         SetOutputText(ident + System.Text.Encoding.UTF8.GetString(data) + "\n", ident);
                     }
                     break;
-                case DeviceState.DEVICE_VERIFY_CONFIGURATION:
+                case DeviceState.ViVOconfig:
                     // The configuration report text is logged before vcComplete announces the
                     // outcome.
                     string str = System.Text.Encoding.UTF8.GetString(data, 0, data.Length);
                     SetOutputText(str, ident);
                     vcComplete(transactionResultCode, ident);
                     break;
-                case DeviceState.DEVICE_NET_SOCKET_ESTABLISHED:
+                case DeviceState.SocketEstablished:
                     SetOutputText(" Socket connection established to: " + ident + " \r\n", "app");
                     break;
-                case DeviceState.DEVICE_NET_SOCKET_FAILED:
+                case DeviceState.SocketFailed:
                     SetOutputText(" Socket connection failed to: " + ident + " \r\n", "app");
                     if (data != null)
                     {
@@ -1420,37 +1420,37 @@ namespace FWUtility
         {
             MilaRexComm comm = Profile.getComm(ident);
 
-            if (verify == RETURN_CODE.VC_VERIFY_COMPLETE_SUCCESS)
+            if (verify == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_VERIFY_SUCCESS)
             {
                 setMessageText("ViVOconfig Process Complete", ident);
                 MessageBox.Show("Verification process completed successfully. No differences found.", "Verify Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 comm.verifyWarning = false;
             }
-            if (verify == RETURN_CODE.VC_VERIFY_COMPLETE_WARNING)
+            if (verify == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_VERIFY_SUCCESS_WITH_WARNING)
             {
                 setMessageText("ViVOconfig Process Complete", ident);
                 MessageBox.Show("Verification process completed with warnings. Please evaluate the log.", "Verify with Errors", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 comm.verifyWarning = false;
             }
-            if (verify == RETURN_CODE.VC_VERIFY_COMPLETE_FAILURE)
+            if (verify == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_VERIFY_FAILED)
             {
                 setMessageText("ViVOconfig Process Complete", ident);
                 MessageBox.Show("Verification process FAILED. Please evaluate the log.", "Verify Failed", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 comm.verifyWarning = false;
             }
-            if (verify == RETURN_CODE.VC_WRITE_COMPLETE_SUCCESS)
+            if (verify == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS)
             {
                 setMessageText("ViVOconfig Process Complete", ident);
                 MessageBox.Show("Write process completed successfully.", "Write Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 comm.verifyWarning = false;
             }
-            if (verify == RETURN_CODE.VC_WRITE_COMPLETE_WARNING)
+            if (verify == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING)
             {
                 setMessageText("ViVOconfig Process Complete", ident);
                 MessageBox.Show("Write process completed with warnings. Please evaluate the log.", "Write with Errors", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 comm.verifyWarning = false;
             }
-            if (verify == RETURN_CODE.VC_WRITE_COMPLETE_FAILURE)
+            if (verify == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_FAILED)
             {
                 setMessageText("ViVOconfig Process Complete", ident);
                 MessageBox.Show("Write process FAILED. Please evaluate the log.", "Write Failed", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -1797,7 +1797,7 @@ namespace FWUtility
             }
 
             string fn = dict[filen];
-            RETURN_CODE ret = RETURN_CODE.DEVICE_SUCCESS;
+            RETURN_CODE ret = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
 
             byte[] file = null;
@@ -1824,7 +1824,7 @@ namespace FWUtility
 
             // DEVICE_SUCCESS here means the update was accepted and started; the final outcome
             // arrives later through the callback.
-            if (ret == RETURN_CODE.DEVICE_SUCCESS)
+            if (ret == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 setMessageText("Firmware Update In Progress", ident);
             }
@@ -1864,9 +1864,9 @@ namespace FWUtility
             }
 
             string fn = ViVOConfigFiles[cb.Text];
-            RETURN_CODE ret = IDT_Device.SharedController.device_sendConfiguration(fn, VC_OPERATION_TYPE.VC_OPTYPE_WRITE_VERIFY, false, ident);
+            RETURN_CODE ret = IDT_Device.SharedController.device_sendConfiguration(fn, VC_OPERATION_TYPE.VC_OPERATION_TYPE_WRITE, false, ident);
 
-            if (ret == RETURN_CODE.DEVICE_SUCCESS)
+            if (ret == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 setMessageText("ViVOconfig Update In Progress", ident);
             }
@@ -1895,30 +1895,30 @@ namespace FWUtility
             {
                 return;
             }
-            RKI_KEY_TYPE keyType = RKI_KEY_TYPE.KEY_NONE;
+            RKI_KEY_TYPE keyType = RKI_KEY_TYPE.RKI_KEY_TYPE_NONE;
             if (cb.Text.Equals("Attempt PKI Demo Key Request Without Key ID"))
             {
-                keyType = RKI_KEY_TYPE.KEY_PKI_INITIAL_DEMO;
+                keyType = RKI_KEY_TYPE.RKI_KEY_TYPE_PKI_DEMO;
             }
             else if (cb.Text.Equals("Attempt PKI Production Key Request Without Key ID"))
             {
-                keyType = RKI_KEY_TYPE.KEY_PKI_INITIAL_PROD;
+                keyType = RKI_KEY_TYPE.RKI_KEY_TYPE_PKI_PROD;
             }
             else if (cb.Text.Equals("Attempt Sym-A Demo Key Request Without Key ID"))
             {
-                keyType = RKI_KEY_TYPE.KEY_SYM_A_INITIAL_DEMO;
+                keyType = RKI_KEY_TYPE.RKI_KEY_TYPE_REV_A_DEMO;
             }
             else if (cb.Text.Equals("Attempt Sym-A Production Key Request Without Key ID"))
             {
-                keyType = RKI_KEY_TYPE.KEY_SYM_A_INITIAL_PROD;
+                keyType = RKI_KEY_TYPE.RKI_KEY_TYPE_REV_A_PROD;
             }
             else if (cb.Text.Equals("Attempt Sym-B Demo Key Request Without Key ID"))
             {
-                keyType = RKI_KEY_TYPE.KEY_SYM_B_INITIAL_DEMO;
+                keyType = RKI_KEY_TYPE.RKI_KEY_TYPE_REV_B_DEMO;
             }
             else if (cb.Text.Equals("Attempt Sym-B Production Key Request Without Key ID"))
             {
-                keyType = RKI_KEY_TYPE.KEY_SYM_B_INITIAL_PROD;
+                keyType = RKI_KEY_TYPE.RKI_KEY_TYPE_REV_B_PROD;
             }
 
             else if (cb.Text.StartsWith("Demo") || cb.Text.StartsWith("Production"))
@@ -1948,7 +1948,7 @@ namespace FWUtility
 
             // A name not found in rkiDict leaves KEY_NONE, and the request is dropped without a
             // message.
-            if (keyType == RKI_KEY_TYPE.KEY_NONE)
+            if (keyType == RKI_KEY_TYPE.RKI_KEY_TYPE_NONE)
             {
                 return;
             }
@@ -1960,7 +1960,7 @@ namespace FWUtility
                 keyname = null;
             }
             RETURN_CODE ret = IDT_Device.SharedController.device_RemoteKeyInjection(keyType, keyname, ident);
-            if (ret == RETURN_CODE.DEVICE_SUCCESS)
+            if (ret == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 setMessageText("RKI Update In Progress", ident);
             }
@@ -2351,7 +2351,7 @@ namespace FWUtility
             }
             // On success the SDK is told to use this device type over serial with the standard
             // protocol.
-            IDT_Device.setDeviceType(t, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_STANDARD, "", -1);
+            IDT_Device.setDeviceType(t, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, "", -1);
 
         }
 
@@ -2451,7 +2451,7 @@ namespace FWUtility
                 return;
             }
             RETURN_CODE ret = IDT_Device.SharedController.device_enterStandbyMode(ip2);
-            if (ret == RETURN_CODE.DEVICE_SUCCESS)
+            if (ret == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutputAppendText("Standby Mode Successful\r\n", ident);
             }
@@ -2477,7 +2477,7 @@ namespace FWUtility
 
             RETURN_CODE ret = IDT_Device.device_wakeDevice("", ip);
 
-            if (ret == RETURN_CODE.DEVICE_SUCCESS)
+            if (ret == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutputAppendText("Wake Executed Successful\r\n", ident);
             }
@@ -2503,7 +2503,7 @@ namespace FWUtility
 
             RETURN_CODE ret = IDT_Device.device_wakeDevice(mac, "");
 
-            if (ret == RETURN_CODE.DEVICE_SUCCESS)
+            if (ret == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutputAppendText("Wake Executed Successful\r\n", ident);
             }

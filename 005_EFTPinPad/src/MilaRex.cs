@@ -70,7 +70,7 @@ namespace EFT.PinPad
     {
       switch (state)
       {
-        case DeviceState.ST_CAPTURE_PIN_REQUESTED:
+        case DeviceState.PINFail:
           if (data != null)
           {
             switch (data[0])
@@ -177,38 +177,38 @@ namespace EFT.PinPad
           }
           break;
 
-        case DeviceState.ST_ATTEMPING_CONN:
+        case DeviceState.ToConnect:
           log.Info($"Callback:A connection attempt is starting : {DateTime.Now}\n");
           break;
-        case DeviceState.ST_CHANGING_DEFAULT_DEVICE:
+        case DeviceState.DefaultDeviceTypeChange:
           log.Info($"The SDK is changing the default device : {DateTime.Now}\n");
           break;
-        case DeviceState.ST_CONNECSTATUS:
+        case DeviceState.Connected:
           log.Info($"A connection has been made to device : {DateTime.Now}\n");
           break;
-        case DeviceState.ST_DISCONNECSTATUS:
+        case DeviceState.Disconnected:
           log.Info($"A disconnection has occured with device : {DateTime.Now}\n");
           break;
-        case DeviceState.ST_CONNECFAILED:
+        case DeviceState.ConnectionFailed:
           log.Error($"A connection attempt has failed for device : {DateTime.Now}\n");
           tcs.SetException(new Exception($"A connection attempt has failed for Device: {DateTime.Now} "));
           break;
-        case DeviceState.ST_IDLE:
+        case DeviceState.TransactionData:
           if (cardData.pin_KSN != null && cardData.pin_KSN.Length > 0)
           {
             tcs.SetResult(new PinPadResult {EncryptedPinBlock = cardData.pin_pinblock, KeySerialNumber = cardData.pin_KSN, Status = 0, Message = "Success: "});
           }
           displayCardData(cardData);
           break;
-        case DeviceState.ST_WAIT_TIMEOUT:
+        case DeviceState.CommandTimeout:
           log.Error($"A timeout occured while waiting for device : {DateTime.Now}\n");
           tcs.SetException(new Exception($"A timeout occured while waiting for device: {DateTime.Now} "));
           break;
-        case DeviceState.ST_WAIT_FOR_DEVICE:
+        case DeviceState.DeviceTimeout:
           log.Error($"A timeout occured while waiting for device : {DateTime.Now}\n");
           tcs.SetException(new Exception($"A timeout occured while waiting for device: {DateTime.Now} "));
           break;
-        case DeviceState.ST_CLIENT_TIMEOUT:
+        case DeviceState.PINTimeout:
           tcs.SetResult(new PinPadResult {KeySerialNumber = "", EncryptedPinBlock = "", Status = 2, Message = $"A timeout occurred while waiting for device: {DateTime.Now}"});
           break;
       }
@@ -216,7 +216,7 @@ namespace EFT.PinPad
 
     private void displayCardData(IDTTransactionData cardData)
     {
-      if (cardData.Event != EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_TYPE_PIN_CAPTURED)
+      if (cardData.Event != EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA)
         return;
       log.Debug($"Pinblock and KSN successfully created : {DateTime.Now}\n");
     }

@@ -24,94 +24,94 @@ namespace GetSysLog
         {
             switch (state)
             {
-                case DeviceState.FIRMWARE:
+                case DeviceState.FirmwareUpdate:
                     {
                         switch (transactionResultCode)
                         {
                             //----------------------------------------------------------------------
-                            case RETURN_CODE.FW_UPGRADE_STARTED:
+                            case RETURN_CODE.RETURN_CODE_FW_STARTING_UPDATE:
                                 {
                                     logMessage(" Starting Firmware Update");
                                     break;
                                 }
                             //----------------------------------------------------------------------
-                            case RETURN_CODE.FW_UPGRADE_SUCCESS:
+                            case RETURN_CODE.RETURN_CODE_DO_SUCCESS:
                                 {
                                     logMessage(" Firmware Update Successful");
-                                    if (type == IDT_DEVICE_Types.idt_device_kioskIMSc || type == IDT_DEVICE_Types.idt_device_K80 || type == IDT_DEVICE_Types.idt_device_KioskIII)
+                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII || type == IDT_DEVICE_Types.IDT_DEVICE_K100 || type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                     {
                                         logMessage("The device will now reboot and validate the firmware file.  This process may take up to 5 minutes. You may proceed once device is recognized");
                                     }
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_APPLYING_IMAGE:
+                            case RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE:
                                 {
                                     logMessage(" Applying Firmware Update....");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_BOOTLOADER:
+                            case RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE:
                                 {
                                     logMessage(" Entering Bootloader Mode....");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_MULTI_COMPLETE:
+                            case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_COMPLETE:
                                 {
                                     logMessage(" Multiple Firmware Update Sequence Complete");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_MULTI_BEGIN:
+                            case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_STARTING_NEXT:
                                 {
                                     logMessage(" Starting Next Firmware Update...");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_MULTI_FAIL:
+                            case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_FAILED:
                                 {
                                     logMessage(" Multi Firmware Update process failed");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_ARCHIVE_MANIFEST_PID_MISMATCH:
+                            case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR:
                                 {
                                     logMessage("PID Mismatch in Manifest");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_ARCHIVE_SCRIPT_NOT_FOUND:
+                            case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND:
                                 {
                                     logMessage("Script Not Found in Manifest");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_ARCHIVE_IN_PROGRESS:
+                            case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_IN_PROGRESS:
                                 {
                                     logMessage("Update From Archive In Process");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_FROM_ARCHIVE_START:
+                            case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_STARTED:
                                 {
                                     logMessage("Update From Archive Started...");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_FROM_ARCHIVE_SUCCESS:
+                            case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS:
                                 {
                                     logMessage("Update From Archive Completed Successfully");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_FROM_ARCHIVE_FAIL:
+                            case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE:
                                 {
                                     logMessage("Update From Archive Completed With Failure");
                                     break;
                                 }
-                            case RETURN_CODE.FW_UPGRADE_ARCHIVE_DEVICE_INFO_FAIL:
+                            case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_COULD_NOT_RETRIEVE_DEVICE_INFO:
                                 {
                                     logMessage("Update From Archive Problem Retrieving Device Info");
                                     break;
                                 }
                             //----------------------------------------------------------------------
-                            case RETURN_CODE.FW_SET_DEBUG_STREAM:
+                            case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE:
                                 {
                                     if (data != null && data.Length > 0) { logMessage(System.Text.Encoding.ASCII.GetString(data)); }
                                     break;
                                 }
                             //----------------------------------------------------------------------
-                            case RETURN_CODE.FW_UPGRADE_SEND_PACKET:
+                            case RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS:
                                 {
                                     Int32 a = data[0];
                                     Int32 b = data[1];
@@ -132,7 +132,7 @@ namespace GetSysLog
                                     break;
                                 }
 
-                            case RETURN_CODE.FW_ERASE_PERCENTAGE_COMPLETE:
+                            case RETURN_CODE.RETURN_CODE_ERASING_SPI:
                                 {
                                     Int32 a = data[0];
                                     if (data.Length == 4)
@@ -154,25 +154,25 @@ namespace GetSysLog
                     }
                 case DeviceState.RKI:
                     {
-                        if (transactionResultCode == RETURN_CODE.RKI_BEGIN_RKI) { logMessage(" Staring RKI Process.  Please Wait...."); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_GET_SERIAL) { logMessage("<ERROR> RKI Error: Could not retrieve serial number"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_GET_CERTS) { logMessage("<ERROR>  RKI Error: Could not retrieve certificates"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_GET_KEYGROUP) { logMessage("<ERROR>  RKI Error: Could not retrieve key device group"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_PEDI_FAIL) { logMessage("<ERROR>  RKI Error: PEDI Failed"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_PEDI_INVALID_RSA) { logMessage("<ERROR>  RKI Error: Invalid RSA"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_PEDK_FAIL) { logMessage("<ERROR>  RKI Error: PEDK Failed"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_PEDK_SET_KEYS_FAIL) { logMessage("<ERROR>  RKI Error: PEDK Set Keys Failed"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_PEDV_FAIL) { logMessage("<ERROR>  RKI Error: PEDV Failed"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_PEDV_VERIFY_KEYS_FAIL) { logMessage("<ERROR>  RKI Error: PEDV Verify Keys Failed"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_SUCCESS) { logMessage(" RKI Update Finished: Success"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_SUCCESS_MORE_KEYS_REMAIN) { logMessage("  RKI Update Finished:  More Keys Availble. Run RKI again."); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_END_SECURE_TASK_MODE) { logMessage("<ERROR>  RKI Error: Could not end secure task mode"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_ERROR_OTHER) { logMessage("<ERROR>  RKI Error: Unknown Failure"); }
-                        if (transactionResultCode == RETURN_CODE.RKI_SYMMETRIC_FAILURE_ON_DEVICE_KEY_REQUEST) { logMessage("<ERROR>  Failed on device key request, symmetric RKI."); }
-                        if (transactionResultCode == RETURN_CODE.RKI_SYMMETRIC_FAILURE_TO_GET_KEYS) { logMessage("<ERROR>  Failed to get keys from the server, symmetric RKI."); }
-                        if (transactionResultCode == RETURN_CODE.RKI_SYMMETRIC_FAILURE_TO_SET_KEY) { logMessage("<ERROR>  Failed on device to set key, symmetric RKI."); }
-                        if (transactionResultCode == RETURN_CODE.RKI_SYMMETRIC_FAILURE_TO_VALIDATE_KEY) { logMessage("<ERROR>  Failed to validate key with server, symmetric RKI."); }
-                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_NODATA) { logMessage("<ERROR>  RKI Failure."); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_STARTING_RKI_UPDATE) { logMessage(" Staring RKI Process.  Please Wait...."); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_NO_SERIAL_NUMBER) { logMessage("<ERROR> RKI Error: Could not retrieve serial number"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_CERTIFICATES) { logMessage("<ERROR>  RKI Error: Could not retrieve certificates"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_KEY_DEVICE_GROUP) { logMessage("<ERROR>  RKI Error: Could not retrieve key device group"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDI_FAILED) { logMessage("<ERROR>  RKI Error: PEDI Failed"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_INVALID_RSA) { logMessage("<ERROR>  RKI Error: Invalid RSA"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_FAILED) { logMessage("<ERROR>  RKI Error: PEDK Failed"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_SET_KEYS_FAILED) { logMessage("<ERROR>  RKI Error: PEDK Set Keys Failed"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_FAILED) { logMessage("<ERROR>  RKI Error: PEDV Failed"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_VERIFY_KEYS_FAILED) { logMessage("<ERROR>  RKI Error: PEDV Verify Keys Failed"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS) { logMessage(" RKI Update Finished: Success"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS_MORE_KEYS_AVAILABLE) { logMessage("  RKI Update Finished:  More Keys Availble. Run RKI again."); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_ENDING_SECURE_TASK) { logMessage("<ERROR>  RKI Error: Could not end secure task mode"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_UNKNOWN_FAILURE) { logMessage("<ERROR>  RKI Error: Unknown Failure"); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_REQUEST) { logMessage("<ERROR>  Failed on device key request, symmetric RKI."); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_RECEIVE_KEY) { logMessage("<ERROR>  Failed to get keys from the server, symmetric RKI."); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_SET) { logMessage("<ERROR>  Failed on device to set key, symmetric RKI."); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_VALIDATE_KEY) { logMessage("<ERROR>  Failed to validate key with server, symmetric RKI."); }
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_FAILURE) { logMessage("<ERROR>  RKI Failure."); }
 
                         if (data != null && data.Length > 0) { logMessage(ident + System.Text.Encoding.UTF8.GetString(data)); }
 
@@ -196,7 +196,7 @@ namespace GetSysLog
                 if(args[i].Contains("1050")) { useRT1050 = true; }
             }
 
-            DEVICE_INTERFACE_Types interfaceType = DEVICE_INTERFACE_Types.SAME_PORT_COMM;
+            DEVICE_INTERFACE_Types interfaceType = DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB;
             IDT_Device.setCallbackIP(MessageCallBack, "");
 
             currentDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);

@@ -11,7 +11,7 @@ namespace UpdateIDT_Core
 {
     class Program
     {
-        private static RETURN_CODE finalReturnCode = RETURN_CODE.SUCCESS;
+        private static RETURN_CODE finalReturnCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
         private static bool hasWarning = false;
         private static string helpFile = "VXNhZ2U6IGRvdG5ldCBVcGRhdGVJRFRfQ29yZS5kbGwgWy1kZXZpY2U6PGRldmljZSB0eXBlPiBbLWludGVyZmFjZTo8dHlwZT4gIFstcG9ydDo8Q09NIG9yIElQIEFERFJFU1M+IFstYmF1ZDo8YmF1ZCByYXRlPl1dXV0gWy10YXJnZXRTTjo8c2VyaWFsX251bWJlcj5dIFstc2lsZW50XSBbLWxvZzo8bG9nIGZpbGU+XSBbLWFyY2hpdmU6PC56aXAgZmlsZW5hbWU+XSBbLXJraTo8dHlwZT4gWy1ya2lVUkw6PHVsPl0gWy1LZXlOYW1lOjxuYW1lPl1dIFstY29uZmlnOjxmaWxlbmFtZT4gWy1jb25maWdUeXBlOjx0eXBlXSBbLWNvbmZpZ0ZXTWF0Y2hdXSBbLWZ3TmFtZTo8ZmlsZW5hbWU+IFstZndUeXBlOjxmaXJtd2FyZSB0eXBlXV0gWy1zdGFydDo8bW9kZT5dIFstZmluaXNoOjxtb2RlPl0gCgogLWRldmljZTo8ZGV2aWNlIHR5cGU+ICBWYWxpZCB2YWx1ZXMgMCAtIDI2IAogICAgICBTcGVjaWZpZXMgdGhlIGRldmljZSB0eXBlIHRoZSBhcHBsaWNhdGlvbiBpcyBleHBlY3RlZCB0byBjb25uZWN0IHRvLgogICAgICBJZiBub3QgcHJvdmlkZWQsIHdpbGwgYXR0ZW1wdCB0byBhdXRvLWRldGVjdCBVU0IgZGV2aWNlCiAgICAgIAogICAgICAgMD1JRFRfREVWSUNFX0JUUEFZLAogICAgICAgMT1JRFRfREVWSUNFX0JUTUFHLAogICAgICAgMj1JRFRfREVWSUNFX1VOSVBBWSwKICAgICAgIDM9SURUX0RFVklDRV9VTklQQVlJX1YsCiAgICAgICA0PUlEVF9ERVZJQ0VfVU5JTUFHLAogICAgICAgNT1JRFRfREVWSUNFX1NQRUNUUlVNX1BSTywKICAgICAgIDY9SURUX0RFVklDRV9NSU5JU01BUlRJSSwKICAgICAgIDc9SURUX0RFVklDRV9BVUdVU1RBLAogICAgICAgOD1JRFRfREVWSUNFX0FVR1VTVEFfS0IsCiAgICAgICA5PUlEVF9ERVZJQ0VfS0lPU0tJSUksCiAgICAgIDEwPUlEVF9ERVZJQ0VfQ00xMDAsCiAgICAgIDExPUlEVF9ERVZJQ0VfVkVOREksCiAgICAgIDEyPUlEVF9ERVZJQ0VfTDEwMCwKICAgICAgMTM9SURUX0RFVklDRV9WRU5ESUlJLAogICAgICAxND1JRFRfREVWSUNFX1ZQMzMwMCwKICAgICAgMTU9SURUX0RFVklDRV9WUDg4MDAsCiAgICAgIDE2PUlEVF9ERVZJQ0VfU0VDVVJFTUFHLAogICAgICAxNz1JRFRfREVWSUNFX0JUUEFZX01JTkksCiAgICAgIDE4PUlEVF9ERVZJQ0VfSzEwMCwKICAgICAgMTk9SURUX0RFVklDRV9ORU8yLAogICAgICAyMD1JRFRfREVWSUNFX1RNUywKICAgICAgMjE9SURUX0RFVklDRV9TRUNVUkVLRVksCiAgICAgIDIyPUlEVF9ERVZJQ0VfU1JFREtFWTIsCiAgICAgIDIzPUlEVF9ERVZJQ0VfUElQLAogICAgICAyND1JRFRfREVWSUNFX0lNQUcsCiAgICAgIDI1PUlEVF9ERVZJQ0VfVU5JTUFHX1BSTywKICAgICAgMjY9SURUX0RFVklDRV9MODAKCiAtdGFyZ2V0U046PHNlcmlhbF9udW1iZXI+CiAgICAgICBPbmx5IGFwcGx5IHVwZGF0ZSB0byBkZXZpY2Ugd2l0aCBzcGVjaWZpZWQgc2VyaWFsIG51bWJlcgoKIC1pbnRlcmZhY2U6PHR5cGU+ICBWYWxpZCB2YWx1ZXMgMCwgMQogICAgICBSZXF1aXJlZCBpZiBTZXJpYWwgQ29ubmVjdGlvbiBpcyBkZXNpcmVkCiAgICAgIERlZmF1bHQgdmFsdWU6IDAgKFVTQikKICAgICAgVGVsbHMgdGhlIGFwcGxpY2F0aW9uIHdoaWNoIGludGVyZmFjZSB0byBzZWFyY2ggZm9yIHRoZSBkZXZpY2Ugb24KIAogICAgIDAgPSBVU0IKICAgICAxID0gU2VyaWFsCiAgICAgMiA9IElQCiAgICAgMyA9IFRMUyBJUAoKIC1wb3J0OjxDT00gb3IgSVAgQUREUkVTUz4gIFZhbGlkIHZhbHVlcyAwLTk5IHdoZW4gQ09NLCBlbHNlICB4eHgueHh4Lnh4eC54eHggd2hlbiBJUAogICAgICBSZXF1aXJlZCBpZiBpbnRlcmZhY2U6MSwgMiBvciAzLiAgT3RoZXJ3aXNlIHdpbGwgc2VhcmNoIFVTQiBmb3IgZGV2aWNlCiAgICAgIERlZmF1bHQgVmFsdWU6IDAKICAgICAgVGVsbHMgdGhlIGFwcGxpY2F0aW9uIHdoYXQgQ09NIHBvcnQgdGhlIGRldmljZSBpcyBvbiwgb3Igd2hhdCBJUCBhZGRyZXNzIHRoZSBkZXZpY2UgaXMgbG9jYXRlZCBhdAogICAgICBXaGVuIC1wb3J0OjAsIGl0IHdpbGwgdXNlIHRoZSBmaXJzdCBmb3VuZCBDT00gcG9ydAoKIC1iYXVkOjxCYXVkIHJhdGU+ICBWYWxpZCB2YWx1ZXMgOTYwMCwxOTIwMCwzODQwMCwgNTc2MDAsIDExNTIwMAogICAgICBSZXF1aXJlZCBpZiBTZXJpYWwgQ29ubmVjdGlvbiBBTkQgZGV2aWNlIGJhdWQgaGFzIGNoYW5nZWQgZnJvbSBmYWN0b3J5IGRlZmF1bHQgYmF1ZCByYXRlCiAgICAgIERlZmF1bHQgVmFsdWU6IG5vbmUKICAgICAgV2hlbiBubyBiYXVkIHJhdGUgc3BlY2lmaWVkLCB3aWxsIHVzZSBkZXZpY2UgZGVmYXVsdCBiYXVkIHJhdGUKCiAtc2lsZW50CiAgICAgICBTdG9wcyBhbGwgbG9nZ2luZyB0byBjb25zb2xlIGR1cmluZyBwcm9ncmFtIGV4ZWN1dGlvbi4gIFRoaXMgY2FuIGJlIHdpdGggb3Igd2l0aG91dCBsb2cgZmlsZSBvcHRpb24uCgogLWxvZzo8bG9nIGZpbGU+ICBWYWxpZCB2YWx1ZSBhIHN0cmluZyBmaWxlbmFtZQogICAgICBSZXF1aXJlZCBpZiBzYXZpbmcgdGhlIGxvZ2dpbmcgZmlsZSBkZXNpcmVkCiAgICAgIEZpbGUgd2lsbCBiZSBzYXZlZCBpbnRvIExvZ3MgZm9sZGVyCgotYXJjaGl2ZTo8LnppcCBmaWxlbmFtZT4gICAgVmFsaWQgdmFsdWUgYSBzdHJpbmcgZmlsZW5hbWUKICAgICAgUmVxdWlyZWQgaWYgYXJjaGl2ZSB1cGRhdGUgaXMgcmVxdWVzdGVkCiAgICAgIFppcCBnaWxlIG11c3QgZXhpc3QgaW4gQXJjaGl2ZSBmb2xkZXIsIG9yIHRoaXMgY2FuIHNwZWNpZnkgZnVsbCBmaWxlIHBhdGgKCiAtcmtpOjx0eXBlPiAgIFZhbGlkIHZhbHVlcyAwLTUKICAgICAgUmVxdWlyZWQgaWYgUktJIHVwZGF0ZSBpcyByZXF1ZXN0ZWQKICAgICAgVGhpcyB3aWxsIGluaXRpYXRlIGFuIFJLSSB1cGRhdGUgd2l0aCBJRCBUZWNoIFNlcnZlcnMKICAgICAgVGhpcyBvbmx5IHdvcmtzIG9uIHByZS1hdXRob3JpemVkIGRldmljZXMgYWxsb3dlZCB0byBwZWZvcm0gUktJCiAKICAgICAwID0gU3ltbWV0cmljIERlbW8gdi4xCiAgICAgMSA9IFN5bW1ldHJpYyBQcm9kIHYuMQogICAgIDIgPSBTeW1tZXRyaWMgRGVtbyB2LjIKICAgICAzID0gU3ltbWV0cmljIFByb2Qgdi4yCiAgICAgNCA9IFBLSS1SS0kgRGVtbwogICAgIDUgPSBQS0ktUktJIFJlbGVhc2UKICAgICA2ID0gQXV0by1kZXRlY3QgLSBsb2FkcyB0aGUgZmlyc3QgYXZhaWxhYmxlIGtleQoKICAtcmtpVVJMOjxhZGRyZXNzPiAgQWx0ZXJuYXRlIFVSTCBhZGRyZXNzIHRvIGF0dGVtcHQgUktJIGZyb20gKGRldmVsb3BtZW50IHB1cnBvc2VzIG9ubHkpCiAgICAgRXhhbXBsZTogaHR0cDovL3N5bXRlc3QuaWR0ZWNod2ViLmNvbTo4NzMyL2FwaS9zcmtpL3Byb2Nlc3MKCiAgLUtleU5hbWU6PG5hbWU+IFJlcXVlc3RzIGEgc3BlY2lmaWMga2V5IHRvIGxvYWQgZHVyaW5nIFJLSQoKIC1md05hbWU6PGZpcm13YXJlIGZpbGUgbmFtZT4gICAgVmFsaWQgdmFsdWUgYSBzdHJpbmcgZmlsZW5hbWUKICAgICAgUmVxdWlyZWQgaWYgRlcgdXBkYXRlIGlzIHJlcXVlc3RlZAogICAgICBGaWxlIG11c3QgZXhpc3QgaW4gRmlybXdhcmUgZm9sZGVyLCBvciB0aGlzIGNhbiBzcGVjaWZ5IGZ1bGwgZmlsZSBwYXRoCiAgICAgIERlZmF1bHQgZmlyd2FyZSB0eXBlIGlzIEZpcm13YXJlIENQVQogICAgICBOT1RFOiAgTXVsdGlwbGUgaW5zdGFuY2VzIG9mIHRoaXMgcGFyYW1ldGVyIGNhbiBiZSB1c2VkIGZvciBtdWx0aXBsZSBmaXJtd2FyZSB1cGRhdGVzCgogLWZ3VHlwZTo8ZmlybXd3YXJlIHR5cGU+CiAgICAgIERlZmF1bHQgVmFsdWU6IDI1NSAgKEZpcm13YXJlIENQVSkKICAgICAgUmVxdWlyZWQgaWYgRlcgdXBkYXRlIGlzIHJlcXVlc3RlZCBhbmQgZmlybXdhcmUgdHlwZSBpcyBvdGhlciB0aGFuIEZpcm13YXJlIENQVQogICAgICBOT1RFOiBJZiBtdWx0aXBsZSBpbnN0YW5jZXMgb2YgLWZ3TmFtZSwgdGhlbiB0aGVyZSBtdXN0IGJlIG1hdGNoaW5nIG11bHRpcGxlIGluc3RhbmNlcyBvZiAtZndUeXBlCiAgICAgIAogICAgICAgIDA9Q29udGFjdCBLZXJuZWwgQ1RMMiwKICAgICAgICAxPUNvbnRhY3RsZXNzIEtlcm5lbCBQUFNFLAogICAgICAgIDI9Q29udGFjdGxlc3MgS2VybmVsIFZDUFMsCiAgICAgICAgMz1Db250YWN0bGVzcyBLZXJuZWwgTUNoaXAsCiAgICAgICAgND1Db250YWN0bGVzcyBLZXJuZWwgRFBhc3MsCiAgICAgICAgNT1Db250YWN0bGVzcyBLZXJuZWwgQW1leCwKICAgICAgICA2PUNvbnRhY3RsZXNzIEtlcm5lbCBJbnRlcmFjLAogICAgICAgIDc9Q29udGFjdGxlc3MgS2VybmVsIENVUCwKICAgICAgICA4PUNvbnRhY3RsZXNzIEtlcm5lbCBKQ0IsCiAgICAgICAgOT1Db250YWN0bGVzcyBLZXJuZWwgQXBwbGVQYXkgVkFTLAogICAgICAgMTA9Q29udGFjdGxlc3MgS2VybmVsIFNtYXJ0VGFwLAogICAgICAgMTE9S2VybmVsIFNDUlAsCiAgICAgICAxMj1BREYgU0RLLAogICAgICAgMTM9QURGIEFQUCwKICAgICAgIDE2PUZpcm13YXJlIDEwNTAgR1VJLAogICAgICAyNTM9RmlybXdhcmUgQm9vdGxvYWRlciBBLAogICAgICAyNTQ9RmlybXdhcmUgQm9vdGxvYWRlciBCLAogICAgICAyNTU9RmlybXdhcmUgQ1BVCiAgICAgIDI1Nj1aaXAgQXJjaGl2ZQoKLWNvbmZpZzo8VmlWT2NvbmZpZyBmaWxlIG5hbWU+ICAgIFZhbGlkIHZhbHVlIGEgc3RyaW5nIGZpbGVuYW1lCiAgICAgIFJlcXVpcmVkIGlmIFZpVk9jb25maWcgdXBkYXRlIGlzIHJlcXVlc3RlZAogICAgICBGaWxlIG11c3QgZXhpc3QgaW4gQ29uZmlndXJhaW9uIGZvbGRlciwgb3IgdGhpcyBjYW4gc3BlY2lmeSBmdWxsIGZpbGUgcGF0aAoKLWNvbmZpZ1R5cGU6PHR5cGU+ICBDb25maWd1cmF0aW9uIGZpbGUgdHlwZQogICAgIFZhbGlkIHZhbHVlcyBhcmUgMCAtIDMKICAgICAwID0gV3JpdGUgLSBIYXNoIE11c3QgVmFsaWRhdGUKICAgICAxID0gVmVyaWZ5CiAgICAgMiA9IFdyaXRlIGFuZCBJZ25vcmUgSGFzaAogICAgIDMgPSBXcml0ZSBhbmQgRml4IEhhc2gKICAgICBJZiBubyB2YWx1ZSBwcm92aWRlZCwgd2lsbCBleGVjdXRlIGFzICIwIiAtIFdyaXRlCgotY29uZmlnRldNYXRjaAogICAgIElmIHRoaXMgcGFyYW1ldGVyIGlzIGluY2x1ZGVkLCBpdCB3aWxsIHJlcXVpcmUgYSBGaXJtd2FyZSB2ZXJzaW9uIG1hdGNoIHdoZW4gY29uZmlndXJpbmcgZGV2aWNlCgotc3RhcnQ6PG1vZGU+ICBWYWxpZCB2YWx1ZSBhcmUgSElEIGFuZCBLQgogICAgICBPcHRpb25hbCB2YWx1ZQogICAgICBSZXF1ZXN0cyB0aGUgdXRpbGl0eSBwdXQgdGhlIGRldmljZSBpbnRvIHRoZSB0YXJnZXQgbW9kZSBiZWZvcmUgZXhlY3V0aW5nIHNjcmlwdHMuCiAgICAgIE9ubHkgdmFsaWQgb24gZGV2aWNlcyB0aGF0IGhhdmUgYm90aCBISUQgYW5kIEtCIG1vZGUKCi1maW5pc2g6PG1vZGU+ICBWYWxpZCB2YWx1ZSBhcmUgSElEIGFuZCBLQgogICAgICBPcHRpb25hbCB2YWx1ZQogICAgICBSZXF1ZXN0cyB0aGUgdXRpbGl0eSBwdXQgdGhlIGRldmljZSBpbnRvIHRoZSB0YXJnZXQgbW9kZSBhZnRlciBleGVjdXRpbmcgYWxsIHNjcmlwdHMuCiAgICAgIE9ubHkgdmFsaWQgb24gZGV2aWNlcyB0aGF0IGhhdmUgYm90aCBISUQgYW5kIEtCIG1vZGU=";
@@ -83,56 +83,56 @@ namespace UpdateIDT_Core
         {
             switch (state)
             {
-                case DeviceState.FIRMWARE_UPDATE:
+                case DeviceState.FirmwareUpdate:
                     switch (transactionResultCode)
                     {
-                        case RETURN_CODE.SUCCESS_FIRMWARE_UPDATE:
+                        case RETURN_CODE.RETURN_CODE_FW_STARTING_UPDATE:
                             logMessage(" Starting Firmware Update");
                             break;
-                        case RETURN_CODE.SUCCESS_FW_COMPLETE:
+                        case RETURN_CODE.RETURN_CODE_DO_SUCCESS:
                             logMessage(" Firmware Update Successful");
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_VENDOIII)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_VENDIII)
                             {
                                 logMessage("The device will now reboot and validate the firmware file.  This process may take up to 5 minutes. You may proceed once device is recognized");
                             }
                             break;
-                        case RETURN_CODE.SUCCESS_UPDATING_FW:
+                        case RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE:
                             logMessage(" Applying Firmware Update....");
                             break;
-                        case RETURN_CODE.SUCCESS_BOOT_MODE:
+                        case RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE:
                             logMessage(" Entering Bootloader Mode....");
                             break;
-                        case RETURN_CODE.SUCCESS_MULTIFW_ALL_COMPLETE:
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_COMPLETE:
                             logMessage(" Multiple Firmware Update Sequence Complete");
                             break;
-                        case RETURN_CODE.SUCCESS_MULTIFW_CONTINUE:
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_STARTING_NEXT:
                             logMessage(" Starting Next Firmware Update...");
                             break;
-                        case RETURN_CODE.FAIL_MULTIFW:
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_FAILED:
                             logMessage(" Multi Firmware Update process failed");
                             break;
-                        case RETURN_CODE.ERROR_PID_MISMATCH:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR:
                             logMessage("PID Mismatch in Manifest");
                             break;
-                        case RETURN_CODE.ERROR_SCRIPT_NOT_FOUND:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND:
                             logMessage("Script Not Found in Manifest");
                             break;
-                        case RETURN_CODE.START_ARCHIVE_UPDATE:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_IN_PROGRESS:
                             logMessage("Update From Archive In Process");
                             break;
-                        case RETURN_CODE.S_SENDING_UPDATE_FILE:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_STARTED:
                             logMessage("Update From Archive Started...");
                             break;
-                        case RETURN_CODE.SUCCESS_ARCHIVE_UPDATE:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS:
                             logMessage("Update From Archive Completed Successfully");
                             break;
-                        case RETURN_CODE.FAIL_ARCHIVE_UPDATE:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE:
                             logMessage("Update From Archive Completed With Failure");
                             break;
-                        case RETURN_CODE.ERROR_GET_DEV_INFO:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_COULD_NOT_RETRIEVE_DEVICE_INFO:
                             logMessage("Update From Archive Problem Retrieving Device Info");
                             break;
-                        case RETURN_CODE.SUCCESS_GET_STATUS:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE:
                             if (data == null || data.Length == 0)
                             {
                                 return;
@@ -140,7 +140,7 @@ namespace UpdateIDT_Core
                             logMessage(Encoding.ASCII.GetString(data));
                             break;
 
-                        case RETURN_CODE.SUCCESS_PROGRESS:
+                        case RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS:
                             int curr = data[0];
                             int tot = data[1];
                             if (data.Length > 3)
@@ -156,7 +156,7 @@ namespace UpdateIDT_Core
                             logMessage(tStr + ": Sent block " + curr + " of " + tot);
                             break;
 
-                        case RETURN_CODE.SUCCESS_ERASING:
+                        case RETURN_CODE.RETURN_CODE_ERASING_SPI:
                             int percent = data[0];
                             int devInd = data[1];
                             if (data.Length == 4)
@@ -174,82 +174,82 @@ namespace UpdateIDT_Core
                     }
                     break;
 
-                case DeviceState.RKI_UPDATE:
-                    if(transactionResultCode == RETURN_CODE.RKI_START_UPDATE)
+                case DeviceState.RKI:
+                    if(transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_STARTING_RKI_UPDATE)
                     {
                         logMessage(" Staring RKI Process.  Please Wait....");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_INVALIDSERIAL)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_NO_SERIAL_NUMBER)
                     {
                         logMessage("<ERROR> RKI Error: Could not retrieve serial number");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_INVALIDCERT)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_CERTIFICATES)
                     {
                         logMessage("<ERROR>  RKI Error: Could not retrieve certificates");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_KEYDEVICEGROUP)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_KEY_DEVICE_GROUP)
                     {
                         logMessage("<ERROR>  RKI Error: Could not retrieve key device group");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_PEDIFAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDI_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDI Failed");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_INVALIDRSA)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_INVALID_RSA)
                     {
                         logMessage("<ERROR>  RKI Error: Invalid RSA");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_PEDKFAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDK Failed");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_SETKEYSFAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_SET_KEYS_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDK Set Keys Failed");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_PEDVFAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDV Failed");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_VERIFYFAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_VERIFY_KEYS_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDV Verify Keys Failed");
                     }
-                    if (transactionResultCode == RETURN_CODE.SUCCESS_HOST_PROCESSED_REQUEST)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS)
                     {
                         logMessage(" RKI Update Finished: Success");
                     }
-                    if (transactionResultCode == RETURN_CODE.SUCCESS_HOST_MORE_DATA)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS_MORE_KEYS_AVAILABLE)
                     {
                         logMessage("  RKI Update Finished:  More Keys Availble. Run RKI again.");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_ENDFAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_ENDING_SECURE_TASK)
                     {
                         logMessage("<ERROR>  RKI Error: Could not end secure task mode");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_FAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_UNKNOWN_FAILURE)
                     {
                         logMessage("<ERROR>  RKI Error: Unknown Failure");
                     }
 
                     //for symmetric
-                    if (transactionResultCode == RETURN_CODE.RKI_SYMM_DEV_REQ)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_REQUEST)
                     {
                         logMessage("<ERROR>  Failed on device key request, symmetric RKI.");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_SYMM_HOST_KEYS)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_RECEIVE_KEY)
                     {
                         logMessage("<ERROR>  Failed to get keys from the server, symmetric RKI.");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_SYMM_DEV_SET_KEYS)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_SET)
                     {
                         logMessage("<ERROR>  Failed on device to set key, symmetric RKI.");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_SYMM_HOST_VALIDATE)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_VALIDATE_KEY)
                     {
                         logMessage("<ERROR>  Failed to validate key with server, symmetric RKI.");
                     }
-                    if (transactionResultCode == RETURN_CODE.RKI_FAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_FAILURE)
                     {
                         logMessage("<ERROR>  RKI Failure.");
                     }
@@ -259,7 +259,7 @@ namespace UpdateIDT_Core
                     }
                     logMessage(ident + Encoding.UTF8.GetString(data));
                     break;
-                case DeviceState.CONFIGURATION:
+                case DeviceState.ViVOconfig:
                     logMessage(Encoding.UTF8.GetString(data, 0, data.Length));
                     break;
             }
@@ -283,9 +283,9 @@ namespace UpdateIDT_Core
             }
 
 
-            IDT_DEVICE_Types device = IDT_DEVICE_Types.IDT_UNKNOWN_DEVICE;
-            DEVICE_INTERFACE_Types dev_interface = DEVICE_INTERFACE_Types.IDT_DEVICE_USB;
-            FIRMWARE_TYPE type = FIRMWARE_TYPE.NONE;
+            IDT_DEVICE_Types device = IDT_DEVICE_Types.IDT_DEVICE_NONE;
+            DEVICE_INTERFACE_Types dev_interface = DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB;
+            FIRMWARE_TYPE type = FIRMWARE_TYPE.FIRMWARE_TYPE_UNKNOWN;
             String firm = null;
             String start = null;
             String stop = null;
@@ -431,14 +431,14 @@ namespace UpdateIDT_Core
                         return 4;
                     }
                     if (val == 0)
-                        dev_interface = DEVICE_INTERFACE_Types.IDT_DEVICE_USB;
+                        dev_interface = DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB;
                     else if (val == 1)
-                        dev_interface = DEVICE_INTERFACE_Types.IDT_DEVICE_SERIAL;
+                        dev_interface = DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL;
                     else if (val == 2)
-                        dev_interface = DEVICE_INTERFACE_Types.IDT_DEVICE_IP;
+                        dev_interface = DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP;
                     else
                     {
-                        dev_interface = DEVICE_INTERFACE_Types.IDT_DEVICE_IP; //interface 3 is a proxy for IP with additional boolean to use SSL for a secure connection
+                        dev_interface = DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP; //interface 3 is a proxy for IP with additional boolean to use SSL for a secure connection
                         useTls = true;
                     }
                     logMessage ("Interface type set to " + dev_interface.ToString());
@@ -569,7 +569,7 @@ namespace UpdateIDT_Core
                 }
             }
 
-            if(dev_interface == DEVICE_INTERFACE_Types.IDT_DEVICE_USB)
+            if(dev_interface == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
             { 
                 Profile.checkUSB();
                 device = IDT_Device.getDeviceType(null);
@@ -577,13 +577,13 @@ namespace UpdateIDT_Core
             else
             {
                 
-                if (device == IDT_DEVICE_Types.IDT_UNKNOWN_DEVICE)
+                if (device == IDT_DEVICE_Types.IDT_DEVICE_NONE)
                 {
                     logMessage("<ERROR> Device not specified.  Please provide -device parameter.");
                     return 4;
                 }
 
-                if (dev_interface == DEVICE_INTERFACE_Types.IDT_DEVICE_SERIAL)
+                if (dev_interface == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 {
                     int p = 0;
                     try
@@ -614,7 +614,7 @@ namespace UpdateIDT_Core
                 }
                 else
                 {
-                    if (!IDT_Device.SharedController.ip_connectToSocket(sPort, useTls, 1, IDT_DEVICE_Types.IDT_TLS_DEVICE, DEVICE_PROTOCOL_Types.IDT_DEVICE_UNKNOWN_PROTOCOL))
+                    if (!IDT_Device.SharedController.ip_connectToSocket(sPort, useTls, 1, IDT_DEVICE_Types.IDT_DEVICE_NEO2, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG))
                     {
                         logMessage ("<ERROR> No IP Device Found!");
                         return 1;
@@ -655,26 +655,26 @@ namespace UpdateIDT_Core
 
             string deviceResp = null;
 
-            if (IDT_Device.SharedController.device_getFirmwareVersion(ref deviceResp, targetConnStr) == RETURN_CODE.SUCCESS)
+            if (IDT_Device.SharedController.device_getFirmwareVersion(ref deviceResp, targetConnStr) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 logMessage ("Firmware Version: " + deviceResp);
             }
-            if (IDT_Device.SharedController.device_getUsbBootLoader(ref deviceResp, targetConnStr) == RETURN_CODE.SUCCESS)
+            if (IDT_Device.SharedController.device_getUsbBootLoader(ref deviceResp, targetConnStr) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 logMessage ("USB Bootloader: " + deviceResp);
             }
-            if (IDT_Device.SharedController.device_getRT1050FirmwareVersion(ref deviceResp, targetConnStr) == RETURN_CODE.SUCCESS)
+            if (IDT_Device.SharedController.device_getRT1050FirmwareVersion(ref deviceResp, targetConnStr) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 logMessage ("1050 Version: " + deviceResp);
             }
-            if (IDT_Device.SharedController.config_getSerialNumber(ref deviceResp, targetConnStr) == RETURN_CODE.SUCCESS)
+            if (IDT_Device.SharedController.config_getSerialNumber(ref deviceResp, targetConnStr) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 logMessage("Serial Number: " + deviceResp);
             }
 
             if (start != null)
             {
-                if (connection.getDeviceConnection() == DEVICE_INTERFACE_Types.IDT_DEVICE_USB)
+                if (connection.getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
                     if (start.Equals("KB"))
                     {
@@ -686,7 +686,7 @@ namespace UpdateIDT_Core
                         {
                             logMessage ("Switching into KB mode...");
                             RETURN_CODE r1 = IDT_Device.SharedController.msr_switchUSBInterfaceMode(true, ref targetConnStr);
-                            if (r1 == RETURN_CODE.SUCCESS)
+                            if (r1 == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
                                 logMessage ("Switching into KB mode successful");
                             }
@@ -708,7 +708,7 @@ namespace UpdateIDT_Core
                         {
                             logMessage ("Switching into HID mode...");
                             RETURN_CODE r1 = IDT_Device.SharedController.msr_switchUSBInterfaceMode(false, ref targetConnStr);
-                            if (r1 == RETURN_CODE.SUCCESS)
+                            if (r1 == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
                                 logMessage ("Switching into HID mode successful");
                             }
@@ -736,11 +736,11 @@ namespace UpdateIDT_Core
                 if(rkiMode == 6)
                 {
                     logMessage("Verifying with server RKI eligibility and type... " + rkiMode.ToString() + ".");
-                    RKI_KEY_TYPE val = RKI_KEY_TYPE.NONE;
+                    RKI_KEY_TYPE val = RKI_KEY_TYPE.RKI_KEY_TYPE_NONE;
                     string statusMsg = null;
                     Dictionary<string, RKI_KEY_TYPE> dict = null;
                     finalReturnCode = IDT_Device.SharedController.device_getAnyRKIStatus(false, ref statusMsg, ref dict, targetConnStr);
-                    if (finalReturnCode != RETURN_CODE.SUCCESS)
+                    if (finalReturnCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         string logMesg = "<RKI_ERROR> Server Validation Error: 0x" + string.Format("{0:X}", (ushort)finalReturnCode);
                         logMessage(logMesg);
@@ -756,29 +756,29 @@ namespace UpdateIDT_Core
                         rkiKeyName = item.Key;
                         val = item.Value;
                     }
-                    if(dict == null || dict.Count == 0 || val == RKI_KEY_TYPE.NONE)
+                    if(dict == null || dict.Count == 0 || val == RKI_KEY_TYPE.RKI_KEY_TYPE_NONE)
                     {
                         logMessage("No Key Available For This Device");
                         return 33537;
                     }
                     switch (val)
                     {
-                        case RKI_KEY_TYPE.PKI_DEMO:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_PKI_DEMO:
                             rkiMode = 1;
                             break;
-                        case RKI_KEY_TYPE.PKI_PROD:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_PKI_PROD:
                             rkiMode = 3;
                             break;
-                        case RKI_KEY_TYPE.PKI_RELEASE:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_AUTO:
                             rkiMode = 5;
                             break;
-                        case RKI_KEY_TYPE.SYM_DUKPT_DEMO_2DES_V1:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_A_DEMO:
                             rkiMode = 0;
                             break;
-                        case RKI_KEY_TYPE.SYM_DUKPT_PROD_2DES_V1:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_A_PROD:
                             rkiMode = 2;
                             break;
-                        case RKI_KEY_TYPE.SYM_DUKPT_PROD_AES_V1:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_B_PROD:
                             rkiMode = 4;
                             break;
                     }
@@ -788,7 +788,7 @@ namespace UpdateIDT_Core
                 {
                     logMessage("Starting PKI-RKI Update Type " + rkiMode.ToString() + ".");
                     finalReturnCode = IDT_Device.SharedController.device_startRKI(rkiMode == 4, connection.ident, true, rkiKeyName);
-                    if (finalReturnCode == RETURN_CODE.SUCCESS)
+                    if (finalReturnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         logMessage ("<RKI_SUCCESS> PKI-RKI Successful.");
                     }
@@ -803,7 +803,7 @@ namespace UpdateIDT_Core
                 {
                     logMessage("Starting RKI Update Type " + rkiMode.ToString() + ".");
                     finalReturnCode = IDT_Device.SharedController.device_StartRKI((int)rkiMode, targetConnStr, true, rkiKeyName);
-                    if (finalReturnCode == RETURN_CODE.SUCCESS)
+                    if (finalReturnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         logMessage ("<RKI_SUCCESS> RKI Successful.");
                     }
@@ -836,7 +836,7 @@ namespace UpdateIDT_Core
                 {
                     byte[] data = File.ReadAllBytes(archiveFilePath);
                     finalReturnCode = IDT_Device.SharedController.device_updateFirmwareFromZip(data, targetConnStr, true);
-                    if (finalReturnCode == RETURN_CODE.SUCCESS)
+                    if (finalReturnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         logMessage("<ARCHIVE_SUCCESS> Archive Update Successful");
                     }
@@ -862,7 +862,7 @@ namespace UpdateIDT_Core
                     }
                     catch
                     {
-                        type = FIRMWARE_TYPE.NONE;
+                        type = FIRMWARE_TYPE.FIRMWARE_TYPE_UNKNOWN;
                     }
                     if (firm != null && firm.Length > 0)
                     {
@@ -887,7 +887,7 @@ namespace UpdateIDT_Core
                                 logMessage("Firmware Update Starting");
                                 byte[] data = File.ReadAllBytes(firmFile);
                                 finalReturnCode = IDT_Device.SharedController.device_updateDeviceFirmware(data, targetConnStr, true);
-                                if (finalReturnCode == RETURN_CODE.SUCCESS)
+                                if (finalReturnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                 {
                                     logMessage("<FW_SUCCESS> Firmware Update Complete");
                                 }
@@ -903,7 +903,7 @@ namespace UpdateIDT_Core
                                 byte[] data = File.ReadAllBytes(firmFile);
 
                                 finalReturnCode = IDT_Device.SharedController.device_updateFirmwareType(type, data, targetConnStr, 0, true, 0, 0);
-                                if (finalReturnCode == RETURN_CODE.SUCCESS)
+                                if (finalReturnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                 {
                                     logMessage("<FW_SUCCESS> Firmware Update Successful");
                                 }
@@ -917,15 +917,15 @@ namespace UpdateIDT_Core
                         }
                     }
                 }
-                if (IDT_Device.SharedController.device_getFirmwareVersion(ref deviceResp, targetConnStr) == RETURN_CODE.SUCCESS)
+                if (IDT_Device.SharedController.device_getFirmwareVersion(ref deviceResp, targetConnStr) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     logMessage ("Final Firmware Version: " + deviceResp);
                 }
-                if (IDT_Device.SharedController.device_getUsbBootLoader(ref deviceResp, targetConnStr) == RETURN_CODE.SUCCESS)
+                if (IDT_Device.SharedController.device_getUsbBootLoader(ref deviceResp, targetConnStr) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     logMessage("Final USB Bootloader: " + deviceResp);
                 }
-                if (IDT_Device.SharedController.device_getRT1050FirmwareVersion(ref deviceResp, targetConnStr) == RETURN_CODE.SUCCESS)
+                if (IDT_Device.SharedController.device_getRT1050FirmwareVersion(ref deviceResp, targetConnStr) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     logMessage("Final 1050 Version: " + deviceResp);
                 }
@@ -962,7 +962,7 @@ namespace UpdateIDT_Core
 
             if (stop != null)
             {
-                if (connection.getDeviceConnection() == DEVICE_INTERFACE_Types.IDT_DEVICE_USB)
+                if (connection.getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
                     if (stop.Equals("KB"))
                     {
@@ -974,7 +974,7 @@ namespace UpdateIDT_Core
                         {
                             logMessage("Switching into KB mode...");
                             RETURN_CODE r1 = IDT_Device.SharedController.msr_switchUSBInterfaceMode(true, ref targetConnStr);
-                            if (r1 == RETURN_CODE.SUCCESS)
+                            if (r1 == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
                                 logMessage("Switching into KB mode successful");
                             }
@@ -995,7 +995,7 @@ namespace UpdateIDT_Core
                         {
                             logMessage("Switching into HID mode...");
                             RETURN_CODE r1 = IDT_Device.SharedController.msr_switchUSBInterfaceMode(false, ref targetConnStr);
-                            if (r1 == RETURN_CODE.SUCCESS)
+                            if (r1 == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
                                 logMessage("Switching into HID mode successful");
                             }

@@ -18,31 +18,31 @@ namespace UpdateVP3300
         {
             switch (state)
             {
-                case DeviceState.IDLE_STATE:
+                case DeviceState.FirmwareUpdate:
 
                     switch (transactionResultCode)
                     {
-                        case RETURN_CODE.FIRMWARE_UPDATE_STARTING:
+                        case RETURN_CODE.RETURN_CODE_FW_STARTING_UPDATE:
                             logMessage(" Starting Firmware Update");
                             break;
 
-                        case RETURN_CODE.FIRMWARE_UPDATE_SUCCESSFUL:
+                        case RETURN_CODE.RETURN_CODE_DO_SUCCESS:
                             logMessage(" Firmware Update Successful");
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_VP3300_USB)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 logMessage("The device will now reboot and validate the firmware file.  This process may take up to 5 minutes. You may proceed once device is recognized");
                             }
                             break;
 
-                        case RETURN_CODE.FIRMWARE_UPDATE_APPLYING:
+                        case RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE:
                             logMessage(" Applying Firmware Update....");
                             break;
 
-                        case RETURN_CODE.FIRMWARE_UPDATE_ENTERING_BOOTLOADER:
+                        case RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE:
                             logMessage(" Entering Bootloader Mode....");
                             break;
 
-                        case RETURN_CODE.FIRMWARE_SEND_BLOCK:
+                        case RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS:
 
                             // With a short payload, the first two bytes are taken as block and
                             // total directly, so each is limited to 255.
@@ -66,7 +66,7 @@ namespace UpdateVP3300
                             logMessage(firmwareString + " Sent block " + block + " of " + blockCount);
                             break;
 
-                        case RETURN_CODE.FIRMWARE_ERASING_SPI_FLASH:
+                        case RETURN_CODE.RETURN_CODE_ERASING_SPI:
                             // Any other length reads percent from the first byte only.
                             int percent = (int)data[0];
                             int status = (int)data[1];
@@ -92,99 +92,99 @@ namespace UpdateVP3300
 
                 // The RKI result codes are checked one after another rather than with a switch. A
                 // code that matches nothing only produces the payload output below.
-                case GardaTia.DeviceState.RKI_DATA:
+                case GardaTia.DeviceState.RKI:
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_DATA_FOUND)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_STARTING_RKI_UPDATE)
                     {
                         logMessage(" Staring RKI Process.  Please Wait....");
                     }
 
-                    if (transactionResultCode == RETURN_CODE.RKI_SN_ERROR)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_NO_SERIAL_NUMBER)
                     {
                         logMessage("<ERROR> RKI Error: Could not retrieve serial number");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_SN_CERT_ERROR)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_CERTIFICATES)
                     {
                         logMessage("<ERROR>  RKI Error: Could not retrieve certificates");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_KDG_ERROR)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_KEY_DEVICE_GROUP)
                     {
                         logMessage("<ERROR>  RKI Error: Could not retrieve key device group");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_PEDI_FAILED)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDI_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDI Failed");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_RSA_INVALID)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_INVALID_RSA)
                     {
                         logMessage("<ERROR>  RKI Error: Invalid RSA");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_PEDK_FAILED)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDK Failed");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_PEDK_SET_FAILED)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_SET_KEYS_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDK Set Keys Failed");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_PEDV_FAILED)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDV Failed");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_PEDV_VERIFY_FAILED)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_VERIFY_KEYS_FAILED)
                     {
                         logMessage("<ERROR>  RKI Error: PEDV Verify Keys Failed");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_RESPONSE_SUCCESS)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS)
                     {
                         logMessage(" RKI Update Finished: Success");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_RESPONSE_REQUEST_MORE)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS_MORE_KEYS_AVAILABLE)
                     {
                         logMessage("  RKI Update Finished:  More Keys Availble. Run RKI again.");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_END_ERROR)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_ENDING_SECURE_TASK)
                     {
                         logMessage("<ERROR>  RKI Error: Could not end secure task mode");
                     }
 
-                    if (transactionResultCode == RETURN_CODE.RKI_UNKNOWN_ERROR)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_UNKNOWN_FAILURE)
                     {
                         logMessage("<ERROR>  RKI Error: Unknown Failure");
                     }
 
-                    if (transactionResultCode == GardaTia.RETURN_CODE.RKI_SYMMETRIC_KEY_REQUEST_FAILED)
+                    if (transactionResultCode == GardaTia.RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_REQUEST)
                     {
                         logMessage("<ERROR>  Failed on device key request, symmetric RKI.");
                     }
 
-                    if (transactionResultCode == RETURN_CODE.RKI_SYMMETRIC_KEY_GET_FAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_RECEIVE_KEY)
                     {
                         logMessage("<ERROR>  Failed to get keys from the server, symmetric RKI.");
                     }
 
-                    if (transactionResultCode == RETURN_CODE.RKI_SYMMETRIC_KEY_SET_FAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_SET)
                     {
                         logMessage("<ERROR>  Failed on device to set key, symmetric RKI.");
                     }
 
-                    if (transactionResultCode == RETURN_CODE.RKI_SYMMETRIC_KEY_VERIFY_FAILED)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_VALIDATE_KEY)
                     {
                         logMessage("<ERROR>  Failed to validate key with server, symmetric RKI.");
                     }                        
 
-                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_DO_FAILURE)
+                    if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_FAILURE)
                     {
                         logMessage("<ERROR>  RKI Failure.");
                     }
@@ -198,7 +198,7 @@ namespace UpdateVP3300
                     break;
 
                 // Version data arrives as UTF-8 text and is printed as it is.
-                case GardaTia.DeviceState.DEVICE_VERSION_DATA:
+                case GardaTia.DeviceState.ViVOconfig:
                     logMessage(Encoding.UTF8.GetString(data, 0, data.Length));
 
                     break;
@@ -240,8 +240,8 @@ namespace UpdateVP3300
             Profile.checkUSB();
             // The device type is set before the comm lookup so that the HID connection is opened
             // with the IDT protocol.
-            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP3300AJ, DEVICE_INTERFACE_Types.Interface_HID, DEVICE_PROTOCOL_Types.Protocol_IDT, "", -1);
-            MilaRexComm comm = Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_VP3300AJ, DEVICE_INTERFACE_Types.Interface_HID, "");
+            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP3300, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, "", -1);
+            MilaRexComm comm = Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_VP3300, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "");
             if (comm == null)
             {
                 logMessage("VP3300 not detected.  Please check your connection and try again.");
@@ -313,9 +313,9 @@ namespace UpdateVP3300
                 byte[] fwBytes = File.ReadAllBytes(file);
                 // This call runs synchronously, and its progress arrives through MessageCallBack.
                 // The tool only continues once the result is FIRMWARE_UPDATE_SUCCESSFUL.
-                RETURN_CODE resultCode = IDT_Device.SharedController.device_updateFirmwareType(FIRMWARE_TYPE.FIRMWARE_TYPE_NORMAL, fwBytes, comm.ident, 0, true);
+                RETURN_CODE resultCode = IDT_Device.SharedController.device_updateFirmwareType(FIRMWARE_TYPE.FIRMWARE_TYPE_K81, fwBytes, comm.ident, 0, true);
 
-                if (resultCode == RETURN_CODE.FIRMWARE_UPDATE_SUCCESSFUL)
+                if (resultCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     logMessage("<FW_SUCCESS> Firmware Update Successful");
                 }
@@ -384,9 +384,9 @@ namespace UpdateVP3300
             byte[] fwBytes2 = File.ReadAllBytes(file);
             // The same update call is used for the final image. Success here is the only path that
             // reaches the finish message.
-            RETURN_CODE resultCode2 = IDT_Device.SharedController.device_updateFirmwareType(FIRMWARE_TYPE.FIRMWARE_TYPE_NORMAL, fwBytes2, comm.ident, 0, true);
+            RETURN_CODE resultCode2 = IDT_Device.SharedController.device_updateFirmwareType(FIRMWARE_TYPE.FIRMWARE_TYPE_K81, fwBytes2, comm.ident, 0, true);
 
-            if (resultCode2 == RETURN_CODE.FIRMWARE_UPDATE_SUCCESSFUL)
+            if (resultCode2 == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 logMessage("<FW_SUCCESS> Firmware Update Successful");
             }

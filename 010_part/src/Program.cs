@@ -26,7 +26,7 @@ class Program
             switch (state)
             {
                    
-                case DeviceState.DEVICE_CHANGED:
+                case DeviceState.Connected:
                     {
                         // While already connected, further DEVICE_CHANGED events are ignored, so
                         // only the first connect after a disconnect or a flag reset counts. Main
@@ -51,7 +51,7 @@ class Program
                         break;
                     }
                     
-                case DeviceState.DEVICE_DISCONNECTED:
+                case DeviceState.Disconnected:
                     {
                         Console.WriteLine("Disconnected : " + ident);
                         didConnect = false;
@@ -60,30 +60,30 @@ class Program
                         break;
                     }
                     
-                case DeviceState.DEVICE_FIRMWARE_UPDATE:
+                case DeviceState.FirmwareUpdate:
                     switch (transactionResultCode)
                     {
-                        case RETURN_CODE.RETURN_FW_UPDATE_START: write(" Starting Firmware Update"); break;
+                        case RETURN_CODE.RETURN_CODE_FW_STARTING_UPDATE: write(" Starting Firmware Update"); break;
                         case RETURN_CODE.RETURN_CODE_DO_SUCCESS: write(" Firmware Update Successful");
                             // A VP3300 reboots to validate the new firmware, so the user is told
                             // to wait for it to be recognized again.
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 write("The device will now reboot and validate the firmware file.  This process may take up to 5 minutes. You may proceed once device is recognized");
                             break;
-                        case RETURN_CODE.RETURN_FP_UPDATE_APPLY: write(" Applying Firmware Update...."); break;
-                        case RETURN_CODE.RETURN_FW_UPDATE_BOOTLOADER: write(" Entering Bootloader Mode...."); break;
-                        case RETURN_CODE.RETURN_MFW_UPDATE_FINIISH: write(" Multiple Firmware Update Sequence Complete"); break;
-                        case RETURN_CODE.RETURN_MFW_UPDATE_START_NEXT_FIRMWARE: write(" Starting Next Firmware Update..."); break;
-                        case RETURN_CODE.RETURN_MFW_UPDATE_FAILED: write(" Multi Firmware Update process failed"); break;
-                        case RETURN_CODE.RETURN_FW_UPDATE_MFW_PID_MISMATCH: write("PID Mismatch in Manifest"); break;
-                        case RETURN_CODE.RETURN_FW_UPDATE_MFW_SCRIPT_NOT_FOUND: write("Script Not Found in Manifest"); break;
-                        case RETURN_CODE.RETURN_FW_UPDATE_FROM_ARCHIVE_PROCESS: write("Update From Archive In Process"); break;
-                        case RETURN_CODE.RETURN_FW_UPDATE_FROM_ARCHIVE_START: write("Update From Archive Started..."); break;
-                        case RETURN_CODE.RETURN_FW_UPDATE_FROM_ARCHIVE_COMPLETE_PASS: write("Update From Archive Completed Successfully"); break;
-                        case RETURN_CODE.RETURN_FW_UPDATE_FROM_ARCHIVE_COMPLETE_FAIL: write("Update From Archive Completed With Failure"); break;
-                        case RETURN_CODE.RETURN_FW_UPDATE_FROM_ARCHIVE_INFO_UNAVAIL: write("Update From Archive Problem Retrieving Device Info"); break;
+                        case RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE: write(" Applying Firmware Update...."); break;
+                        case RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE: write(" Entering Bootloader Mode...."); break;
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_COMPLETE: write(" Multiple Firmware Update Sequence Complete"); break;
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_STARTING_NEXT: write(" Starting Next Firmware Update..."); break;
+                        case RETURN_CODE.RETURN_CODE_MULTI_FW_UPDATE_FAILED: write(" Multi Firmware Update process failed"); break;
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR: write("PID Mismatch in Manifest"); break;
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND: write("Script Not Found in Manifest"); break;
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_IN_PROGRESS: write("Update From Archive In Process"); break;
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_STARTED: write("Update From Archive Started..."); break;
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS: write("Update From Archive Completed Successfully"); break;
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE: write("Update From Archive Completed With Failure"); break;
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_COULD_NOT_RETRIEVE_DEVICE_INFO: write("Update From Archive Problem Retrieving Device Info"); break;
 
-                        case RETURN_CODE.RETURN_FW_UPDATE_FROM_ARCHIVE_INFO:
+                        case RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE:
                             // The info text is only printed when bytes were actually sent.
                             if (data != null && data.Length != 0)
                                 write(System.Text.Encoding.ASCII.GetString(data) ?? "");
@@ -91,7 +91,7 @@ class Program
 
                             break;
 
-                        case RETURN_CODE.RETURN_FW_UPDATE_SEND_BLOCK:
+                        case RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS:
                             int block = data[0];
                             int totalBlocks = data[1];
                             // With three bytes or fewer, the first two bytes are single-byte
@@ -114,7 +114,7 @@ class Program
                             write(fType + ": Sent block " + block + " of " + totalBlocks);
                             break;
                        
-                        case RETURN_CODE.RETURN_FW_UPDATE_ERASE_SPI_PROGRESS:
+                        case RETURN_CODE.RETURN_CODE_ERASING_SPI:
                             int p = data[0];
                             int s = data[1];
                             if (data.Length == 4)
@@ -138,82 +138,82 @@ class Program
                     
                     break;
 
-                case DeviceState.DEVICE_RKI_PROGRESS:
+                case DeviceState.RKI:
                     {
                        
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_START_PROCESS)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_STARTING_RKI_UPDATE)
                         {
                             write(" Staring RKI Process.  Please Wait....");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_GET_SERIAL)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_NO_SERIAL_NUMBER)
                         {
                             write("<ERROR> RKI Error: Could not retrieve serial number");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_GET_CERTIFICATES)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_CERTIFICATES)
                         {
                             write("<ERROR>  RKI Error: Could not retrieve certificates");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_GET_KEY_DEVICE_GROUP)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_RETRIEVING_KEY_DEVICE_GROUP)
                         {
                             write("<ERROR>  RKI Error: Could not retrieve key device group");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_PEDI)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDI_FAILED)
                         {
                             write("<ERROR>  RKI Error: PEDI Failed");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_INVALID_RSA)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_INVALID_RSA)
                         {
                             write("<ERROR>  RKI Error: Invalid RSA");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_PEDK)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_FAILED)
                         {
                             write("<ERROR>  RKI Error: PEDK Failed");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_PEDK_SET_KEYS)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDK_SET_KEYS_FAILED)
                         {
                             write("<ERROR>  RKI Error: PEDK Set Keys Failed");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_PEDV)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_FAILED)
                         {
                             write("<ERROR>  RKI Error: PEDV Failed");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_PEDV_VERIFY_KEYS)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_PEDV_VERIFY_KEYS_FAILED)
                         {
                             write("<ERROR>  RKI Error: PEDV Verify Keys Failed");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_SUCCESS)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS)
                         {
                             write(" RKI Update Finished: Success");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_SUCCESS_MORE_AVAILABLE)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_COMPLETED_RKI_UPDATE_SUCCESS_MORE_KEYS_AVAILABLE)
                         {
                             write("  RKI Update Finished:  More Keys Availble. Run RKI again.");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_END_SECURE_TASK)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_ENDING_SECURE_TASK)
                         {
                             write("<ERROR>  RKI Error: Could not end secure task mode");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_UNKNOWN)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_UNKNOWN_FAILURE)
                         {
                             write("<ERROR>  RKI Error: Unknown Failure");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_SYM_SET_KEY_REQUEST_FAIL)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_REQUEST)
                         {
                             write("<ERROR>  Failed on device key request, symmetric RKI.");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_SYM_SET_KEY_SERVER_FAIL)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_RECEIVE_KEY)
                         {
                             write("<ERROR>  Failed to get keys from the server, symmetric RKI.");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_SYM_SET_KEY_DEVICE_FAIL)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_DEVICE_KEY_SET)
                         {
                             write("<ERROR>  Failed on device to set key, symmetric RKI.");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL_SYM_SET_KEY_VALIDATION_FAIL)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_ERROR_FAILED_SERVER_VALIDATE_KEY)
                         {
                             write("<ERROR>  Failed to validate key with server, symmetric RKI.");
                         }
-                        if (transactionResultCode == RETURN_CODE.RETURN_RKI_FAIL)
+                        if (transactionResultCode == RETURN_CODE.RETURN_CODE_RKI_FAILURE)
                         {
                             write("<ERROR>  RKI Failure.");
                         }
@@ -227,7 +227,7 @@ class Program
                         break;
                     }
 
-                case DeviceState.TRANSACTION_RESULT:
+                case DeviceState.ViVOconfig:
                     {
                         write(System.Text.Encoding.UTF8.GetString(data, 0, data.Length));
                         

@@ -13,13 +13,13 @@ namespace GardaTia
         /// <param name="rt"></param>
         public static void PrintError(string ident, string info, RETURN_CODE rt)
         {
-            if (rt == RETURN_CODE.RETURN_CODE_NO_ERROR)
+            if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return;
             }
             Profile.getComm(ident).verifyWarning = true;
             string text = Error.GetErrorString(info, rt);
-            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + text, RETURN_CODE.RETURN_CODE_EXTENDED_ERROR);
+            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + text, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
         }
         /// <summary>
         /// Returns an error description of a command given its command name and return code, 

@@ -1228,7 +1228,7 @@ namespace GardaTia
             if (oldVersion == null || (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS))
             {
                 fwlog.Error("_updateFirmwareNEOII1050 failed, could not get fw ver: {}", rt);
-                callback(null, RETURN_CODE.RETURN_CODE_NO_RESPONSE, null);
+                callback(null, RETURN_CODE.RETURN_CODE_ERR_DISCONNECT, null);
                 fwlog.Info("_updateFirmwareNEOII1050 call to discoverDevice");
                 Profile.noUSBMonitoring = false;
                 Profile.discoverDevice();
@@ -1242,13 +1242,13 @@ namespace GardaTia
                         }
                     }
                 }
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
 
             if (oldVersion.Contains("Boot") || oldVersion.Contains("-BL-"))
             {
                 fwlog.Error("_updateFirmwareNEOII1050 failed, bootloader?: {}", oldVersion);
-                callback(null, RETURN_CODE.RETURN_CODE_P2_BEING_UPDATED, null);
+                callback(null, RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE, null);
                 fwlog.Info("_updateFirmwareNEOII1050 Boot call to discoverDevice");
                 Profile.noUSBMonitoring = false;
                 Profile.discoverDevice();
@@ -1262,7 +1262,7 @@ namespace GardaTia
                         }
                     }
                 }
-                return RETURN_CODE.RETURN_CODE_P2_BEING_UPDATED;
+                return RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE;
             }
 
             byte[] strData = new byte[5];
@@ -1477,7 +1477,7 @@ namespace GardaTia
             byte[] TempbufferSource = new byte[fwFile.Length];
             Array.Copy(fwFile, TempbufferSource, fwFile.Length);
 
-            bool embededInHeader = _fwtype == FIRMWARE_TYPE.FIRMWARE_KERNEL && fwFile != null && fwFile.Length > 100 && fwFile[0] == 0xff && fwFile[1] == 0xfe && fwFile[2] == 0xfd;
+            bool embededInHeader = _fwtype == FIRMWARE_TYPE.FIRMWARE_TYPE_External_EMV_CTL2 && fwFile != null && fwFile.Length > 100 && fwFile[0] == 0xff && fwFile[1] == 0xfe && fwFile[2] == 0xfd;
 
             if (embededInHeader)
             {
@@ -1627,17 +1627,17 @@ namespace GardaTia
             if (Profile.connectionDict == null)
             {
                 fwlog.Error("connectionDict empty, failure");
-                return RETURN_CODE.RETURN_CODE_BAD_INPUT_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (firmwareFile == null)
             {
                 fwlog.Error("firmwareFile empty, failure");
-                return RETURN_CODE.RETURN_CODE_BAD_INPUT_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (Profile.connectionDict.Count == 0)
             {
                 fwlog.Error("connectionDict empty 2, failure");
-                return RETURN_CODE.RETURN_CODE_BAD_INPUT_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             bool isKB = false;
@@ -1675,7 +1675,7 @@ namespace GardaTia
                 fwlog.Debug("fw is kernel, going to update kernel");
                 return _updateFirmwareKernel(type, firmwareFile, callback, verifyString);
             }
-            if (type == FIRMWARE_TYPE.FIRMWARE_RT1050 || type == FIRMWARE_TYPE.FIRMWARE_RT1050S)
+            if (type == FIRMWARE_TYPE.FIRMWARE_TYPE_1050 || type == FIRMWARE_TYPE.FIRMWARE_TYPE_1050_DEVICE_TREE)
             {
                 fwlog.Debug("fw is neo2_1050 fw, going to update 1050");
                 return _updateFirmwareNEOII1050(firmwareFile, callback, verifyString, type);
@@ -1943,14 +1943,14 @@ namespace GardaTia
                     {
                         rt = rt + 0xD00;
                     }
-                    if (rt == RETURN_CODE.RETURN_CODE_P2_BOOTLOADER_ALREADY_RUNNING)
+                    if (rt == RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE)
                     {
                         rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     }
                 }
                 else
                 {
-                    rt = RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                    rt = RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                 }
                 if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
@@ -1962,7 +1962,7 @@ namespace GardaTia
             {
                 if (bypassFailure)
                 {
-                    return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                 }
                 fwlog.Debug("sendCommand2 failed streams: {}, retry 1", failedStreams.Count);
                 Common.pause(1000);
@@ -1977,14 +1977,14 @@ namespace GardaTia
                         {
                             rt = rt + 0xD00;
                         }
-                        if (rt == RETURN_CODE.RETURN_CODE_P2_BOOTLOADER_ALREADY_RUNNING)
+                        if (rt == RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE)
                         {
                             rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                         }
                     }
                     else
                     {
-                        rt = RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                        rt = RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                     }
                     if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
@@ -2008,14 +2008,14 @@ namespace GardaTia
                         {
                             rt = rt + 0xD00;
                         }
-                        if (rt == RETURN_CODE.RETURN_CODE_P2_BOOTLOADER_ALREADY_RUNNING)
+                        if (rt == RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE)
                         {
                             rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                         }
                     }
                     else
                     {
-                        rt = RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                        rt = RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                     }
                     if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
@@ -2037,14 +2037,14 @@ namespace GardaTia
                         {
                             rt = rt + 0xD00;
                         }
-                        if (rt == RETURN_CODE.RETURN_CODE_P2_BOOTLOADER_ALREADY_RUNNING)
+                        if (rt == RETURN_CODE.RETURN_CODE_ENTERING_BOOTLOADER_MODE)
                         {
                             rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                         }
                     }
                     else
                     {
-                        rt = RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                        rt = RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                     }
                     if (failedStreams.Contains(os.Key))
                     {
@@ -2097,8 +2097,8 @@ namespace GardaTia
                     string ver = "";
                     switch (type)
                     {
-                        case FIRMWARE_TYPE.FIRMWARE_RT1050:
-                        case FIRMWARE_TYPE.FIRMWARE_RT1050S:
+                        case FIRMWARE_TYPE.FIRMWARE_TYPE_1050:
+                        case FIRMWARE_TYPE.FIRMWARE_TYPE_1050_DEVICE_TREE:
                             IDT_Device.SharedController.device_getRT1050FirmwareVersion(ref ver, conn.ident);
                             if (ver != null && ver.Length > 0)
                             {
@@ -2108,9 +2108,9 @@ namespace GardaTia
                                 }
                             }
                             break;
-                        case FIRMWARE_TYPE.FIRMWARE_BOOTLOADER:
-                        case FIRMWARE_TYPE.FIRMWARE_TRANSERA_BOOTLOADER:
-                        case FIRMWARE_TYPE.FIRMWARE_FIRMWARE:
+                        case FIRMWARE_TYPE.FIRMWARE_TYPE_K81_BOOTLOADER_A:
+                        case FIRMWARE_TYPE.FIRMWARE_TYPE_K81_BOOTLOADER_B:
+                        case FIRMWARE_TYPE.FIRMWARE_TYPE_NEO3_BOOTLOADER:
                             IDT_Device.SharedController.device_getBootloaderVersion(ref ver, conn.ident);
                             if (ver != null && ver.Length > 0)
                             {
@@ -2120,7 +2120,7 @@ namespace GardaTia
                                 }
                             }
                             break;
-                        case FIRMWARE_TYPE.FIRMWARE_APPLICATION:
+                        case FIRMWARE_TYPE.FIRMWARE_TYPE_K81:
                             IDT_Device.SharedController.device_getFirmwareVersion(ref ver, conn.ident);
                             if (ver != null && ver.Length > 0)
                             {

@@ -664,7 +664,7 @@ namespace GardaTia
         {
             if (!device_isTTK())
             {
-                return RETURN_CODE.UNSUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             return IDT_Device.SharedController.device_verifyBackdoorKey(ident);
         }
@@ -673,7 +673,7 @@ namespace GardaTia
         {
             if (!device_isTTK())
             {
-                return RETURN_CODE.UNSUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             return IDT_Device.SharedController.device_selfCheck(ident);
         }

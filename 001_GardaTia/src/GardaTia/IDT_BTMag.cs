@@ -16,38 +16,38 @@ namespace GardaTia
 
         public static bool useSerialPort(int port)
         {
-            if ( IDT_Device.getDeviceType() == IDT_DEVICE_Types.idt_DEVICE_BT_AUDIO_JACK &&
-                 IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.INTERFACE_MFI_AUDIO )
+            if ( IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG &&
+                 IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL )
                 return true;
 
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.idt_DEVICE_BT_AUDIO_JACK, DEVICE_PROTOCOL_Types.PROTOCOL_PINPAD, port);
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BTMAG, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, port);
         }
 
         public static bool useSerialPort(int port, int baud)
         {
-            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.idt_DEVICE_BT_AUDIO_JACK && 
-                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.INTERFACE_MFI_AUDIO)
+            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG && 
+                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
 
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.idt_DEVICE_BT_AUDIO_JACK, DEVICE_PROTOCOL_Types.PROTOCOL_PINPAD, port, baud);
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BTMAG, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, port, baud);
         }
 
         public static bool useSerialPortLinux(string path)
         {
-            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.idt_DEVICE_BT_AUDIO_JACK &&
-                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.INTERFACE_MFI_AUDIO)
+            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG &&
+                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
 
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.idt_DEVICE_BT_AUDIO_JACK, DEVICE_PROTOCOL_Types.PROTOCOL_PINPAD, 0, 0, path);
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BTMAG, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, 0, 0, path);
         }
 
         public static bool useSerialPortLinux(string path, int baud)
         {
-            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.idt_DEVICE_BT_AUDIO_JACK &&
-                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.INTERFACE_MFI_AUDIO)
+            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG &&
+                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
 
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.idt_DEVICE_BT_AUDIO_JACK, DEVICE_PROTOCOL_Types.PROTOCOL_PINPAD, 0, baud, path);
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BTMAG, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, 0, baud, path);
         }
 
         public static void initSC()

@@ -15,35 +15,35 @@ namespace GardaTia
         
         public static bool useSerialPort(int port)
         {
-            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BT_MINI &&
-                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.BT_4_0)
+            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY &&
+                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             else
-                return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BT_MINI, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL, port);
+                return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BTPAY, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port);
         }
         public static bool useSerialPort(int port, int baud)
         {
-            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BT_MINI &&
-                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.BT_4_0)
+            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY &&
+                IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             else
-                return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BT_MINI, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL, port, baud, "", "");
+                return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BTPAY, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port, baud, "", "");
         }
 		public static bool useSerialPortLinux(string path)
 		{
-			if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BT_MINI &&
-				IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.BT_4_0)
+			if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY &&
+				IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
 				return true;
 			else
-				return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BT_MINI, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL_LINUX, 0, 0, path, "");
+				return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BTPAY, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL_LINUX, 0, 0, path, "");
 		}
 		public static bool useSerialPortLinux(string path, int baud)
 		{
-			if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BT_MINI &&
-				IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.BT_4_0)
+			if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY &&
+				IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
 				return true;
 			else
-				return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BT_MINI, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL_LINUX, 0, baud, path, "");
+				return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_BTPAY, DEVICE_PROTOCOL_Types.PROTOCOL_SERIAL_LINUX, 0, baud, path, "");
 		}
 		public static void initSC()
         {

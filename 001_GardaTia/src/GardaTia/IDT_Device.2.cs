@@ -17,9 +17,9 @@ namespace GardaTia
             MilaRex_pin _pin=get_pin(ident);
             if (_pin == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_pin.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_pin.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _pin.comm.checkSDKStatus();
             }
@@ -31,9 +31,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -45,9 +45,9 @@ namespace GardaTia
             MilaRex_device _device = get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {                
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -68,10 +68,10 @@ namespace GardaTia
             MilaRexComm _dev = Profile.getComm(ident);
             if(_dev==null)
             {
-                return RETURN_CODE.SDK_NOT_INITIALIZED;
+                return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
             }
             _dev._autoAuthenticate=authenticate;
-            return RETURN_CODE.DEVICE_RESPONSE_SUCCESS;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
         public static void     emv_autoAuthenticateTags(bool authenticate, byte[] tags,string ident="")
         {
@@ -89,11 +89,11 @@ namespace GardaTia
             MilaRexComm _dev = Profile.getComm(ident);
             if(_dev==null)
             {
-                return RETURN_CODE.SDK_NOT_INITIALIZED;
+                return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
             }
             _dev._autoAuthenticate = authenticate;
             _dev._autoAuthenticateTags = tags;
-            return RETURN_CODE.DEVICE_RESPONSE_SUCCESS;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
         public static void     emv_allowFallback(bool allow,string ident="")
         {
@@ -109,10 +109,10 @@ namespace GardaTia
             MilaRexComm _dev = Profile.getComm(ident);
             if(_dev==null)
             {
-                return RETURN_CODE.SDK_NOT_INITIALIZED;
+                return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
             }
             _dev._allowFallback = allow;
-            return RETURN_CODE.DEVICE_RESPONSE_SUCCESS;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
         public static void emv_forceOnline(bool allow, string ident = "")
         {
@@ -128,10 +128,10 @@ namespace GardaTia
             MilaRexComm _dev = Profile.getComm(ident);
             if(_dev==null)
             {
-                return RETURN_CODE.SDK_NOT_INITIALIZED;
+                return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
             }
             _dev._forceOnline = allow;
-            return RETURN_CODE.DEVICE_RESPONSE_SUCCESS;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }        
         public RETURN_CODE ctls_setDefaultConfiguration(string ident="")
         {
@@ -139,14 +139,14 @@ namespace GardaTia
             MilaRex_ctls _ctls=get_ctls(ident);
             if (_ctls == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_ctls.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_ctls.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _ctls.comm.checkSDKStatus();
             }
-            if (checkSDKStatus(ident) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (checkSDKStatus(ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return checkSDKStatus(ident);
             }
@@ -158,16 +158,16 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
 
-            if (_emv.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_emv.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _emv.comm.checkSDKStatus();
             }
-            if (checkSDKStatus(ident) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (checkSDKStatus(ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return checkSDKStatus(ident);
@@ -181,10 +181,10 @@ namespace GardaTia
             {
                 MilaRexComm _dev = Profile.getComm(ident);
                 if(_dev == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 if(_dev.zmqDevice == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
-                if(_dev.checkSDKStatus(true) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+                if(_dev.checkSDKStatus(true) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return _dev.checkSDKStatus(true);
                 object[] parameters = { amount, amtOther, exponent, type, timeout, tags, null, isFastEMV, 0, callback, ident, 5, _dev.zmqDevice };
                 return invokeZSDKMethod("MilaRex_device_zmq", false,"device_startTransaction", ref parameters);
@@ -192,9 +192,9 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (checkSDKStatus(ident) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (checkSDKStatus(ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return checkSDKStatus(ident);
@@ -213,15 +213,15 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_emv.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_emv.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _emv.comm.checkSDKStatus();
             }
 
             MilaRexComm _dev=Profile.getComm(ident);
-            if (checkSDKStatus(ident) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (checkSDKStatus(ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return checkSDKStatus(ident);
@@ -237,10 +237,10 @@ namespace GardaTia
             {
                 MilaRexComm _dev = Profile.getComm(ident);
                 if(_dev == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 if(_dev.zmqDevice == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
-                if(_dev.checkSDKStatus(true) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+                if(_dev.checkSDKStatus(true) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return _dev.checkSDKStatus(true);
                 object[] parameters = { amount, amtOther, exponent, type, timeout, tags, options, isFastEMV, transMode, callback, ident, 7, _dev.zmqDevice };
                 return invokeZSDKMethod("MilaRex_device_zmq", false,"device_startTransaction", ref parameters);
@@ -248,14 +248,14 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
             MilaRexComm _dev = Profile.getComm(ident);
-            if (checkSDKStatus(ident) == RETURN_CODE.DEVICE_EMV_ALREADY_STARTED)
+            if (checkSDKStatus(ident) == RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV)
             {
                 _dev._cancelEMV = true;
                 _dev.bypassCheck = true;
@@ -263,7 +263,7 @@ namespace GardaTia
                 _device.device_cancelTransaction();
                 Common.pause(1000);
             }
-            if (checkSDKStatus(ident) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (checkSDKStatus(ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return checkSDKStatus(ident);
@@ -300,14 +300,14 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
             MilaRexComm _dev = Profile.getComm(ident);
-            if (checkSDKStatus(ident) == RETURN_CODE.DEVICE_EMV_ALREADY_STARTED)
+            if (checkSDKStatus(ident) == RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV)
             {
                 _dev._cancelEMV = true;
                 _dev.bypassCheck = true;
@@ -315,7 +315,7 @@ namespace GardaTia
                 _device.device_cancelTransaction();
                 Common.pause(1000);
             }
-            if (checkSDKStatus(ident) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (checkSDKStatus(ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return checkSDKStatus(ident);
@@ -352,9 +352,9 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_emv.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_emv.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
 
                 return _emv.comm.checkSDKStatus();
@@ -367,9 +367,9 @@ namespace GardaTia
             MilaRex_lcd _lcd = get_lcd(ident);
             if (_lcd == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_lcd.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_lcd.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _lcd.comm.checkSDKStatus();
             }
@@ -382,7 +382,7 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             return _emv.emv_callbackResponseLCD(type, selection);
 
@@ -393,7 +393,7 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             return _emv.emv_callbackResponsePIN(type, KSN, PIN);
 
@@ -404,7 +404,7 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             return _emv.emv_callbackResponseKSN(KSN);
 
@@ -415,7 +415,7 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             return _emv.emv_callbackResponsePIN_ETC(type, KSN, PIN);
 
@@ -426,9 +426,9 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_emv.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_emv.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _emv.comm.checkSDKStatus();
@@ -442,9 +442,9 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_emv.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_emv.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _emv.comm.checkSDKStatus();
@@ -458,7 +458,7 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             return _emv.emv_callbackResponseMSR(MSR);
         }
@@ -467,9 +467,9 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_emv.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_emv.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _emv.comm.checkSDKStatus();
             }
@@ -488,9 +488,9 @@ namespace GardaTia
             MilaRex_emv _emv=get_emv(ident);
             if (_emv == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_emv.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_emv.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _emv.comm.checkSDKStatus();
             }
@@ -507,9 +507,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -520,9 +520,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -533,9 +533,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -546,9 +546,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -559,9 +559,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -573,10 +573,10 @@ namespace GardaTia
             {
                 MilaRexComm _dev = Profile.getComm(ident);
                 if(_dev == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 if(_dev.zmqDevice == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
-                if(_dev.checkSDKStatus(true) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+                if(_dev.checkSDKStatus(true) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return _dev.checkSDKStatus(true);
                 object[] parameters = { _dev.zmqDevice };
                 return invokeZSDKMethod("MilaRex_device_zmq", false,"device_pingDevice", ref parameters);
@@ -584,9 +584,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -597,9 +597,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -607,7 +607,7 @@ namespace GardaTia
             {
                 status = new byte[6];
                 MilaRexComm.cardStatus = new byte[6];
-                return RETURN_CODE.DEVICE_RESPONSE_CMD_ALREADY_STARTED;
+                return RETURN_CODE.RETURN_CODE_SDK_BUSY_MSR;
             }
             return _device.device_pollCardReader(ref status);
         }
@@ -616,9 +616,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -629,9 +629,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -642,9 +642,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -656,10 +656,10 @@ namespace GardaTia
             {
                 MilaRexComm _dev = Profile.getComm(ident);
                 if(_dev == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 if(_dev.zmqDevice == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
-                if(_dev.checkSDKStatus(true) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+                if(_dev.checkSDKStatus(true) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return _dev.checkSDKStatus(true);
                 object[] parameters = { command,subCommand,data,response,timeout,noResponse, _dev.zmqDevice };
                 RETURN_CODE rResponse = invokeZSDKMethod("MilaRex_device_zmq", false,"device_sendVivoCommandP2_ext", ref parameters);
@@ -676,9 +676,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -690,9 +690,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -703,9 +703,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -716,9 +716,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -729,9 +729,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -742,9 +742,9 @@ namespace GardaTia
             MilaRex_device _device=get_device(ident);
             if (_device == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_device.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
@@ -756,9 +756,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _msr.comm.checkSDKStatus();
             }
@@ -775,10 +775,10 @@ namespace GardaTia
             {
                 MilaRexComm _dev = Profile.getComm(ident);
                 if(_dev == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 if(_dev.zmqDevice == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
-                if(_dev.checkSDKStatus(true) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+                if(_dev.checkSDKStatus(true) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return _dev.checkSDKStatus(true);
                 object[] parameters = { 0, 0, 2, 0, timeout, tlv, null, false, 0, null, ident, 1, _dev.zmqDevice };
                 return invokeZSDKMethod("MilaRex_device_zmq", false,"device_startTransaction", ref parameters);
@@ -786,9 +786,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _msr.comm.checkSDKStatus();
             }
@@ -799,9 +799,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _msr.comm.checkSDKStatus();
@@ -813,7 +813,7 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             return _msr.msr_cancelTransaction();
         }
@@ -830,9 +830,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _msr.comm.checkSDKStatus();
@@ -850,9 +850,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _msr.comm.checkSDKStatus();
@@ -870,9 +870,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _msr.comm.checkSDKStatus();
@@ -890,9 +890,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
 
                 return _msr.comm.checkSDKStatus();
@@ -910,10 +910,10 @@ namespace GardaTia
             {
                 MilaRexComm _dev = Profile.getComm(ident);
                 if(_dev == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 if(_dev.zmqDevice == null)
-                    return RETURN_CODE.DEVICE_TYPE_INCORRECT;
-                if(_dev.checkSDKStatus(true) != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+                if(_dev.checkSDKStatus(true) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     return _dev.checkSDKStatus(true);
                 object[] parameters = { 0, 0, 2, 0, timeout, null, null, false, 0, null, ident, 1, _dev.zmqDevice };
                 return invokeZSDKMethod("MilaRex_device_zmq", false,"device_startTransaction", ref parameters);
@@ -921,9 +921,9 @@ namespace GardaTia
             MilaRex_msr _msr=get_msr(ident);
             if(_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if(_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if(_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _msr.comm.checkSDKStatus();
             }
@@ -934,9 +934,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _msr.comm.checkSDKStatus();
             }
@@ -950,9 +950,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _msr.comm.checkSDKStatus();
             }
@@ -964,9 +964,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _msr.comm.checkSDKStatus();
             }
@@ -978,9 +978,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _msr.comm.checkSDKStatus();
             }
@@ -992,9 +992,9 @@ namespace GardaTia
             MilaRex_msr _msr = get_msr(ident);
             if (_msr == null)
             {
-                return RETURN_CODE.DEVICE_TYPE_INCORRECT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
-            if (_msr.comm.checkSDKStatus() != RETURN_CODE.DEVICE_RESPONSE_SUCCESS)
+            if (_msr.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return _msr.comm.checkSDKStatus();
             }

@@ -27,12 +27,12 @@ namespace GardaTia
             {
                 foreach (FWScript script in manifest.scripts)
                 {
-                    if (script.firmwareType == FIRMWARE_TYPE.Spee || script.firmwareType == FIRMWARE_TYPE.PPADDON)
+                    if (script.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_SDK || script.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_App)
                     {
                         foundBootloader = true;
                     }
 
-                    if (script.firmwareType == FIRMWARE_TYPE.devicetree)
+                    if (script.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050_DEVICE_TREE)
                     {
                         pollmodeScripts++;
                     }
@@ -42,14 +42,14 @@ namespace GardaTia
             if (foundBootloader)
             {
                 bool adfMode = false;
-                SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_Stop, ident);
+                SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_STOP_ALL, ident);
                 if (adf_getADFMode(out adfMode, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (!adfMode)
                     {
                         if (adf_setADFMode(true, ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
-                            return RETURN_CODE.RETURN_CODE_ERR_NOT_RECOGNIZED_FW;
+                            return RETURN_CODE.RETURN_CODE_INVALID_FILE;
                         }
                         switchToNewSerialMode = true;
                     }
@@ -70,7 +70,7 @@ namespace GardaTia
                             }
                         }
 
-                        if (i == 5) return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                        if (i == 5) return RETURN_CODE.RETURN_CODE_FAILED;
                     }
                 }
 
@@ -99,7 +99,7 @@ namespace GardaTia
             {
                 comm = Profile.getComm(ident);
             }
-            deviceType = IDT_DEVICE_Types.UNKNOWN;
+            deviceType = IDT_DEVICE_Types.IDT_DEVICE_NONE;
             if (comm != null)
             {
                 comm.archiveUpdate = true;
@@ -149,7 +149,7 @@ namespace GardaTia
             if (MilaRex_device.nextScript == null)
             {
                 Profile.isFirmwarePackage = true;
-                sendCallback(DeviceState.DEVICE_RES_MAG_IS_UPDATING_FIRMWARE, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                sendCallback(DeviceState.FirmwareUpdateStarted, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                 log.Info("performing firmware update");
                 log.Debug("updateFirmwareFromFWManifest allUSB: {}, bypassCheck: {}, manifest: {}", allUSB, bypassCheck, manifestFilePath);
 
@@ -157,9 +157,9 @@ namespace GardaTia
                 {
                     log.Error("callback is empty in allUSB mode");
                     Profile.isFirmwarePackage = false;
-                    sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, RETURN_CODE.RETURN_CODE_ERR_UNEXPECTED_LOCATION, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                    sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                     restoreADF(switchToNewSerialMode, comm);
-                    return RETURN_CODE.RETURN_CODE_ERR_UNEXPECTED_LOCATION;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 setFWUpdateCallback(callback, ident);
@@ -184,7 +184,7 @@ namespace GardaTia
                     {
                         log.Warn("allUSB: no connected device to flash");
                         Profile.isFirmwarePackage = false;
-                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, RETURN_CODE.RETURN_CODE_ERR_DISCONNECT, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                        sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_ERR_DISCONNECT, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                         restoreADF(switchToNewSerialMode, comm);
                         return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                     }
@@ -192,18 +192,18 @@ namespace GardaTia
 
                 if (allUSB)
                 {
-                    callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_STARTING, "");
+                    callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_STARTED, "");
                     if (manifest.startMessage != null && manifest.startMessage.Length > 0)
                     {
-                        callback(Encoding.ASCII.GetBytes(manifest.startMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, "");
+                        callback(Encoding.ASCII.GetBytes(manifest.startMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, "");
                     }
                 }
                 else
                 {
-                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_STARTING, ident);
+                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_STARTED, ident);
                     if (manifest.startMessage != null && manifest.startMessage.Length > 0)
                     {
-                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.startMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.startMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                     }
                 }
 
@@ -220,12 +220,12 @@ namespace GardaTia
 
                 RETURN_CODE getFWRet = device_getFirmwareVersion(out pFWVer, ident);
 
-                if (getFWRet == RETURN_CODE.RETURN_CODE_ERR_INVALID_CMD_VALUE)  // in boot mode
+                if (getFWRet == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)  // in boot mode
                 {
                     log.Debug("operation is not allowed, in bootloader");
                     forceBootload = true;
                 }
-                else if (getFWRet == RETURN_CODE.RETURN_CODE_DO_FAILURE)
+                else if (getFWRet == RETURN_CODE.RETURN_CODE_FAILED)
                 {
                     Common.pause(500);
                     getFWRet = device_getFirmwareVersion(out pFWVer, ident);
@@ -241,11 +241,11 @@ namespace GardaTia
                     {
                         log.Warn("could not get firmware version");
                         log.Debug("fw rv = {}, fwver: {}", getFWRet, (pFWVer != null ? pFWVer : "<empty>"));
-                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_ERR_UNKNOWN, ident);
-                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_ERR_OTHER, ident);
+                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                         if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                         {
-                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                         }
                         if (comm == null)
                         {
@@ -258,9 +258,9 @@ namespace GardaTia
                         }
                         Profile.keepFW_Update = false;
                         Profile.isFirmwarePackage = false;
-                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, RETURN_CODE.RETURN_CODE_ERR_UNKNOWN, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                        sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_ERR_OTHER, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                         restoreADF(switchToNewSerialMode, comm);
-                        return RETURN_CODE.RETURN_CODE_ERR_UNKNOWN;
+                        return RETURN_CODE.RETURN_CODE_ERR_OTHER;
                     }
                 }
 
@@ -381,16 +381,16 @@ namespace GardaTia
                     if (allUSB)
                     {
                         callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, "");
-                        callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, "");
+                        callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, "");
                     }
                     else
                     {
                         sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident);
-                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                     }
                     if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                     {
-                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                     }
                     if (comm == null)
                     {
@@ -403,7 +403,7 @@ namespace GardaTia
                     }
                     Profile.keepFW_Update = false;
                     Profile.isFirmwarePackage = false;
-                    sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                    sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                     restoreADF(switchToNewSerialMode, comm);
                     return RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND;
                 }
@@ -458,17 +458,17 @@ namespace GardaTia
 
                         if (allUSB)
                         {
-                            callback(null, RETURN_CODE.RETURN_CODE_ERR_DEVICE_NOT_FOUND, "Could not discover device");
-                            callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, "");
+                            callback(null, RETURN_CODE.RETURN_CODE_REBOOT_FAILED_UNABLE_TO_DISCOVER_DEVICE, "Could not discover device");
+                            callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, "");
                             if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                             {
-                                callback(Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                callback(Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                             }
                         }
                         else
                         {
-                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_EXC_DISCONNECT, ident);
-                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_ERR_DISCONNECT, ident);
+                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                         }
                         if (comm == null)
                         {
@@ -481,7 +481,7 @@ namespace GardaTia
                         }
                         Profile.keepFW_Update = false;
                         Profile.isFirmwarePackage = false;
-                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, RETURN_CODE.RETURN_CODE_ERR_DISCONNECT, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                        sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_ERR_DISCONNECT, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                         restoreADF(switchToNewSerialMode, comm);
                         return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                     }
@@ -527,19 +527,19 @@ namespace GardaTia
                         if (allUSB)
                         {
                             callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, "");
-                            callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, "");
+                            callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, "");
                             if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                             {
-                                callback(Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                callback(Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                             }
                         }
                         else
                         {
                             sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident);
-                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                             if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                             {
-                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                             }
                         }
                         if (comm == null)
@@ -553,7 +553,7 @@ namespace GardaTia
                         }
                         Profile.keepFW_Update = false;
                         Profile.isFirmwarePackage = false;
-                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                        sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                         restoreADF(switchToNewSerialMode, comm);
                         return RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND;
                     }
@@ -562,17 +562,17 @@ namespace GardaTia
                     {
                         if (allUSB)
                         {
-                            callback(Encoding.ASCII.GetBytes(scriptElement.startMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                            callback(Encoding.ASCII.GetBytes(scriptElement.startMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                         }
                         else
                         {
-                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(scriptElement.startMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(scriptElement.startMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                         }
                     }
 
                     currentScript_CSV = null;
 
-                    if (scriptElement.scriptType != SCRIPT_TYPE.SCRIPT_FW_UPDATE)
+                    if (scriptElement.scriptType != SCRIPT_TYPE.SCRIPT_TYPE_FIRMWARE_DOWNLOAD)
                     {
                         isFWScript = false;
                     }
@@ -603,7 +603,7 @@ namespace GardaTia
 
                                     foreach (FWOutcome outcome in scriptElement.resultScripts)
                                     {
-                                        if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_PID_FAIL)
+                                        if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_REQUIRED_PID_FAILED)
                                         {
                                             log.Debug("RequestedPid failed, changing script to: {}", outcome.runScript);
                                             currentScript_CSV = outcome.runScript;
@@ -613,12 +613,12 @@ namespace GardaTia
                                             {
                                                 if (outcome.message != null && outcome.message.Length > 0)
                                                 {
-                                                    callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                    callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                                 }
                                             }
                                             else if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                         }
                                     }
@@ -629,18 +629,18 @@ namespace GardaTia
                                         foreach (FWOutcome outcome in scriptElement.resultScripts)
                                         {
                                             log.Debug("script with error result found, chaging script to: {}", outcome.runScript);
-                                            if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_ERROR)
+                                            if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_FAILED)
                                             {
                                                 if (allUSB)
                                                 {
                                                     if (outcome.message != null && outcome.message.Length > 0)
                                                     {
-                                                        callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                        callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                                     }
                                                 }
                                                 else if (outcome.message != null && outcome.message.Length > 0)
                                                 {
-                                                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                                 }
                                                 currentScript_CSV = outcome.runScript;
                                             }
@@ -652,29 +652,29 @@ namespace GardaTia
                                         log.Error("could not find current script, report pid mismatch");
                                         if (allUSB)
                                         {
-                                            callback(null, RETURN_CODE.RETURN_CODE_ERR_PID_MISMATCH, ident);
-                                            callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                                            callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR, ident);
+                                            callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                                             if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                                             {
-                                                callback(Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                callback(Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                         }
                                         else
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_ERR_PID_MISMATCH, ident);
-                                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR, ident);
+                                            sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                                             if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                                             {
-                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                         }
                                         comm.archiveUpdate = false;
                                         comm.deleteTempFiles();
                                         Profile.keepFW_Update = false;
                                         Profile.isFirmwarePackage = false;
-                                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, RETURN_CODE.RETURN_CODE_ERR_PID_MISMATCH, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                                        sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                                         restoreADF(switchToNewSerialMode, comm);
-                                        return RETURN_CODE.RETURN_CODE_ERR_PID_MISMATCH;
+                                        return RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR;
                                     }
                                 }
                                 else
@@ -705,14 +705,14 @@ namespace GardaTia
                                     stringIsTrue = true;
                                 }
                             }
-                            if (scriptElement.firmwareType == FIRMWARE_TYPE.RT1050)
+                            if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050)
                             {
                                 if (ver1050.Contains(scriptElement.bypassIfVersionContains))
                                 {
                                     stringIsTrue = true;
                                 }
                             }
-                            if (scriptElement.firmwareType == FIRMWARE_TYPE.devicetree)
+                            if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050_DEVICE_TREE)
                             {
                                 if (devtreever.Contains(scriptElement.bypassIfVersionContains))
                                 {
@@ -749,7 +749,7 @@ namespace GardaTia
                                 bool foundScriptWithErr = false;
                                 foreach (FWOutcome outcome in scriptElement.resultScripts)
                                 {
-                                    if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_EQUAL_SCRIPT)
+                                    if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_VERSION_STRING_MATCH)
                                     {
                                         currentScript_CSV = outcome.runScript;
                                         foundScriptWithErr = true;
@@ -757,12 +757,12 @@ namespace GardaTia
                                         {
                                             if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                         }
                                         else if (outcome.message != null && outcome.message.Length > 0)
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                     }
                                 }
@@ -771,18 +771,18 @@ namespace GardaTia
                                 {
                                     foreach (FWOutcome outcome in scriptElement.resultScripts)
                                     {
-                                        if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_SUCCESS)
+                                        if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_SUCCESS)
                                         {
                                             if (allUSB)
                                             {
                                                 if (outcome.message != null && outcome.message.Length > 0)
                                                 {
-                                                    callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                    callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                                 }
                                             }
                                             else if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                             currentScript_CSV = outcome.runScript;
                                         }
@@ -793,18 +793,18 @@ namespace GardaTia
                                 {
                                     if (allUSB)
                                     {
-                                        callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, ident);
+                                        callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
                                         if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                                         {
-                                            callback(Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            callback(Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                     }
                                     else
                                     {
-                                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, ident);
+                                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
                                         if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                     }
                                     if (comm == null)
@@ -820,14 +820,14 @@ namespace GardaTia
                                     Profile.isFirmwarePackage = false;
                                     if (comm.errorTriggered || dtError)
                                     {
-                                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_COMPLETED_WITH_ERROR, null, null, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_WITH_SCRIPT_ERROR, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                                        sendCallback(DeviceState.FirmwareUpdateCompletedWithErrors, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_ERRORS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                                     }
                                     else
                                     {
-                                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_COMPLETED, null, null, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                                        sendCallback(DeviceState.FirmwareUpdateCompletedSuccess, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                                     }
                                     restoreADF(switchToNewSerialMode, comm);
-                                    return RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS;
+                                    return RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS;
                                 }
                             }
 
@@ -843,7 +843,7 @@ namespace GardaTia
                         {
                             log.Debug("script has GE checks set");
                             bool verReady = false;
-                            if (scriptElement.firmwareType == FIRMWARE_TYPE.Spee || scriptElement.firmwareType == FIRMWARE_TYPE.PPADDON)
+                            if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_SDK || scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_App)
                             {
                                 string verForeground = "";
 
@@ -863,7 +863,7 @@ namespace GardaTia
                                     }
 
                                     ADF_TYPE requestType = ADF_TYPE.ADF_TYPE_SDK;
-                                    if (scriptElement.firmwareType == FIRMWARE_TYPE.PPADDON)
+                                    if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_App)
                                     {
                                         requestType = ADF_TYPE.ADF_TYPE_APP;
                                     }
@@ -889,7 +889,7 @@ namespace GardaTia
 
                                 if (!verReady)
                                 {
-                                    Version[] moduleVer = (scriptElement.firmwareType == FIRMWARE_TYPE.PPADDON ? startBootloaderModuleVersions : startModuleVersions);
+                                    Version[] moduleVer = (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_App ? startBootloaderModuleVersions : startModuleVersions);
                                     string nextVer = "0.0.0.0";
 
                                     if (moduleVer != null && moduleVer.Length > 0)
@@ -919,7 +919,7 @@ namespace GardaTia
 
                             if (!verReady)
                             {
-                                if (scriptElement.firmwareType == FIRMWARE_TYPE.RT1050)
+                                if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050)
                                 {
                                     if (Common.version1Equal2(ver1050, scriptElement.bypassIfVersionGreaterEqualThan) || Common.version1Later2(ver1050, scriptElement.bypassIfVersionGreaterEqualThan))
                                     {
@@ -962,7 +962,7 @@ namespace GardaTia
                                 bool foundScriptWithErr = false;
                                 foreach (FWOutcome outcome in scriptElement.resultScripts)
                                 {
-                                    if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_GREATER_EQUAL_SCRIPT)
+                                    if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_VERSION_GREATER_EQUAL_THAN)
                                     {
                                         currentScript_CSV = outcome.runScript;
                                         foundScriptWithErr = true;
@@ -970,12 +970,12 @@ namespace GardaTia
                                         {
                                             if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                         }
                                         else if (outcome.message != null && outcome.message.Length > 0)
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                     }
                                 }
@@ -984,18 +984,18 @@ namespace GardaTia
                                 {
                                     foreach (FWOutcome outcome in scriptElement.resultScripts)
                                     {
-                                        if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_SUCCESS)
+                                        if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_SUCCESS)
                                         {
                                             if (allUSB)
                                             {
                                                 if (outcome.message != null && outcome.message.Length > 0)
                                                 {
-                                                    callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                    callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                                 }
                                             }
                                             else if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                             currentScript_CSV = outcome.runScript;
                                         }
@@ -1015,12 +1015,12 @@ namespace GardaTia
                                             comm.bypassCheck = true;
                                         }
                                         string file = manifest.VivoDescription.filename;
-                                        var checkhash = manifest.VivoDescription.checkHash ? VC_OPERATION_TYPE.VC_OPERATION_TYPE_UPDATE : VC_OPERATION_TYPE.VC_OPERATION_TYPE_UPDATE_WITHOUT_HASH;
+                                        var checkhash = manifest.VivoDescription.checkHash ? VC_OPERATION_TYPE.VC_OPERATION_TYPE_WRITE : VC_OPERATION_TYPE.VC_OPERATION_TYPE_WRITE_IGNORE_HASH;
                                         switch (device_sendConfiguration(file, checkhash, manifest.VivoDescription.checkFWVer, ident, true))
                                         {
                                             case RETURN_CODE.RETURN_CODE_DO_SUCCESS:
-                                            case RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS_REBOOT_NEEDED:
-                                            case RETURN_CODE.RETURN_CODE_CONFIG_COMPLETED_WITH_ERROR:
+                                            case RETURN_CODE.RETURN_CODE_SUCCESS_WAIT_FOR_REBOOT:
+                                            case RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING:
                                                 break;
                                             default:
                                                 failedFlag = true;
@@ -1029,7 +1029,7 @@ namespace GardaTia
                                     }
                                     if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                                     {
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                     }
                                     if (comm == null)
                                     {
@@ -1047,13 +1047,13 @@ namespace GardaTia
 
                                     if (comm != null && comm.errorTriggered || dtError)
                                     {
-                                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_COMPLETED_WITH_ERROR, null, null, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_WITH_SCRIPT_ERROR, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                                        sendCallback(DeviceState.FirmwareUpdateCompletedWithErrors, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_ERRORS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                                     }
                                     else
                                     {
-                                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_COMPLETED, null, null, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                                        sendCallback(DeviceState.FirmwareUpdateCompletedSuccess, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                                     }
-                                    return RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS;
+                                    return RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS;
                                 }
                             }
                         }
@@ -1064,10 +1064,10 @@ namespace GardaTia
                         {
                             log.Debug("script has LE checks set");
 
-                            if (scriptElement.firmwareType == FIRMWARE_TYPE.Spee || scriptElement.firmwareType == FIRMWARE_TYPE.PPADDON)
+                            if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_SDK || scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_App)
                             {
                                 string verEvaluate = scriptElement.bypassIfVersionLessEqualThan;
-                                Version[] moduleVer = (scriptElement.firmwareType == FIRMWARE_TYPE.PPADDON ? startBootloaderModuleVersions : startModuleVersions);
+                                Version[] moduleVer = (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_App ? startBootloaderModuleVersions : startModuleVersions);
                                 string nextVer = "0.0.0.0";
 
                                 if (moduleVer != null && moduleVer.Length > 0)
@@ -1095,7 +1095,7 @@ namespace GardaTia
                                 }
                             }
 
-                            if (scriptElement.firmwareType == FIRMWARE_TYPE.RT1050)
+                            if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050)
                             {
                                 if (Common.version1Equal2(ver1050, scriptElement.bypassIfVersionLessEqualThan) || Common.version1Earlier2(ver1050, scriptElement.bypassIfVersionLessEqualThan))
                                 {
@@ -1137,7 +1137,7 @@ namespace GardaTia
                                 bool foundScriptWithErr = false;
                                 foreach (FWOutcome outcome in scriptElement.resultScripts)
                                 {
-                                    if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_LESS_EQUAL_SCRIPT)
+                                    if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_VERSION_LESS_EQUAL_THAN)
                                     {
                                         currentScript_CSV = outcome.runScript;
                                         foundScriptWithErr = true;
@@ -1145,12 +1145,12 @@ namespace GardaTia
                                         {
                                             if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                         }
                                         else if (outcome.message != null && outcome.message.Length > 0)
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                     }
                                 }
@@ -1159,18 +1159,18 @@ namespace GardaTia
                                 {
                                     foreach (FWOutcome outcome in scriptElement.resultScripts)
                                     {
-                                        if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_SUCCESS)
+                                        if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_SUCCESS)
                                         {
                                             if (allUSB)
                                             {
                                                 if (outcome.message != null && outcome.message.Length > 0)
                                                 {
-                                                    callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                    callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                                 }
                                             }
                                             else if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                             }
                                             currentScript_CSV = outcome.runScript;
                                         }
@@ -1181,18 +1181,18 @@ namespace GardaTia
                                 {
                                     if (allUSB)
                                     {
-                                        callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, ident);
+                                        callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
                                         if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                                         {
-                                            callback(Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            callback(Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                     }
                                     else
                                     {
-                                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, ident);
+                                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
                                         if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                     }
                                     if (comm == null)
@@ -1208,14 +1208,14 @@ namespace GardaTia
                                     Profile.isFirmwarePackage = false;
                                     if (comm != null && comm.errorTriggered || dtError)
                                     {
-                                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_COMPLETED_WITH_ERROR, null, null, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_WITH_SCRIPT_ERROR, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                                        sendCallback(DeviceState.FirmwareUpdateCompletedWithErrors, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_ERRORS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                                     }
                                     else
                                     {
-                                        sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_COMPLETED, null, null, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                                        sendCallback(DeviceState.FirmwareUpdateCompletedSuccess, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                                     }
                                     restoreADF(switchToNewSerialMode, comm);
-                                    return RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS;
+                                    return RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS;
                                 }
                             }
                         }
@@ -1233,7 +1233,7 @@ namespace GardaTia
 
                         if (scriptElement.fileName == null || scriptElement.fileName.Length == 0)
                         {
-                            rt = RETURN_CODE.RETURN_CODE_ERR_UNABLE_TO_RETRIEVE_FW;
+                            rt = RETURN_CODE.RETURN_CODE_FW_FIRMWARE_FILE_NOT_FOUND;
                         }
 
                         if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1276,20 +1276,20 @@ namespace GardaTia
                         {
                             if (allUSB)
                             {
-                                callback(null, RETURN_CODE.RETURN_CODE_ERR_UNABLE_TO_RETRIEVE_FW, "");
-                                callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, "");
+                                callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_FILE_NOT_FOUND, "");
+                                callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, "");
                                 if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                                 {
-                                    callback(Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, "");
+                                    callback(Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, "");
                                 }
                             }
                             else
                             {
-                                sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_ERR_UNABLE_TO_RETRIEVE_FW, ident);
-                                sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                                sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_FILE_NOT_FOUND, ident);
+                                sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                                 if (manifest.completedFailMessage != null && manifest.completedFailMessage.Length > 0)
                                 {
-                                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedFailMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                 }
                             }
                             if (comm == null)
@@ -1303,9 +1303,9 @@ namespace GardaTia
                             }
                             Profile.keepFW_Update = false;
                             Profile.isFirmwarePackage = false;
-                            sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, RETURN_CODE.RETURN_CODE_ERR_UNABLE_TO_RETRIEVE_FW, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                            sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_FILE_NOT_FOUND, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                             restoreADF(switchToNewSerialMode, comm);
-                            return RETURN_CODE.RETURN_CODE_ERR_UNABLE_TO_RETRIEVE_FW;
+                            return RETURN_CODE.RETURN_CODE_FW_FIRMWARE_FILE_NOT_FOUND;
                         }
                     }
 
@@ -1332,9 +1332,9 @@ namespace GardaTia
                             {
                                 log.Warn("could not find fw file");
                                 sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident);
-                                sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                                sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                                 s = "Cannot execute non firmware update script types on multi USB updates";
-                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                 if (comm == null)
                                 {
                                     comm = Profile.getComm(ident);
@@ -1360,9 +1360,9 @@ namespace GardaTia
                                 {
                                     log.Warn("could not find fw file");
                                     sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident);
-                                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                                     s = "Cannot execute non firmware update script types on multi USB updates";
-                                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                     if (comm == null)
                                     {
                                         comm = Profile.getComm(ident);
@@ -1394,7 +1394,7 @@ namespace GardaTia
 
                                     if (rebooted == false)
                                     {
-                                        if (scriptElement.firmwareType == FIRMWARE_TYPE.PPADDON || scriptElement.firmwareType == FIRMWARE_TYPE.Spee)
+                                        if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_App || scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_ADF_SDK)
                                         {
                                             rebooted = true;
                                             device_rebootDevice(ident);
@@ -1416,7 +1416,7 @@ namespace GardaTia
                                     if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                     {
                                         // a failed device tree update is recorded, the remaining scripts still run
-                                        if (scriptElement.firmwareType == FIRMWARE_TYPE.devicetree)
+                                        if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050_DEVICE_TREE)
                                         {
                                             dtError = true;
                                             rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -1481,12 +1481,12 @@ namespace GardaTia
                                     }
                                 }
 
-                                if (rt == RETURN_CODE.RETURN_CODE_BT_LE_FW_PROFILE_ERROR || rt == RETURN_CODE.RETURN_CODE_ERR_PROFILE_PID_MISMATCH)
+                                if (rt == RETURN_CODE.RETURN_CODE_FW_FIRMWARE_PID_MISMATCH_ERROR || rt == RETURN_CODE.RETURN_CODE_FW_PCI_MISMATCH)
                                 {
-                                    if (scriptElement.firmwareType == FIRMWARE_TYPE.Bootloader)
+                                    if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_K81)
                                     {
                                         log.Warn("Bootloader B required!");
-                                        rt = RETURN_CODE.RETURN_CODE_BT_LE_FW_PERFORM_BL;
+                                        rt = RETURN_CODE.RETURN_CODE_FAILED_BOOTLOADER_B_REQUIRED;
                                     }
                                 }
 
@@ -1503,9 +1503,9 @@ namespace GardaTia
                                 {
                                     log.Warn("could not find fw file");
                                     sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_SCRIPT_NOT_FOUND, ident);
-                                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                                     s = "Cannot execute non firmware update script types on multi USB updates";
-                                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                     if (comm == null)
                                     {
                                         comm = Profile.getComm(ident);
@@ -1522,78 +1522,78 @@ namespace GardaTia
 
                                 switch (scriptElement.scriptType)
                                 {
-                                    case SCRIPT_TYPE.SCRIPT_PAUSE:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_PAUSE_5_SECONDS:
                                         log.Info("script: pausing for 5 seconds");
                                         s = "Pausing 5 Seconds...";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         Common.pause(5000);
                                         s = "Pause Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_REBOOT:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_REBOOT_DEVICE:
                                         log.Info("script: reboot device");
                                         s = "Executing Reboot Script....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.device_rebootDevice(ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "Reboot Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_POLL_MODE_1:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_SET_POLL_MODE_1:
                                         log.Info("script: set poll mode 1");
                                         s = "Setting Poll Mode To 1";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.device_setPollMode(1, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "Set Poll Mode 1 Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_POLL_MODE_2:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_SET_POLL_MODE_2:
                                         log.Info("script: set poll mode 2");
                                         s = "Setting Poll Mode To 2";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.device_setPollMode(2, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "Set Poll Mode 2 Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_POLL_MODE_3:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_SET_POLL_MODE_3:
                                         log.Info("script: set poll mode 3");
                                         s = "Setting Poll Mode To 3";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.device_setPollMode(3, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "Set Poll Mode 3 Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_POLL_MODE_4:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_SET_POLL_MODE_4:
                                         s = "Setting Poll Mode To 4";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.device_setPollMode(4, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "Set Poll Mode 4 Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_APPLICATION_ERASE_FLASH:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_ERASE_APP_FLASH:
                                         log.Info("script: erase app flash");
                                         s = "Erasing App Flash...";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.adf_eraseFlash(ADF_TYPE.ADF_TYPE_APP, ident);
                                         log.Debug("script: erase app flash");
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1601,12 +1601,12 @@ namespace GardaTia
                                             break;
                                         }
                                         s = "Erase App Flash Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_GET_ADF_STATE:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_GET_STATE:
                                         s = "Getting ADF State...";
                                         log.Info("script: Getting ADF State");
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         bool adfOn = false;
                                         rt = SharedController.adf_getADFMode(out adfOn, ident);
                                         if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1619,20 +1619,20 @@ namespace GardaTia
                                                 ADFState = 1;
                                                 s = "ADF State DISABLED";
                                             }
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                         else
                                         {
                                             log.Warn("script: could not get ADF State, rt: {}", rt);
                                         }
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_RESTORE_ADF_STATE:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_RESTORE_STATE:
                                         if (ADFState == 0)
                                         {
                                             log.Warn("previous ADF state is not available");
                                             s = "Restore ADF State Failed. No state previously captured.";
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
-                                            rt = RETURN_CODE.RETURN_CODE_ERR_INVALID_ARGUMENTS;
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
+                                            rt = RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                                             break;
                                         }
                                         bool adfOn2 = true;
@@ -1641,124 +1641,124 @@ namespace GardaTia
                                             adfOn2 = false;
                                         }
                                         s = "Restoring ADF State...";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.adf_setADFMode(adfOn2, ident);
                                         if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             log.Debug("ADF restored");
                                             s = "Restore ADF Complete";
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                         else
                                         {
                                             log.Warn("could not set old ADF mode: {}", rt);
                                         }
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_SDK_APPLICATION_ERASE_FLASH:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_ERASE_SDK_FLASH:
                                         log.Debug("Erasing SDK Flash");
                                         s = "Erasing SDK Flash...";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.adf_eraseFlash(ADF_TYPE.ADF_TYPE_SDK, ident);
                                         if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             log.Info("Erase SDK flash complete");
                                             s = "Erase SDK Flash Complete";
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                         else
                                         {
                                             log.Warn("Could not erase SDK flash");
                                         }
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_SWITCH_TO_HID:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_SET_HID_MODE:
                                         s = "Executing HID Mode Script....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.msr_switchUSBInterfaceMode(false, ref ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "HID Mode Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_SWITCH_TO_KB:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_SET_KB_MODE:
                                         s = "Executing KB Mode Script....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.msr_switchUSBInterfaceMode(true, ref ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "KB Mode Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_ADF_ENABLE:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_ENABLE:
                                         s = "Executing ADF Enable....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.adf_setADFMode(true, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "ADF Enable Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_ADF_DISABLE:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_DISABLE:
                                         s = "Executing ADF Disable....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         rt = SharedController.adf_setADFMode(false, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         s = "ADF Disable Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_ADF_STOP_APP:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_STOP_APP:
                                         s = "Executing ADF Stop App....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
-                                        rt = SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_Stop, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
+                                        rt = SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_STOP_ALL, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         device_rebootDevice(ident);
                                         s = "ADF Stop App Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_ADF_START_ALL_APP:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_START_APP_ALL:
                                         s = "Executing ADF Start All App....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
-                                        rt = SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_Exclusive, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
+                                        rt = SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_START_ALL, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         device_rebootDevice(ident);
                                         s = "ADF Start All App Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_ADF_START_FIRST_APP:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_START_APP_FIRST:
                                         s = "Executing ADF Start First App....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
-                                        rt = SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_Sub_Exc, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
+                                        rt = SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_START_FIRST, ident);
                                         if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             break;
                                         }
                                         device_rebootDevice(ident);
                                         s = "ADF Start First  Complete";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         break;
-                                    case SCRIPT_TYPE.SCRIPT_ADF_START_ADDITIONAL_APP:
+                                    case SCRIPT_TYPE.SCRIPT_TYPE_ADF_START_APP_ADDITIONAL:
                                         s = "Executing ADF Start Additional App....";
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
-                                        rt = SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_Sub, ident);
+                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
+                                        rt = SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_START_ADDITIONAL, ident);
                                         if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             device_rebootDevice(ident);
                                             s = "ADF Start Additional App Complete";
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                         break;
                                 }
@@ -1791,12 +1791,12 @@ namespace GardaTia
                         }
                     }
 
-                    if (scriptElement.firmwareType == FIRMWARE_TYPE.Bootloader)
+                    if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_K81)
                     {
-                        if (rt == RETURN_CODE.RETURN_CODE_ERR_DEVICE_TOO_OLD || rt == RETURN_CODE.RETURN_CODE_ERR_INVALID_CMD_VALUE)
+                        if (rt == RETURN_CODE.RETURN_CODE_FAILED_BOOTLOADER_B_REQUIRED || rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
                         {
                             log.Warn("Bootloader B required!");
-                            rt = RETURN_CODE.RETURN_CODE_BT_LE_FW_PERFORM_BL;
+                            rt = RETURN_CODE.RETURN_CODE_FAILED_BOOTLOADER_B_REQUIRED;
                         }
                     }
 
@@ -1857,7 +1857,7 @@ namespace GardaTia
                         }
                     }
 
-                    if (success && scriptElement.firmwareType >= FIRMWARE_TYPE.RT1050 && comm != null)
+                    if (success && scriptElement.firmwareType >= FIRMWARE_TYPE.FIRMWARE_TYPE_1050 && comm != null)
                     {
                         if (comm.pid == 17936 || comm.pid == 17488)
                         {
@@ -1882,7 +1882,7 @@ namespace GardaTia
                         }
                     }
 
-                    if (success && scriptElement.firmwareType >= FIRMWARE_TYPE.Bootloader && comm.pid == 17169)
+                    if (success && scriptElement.firmwareType >= FIRMWARE_TYPE.FIRMWARE_TYPE_K81 && comm.pid == 17169)
                     {
                         log.Info("Extra 20s sleep for VP3600");
                         Common.pause(20000);
@@ -1923,7 +1923,7 @@ namespace GardaTia
                             verificationFailed = !blVer.Contains(scriptElement.versionVerificationString);
                         }
 
-                        if (scriptElement.firmwareType == FIRMWARE_TYPE.RT1050)
+                        if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050)
                         {
                             log.Debug("verification, calling RT1050fwVer");
                             if (comm == null)
@@ -1939,7 +1939,7 @@ namespace GardaTia
                             verificationFailed = !ver1050.Contains(scriptElement.versionVerificationString);
                         }
 
-                        if (scriptElement.firmwareType == FIRMWARE_TYPE.devicetree)
+                        if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050_DEVICE_TREE)
                         {
                             log.Debug("verification, calling device tree");
                             if (comm == null)
@@ -1993,7 +1993,7 @@ namespace GardaTia
 
                     if (!success && comm != null && comm.pid == 17520 | forceK81)
                     {
-                        if (scriptElement.firmwareType == FIRMWARE_TYPE.Bootloader)
+                        if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_K81)
                         {
                             // Check if failed fw update is caused because we are in bootloader B
                             log.Debug("4470 switch to bootloader B script");
@@ -2010,19 +2010,19 @@ namespace GardaTia
                     }
                     else
                     {
-                        if (rt == RETURN_CODE.RETURN_CODE_BT_LE_FW_PERFORM_BL)
+                        if (rt == RETURN_CODE.RETURN_CODE_FAILED_BOOTLOADER_B_REQUIRED)
                         {
                             log.Debug("forced switch to bootloader B script");
                             forcenexdtload = true;
                             currentScript_CSV = manifest.bootloaderBScript;
                         }
-                        else if (rt == RETURN_CODE.RETURN_CODE_BT_LE_FW_PERFORM_BL_ALT)
+                        else if (rt == RETURN_CODE.RETURN_CODE_FAILED_BOOTLOADER_A_REQUIRED)
                         {
                             log.Debug("forced switch to bootloader A script");
                             forcenexdtload = true;
                             currentScript_CSV = manifest.bootloaderAScript;
                         }
-                        else if (rt == RETURN_CODE.RETURN_CODE_BT_LE_FW_PERFORM_K81)
+                        else if (rt == RETURN_CODE.RETURN_CODE_FAILED_K81_REQUIRED)
                         {
                             log.Debug("forced switch to K81 script");
                             forcenexdtload = true;
@@ -2105,19 +2105,19 @@ namespace GardaTia
                             {
                                 if (verificationFailed)
                                 {
-                                    if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_VERIFICATION_ERROR)
+                                    if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_VERSION_VERIFICATION_FAILED)
                                     {
                                         currentScript_CSV = outcome.runScript;
                                         if (allUSB)
                                         {
                                             if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, "");
+                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, "");
                                             }
                                         }
                                         else if (outcome.message != null && outcome.message.Length > 0)
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
 
                                         failedFlag = true;
@@ -2125,36 +2125,36 @@ namespace GardaTia
                                 }
                                 else
                                 {
-                                    if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_SUCCESS && success)
+                                    if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_SUCCESS && success)
                                     {
                                         currentScript_CSV = outcome.runScript;
                                         if (allUSB)
                                         {
                                             if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, "");
+                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, "");
                                             }
                                         }
                                         else if (outcome.message != null && outcome.message.Length > 0)
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                         failedFlag = false;
                                     }
 
-                                    if (outcome.result == SCRIPT_RESULT.RETURN_SCRIPT_ERROR && !success)
+                                    if (outcome.result == SCRIPT_RESULT.SCRIPT_RESULT_FAILED && !success)
                                     {
                                         currentScript_CSV = outcome.runScript;
                                         if (allUSB)
                                         {
                                             if (outcome.message != null && outcome.message.Length > 0)
                                             {
-                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, "");
+                                                callback(Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, "");
                                             }
                                         }
                                         else if (outcome.message != null && outcome.message.Length > 0)
                                         {
-                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(outcome.message), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         }
                                         failedFlag = true;
                                     }
@@ -2206,16 +2206,16 @@ namespace GardaTia
                 restoreADF(switchToNewSerialMode, comm);
                 if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                 {
-                    callback(Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, "");
+                    callback(Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, "");
                 }
 
                 if (failedFlag)
                 {
-                    callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, "");
+                    callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, "");
                 }
                 else
                 {
-                    callback(null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, "");
+                    callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, "");
                 }
             }
             else
@@ -2231,12 +2231,12 @@ namespace GardaTia
                         comm.bypassCheck = true;
                     }
                     string file = manifest.VivoDescription.filename;
-                    var checkhash = manifest.VivoDescription.checkHash ? VC_OPERATION_TYPE.VC_OPERATION_TYPE_UPDATE : VC_OPERATION_TYPE.VC_OPERATION_TYPE_UPDATE_WITHOUT_HASH;
+                    var checkhash = manifest.VivoDescription.checkHash ? VC_OPERATION_TYPE.VC_OPERATION_TYPE_WRITE : VC_OPERATION_TYPE.VC_OPERATION_TYPE_WRITE_IGNORE_HASH;
                     switch (device_sendConfiguration(file, checkhash, manifest.VivoDescription.checkFWVer, ident, true))
                     {
                         case RETURN_CODE.RETURN_CODE_DO_SUCCESS:
-                        case RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS_REBOOT_NEEDED:
-                        case RETURN_CODE.RETURN_CODE_CONFIG_COMPLETED_WITH_ERROR:
+                        case RETURN_CODE.RETURN_CODE_SUCCESS_WAIT_FOR_REBOOT:
+                        case RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING:
                             break;
                         default:
                             failedFlag = true;
@@ -2246,16 +2246,16 @@ namespace GardaTia
                 restoreADF(switchToNewSerialMode, comm);
                 if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                 {
-                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_BT_LE_FW_PROGRESS_MSG, ident);
+                    sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                 }
 
                 if (failedFlag)
                 {
-                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_FAIL, ident);
+                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE, ident);
                 }
                 else
                 {
-                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_SUCCESS, ident);
+                    sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
                 }
             }
 
@@ -2264,18 +2264,18 @@ namespace GardaTia
             if (result != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 Profile.isFirmwarePackage = false;
-                sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_FAILED, null, null, null, result, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, result, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
             }
             else
             {
                 Profile.isFirmwarePackage = false;
                 if (comm != null && comm.errorTriggered || dtError)
                 {
-                    sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_COMPLETED_WITH_ERROR, null, null, null, RETURN_CODE.RETURN_CODE_BT_LE_FW_COMPLETED_WITH_SCRIPT_ERROR, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                    sendCallback(DeviceState.FirmwareUpdateCompletedWithErrors, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_ERRORS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                 }
                 else
                 {
-                    sendCallback(DeviceState.DEVICE_RES_FIRMWARE_IS_UPDATE_COMPLETED, null, null, null, result, ident, false, IDT_DEVICE_Types.UNKNOWN);
+                    sendCallback(DeviceState.FirmwareUpdateCompletedSuccess, null, null, null, result, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
                 }
             }
             if (comm != null)

@@ -19,36 +19,36 @@ namespace GardaTia
         public static bool useSerialPort(int port)
         {
             bool ret = false;
-            if (IDT_DEVICE_Types.IDT_DEVICE_L80_MP == IDT_Device.getDeviceType())
+            if (IDT_DEVICE_Types.IDT_DEVICE_L80 == IDT_Device.getDeviceType())
             {
-                if(DEVICE_INTERFACE_Types.CONN_VCOM ==  IDT_Device.getConnectionType())
+                if(DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL ==  IDT_Device.getConnectionType())
                 {
                     return true;
                 }
             }
-            ret = IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_L80_MP, DEVICE_PROTOCOL_Types.PROTOCOL_PASSTHROUGH, port);
+            ret = IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_L80, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port);
             return ret;
         }
 
         public static bool useSerialPortLinux(string path)
         {
             bool ret = false;
-            if (IDT_DEVICE_Types.IDT_DEVICE_L80_MP == IDT_Device.getDeviceType() && DEVICE_INTERFACE_Types.CONN_VCOM == IDT_Device.getConnectionType())
+            if (IDT_DEVICE_Types.IDT_DEVICE_L80 == IDT_Device.getDeviceType() && DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL == IDT_Device.getConnectionType())
             {
                 return true;
             }
-            ret = IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_L80_MP, DEVICE_PROTOCOL_Types.PROTOCOL_PTLINUX, 0, 0, path);
+            ret = IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_L80, DEVICE_PROTOCOL_Types.PROTOCOL_PTLINUX, 0, 0, path);
             return ret;
         }
 
         public static bool useSerialPortLinux(string path, int baud)
         {
             bool ret = false;
-            if (IDT_DEVICE_Types.IDT_DEVICE_L80_MP == IDT_Device.getDeviceType() && DEVICE_INTERFACE_Types.CONN_VCOM == IDT_Device.getConnectionType())
+            if (IDT_DEVICE_Types.IDT_DEVICE_L80 == IDT_Device.getDeviceType() && DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL == IDT_Device.getConnectionType())
             {
                 return true;
             }
-            ret = IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_L80_MP, DEVICE_PROTOCOL_Types.PROTOCOL_PTLINUX, 0, baud, path);
+            ret = IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_L80, DEVICE_PROTOCOL_Types.PROTOCOL_PTLINUX, 0, baud, path);
             return ret;
         }
 
@@ -65,22 +65,22 @@ namespace GardaTia
         public static bool useSerialPort(int port, int baud, string ident = "")
         {
             bool ret = false;
-            if (IDT_DEVICE_Types.IDT_DEVICE_L80_MP == IDT_Device.getDeviceType() && DEVICE_INTERFACE_Types.CONN_VCOM == IDT_Device.getConnectionType())
+            if (IDT_DEVICE_Types.IDT_DEVICE_L80 == IDT_Device.getDeviceType() && DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL == IDT_Device.getConnectionType())
             {
                 return true;
             }
-            ret = IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_L80_MP, DEVICE_PROTOCOL_Types.PROTOCOL_PASSTHROUGH, port, baud, ident);
+            ret = IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_L80, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port, baud, ident);
             return ret;
         }
 
         public static bool closeSerialPort()
         {
-            if (IDT_DEVICE_Types.IDT_DEVICE_L80_MP == IDT_Device.getDeviceType())
+            if (IDT_DEVICE_Types.IDT_DEVICE_L80 == IDT_Device.getDeviceType())
             {
-                if(DEVICE_INTERFACE_Types.CONN_VCOM == IDT_Device.getConnectionType())
+                if(DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL == IDT_Device.getConnectionType())
                 {
-                    IDT_Device.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_L80_MP, DEVICE_INTERFACE_Types.CONN_VCOM, "");
-                    IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_NONE, DEVICE_INTERFACE_Types.CONN_SOCKET, DEVICE_PROTOCOL_Types.PROTOCOL_GENERIC_PASSTHROUGH, "", -1);
+                    IDT_Device.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_L80, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL, "");
+                    IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN, "", -1);
                     return true;
                 }
             }
@@ -89,12 +89,12 @@ namespace GardaTia
 
         public static bool closeUSB(string ident = "")
         {
-            if (IDT_DEVICE_Types.IDT_DEVICE_L80_MP == IDT_Device.getDeviceType())
+            if (IDT_DEVICE_Types.IDT_DEVICE_L80 == IDT_Device.getDeviceType())
             {
-                if (DEVICE_INTERFACE_Types.CONN_USBHID == IDT_Device.getConnectionType())
+                if (DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB == IDT_Device.getConnectionType())
                 {
-                    IDT_Device.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_L80_MP, DEVICE_INTERFACE_Types.CONN_USBHID, ident);
-                    IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_NONE, DEVICE_INTERFACE_Types.CONN_SOCKET, DEVICE_PROTOCOL_Types.PROTOCOL_GENERIC_PASSTHROUGH, ident, -1);
+                    IDT_Device.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_L80, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, ident);
+                    IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN, ident, -1);
                     return true;
                 }
             }

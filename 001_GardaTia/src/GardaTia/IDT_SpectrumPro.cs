@@ -23,13 +23,13 @@ namespace GardaTia
         public static bool useSerialPort(int port)
         {
             if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO) &&
-                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_REMOTE))
+                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
             {
                 return true;
             }
 
             return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO,
-                                            DEVICE_PROTOCOL_Types.PROTOCOL_UART,
+                                            DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG,
                                             port);
         }
         /**
@@ -43,13 +43,13 @@ namespace GardaTia
         public static bool useSerialPort(int port, int baud)
         {
             if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO) &&
-                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_REMOTE))
+                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
             {
                 return true;
             }
 
             return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO,
-                                            DEVICE_PROTOCOL_Types.PROTOCOL_UART,
+                                            DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG,
                                             port,
                                             baud,
                                             "",
@@ -65,7 +65,7 @@ namespace GardaTia
         public static bool useSerialPortLinux(String path)
         {
             if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO) &&
-                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_REMOTE))
+                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
             {
                 return true;
             }
@@ -89,7 +89,7 @@ namespace GardaTia
         public static bool useSerialPortLinux(String path, int baud)
         {
             if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO) &&
-                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_REMOTE))
+                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
             {
                 return true;
             }

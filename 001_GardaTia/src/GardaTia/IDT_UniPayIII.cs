@@ -37,28 +37,28 @@ namespace GardaTia
                     }
                 }
                 IDT_DEVICE_Types deviceType = IDT_Device.getDeviceType();
-                if (deviceType != IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII)
+                if (deviceType != IDT_DEVICE_Types.IDT_DEVICE_UNIPAY)
                 {
-                    if (!Profile.deviceIsInitialized(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
+                    if (!Profile.deviceIsInitialized(IDT_DEVICE_Types.IDT_DEVICE_UNIPAY, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                     {
-                        Profile.initializeDevice(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
-                        MilaRexComm comm = Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
+                        Profile.initializeDevice(IDT_DEVICE_Types.IDT_DEVICE_UNIPAY, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                        MilaRexComm comm = Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_UNIPAY, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
                         if (comm.usb_LookForDevice(2765u, 13600u))
                         {
-                            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_UNIPAY, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                             IDT_Device.sendCallback(DeviceState.Connected, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS);
-                            if (!Profile.listenOnBackground(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII))
+                            if (!Profile.listenOnBackground(IDT_DEVICE_Types.IDT_DEVICE_UNIPAY))
                                 comm.Close();
                             else
                                 comm.deviceConnected();
                             return sharedController;
                         }
-                        Profile.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
+                        Profile.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_UNIPAY, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
                     }
                     else
                     {
-                        if (Profile.deviceIsInitialized(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
-                            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_UNIPAYIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                        if (Profile.deviceIsInitialized(IDT_DEVICE_Types.IDT_DEVICE_UNIPAY, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
+                            IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_UNIPAY, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                     }
                 }
                 return sharedController;

@@ -80,7 +80,7 @@ namespace GardaTia
 
         /* Performs a self-test by executing diagnostic code on the device to verify its functioning condition */
         public RETURN_CODE device_selfCheck(string ident = "") {
-            if (!device_isTTK()) { return RETURN_CODE.RETURN_CODE_ERROR_NOT_IMPLEMENTED; }
+            if (!device_isTTK()) { return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND; }
             return IDT_Device.SharedController.device_selfCheck(ident);
         }
 

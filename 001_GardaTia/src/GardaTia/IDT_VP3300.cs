@@ -40,22 +40,22 @@ namespace GardaTia
 
         public static bool useSerialPort(int port)
         {            
-            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKIOSK && IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_REMOTE)
+            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3300 && IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
             {
                 return true;
             }
 
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_SREDKIOSK, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VERS, port);
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VP3300, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port);
         }
 
         public static bool useSerialPort(int port, int baud)
         {
-            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKIOSK && IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_REMOTE)
+            if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3300 && IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
             {
                 return true;
             }
 
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_SREDKIOSK, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VERS, port, baud);
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VP3300, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port, baud);
         }
 
         public static int getCommandTimeout(string ident = "")

@@ -31,20 +31,20 @@ namespace GardaTia
                         }
                     }
                 }
-                if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP4880)
+                if (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP8800)
                 {
                     return sharedController;
                 }
-                else if (Profile.deviceIsInitialized(IDT_DEVICE_Types.IDT_DEVICE_VP4880, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
+                else if (Profile.deviceIsInitialized(IDT_DEVICE_Types.IDT_DEVICE_VP8800, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                 {
-                    IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP4880, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                    IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP8800, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                     return sharedController;
                 }
-                else if (Profile.initializeDeviceUSB(IDT_DEVICE_Types.IDT_DEVICE_VP4880, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false))
+                else if (Profile.initializeDeviceUSB(IDT_DEVICE_Types.IDT_DEVICE_VP8800, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false))
                 {
-                    if (IDT_Device.getDeviceType() != IDT_DEVICE_Types.IDT_DEVICE_VP4880)
+                    if (IDT_Device.getDeviceType() != IDT_DEVICE_Types.IDT_DEVICE_VP8800)
                     {
-                        IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP4880, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                        IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_VP8800, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                     }
 
                     IDT_Device.sendCallback(DeviceState.Connected, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS);
@@ -52,7 +52,7 @@ namespace GardaTia
                 }
                 else
                 {
-                    Profile.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_VP4880, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
+                    Profile.closeDevice(IDT_DEVICE_Types.IDT_DEVICE_VP8800, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
                 }
                 return sharedController;
             }

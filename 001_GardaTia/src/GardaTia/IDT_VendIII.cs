@@ -37,11 +37,11 @@ namespace GardaTia
         public static bool useSerialPort(int port)
         {
             if (
-                (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VendIII) &&
-                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_FILEIO) 
+                (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII) &&
+                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL) 
                 )
                 return true;
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VendIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VendIII_P2, port);
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VENDIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port);
         }
 
         /// <summary>
@@ -56,12 +56,12 @@ namespace GardaTia
         public static bool useSerialPort(int port, int baud)
         {
             if (
-                (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VendIII) &&
-                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_FILEIO)
+                (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII) &&
+                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 )
                 return true;
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VendIII,
-                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VendIII_P2, port, baud, "", "");
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VENDIII,
+                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port, baud, "", "");
         }
 
         /// <summary>
@@ -74,11 +74,11 @@ namespace GardaTia
         public static bool useSerialPortLinux(string path)
         {
             if (
-                (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VendIII) &&
-                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_FILEIO)
+                (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII) &&
+                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 )
                 return true;
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VendIII,
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VENDIII,
                 DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VendIII_P3, 0, 0, path, "");
         }
 
@@ -94,11 +94,11 @@ namespace GardaTia
         public static bool useSerialPortLinux(string path, int baud)
         {
             if (
-                (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VendIII) &&
-                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_FILEIO)
+                (IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII) &&
+                (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 )
                 return true;
-            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VendIII,
+            return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VENDIII,
                 DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VendIII_P3, 0, baud, path, "");
         }
 

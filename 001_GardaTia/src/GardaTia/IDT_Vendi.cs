@@ -14,43 +14,43 @@ namespace GardaTia
         /* Static method to set Vendi Device to use Serial over USB */
         public static bool useSerialPort(int port) {
             // If we're already using the parallel port, don't change it, so any serial port is OK
-            if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.VENDI) && (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.PARALLEL)) {
+            if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI) && (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)) {
                 return true;
             }
             else {
-                return IDT_Device.useSerialPort(IDT_DEVICE_Types.VENDI, DEVICE_PROTOCOL_Types.SERIAL_OVER_USB, port);
+                return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VENDI, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port);
             }
         }
 
         /* Static method to set Vendi Device to use Serial over USB - with a specified baud rate (if not 115200) */
         public static bool useSerialPort(int port, int baud) {
             // If we're already using the parallel port, don't change it, so any serial port is OK
-            if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.VENDI) && (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.PARALLEL)) {
+            if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI) && (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)) {
                 return true;
             }
             else {
-                return IDT_Device.useSerialPort(IDT_DEVICE_Types.VENDI, DEVICE_PROTOCOL_Types.SERIAL_OVER_USB, port, baud, "", "");
+                return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VENDI, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port, baud, "", "");
             }
         }
 
         /* Static method to set Vendi Device to use Serial over USB on a Linux OS */
         public static bool useSerialPortLinux(string path) {
             // If we're already using the parallel port, don't change it, so any serial port is OK
-            if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.VENDI) && (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.PARALLEL)) {
+            if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI) && (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)) {
                 return true;
             }
             else {
-                return IDT_Device.useSerialPort(IDT_DEVICE_Types.VENDI, DEVICE_PROTOCOL_Types.SERIAL_OVER_USB_LINUX, 0, 0, path, "");
+                return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VENDI, DEVICE_PROTOCOL_Types.SERIAL_OVER_USB_LINUX, 0, 0, path, "");
             }
         }
         /* Static method to set Vendi Device to use Serial over USB - with a specified baud rate (if not 115200) on a Linux OS */
         public static bool useSerialPortLinux(string path, int baud) {
             // If we're already using the parallel port, don't change it, so any serial port is OK
-            if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.VENDI) && (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.PARALLEL)) {
+            if ((IDT_Device.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI) && (IDT_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)) {
                 return true;
             }
             else {
-                return IDT_Device.useSerialPort(IDT_DEVICE_Types.VENDI, DEVICE_PROTOCOL_Types.SERIAL_OVER_USB_LINUX, 0, baud, path, "");
+                return IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VENDI, DEVICE_PROTOCOL_Types.SERIAL_OVER_USB_LINUX, 0, baud, path, "");
             }
         }
         

@@ -97,13 +97,13 @@ namespace GardaTia
 
         public ZALNORIA_DEVICE_Types getDeviceType()
         {
-            if (deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNKNOWN && this.isKB)
+            if (deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE && this.isKB)
             {
-                deviceType = ZALNORIA_DEVICE_Types.ZALNORIA_DEVICEUNKNOWN_USB;
+                deviceType = ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE;
             }
-            else if (deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICEUNKNOWN_USB && !this.isKB)
+            else if (deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE && !this.isKB)
             {
-                deviceType = ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNKNOWN;
+                deviceType = ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE;
             }
             return deviceType;
         }
@@ -419,26 +419,26 @@ namespace GardaTia
             {
                 if (ZALNORIA_Device.isZSDK)
                 {
-                    return RETURN_CODE.RETURN_CODE_ZSDK_FAIL;
+                    return RETURN_CODE.RETURN_CODE_SDK_INVALID_CMD_REMOTE_MODE;
                 }
             }
 
-            if (getEvent) { return RETURN_CODE.RETURN_CODE_GET_EVENT; }
-            if (bypassCheck) { return RETURN_CODE.SUCCESS; }
-            if (transactionCancelling) { return RETURN_CODE.RETURN_CODE_TRANSACTION_CANCELLING; }
-            if (manual) { return RETURN_CODE.RETURN_CODE_FAIL_MSRSWIPE; }
-            if (cardSwiped) { return RETURN_CODE.RETURN_CODE_FAIL_MSRSWIPE; }
-            if (pinpadEvent || pinblockEvent) { return RETURN_CODE.RETURN_CODE_FAIL_PINPADOPERATION; }
-            if (ctlsEvent) { return RETURN_CODE.RETURN_CODE_CTLSOPERATION_FAIL; }
-            if (emvEvent) { return RETURN_CODE.RETURN_CODE_EMVOPERATION_FAIL; }
-            if (getEvent) { return RETURN_CODE.RETURN_CODE_GET_EVENT; }
+            if (getEvent) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_GET_EVENT; }
+            if (bypassCheck) { return RETURN_CODE.RETURN_CODE_DO_SUCCESS; }
+            if (transactionCancelling) { return RETURN_CODE.RETURN_CODE_DEVICE_FINALIZING_TRANSACTION; }
+            if (manual) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_MSR; }
+            if (cardSwiped) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_MSR; }
+            if (pinpadEvent || pinblockEvent) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_PINPAD; }
+            if (ctlsEvent) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_CTLS; }
+            if (emvEvent) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV; }
+            if (getEvent) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_GET_EVENT; }
 
-            if (firmwareUpdate) { return RETURN_CODE.RETURN_CODE_FWOPERATION_FAIL; }
-            if (archiveUpdate) { return RETURN_CODE.RETURN_CODE_ARCHIVEOPERATION_FAIL; }
-            if (vivoUpdate) { return RETURN_CODE.RETURN_CODE_OLD_VIVO; }
-            if (fileTransfer) { return RETURN_CODE.RETURN_CODE_FILEOPERATION_FAIL; }
-            if (rkiUpdate) { return RETURN_CODE.RETURN_CODE_RKIOPERATION_FAIL; }
-            return RETURN_CODE.SUCCESS;
+            if (firmwareUpdate) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_FIRMWARE_UPDATE; }
+            if (archiveUpdate) { return RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_IN_PROGRESS; }
+            if (vivoUpdate) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_VIVOCONFIG; }
+            if (fileTransfer) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_FILE_TRANSFER; }
+            if (rkiUpdate) { return RETURN_CODE.RETURN_CODE_SDK_BUSY_RKI_UPDATE; }
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
         #endregion Status/events
@@ -488,7 +488,7 @@ namespace GardaTia
         }
         public int getAppVersion()
         {
-            if (deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII)
+            if (deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAY)
             {
                 if (this.appVersion == 0)
                 {
@@ -601,7 +601,7 @@ namespace GardaTia
         {
             NLog.Logger myLogger = Profile.logManager.GetDeviceLogger(string.IsNullOrEmpty(this.ident) ? this.PATH : this.ident);
             myLogger.Info("deviceOpen, inReboot: {}", inReboot);
-            if (this.connection == DEVICE_INTERFACE_Types.IP_INTERFACE)
+            if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP)
             {
                 if (this._ipIsOpened)
                 {
@@ -622,7 +622,7 @@ namespace GardaTia
                     return this._ipIsOpened;
                 }
             }
-            else if (this.connection == DEVICE_INTERFACE_Types.BLUETOOTH_INTERFACE)
+            else if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_BT)
             {
                 if (!this.btServerStarted)
                 {
@@ -641,7 +641,7 @@ namespace GardaTia
 
                 return this.btServerConnected;
             }
-            else if (this.connection == DEVICE_INTERFACE_Types.USB_INTERFACE)
+            else if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
             {
                 if (this.usbDeviceInfo == null && !this.virtualDevice)
                 {
@@ -660,7 +660,7 @@ namespace GardaTia
                 this._isClosed = !openResult;
                 return openResult;
             }
-            else if (this.connection == DEVICE_INTERFACE_Types.USBCDCANDROID_INTERFACE || this.connection == DEVICE_INTERFACE_Types.AUDIO_INTERFACE)
+            else if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO_JACK || this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO_JACK)
             {
                 this._portIsOpened = true;
 
@@ -674,16 +674,16 @@ namespace GardaTia
 
                 return true;
             }
-            else if (this.connection == DEVICE_INTERFACE_Types.SERIAL_INTERFACE || this.connection == DEVICE_INTERFACE_Types.USBCDC_INTERFACE)
+            else if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL || this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
             {
                 if (this.baudRate == 0)
                 {
                     this.baudRate = Profile.serialBaudRate(this.deviceType);
                 }
 
-                if (Profile.XamarinAndroid || Profile.MauiAndroid || this.connection == DEVICE_INTERFACE_Types.USBCDC_INTERFACE)
+                if (Profile.XamarinAndroid || Profile.MauiAndroid || this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 {
-                    if ((this.connection != DEVICE_INTERFACE_Types.USBCDC_INTERFACE) && (!ZALNORIA_Device.mySerialAndroidUSB(this.baudRate)))
+                    if ((this.connection != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL) && (!ZALNORIA_Device.mySerialAndroidUSB(this.baudRate)))
                     {
                         return false;
                     }
@@ -930,7 +930,7 @@ namespace GardaTia
                 MilaRexComm.readQueue.Clear();
             }
 
-            if (this.connection == DEVICE_INTERFACE_Types.IP_INTERFACE)
+            if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP)
             {
                 try
                 {
@@ -963,10 +963,10 @@ namespace GardaTia
                 this._ipIsOpened = false;
                 return;
             }
-            else if (this.connection == DEVICE_INTERFACE_Types.BLUETOOTH_INTERFACE)
+            else if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_BT)
             {
             }
-            else if (this.connection == DEVICE_INTERFACE_Types.SERIAL_INTERFACE)
+            else if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
             {
                 if (this.serial_IsOpened())
                 {
@@ -994,7 +994,7 @@ namespace GardaTia
                 }
                 return;
             }
-            else if (this.connection == DEVICE_INTERFACE_Types.USB_INTERFACE)
+            else if (this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
             {
                 if (this.protocol == DEVICE_PROTOCOL_Types.HID_ONLY)
                 {
@@ -1137,7 +1137,7 @@ namespace GardaTia
             MilaRexComm cc = currentComm();
             if (cc == null)
             {
-                return RETURN_CODE.RETURN_CODE_FAIL_PORTOPENED;
+                return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
             }
             return cc.getLastCardStatus1(ref status, ref time);
         }
@@ -1148,12 +1148,12 @@ namespace GardaTia
             if (this.lastCardStatus == null || this.lastCardStatus.Length != 6)
             {
                 this.lastCardStatus = new byte[6];
-                return RETURN_CODE.RETURN_CODE_NODATA;
+                return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
             }
 
             status = new byte[this.lastCardStatus.Length];
             System.Array.Copy(this.lastCardStatus, status, status.Length);
-            return RETURN_CODE.SUCCESS;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
         public bool isAlternateSRED

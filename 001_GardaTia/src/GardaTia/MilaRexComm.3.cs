@@ -100,7 +100,7 @@ namespace GardaTia
         private RETURN_CODE DeviceRebootMonitorByUSBPath(string currentUSBAddress, Logger sdklog)
         {
             int count = 0;
-            RETURN_CODE rv = RETURN_CODE.RETURN_CODE_DEVICE_DISCONNECTION;
+            RETURN_CODE rv = RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             HidDevice hidDevice;
 
             while (count<6)
@@ -164,7 +164,7 @@ namespace GardaTia
             }
             else
             {
-                return RETURN_CODE.RETURN_CODE_DEVICE_DISCONNECTION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
         }
 
@@ -196,7 +196,7 @@ namespace GardaTia
             HidDevice mfc = getNewDevice(usbDev, 60);
             if (mfc == null)
             {
-                return RETURN_CODE.RETURN_CODE_DO_NO_MILAREX_DEVICE_DETECTED;
+                return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
             }
 
             RETURN_CODE rv = updateHIDDevice(mfc, false);
@@ -209,7 +209,7 @@ namespace GardaTia
             HidDevice sr = getNewDevice(usbDev, 90);
             if (sr == null)
             {
-                return RETURN_CODE.RETURN_CODE_DO_NO_MILAREX_DEVICE_DETECTED;
+                return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
             }
 
             rv = updateHIDDevice(sr, false);
@@ -322,11 +322,11 @@ namespace GardaTia
                     }
 
                     ZALNORIA_Device.sendCallbackDisconnected(this.getDeviceType(), serialNumber, ident, false);
-                    ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.unknown, 0, 0, "", -1);
+                    ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, 0, 0, "", -1);
 
                     MilaRexComm.rebootCommObject = null;
                     Profile.noUSBMonitoring = false;
-                    return RETURN_CODE.RETURN_CODE_DEVICE_DISCONNECTION;
+                    return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                 }
 
 
@@ -357,11 +357,11 @@ namespace GardaTia
                 Profile.connectionDict.Remove(this);
             }
             ZALNORIA_Device.sendCallbackDisconnected(this.getDeviceType(), serialNumber, ident, false);
-            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.unknown, 0, 0, "", -1);
+            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, 0, 0, "", -1);
 
             MilaRexComm.rebootCommObject = null;
             Profile.noUSBMonitoring = false;
-            return RETURN_CODE.RETURN_CODE_DEVICE_DISCONNECTION;
+            return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
         }
 
         private RETURN_CODE usbRebootRequestIDG(byte[] command, ref byte[] response, bool wrapNGA, bool isFWReboot)
@@ -458,11 +458,11 @@ namespace GardaTia
                     }
 
                     ZALNORIA_Device.sendCallbackDisconnected(this.getDeviceType(), serialNumber, ident, false);
-                    ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.unknown, 0, 0, "", -1);
+                    ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, 0, 0, "", -1);
 
                     MilaRexComm.rebootCommObject = null;
                     Profile.noUSBMonitoring = false;
-                    return RETURN_CODE.RETURN_CODE_DEVICE_DISCONNECTION;
+                    return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                 }
 
 
@@ -499,11 +499,11 @@ namespace GardaTia
                 Profile.connectionDict.Remove(this);
             }
             ZALNORIA_Device.sendCallbackDisconnected(this.getDeviceType(), serialNumber, ident, false);
-            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.unknown, 0, 0, "", -1);
+            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, 0, 0, "", -1);
 
             MilaRexComm.rebootCommObject = null;
             Profile.noUSBMonitoring = false;
-            return RETURN_CODE.RETURN_CODE_DEVICE_DISCONNECTION;
+            return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
         }
 
         //request reboot and sense drop 
@@ -517,12 +517,12 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_INVALID_INPUT_PARAMETERS;
             }
 
-            if (!isKB && protocol == DEVICE_PROTOCOL_Types.idg && !isC775)
+            if (!isKB && protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && !isC775)
             {
                 sdklog.Warn("usbRebootRequest: !isC775; command:" + Common.getHexStringFromBytes(command));
                 return usbRebootRequestIDG(command, ref response, wrapNGA, isFWReboot);
             }
-            else if (!isKB && protocol == DEVICE_PROTOCOL_Types.nga && !isC775)
+            else if (!isKB && protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA && !isC775)
             {
                 if (deviceType == ZALNORIA_DEVICE_Types.milarex_mpos || deviceType == ZALNORIA_DEVICE_Types.milarex_spp)
                 {
@@ -546,7 +546,7 @@ namespace GardaTia
             }
             else if (wrapNGA)
             {
-                if (protocol == DEVICE_PROTOCOL_Types.itp)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
                 {
                     sdklog.Info("_processCommand: wrapNGA && KB");
                     finalCmd = GardaTia.Common.makeCommandITP(command);
@@ -613,7 +613,7 @@ namespace GardaTia
 
             sdklog.Info("_processCommand: Write finalCmd: {}", Common.getHexStringFromBytes(finalCmd));
             ZALNORIA_Device.sendDataSentCallback(this.deviceType, finalCmd, ident);
-            RETURN_CODE rv = RETURN_CODE.RETURN_CODE_INIT_VALUE;
+            RETURN_CODE rv = RETURN_CODE.RETURN_CODE_ERR_OTHER;
             rv = this.Write(finalCmd, false);
             sdklog.Info("_processCommand: Write rv: {}", rv);
 
@@ -641,7 +641,7 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
 
-            if (rv != RETURN_CODE.RETURN_CODE_DO_db && rv != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            if (rv != RETURN_CODE.RETURN_CODE_SUCCESS_WAIT_FOR_REBOOT && rv != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 rebootCommObject = null;
                 foundrebootCommObject = false;
@@ -709,7 +709,7 @@ namespace GardaTia
             }
 
             ZALNORIA_Device.sendCallbackDisconnected(this.getDeviceType(), serialNumber,  ident, false);
-            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.unknown, 0, 0, "", -1);
+            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, 0, 0, "", -1);
 
             rebootCommObject = null;
             Profile.pauseUSBLoop = false;
@@ -724,13 +724,13 @@ namespace GardaTia
         {
             if (zmqDevice != null)
             {
-                return RETURN_CODE.RETURN_CODE_INQUEUE_COMMAND_SUCCESS;
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
 
             if( this.uninitialized)
             {
                 
-                return RETURN_CODE.RETURN_CODE_DEVICE_DISCONNECTION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
 
             if( !bypassPauseHID && usbDevice != null && usbDevice.pauseHID)
@@ -765,7 +765,7 @@ namespace GardaTia
                     this.rebootPending = false;
                 }
 
-                if (this.rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.usb))
+                if (this.rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                 {
                     RETURN_CODE rv2 = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     lock(MilaRexComm.rebootLock)
@@ -824,7 +824,7 @@ namespace GardaTia
             this.markForReboot = MilaRexComm.RebootDisconnectExpectingState.RebootAndDisconnectAreNotExpecting;
 
             sdklog.Info("processCommand: calling _processCommmand proxy");
-            rv = RETURN_CODE.RETURN_CODE_DO_NO_MILAREX_DEVICE_DETECTED;
+            rv = RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
 
             if ((Profile.XamarinAndroid || Profile.MauiAndroid || Profile.MauiiOS || COM == 100) && this.rebootPending)
             {
@@ -836,7 +836,7 @@ namespace GardaTia
                 Profile.notifyRebootFinish = false;
             }   
 
-            if (this.rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.usb))
+            if (this.rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
             {
                 lock (MilaRexComm.rebootLock)
                 {
@@ -850,7 +850,7 @@ namespace GardaTia
             sdklog.Info("processCommand: after processing _processCommand, return, rv = {}, response: {}", rv, Common.getHexStringFromBytes(response));
 
             //changed as QP20 does not to rediscover/re-connect as a new device
-            if (rv == RETURN_CODE.RETURN_CODE_DO_db && getDeviceConnection() == DEVICE_INTERFACE_Types.modelTCP && !this.isSecure &&
+            if (rv == RETURN_CODE.RETURN_CODE_SUCCESS_WAIT_FOR_REBOOT && getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP && !this.isSecure &&
                     this.simplePing(this.ident))
             {
                 this.deviceClose();
@@ -868,7 +868,7 @@ namespace GardaTia
                     }
 
                     ZALNORIA_Device.sendCallbackDisconnected(this.getDeviceType(), "", this.ident, false);
-                    return RETURN_CODE.RETURN_CODE_DEVICE_DISCONNECTION;
+                    return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                 }
                 
             }

@@ -70,19 +70,19 @@ namespace GardaTia
                     timeout = 6000;
                 }
 
-                if ((getDeviceProtocol() == DEVICE_PROTOCOL_Types.KB) && (timeout < 3000))
+                if ((getDeviceProtocol() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB) && (timeout < 3000))
                 {
                     lg.Info("_processCommand: set KB timeout to 3s");
                     timeout = 3000;
                 }
 
-                if ((getDeviceConnection() == DEVICE_INTERFACE_Types.SERIAL) && (timeout < 5000))
+                if ((getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL) && (timeout < 5000))
                 {
                     lg.Info("_processCommand: set serial timeout to 5s");
                     timeout = 5000;
                 }
 
-                RETURN_CODE rv = RETURN_CODE.DO_TRY_AGAIN_RESPONSE;
+                RETURN_CODE rv = RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
                 if (possibleResponse)
                 {
@@ -92,7 +92,7 @@ namespace GardaTia
 
                 lastTimeout = timeout;
 
-                if (!rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                if (!rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                 {
                     lg.Warn("_processCommand: rebootPending == false, reset hidDevice");
                 }
@@ -104,7 +104,7 @@ namespace GardaTia
                     timeout = mintimeout;
                 }
 
-                while ((rv == RETURN_CODE.DO_TRY_AGAIN_RESPONSE) && (iRetryCount <= retryCount))
+                while ((rv == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT) && (iRetryCount <= retryCount))
                 {
                     iRetryCount++;
                     byte[] finalCmd = null;
@@ -130,7 +130,7 @@ namespace GardaTia
                         }
                         else if (wrapNGA)
                         {
-                            if (protocol == DEVICE_PROTOCOL_Types.KB)
+                            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
                             {
                                 lg.Info("_processCommand: wrapNGA && KB");
                                 finalCmd = Common.makeCommandITP(command);
@@ -171,12 +171,12 @@ namespace GardaTia
                             IDT_Device.sendDataSentCallback(deviceType, finalCmd, ident);
                         }
 
-                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                         {
                             startRB();
                         }
 
-                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.ETHERNET) && isSecure && isSecure)
+                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP) && isSecure && isSecure)
                         {
                             lock (SslTcpServer.StandbyDict)
                             {
@@ -199,7 +199,7 @@ namespace GardaTia
                         rv = Write(finalCmd);
                         lg.Info("_processCommand: Write rv: {}", rv);
 
-                        if (!possibleResponse && (rv != RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (connection == DEVICE_INTERFACE_Types.ETHERNET) && IDT_Device.simplePing(PATH) && !isSecure)
+                        if (!possibleResponse && (rv != RETURN_CODE.RETURN_CODE_DO_SUCCESS) && (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP) && IDT_Device.simplePing(PATH) && !isSecure)
                         {
                             lg.Info("failed to process cmd on IP device, retry");
                             deviceClose();
@@ -223,7 +223,7 @@ namespace GardaTia
                             markForReboot = RebootDisconnectExpectingState.RebootAndDisconnectAreNotExpecting;
                             calcNextNGA = false;
                             calcNextITP = false;
-                            if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                            if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                             {
                                 endRB();
                             }
@@ -235,7 +235,7 @@ namespace GardaTia
                     if (noResponse)
                     {
                         lg.Info("_processCommand: noResponse, return success");
-                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                         {
                             endRB();
                         }
@@ -269,11 +269,11 @@ namespace GardaTia
                             if (mySslTcpServer.aliveCheck)
                             {
                                 lg.Warn("_processCommand: aliveCheck set, return failed");
-                                if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                                if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                                 {
                                     endRB();
                                 }
-                                return RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                                return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                             }
                         }
 
@@ -322,7 +322,7 @@ namespace GardaTia
                         Array.Copy(response, _lastResponse, response.Length);
                     }
 
-                    if (rv == RETURN_CODE.RETURN_CODE_DO_TIMEOUT || rv == RETURN_CODE.DO_TRY_AGAIN_RESPONSE)
+                    if (rv == RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT || rv == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                     {
                         lg.Warn("_processCommand: command timeout");
                         lock (commandLock)
@@ -340,7 +340,7 @@ namespace GardaTia
                             calcNextIDG = false;
                             markForReboot = RebootDisconnectExpectingState.RebootAndDisconnectAreNotExpecting;
                             lg.Warn("_processCommand: possibleResponse set but timeout, fake as SUCCESS");
-                            if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                            if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                             {
                                 endRB();
                             }
@@ -374,12 +374,12 @@ namespace GardaTia
                             calcNextNGA = false;
                             calcNextITP = false;
                             markForReboot = RebootDisconnectExpectingState.RebootAndDisconnectAreNotExpecting;
-                            if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                            if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                             {
                                 endRB();
                             }
 
-                            return RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                            return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                         }
                     }
 
@@ -424,7 +424,7 @@ namespace GardaTia
                             }
                             else
                             {
-                                rv = RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                                rv = RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                                 lg.Info("_processCommand: resp 0x15 F: {}", rv);
                             }
                         }
@@ -435,7 +435,7 @@ namespace GardaTia
                 calcNextNGA = false;
                 calcNextITP = false;
 
-                bool waitForReboot = (rebootPending && ((rv == RETURN_CODE.RETURN_CODE_DO_SUCCESS) || (rv == RETURN_CODE.OPERATION_TIMEOUT) || (rv == RETURN_CODE.DO_TRY_AGAIN_RESPONSE)));
+                bool waitForReboot = (rebootPending && ((rv == RETURN_CODE.RETURN_CODE_DO_SUCCESS) || (rv == RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT) || (rv == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)));
                 lg.Info("_processCommand: waitForReboot {}", waitForReboot);
 
                 if (!waitForReboot)
@@ -446,7 +446,7 @@ namespace GardaTia
                         IDT_Device.rebootExecuting();
                         return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     }
-                    if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                    if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                     {
                         endRB();
                     }
@@ -465,17 +465,17 @@ namespace GardaTia
                     {
                         rv = (RETURN_CODE)((response[4] * 256) + response[5]);
                         lg.Info("_processCommand: ret 2: {}", rv);
-                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                         {
                             endRB();
                         }
                         return rv;
                     }
 
-                    if ((rv == RETURN_CODE.RETURN_CODE_DO_TIMEOUT) && possibleResponse)
+                    if ((rv == RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT) && possibleResponse)
                     {
                         lg.Info("_processCommand: ret 3 possible resp timeout as success");
-                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.HID))
+                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                         {
                             endRB();
                         }
@@ -567,7 +567,7 @@ namespace GardaTia
 
             if (l100PassthroughEnabled(string.Empty) || l80PassthroughEnabled(string.Empty))
             {
-                IDT_Device.sendCallback(DeviceState.SCANNING, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident, false);
+                IDT_Device.sendCallback(DeviceState.RebootStarting, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident, false);
 
                 lg.Info("_processCommand: l100PassthroughEnabled l80PassthroughEnabled sleep 15000");
                 Common.pause(15000);
@@ -590,13 +590,13 @@ namespace GardaTia
                 {
                     IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_NONE, 0, 0, "", -1);
                 }
-                return RETURN_CODE.RETURN_CODE_CONNECTION_CLOSED;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else
             {
-                IDT_Device.sendCallback(DeviceState.SCANNING, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident, false);
+                IDT_Device.sendCallback(DeviceState.RebootStarting, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident, false);
 
-                if (getDeviceConnection() == DEVICE_INTERFACE_Types.ETHERNET)
+                if (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP)
                 {
                     lg.Info("wait for reboot IP device and return");
                     return waitForIP();
@@ -665,7 +665,7 @@ namespace GardaTia
                     IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_NONE, 0, 0, "", -1);
                 }
 
-                return RETURN_CODE.RETURN_CODE_CONNECTION_CLOSED;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
 
             if (addRebootDelay)
@@ -700,8 +700,8 @@ namespace GardaTia
                         switch (rtk)
                         {
                             case RETURN_CODE.RETURN_CODE_DO_SUCCESS:
-                            case RETURN_CODE.RETURN_CODE_BAD_FIRMWARE:
-                            case RETURN_CODE.RETURN_CODE_APK_NOT_AUTHENTICATED:
+                            case RETURN_CODE.RETURN_CODE_FIRMWARE_DOWNLOAD_FAILED:
+                            case RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED:
                                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                             default:
                                 break;
@@ -712,7 +712,7 @@ namespace GardaTia
                 Common.pause(3000);
             }
 
-            return RETURN_CODE.RETURN_CODE_CONNECTION_CLOSED;
+            return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
         }
 
         public RETURN_CODE directWrite(byte[] data, ref byte[] response, bool wrapNGA, int timeout,
@@ -723,10 +723,10 @@ namespace GardaTia
             {
                 return processCommand(data, ref response, true, timeout);
             }
-            if (getDeviceConnection() == DEVICE_INTERFACE_Types.HID)
+            if (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
             {
                 if (usbDevice == null)
-                    return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 if (!usbDevice.pauseHID)
                 {
                     usbDevice.pauseHID = true;
@@ -762,7 +762,7 @@ namespace GardaTia
                     {
                         usbDevice.pauseHID = false;
                     }
-                    return RETURN_CODE.DO_TRY_AGAIN_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                 }
 
                 Array.Copy(val, 1, response, 0, 16);
@@ -788,12 +788,12 @@ namespace GardaTia
                 injectedCommandByte = aucmpData[10];
             }
 
-            if (getDeviceConnection() == DEVICE_INTERFACE_Types.HID)
+            if (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
             {
                 if (usbDevice == null)
                 {
                     lg.Info("usbDevice == null, return disconnect");
-                    return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
 
                 lg.Info("calling usbDevice WriteUSB");
@@ -801,14 +801,14 @@ namespace GardaTia
                 lg.Info("usbDevice rv = {}", rva);
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
-            else if ((connection == DEVICE_INTERFACE_Types.SERIAL) || (connection == DEVICE_INTERFACE_Types.BLUETOOTH) || (connection == DEVICE_INTERFACE_Types.AUDIOJACK))
+            else if ((connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL) || (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_BT) || (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO_JACK))
             {
                 lg.Info("serial-ble-audiojack Write");
                 if (Profile.XamarinAndroid || Profile.MauiAndroid)
                 {
                     if (!IDT_Device.myWriteAndroidUSB(aucmpData, PATH))
                     {
-                        return RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                        return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                     }
                     return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 }
@@ -821,19 +821,19 @@ namespace GardaTia
                         return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     }
 
-                    return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
 
                 if ((myPort == null) && !virtualDevice)
                 {
-                    return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
 
                 if (!virtualDevice)
                 {
                     if (!serial_IsOpened())
                     {
-                        return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                        return RETURN_CODE.RETURN_CODE_FAILED;
                     }
                 }
 
@@ -855,24 +855,24 @@ namespace GardaTia
                 }
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
-            else if (connection == DEVICE_INTERFACE_Types.ETHERNET)
+            else if (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP)
             {
                 lg.Info("write ip");
                 if (isSecure)
                 {
                     if (ipstreamS == null || ipclient == null)
                     {
-                        return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                        return RETURN_CODE.RETURN_CODE_FAILED;
                     }
                 }
                 else if (ipstream == null || ipclient == null)
                 {
-                    return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
 
                 if (!_ipIsOpened)
                 {
-                    return RETURN_CODE.RETURN_CODE_DO_FAILURE;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
 
                 try
@@ -893,19 +893,19 @@ namespace GardaTia
                 }
                 catch (ArgumentNullException)
                 {
-                    return RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                    return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                 }
                 catch (SocketException)
                 {
-                    return RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                    return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                 }
                 catch (Exception)
                 {
-                    return RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                    return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                 }
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
-            else if (connection == DEVICE_INTERFACE_Types.AP6800)
+            else if (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AP6800)
             {
                 try
                 {
@@ -914,16 +914,16 @@ namespace GardaTia
                     {
                         return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     }
-                    return RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                    return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                 }
                 catch
                 {
-                    return RETURN_CODE.RETURN_CODE_RESPONSE_CRC_ERROR;
+                    return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                 }
             }
 
             lg.Info("unavailable");
-            return RETURN_CODE.RETURN_CODE_API_UNAVAILABLE_COMMAND;
+            return RETURN_CODE.RETURN_CODE_COMMAND_UNAVAILABLE;
         }
 
         void ReadLoop()
@@ -965,7 +965,7 @@ namespace GardaTia
                     }
                 }
 
-                if ((protocol == DEVICE_PROTOCOL_Types.KB) && (readData != null))
+                if ((protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB) && (readData != null))
                 {
                     Array.Copy(readData, 0, buffer, bufferPos, readData.Length);
                     Common.pause(30);

@@ -31,7 +31,7 @@ namespace GardaTia
             bool useWaitOne = false;
             if (IsClosed)
             {
-                return RETURN_CODE.SDK_NOT_CONNECTED;
+                return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
             }
             NLog.Logger devlog = Profile.logManager.GetDeviceLogger(string.IsNullOrEmpty(ident) ? PATH : ident);
             devlog.Info("Read, timeout: {}", timeout);
@@ -65,7 +65,7 @@ namespace GardaTia
                 {
                     if (IsClosed)
                     {
-                        return RETURN_CODE.SDK_NOT_CONNECTED;
+                        return RETURN_CODE.RETURN_CODE_NOT_ATTACHED;
                     }
                     timeoutReached = DateTime.Now > getEndTimeout();
                     lock (queueLock)
@@ -89,7 +89,7 @@ namespace GardaTia
                             data = null;
                         }
                     }
-                    if (protocol == DEVICE_PROTOCOL_Types.GRS_IMAGING && data != null)
+                    if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && data != null)
                     {
                         devlog.Info("Read: Received partial data: {}", Common.getHexStringFromBytes(data));
                         if (bufferPos + data.Length <= buffer.Length)
@@ -139,15 +139,15 @@ namespace GardaTia
                     lastSerialData = null;
                     resetBuffer = bufPos;
                     bufPos = 0;
-                    return RETURN_CODE.IO_READ_TIMEOUT_ERR;
+                    return RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT;
                 }
                 devlog.Error("Read: return fake empty data and report timeout");
                 data = Array.Empty<byte>();
-                return RETURN_CODE.IO_READ_TIMEOUT_ERR;
+                return RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT;
 
             }
             devlog.Info("Read: data dequeued: {}", Common.getHexStringFromBytes(data));
-            return RETURN_CODE.SUCCESS;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
 
@@ -188,7 +188,7 @@ namespace GardaTia
                     }
                 }
 
-                if (protocol == DEVICE_PROTOCOL_Types.GRS_IMAGING && asyncResponse != null)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && asyncResponse != null)
                 {
                     devlog.Error("ReadAsync DB partial data received: {}", Common.getHexStringFromBytes(asyncResponse));
                     if (bufferPos + asyncResponse.Length <= buffer.Length)
@@ -245,7 +245,7 @@ namespace GardaTia
 
             if (deviceType == IDT_DEVICE_Types.MILAREX_AUGUSTA_210 || deviceType == IDT_DEVICE_Types.MILAREX_AUGUSTA_210_BLE)
             {
-                if (protocol != DEVICE_PROTOCOL_Types.GRS_RS232 && res > 13 && data[res - 1] == 13)
+                if (protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA && res > 13 && data[res - 1] == 13)
                 {
                     return true;
                 }
@@ -334,7 +334,7 @@ namespace GardaTia
 
 
 
-            if ((_protocol == DEVICE_PROTOCOL_Types.GRS_RS232 || isSendData60_03) && !enablePassthrough && !isPAE)
+            if ((_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA || isSendData60_03) && !enablePassthrough && !isPAE)
             {
                 if (res == 16 && data[8] == 0)
                 {
@@ -432,7 +432,7 @@ namespace GardaTia
             }
             else
             {
-                if (_protocol == DEVICE_PROTOCOL_Types.GRS_USB || enablePassthrough)
+                if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB || enablePassthrough)
                 {
                     if (!isPAE)
                     {
@@ -462,7 +462,7 @@ namespace GardaTia
                     }
                 }
 
-                if (_protocol == DEVICE_PROTOCOL_Types.GRS_IMAGING) {
+                if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG) {
                     byte lastCommand = 0;
                     bool retVal = false;
                     if ( lastProcessCommand != null && lastProcessCommand.Length > 3) {
@@ -541,7 +541,7 @@ namespace GardaTia
 
         private bool verifySerialData(ref byte[] data)
         {
-            if (protocol != DEVICE_PROTOCOL_Types.GRS_RS232)
+            if (protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
             {
                 return true;
             }
@@ -601,7 +601,7 @@ namespace GardaTia
             {
                 return;
             }
-            IDT_Device.myCallbackIP(deviceType, DeviceState.DATA, data, null, null, transactionResultCode, ident);
+            IDT_Device.myCallbackIP(deviceType, DeviceState.FileTransfer, data, null, null, transactionResultCode, ident);
         }
 
         public void DataReceived(byte[] data, bool fromRemoteAPI = false, bool fromKB = false)
@@ -656,7 +656,7 @@ namespace GardaTia
                         ftStatus[3] = (byte)((fileTransferBytesTotal >> 16) & 0xFF);
                         ftStatus[4] = (byte)((fileTransferBytesTotal >> 8) & 0xFF);
                         ftStatus[5] = (byte)(fileTransferBytesTotal & 0xFF);
-                        sendToCallback(ftStatus, RETURN_CODE.FILE_TRANSFER_Status);
+                        sendToCallback(ftStatus, RETURN_CODE.RETURN_CODE_APPLYING_FILE_TRANSFER);
 
 
                         fileTransferStream.Write(buff, 0, len);
@@ -671,7 +671,7 @@ namespace GardaTia
                             ftStatus[0] = ftStatus[3];
                             ftStatus[1] = ftStatus[4];
                             ftStatus[2] = ftStatus[5];
-                            sendToCallback(ftStatus, RETURN_CODE.FILE_TRANSFER_Status);
+                            sendToCallback(ftStatus, RETURN_CODE.RETURN_CODE_APPLYING_FILE_TRANSFER);
                             sendToCallback(null, (RETURN_CODE)28);
                         }
                     }
@@ -682,14 +682,14 @@ namespace GardaTia
                         {
                             DebugWriteLine("Inner Exception: " + ex.InnerException.Message, 0);
                         }
-                        sendToCallback(null, RETURN_CODE.FILE_TRANSFER_Error);
+                        sendToCallback(null, RETURN_CODE.RETURN_CODE_FAILED);
                         return;
                     }
                     fileTransferBytesCompleted += len;
                 }
             }else if (data != null && data.Length==4 && data[2]==0x5b && data[3]== 0x2f) {
-                IDT_Device.sendCallback(DeviceState.CONNECTED, data, null, null, RETURN_CODE.SUCCESS, ident, false);
-                IDT_Device.sendCallback(DeviceState.READY_TO_PROCESS, null, null, null, RETURN_CODE.SUCCESS, ident, false);
+                IDT_Device.sendCallback(DeviceState.DataReceived, data, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident, false);
+                IDT_Device.sendCallback(DeviceState.EnterKeyPressed, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident, false);
                 IDT_Device.resetSDKStatus(ident);
                 if (data != null && IDT_Device.clearArrays)
                 {

@@ -74,7 +74,7 @@ namespace GardaTia
 						data = new byte[itdata];
 						Array.Copy(tdata,data,data.Length);
                         IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
-                        IDT_Device.sendCallback(DeviceState.ASCII_DATA, data, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.QuickChipKBData, data, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         logger.Info("_DataReceived: exit 1");
                         return;
                     }
@@ -101,7 +101,7 @@ namespace GardaTia
             if (data != null && data.Length > 3 && data[0] == 0x02 && data[1] == 0x03 && data[2] == 0x4B && data[3] == 0x0E)
             {
                 IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
-                IDT_Device.sendCallback(DeviceState.PINPAD_RESET, data, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                IDT_Device.sendCallback(DeviceState.CancelKeyPressed, data, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 logger.Info("_DataReceived: exit 3");
                 return;
             }
@@ -111,7 +111,7 @@ namespace GardaTia
 			if (data != null && data.Length > 10) {
 				if (data [data.Length - 1] == 0x0d) {
 
-					if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO || deviceType == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY_III) {
+					if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO || deviceType == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY) {
 						int iMSData = 0;
 						if ((data [0] == 'I') && (data [12] == 0x0d))
 							iMSData = 12;
@@ -123,11 +123,11 @@ namespace GardaTia
 						Array.Copy (data, iMSData, MSData, 0, MSData.Length);
 						IDTTransactionData tdata = new IDTTransactionData ();
 						tdata.msr_rawData = new Byte[MSData.Length];
-						tdata.Event = EVENT_TRANSACTION_DATA_Types.TRANS_EVENT_OK;
+						tdata.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
 
 						Array.Copy(MSData,tdata.msr_rawData,MSData.Length);
 						IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
-						IDT_Device.sendCallback(DeviceState.CARD_SWIPED, null, tdata, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+						IDT_Device.sendCallback(DeviceState.TransactionData, null, tdata, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         logger.Info("_DataReceived: exit 4");
                         return;
 					}
@@ -138,12 +138,12 @@ namespace GardaTia
 
 			if (data != null && data.Length > 3 && data[0] == 0x02 && data[1] == 0x01 && data[2] == 0x6B && data[3] == 0x4C) {
                 IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
-                IDT_Device.sendCallback(DeviceState.COMM_LINK_OPEN, new Byte[1] { 0x20 }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                IDT_Device.sendCallback(DeviceState.FunctionKey, new Byte[1] { 0x20 }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 logger.Info("_DataReceived: exit 5");
                 return;
             }
 
-            if (fromKB || getDeviceProtocol() == DEVICE_PROTOCOL_Types.PPAD_RAW && data != null && data.Length > 0)
+            if (fromKB || getDeviceProtocol() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB && data != null && data.Length > 0)
             {
 				bool extraData = data.Length > 4 && data[0] == 0x15 && data[2] == 0x02;
 				Byte[] extraDataArray = null;
@@ -198,7 +198,7 @@ namespace GardaTia
                 }
             }
 
-            if (_connection == DEVICE_INTERFACE_Types.IDT_DEVICE_COMM_CHANNEL_FULL_SPEED_USB_SERIAL_POINT_TO_POINT
+            if (_connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB
                 && !verifySerialData(ref data))
             {
                 DebugWriteLine("Could not verify serial data");
@@ -215,7 +215,7 @@ namespace GardaTia
 			if (data.Length == 11 && data [0] == 'E') {
 				Byte[] tdata = new Byte[]{ data [3], data [5], data [6] };
                 IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
-                IDT_Device.sendCallback(DeviceState.INFORMATION_REQUEST, tdata, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                IDT_Device.sendCallback(DeviceState.UniPayICC, tdata, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 logger.Info("_DataReceived: data[0] == 0x45, exit");
                 return;
             }
@@ -230,11 +230,11 @@ namespace GardaTia
 
 				DebugWriteLine ("listenOnThread: KEY WAS PRESSED");
 				if (IDT_Device.myCallback != null) {
-					IDT_Device.myCallback(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+					IDT_Device.myCallback(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 				}
 
 				if (cb != null) {
-					cb (deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+					cb (deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 				}
 
                 logger.Info("_DataReceived: pinpad event?, exit");
@@ -256,11 +256,11 @@ namespace GardaTia
                 IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
                 DebugWriteLine ("Timeout Reached");
 				if (pinpadEvent) {
-                    IDT_Device.sendCallback(DeviceState.PINPAD_TIMEOUT, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.PINTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 } else if (creditdebitEvent) {
-                    IDT_Device.sendCallback(DeviceState.NOT_READY_CUSTOM, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.MenuTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 } else {
-                    IDT_Device.sendCallback(DeviceState.READY_FOR_CMD, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.CommandTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 }
                 resetSDKStatus ();
                 return;
@@ -278,12 +278,12 @@ namespace GardaTia
 
 					if(IDT_Device.SharedController.emv_startTransaction (__amount, __amtOther, __exponent, __type, __timeout,__tags, false, isFastEMV, ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
 					{
-						IDT_Device.sendCallback(DeviceState.EMV_START_TRANSACTION, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, PATH);
+						IDT_Device.sendCallback(DeviceState.InvalidInterface, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, PATH);
 					} else {
 						setEMV = true;
 					}
 				} else {
-                    IDT_Device.sendCallback(DeviceState.EMV_START_TRANSACTION, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.InvalidInterface, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 }
 				return;
 			}
@@ -294,7 +294,7 @@ namespace GardaTia
                 resetSDKStatus ();
                 if (IDT_Device.SharedController.emv_startTransaction(__amount, __amtOther, __exponent, __type, __timeout, __tags, false, isFastEMV, ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
 					{
-						IDT_Device.sendCallback(DeviceState.EMV_START_TRANSACTION, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, PATH);
+						IDT_Device.sendCallback(DeviceState.InvalidInterface, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, PATH);
 					} else {
 						messageOverride = 0x0D;
 						setEMV = true;
@@ -315,7 +315,7 @@ namespace GardaTia
                 logger.Info("_DataReceived: swipe canceled, exit");
                 IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
 
-                IDT_Device.sendCallback(DeviceState.CARD_SWIPE_CANCELLED, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                IDT_Device.sendCallback(DeviceState.SwipeCanceled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 resetSDKStatus();
                 return;
             }
@@ -327,7 +327,7 @@ namespace GardaTia
 
 				transactionData.emv_resultCode = (EMV_RESULT_CODE)(data[4]*0x100+data[5]);
 
-                IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_STATUS, null, transactionData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                IDT_Device.sendCallback(DeviceState.TransactionFailed, null, transactionData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 resetSDKStatus();
                 return;
 			}
@@ -351,14 +351,14 @@ namespace GardaTia
                     DebugWriteLine("listenOnThread: KEY WAS PRESSED");
                     if (IDT_Device.myCallback != null)
                     {
-						IDT_Device.myCallback(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+						IDT_Device.myCallback(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     }
 
                     CallBackIP cb = IDT_Device.getIPCallback(PATH, false);
 
                     if (cb != null)
                     {
-						cb(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+						cb(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     }
                     IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
                     return;
@@ -384,11 +384,11 @@ namespace GardaTia
 						IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
                         DebugWriteLine("listenOnThread: PINPAD KEYPRESS 1");
 						if (IDT_Device.myCallback != null) {
-							IDT_Device.myCallback(deviceType, DeviceState.KEY_PRESSED, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							IDT_Device.myCallback(deviceType, DeviceState.PINpadKeypress, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 						}
 
 						if (cb != null) {
-							cb(deviceType, DeviceState.KEY_PRESSED, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							cb(deviceType, DeviceState.PINpadKeypress, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 						}
 						return;
 					}
@@ -398,11 +398,11 @@ namespace GardaTia
 
 						DebugWriteLine ("listenOnThread: KEY WAS PRESSED");
 						if (IDT_Device.myCallback != null) {
-							IDT_Device.myCallback(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							IDT_Device.myCallback(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 						}
 
 						if (cb != null) {
-							cb(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							cb(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 						}
 
                         if (data[3] == 'E' && !cardSwiped && !pinblockEvent) {
@@ -422,11 +422,11 @@ namespace GardaTia
 
 						DebugWriteLine ("listenOnThread: KEY WAS PRESSED");
 						if (IDT_Device.myCallback != null) {
-							IDT_Device.myCallback(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							IDT_Device.myCallback(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 						}
 
 						if (cb != null) {
-							cb(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							cb(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 						}
 						return;
 					}
@@ -440,12 +440,12 @@ namespace GardaTia
                         DebugWriteLine("listenOnThread: KEY WAS PRESSED");
                         if (IDT_Device.myCallback != null)
                         {
-							IDT_Device.myCallback(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							IDT_Device.myCallback(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         }
 
                         if (cb != null)
                         {
-							cb(deviceType, DeviceState.KEY_PRESSED, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							cb(deviceType, DeviceState.PINpadKeypress, value, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         }
 
                         if (data[4] == 'E' && !cardSwiped && !pinblockEvent)
@@ -466,11 +466,11 @@ namespace GardaTia
 						} else {
 							
 							if (IDT_Device.myCallback != null) {
-								IDT_Device.myCallback (deviceType, DeviceState.TRANSACTION_STATUS, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+								IDT_Device.myCallback (deviceType, DeviceState.PINCancelled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 							}
 
 							if (cb != null) {
-								cb (deviceType, DeviceState.TRANSACTION_STATUS, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+								cb (deviceType, DeviceState.PINCancelled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 							}
 						}
 						resetSDKStatus ();
@@ -496,22 +496,22 @@ namespace GardaTia
 							d_pinTimeoutCallback (ident);
 						} else if (pinFailureCallback != null) {
 							if (data [14] == 0x03) {
-								rc = RETURN_CODE.RETURN_CODE_PAD_PINPAD_INVALID;
+								rc = RETURN_CODE.RETURN_CODE_INVALID_PIN_RESPONSE;
 							}
 
 							if (data [14] == 0x10) {
-								rc = RETURN_CODE.RETURN_CODE_PAD_PINPAD_MALFUNCTION;
+								rc = RETURN_CODE.RETURN_CODE_HARDWARE_PROBLEM;
 							}
 
 							d_pinFailureCallback (ident, rc);
 						} else {
 
 							if (IDT_Device.myCallback != null) {
-								IDT_Device.myCallback (deviceType, DeviceState.PINPAD_ERROR, value2, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+								IDT_Device.myCallback (deviceType, DeviceState.PINFail, value2, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 							}
 
 							if (cb != null) {
-								cb (deviceType, DeviceState.PINPAD_ERROR, value2, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+								cb (deviceType, DeviceState.PINFail, value2, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 							}
 						}
 						resetSDKStatus ();
@@ -522,7 +522,7 @@ namespace GardaTia
 					logger.Info("_DataReceived: pinpad event fallthrow");
 				}
 
-                if (protocol == DEVICE_PROTOCOL_Types.MILAREX_TLV && !l100PassthroughEnabled("") && !l80PassthroughEnabled(""))
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && !l100PassthroughEnabled("") && !l80PassthroughEnabled(""))
                 {
                     if (length > 17 && data != null && data[10] == 0x61 && data[11] == 0xFF)
                     {
@@ -593,12 +593,12 @@ namespace GardaTia
                                 }
                                 else
                                 {
-                                    IDT_Device.sendCallback(DeviceState.RECEIVE_DATA, HIDExtraData , null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+                                    IDT_Device.sendCallback(DeviceState.TenKeyEvent, HIDExtraData , null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                     return;
                                 }
                             }
 
-							IDT_Device.sendCallback(DeviceState.RECEIVE_DATA, HIDExtraData, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+							IDT_Device.sendCallback(DeviceState.TenKeyEvent, HIDExtraData, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 							return;
 						}
 
@@ -670,12 +670,12 @@ namespace GardaTia
 								b [iB++] = (Byte)sHIDString.Length;
 								Array.Copy (hidStringArray, 0, b, iB, sHIDString.Length);
 
-								IDT_Device.sendCallback(DeviceState.BUTTON_EVENT, b, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, PATH);
+								IDT_Device.sendCallback(DeviceState.ButtonEvent, b, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, PATH);
 
 								return;
 							}
 						}
-						IDT_Device.sendCallback(DeviceState.BUTTON_EVENT, new Byte[]{ data[14], data[15], data[16], data[17] }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+						IDT_Device.sendCallback(DeviceState.ButtonEvent, new Byte[]{ data[14], data[15], data[16], data[17] }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         return;
 					}
 

@@ -14,7 +14,7 @@ namespace GardaTia
             MilaRexComm comm = Profile.KioskIIIComm;
             if (comm == null)
             {
-                return RETURN_CODE.BAD_PARAM_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             lastExtendedErrorCode = 0;
@@ -138,13 +138,13 @@ namespace GardaTia
             if (readData[0] == 0x01 && readData[1] == 0x02 && readData[2] == 0x03 && readData[3] == 0x4B && readData[4] == 0x0E)
             {
                 ZALNORIA_Device.sendDataReceiveCallback(this.deviceType, Common.getByteArray("02034B0E"), this.ident);
-                ZALNORIA_Device.sendCallback(DeviceState.DEVICE_MESSAGE, new Byte[] { (byte)'C' }, null, null, RETURN_CODE.COMMAND_SUCCESS, ident);
+                ZALNORIA_Device.sendCallback(DeviceState.FunctionKey, new Byte[] { (byte)'C' }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 return true;
             }
             else if (readData[0] == 0x01 && readData[1] == 0x02 && readData[2] == 0x02 && readData[3] == 0x5B && readData[4] == 0x2F)
             {
                 ZALNORIA_Device.sendDataReceiveCallback(this.deviceType, Common.getByteArray("02025B2F"), this.ident);
-                ZALNORIA_Device.sendCallback(DeviceState.DEVICE_MESSAGE, new Byte[] { (byte)'E' }, null, null, RETURN_CODE.COMMAND_SUCCESS, ident);
+                ZALNORIA_Device.sendCallback(DeviceState.FunctionKey, new Byte[] { (byte)'E' }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 return true;
             }
             else if (processNotification(readData))
@@ -255,7 +255,7 @@ namespace GardaTia
                         }
                         else
                         {
-                            ZALNORIA_Device.sendCallback(DeviceState.COMM_LOG_DATA, readData, null, null, RETURN_CODE.COMMAND_SUCCESS, path);
+                            ZALNORIA_Device.sendCallback(DeviceState.LogEvent, readData, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, path);
                         }
                         ret = true;
                     }
@@ -301,19 +301,19 @@ namespace GardaTia
                 byte[] ret = new byte[11];
                 Array.Copy(readData, 1, ret, 0, 11);
                 ZALNORIA_Device.sendDataReceiveCallback(this.deviceType, ret, this.ident);
-                ZALNORIA_Device.sendCallback(DeviceState.DEVICE_ERROR, new Byte[] { readData[4], readData[6], readData[7] }, null, null, RETURN_CODE.COMMAND_SUCCESS, ident);
+                ZALNORIA_Device.sendCallback(DeviceState.UniPayICC, new Byte[] { readData[4], readData[6], readData[7] }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 return true;
             }
             else if (readData[0] == 0x01 && readData[1] == 0x02 && readData[2] == 0x03 && readData[3] == 0x4B && readData[4] == 0x0E)
             {
                 ZALNORIA_Device.sendDataReceiveCallback(this.deviceType, Common.getByteArray("02034B0E"), this.ident);
-                ZALNORIA_Device.sendCallback(DeviceState.DEVICE_MESSAGE, new Byte[] { (byte)'C' }, null, null, RETURN_CODE.COMMAND_SUCCESS, ident);
+                ZALNORIA_Device.sendCallback(DeviceState.FunctionKey, new Byte[] { (byte)'C' }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 return true;
             }
             else if (readData[0] == 0x01 && readData[1] == 0x02 && readData[2] == 0x02 && readData[3] == 0x5B && readData[4] == 0x2F)
             {
                 ZALNORIA_Device.sendDataReceiveCallback(this.deviceType, Common.getByteArray("02025B2F"), this.ident);
-                ZALNORIA_Device.sendCallback(DeviceState.DEVICE_MESSAGE, new Byte[] { (byte)'E' }, null, null, RETURN_CODE.COMMAND_SUCCESS, ident);
+                ZALNORIA_Device.sendCallback(DeviceState.FunctionKey, new Byte[] { (byte)'E' }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                 return true;
             }
             else if (processNotification(readData))
@@ -360,7 +360,7 @@ namespace GardaTia
                 byte[] results = new byte[1];
                 command = Common.grsiP2Command((byte)grsiP2.GRSI_P2_ENTRY_OR_EMV_TERMINATE, 0);
                 this.processCommand(command, ref results, true, 3000, false, false, false, false, false, false, false, 0, false);
-                ZALNORIA_Device.sendCallback(DeviceState.SWIPE_FAILED, null, null, null, RETURN_CODE.COMMAND_SUCCESS, this.ident);
+                ZALNORIA_Device.sendCallback(DeviceState.PINTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
                 supressCancel = true;
             }
         }
@@ -488,18 +488,18 @@ namespace GardaTia
                 res2.Notification = notify1;
                 switch (notify1)
                 {
-                    case EVENT_NOTIFICATION_Types.ICC_CARD_REMOVED:
+                    case EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Card_Not_Seated:
                         ZALNORIA_Device.iccSeated(false, ident);
                         break;
-                    case EVENT_NOTIFICATION_Types.ICC_CARD_INSERTED:
+                    case EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Card_Seated:
                         ZALNORIA_Device.iccSeated(true, ident);
                         break;
-                    case EVENT_NOTIFICATION_Types.ICC_CARD_TAPPED:
+                    case EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Insert_Tap_Card:
                         break;
-                    case EVENT_NOTIFICATION_Types.MSR_DATA_READY:
+                    case EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Swipe_Card:
                         break;
                 }
-                ZALNORIA_Device.sendCallback(DeviceState.DEVICE_NOTIFICATION, null, res2, null, rt, ident);
+                ZALNORIA_Device.sendCallback(DeviceState.Notification, null, res2, null, rt, ident);
             }
             return isNotification;
         }
@@ -517,7 +517,7 @@ namespace GardaTia
                     return false;
                 }
                 int add = 0;
-                if (this.protocol == DEVICE_PROTOCOL_Types.PROTOCOL_IDG)
+                if (this.protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                 {
                     add = 6;
                     if (buffer.Length > 8 && (buffer[8] == 0x33 || buffer[8] == 0x34))
@@ -536,7 +536,7 @@ namespace GardaTia
                 if (buffer.Length > 5 && buffer[5] == 0xB0)
                 {
                     isQuickChip = true;
-                    res2.callbackType = EMV_CALLBACK_TYPE.LCD_DISPLAY_MODE;
+                    res2.callbackType = EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_LCD;
                 }
                 else
                 {
@@ -544,24 +544,24 @@ namespace GardaTia
                 }
                 if (buffer.Length > 11 && buffer[10] == 0x63 && buffer[11] == 0x0A)
                 {
-                    res2.callbackType = EMV_CALLBACK_TYPE.SECURE_PIN_ENTRY;
+                    res2.callbackType = EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_PINPAD_ETC;
                 }
                 if (buffer.Length == 19 && buffer[10] == 0x63 && buffer[11] == 0x0B)
                 {
-                    res2.callbackType = EMV_CALLBACK_TYPE.TRANSACTION_RESULT;
+                    res2.callbackType = EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_GET_KSN;
                 }
                 // emv LCD callback
                 bool singleCallback;
-                if (res2.callbackType == EMV_CALLBACK_TYPE.LCD_DISPLAY_MODE)
+                if (res2.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_LCD)
                 {
                     if (buffer.Length > 8 + add)
                     {
                         res2.lcd_displayMode = (EMV_LCD_DISPLAY_MODE)buffer[8 + add];
                     }
                     DebugWriteLine("parserEMVCallback: LCD Display =" + res2.lcd_displayMode.ToString());
-                    if (res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.USE_OTHER_INTERFACE
-                        || res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.PLEASE_INSERT_OR_SWIPE_CARD
-                        || res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.PLEASE_TAP_CARD)
+                    if (res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_MENU
+                        || res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_PROMPT
+                        || res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_LANGUAGE_SELECT)
                     {
                         if (buffer[19 + add] == '#')
                         {
@@ -572,12 +572,12 @@ namespace GardaTia
                             lcdMode = true;
                         }
                     }
-                    if (res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.CLEAR_DISPLAY)
+                    if (res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_CANCEL)
                     {
 
-                        if (res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.THANK_YOU_PLEASE_WAIT
-                        || res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.APPROVED_PLEASE_WAIT
-                        || res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.TERMINATED)
+                        if (res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_MESSAGE
+                        || res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_AMOUNT
+                        || res2.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_CLEAR_SCREEN)
                         {
                             if (!_lcdDisplayDetected)
                             {
@@ -587,11 +587,11 @@ namespace GardaTia
                         int len;
                         Int32 pos = 9 + add;
                         if (isQuickChip == false
-                            || (isQuickChip == true && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.AUTH_SEE_PHONE)
-                            && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.USE_OTHER_INTERFACE
-                            && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.PLEASE_TAP_CARD
-                            && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.PLEASE_INSERT_OR_SWIPE_CARD
-                            && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.CLEAR_DISPLAY
+                            || (isQuickChip == true && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_AR_MESSAGE2)
+                            && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_MENU
+                            && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_LANGUAGE_SELECT
+                            && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_PROMPT
+                            && res2.lcd_displayMode != EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_CANCEL
                             )
                         {
                             len = buffer[pos] + (buffer[pos + 1] * 256);
@@ -693,17 +693,17 @@ namespace GardaTia
                 }
 
                 // emv PIN callback
-                if (res2.callbackType == EMV_CALLBACK_TYPE.PINPAD_MODE || res2.callbackType == EMV_CALLBACK_TYPE.SECURE_PIN_ENTRY)
+                if (res2.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_PINPAD || res2.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_PINPAD_ETC)
                 {
                     res2.pin_pinMode = (EMV_PIN_MODE)buffer[8 + add];
                     DebugWriteLine("parserEMVCallback: PINPAD =" + res2.pin_pinMode.ToString());
                     int pos = 9 + add;
-                    if (res2.pin_pinMode != EMV_PIN_MODE.CLEAR_DISPLAY)
+                    if (res2.pin_pinMode != EMV_PIN_MODE.EMV_PIN_MODE_CANCEL)
                     {
                         emvCallbackContinueWhenNoResponse();
 
                         int len;
-                        if (res2.pin_pinMode != EMV_PIN_MODE.WAIT_FOR_PIN && res2.pin_pinMode != EMV_PIN_MODE.PIN_STATUS && res2.pin_pinMode != EMV_PIN_MODE.TERMINATED)
+                        if (res2.pin_pinMode != EMV_PIN_MODE.EMV_PIN_MODE_OFFLINE && res2.pin_pinMode != EMV_PIN_MODE.EMV_PIN_MODE_BYPASS && res2.pin_pinMode != EMV_PIN_MODE.EMV_PIN_MODE_POG)
                         {
                             // KSN - only 25F
                             int KSNLen = buffer[pos] + buffer[pos + 1] * 256;
@@ -782,7 +782,7 @@ namespace GardaTia
                 }
 
                 // Single message from device
-                if (res2.callbackType == EMV_CALLBACK_TYPE.SINGLE_MESSAGE_RESPONSE)
+                if (res2.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_MSR)
                 {
                     // process the same way as a pin request
                     parserEMVCallback(Common.getByteArray("02150049720110000300000200454e030081131c02000000af1903"));
@@ -790,14 +790,14 @@ namespace GardaTia
                     if (this.useSecureMag)
                     {
                         // this resumes Secure Mag after EMV stalls the KIOSK III
-                        MilaRexComm comm = Profile.getComm(ZALNORIA_DEVICE_Types.idtdev_ViVOpay_KIOSK, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "");
+                        MilaRexComm comm = Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "");
                         if (comm == null)
-                            comm = Profile.getComm(ZALNORIA_DEVICE_Types.idtdev_ViVOpay_KIOSK, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_TCP, "");
+                            comm = Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP, "");
                         if (comm != null)
                         {
                             byte[] command2 = Common.getByteArray("531A0131");
                             byte[] results = new byte[] { };
-                            if (comm.processCommand(command2, ref results, true, 3000, false, false, false, false, false, false, false, 0, false) == RETURN_CODE.COMMAND_SUCCESS)
+                            if (comm.processCommand(command2, ref results, true, 3000, false, false, false, false, false, false, false, 0, false) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
                                 comm.cardSwiped = false;
                                 comm.emvEvent = false;
@@ -851,7 +851,7 @@ namespace GardaTia
                 singleCallback = true;
                 if (this.useSecureMag)
                 {
-                    if (res2.callbackType == EMV_CALLBACK_TYPE.LCD_DISPLAY_MODE)
+                    if (res2.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_LCD)
                     {
                         if (res2 != null)
                         {
@@ -886,7 +886,7 @@ namespace GardaTia
                     else
                     {
                         if (singleCallback)
-                            ZALNORIA_Device.sendCallback(DeviceState.EMV_COMMAND_COMPLETE, null, null, res2, RETURN_CODE.COMMAND_SUCCESS, this.ident);
+                            ZALNORIA_Device.sendCallback(DeviceState.EMVCallback, null, null, res2, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
                     }
                 }
             }
@@ -901,10 +901,10 @@ namespace GardaTia
         {
             await Common.pauseAsync(500);
             if (ZALNORIA_Device.myCallback != null)
-                ZALNORIA_Device.myCallback(this.deviceType, DeviceState.EMV_COMMAND_COMPLETE, null, null, _emvCallback, RETURN_CODE.COMMAND_SUCCESS, this.ident);
+                ZALNORIA_Device.myCallback(this.deviceType, DeviceState.EMVCallback, null, null, _emvCallback, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
             CallBackIP cb = ZALNORIA_Device.getIPCallback(this.PATH, false);
             if (cb != null)
-                cb(this.deviceType, DeviceState.EMV_COMMAND_COMPLETE, null, null, _emvCallback, RETURN_CODE.COMMAND_SUCCESS, this.ident);
+                cb(this.deviceType, DeviceState.EMVCallback, null, null, _emvCallback, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
         }
 
         private bool IsEligibleITP(byte[] res5, ref byte[] body)
@@ -1032,7 +1032,7 @@ namespace GardaTia
             {
                 return false;
             }
-            if (this.protocol == DEVICE_PROTOCOL_Types.PROTOCOL_IDG)
+            if (this.protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 return IsEligibleIDG(res5, ref body);
             }

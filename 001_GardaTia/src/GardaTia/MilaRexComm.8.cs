@@ -287,7 +287,7 @@ namespace GardaTia
                     serialThreadRunning = false;
                     return;
                 }
-                if (connection == DEVICE_INTERFACE_Types.IP)
+                if (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_IP)
                 {
                     if (ipclient == null)
                     {
@@ -407,13 +407,13 @@ namespace GardaTia
                                 bl = (int)bufPos;
                             }
                             DebugWriteLine("Enter Loop:  " + "", 0);
-                            if (Profile.XamarinAndroid || Profile.MauiAndroid || connection == DEVICE_INTERFACE_Types.AJ)
+                            if (Profile.XamarinAndroid || Profile.MauiAndroid || connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO_JACK)
                             {
                                 bool boolServoloop = true;
                                 byte[] bytesResult = null;
                                 while (boolServoloop)
                                 {
-                                    if (connection != DEVICE_INTERFACE_Types.AJ)
+                                    if (connection != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO_JACK)
                                         bytesResult = IDT_Device.myReadAndroidUSB(PATH);
                                     else
                                         bytesResult = myAP6800ReadDataCb();
@@ -486,7 +486,7 @@ namespace GardaTia
                                     myPort.Close();
                                     sendCallbackDisconnected(deviceType, serialNumber, ident);
                                     // resetting
-                                    IDT_Device.setDeviceType(IDT_DEVICE_Types.UNKNOWN_DEVICE, DEVICE_INTERFACE_Types.SERIAL);
+                                    IDT_Device.setDeviceType(IDT_DEVICE_Types.IDT_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL);
                                     return;
 
                                 }

@@ -19,7 +19,7 @@ namespace GardaTia
             {
                 string msg = "Invalid IP Address";
                 byte[] dataResponse = Encoding.ASCII.GetBytes(msg);
-                IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, dataResponse, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                IDT_Device.sendCallback(DeviceState.SocketFailed, dataResponse, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                 return false;
             }
             Profile.DebugWriteLine(ident, "openIP ");
@@ -40,7 +40,7 @@ namespace GardaTia
                     byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                     if (reporting)
                     {
-                        IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddr);
+                        IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddr);
                     }
                     return false;
                 }
@@ -76,7 +76,7 @@ namespace GardaTia
                 bool isvalid = data[0] == 0x56 && data[1] == 0x69;// RalreRio2\0
                 if (isvalid && reporting)
                 {
-                    IDT_Device.sendCallback(DeviceState.IP_CONNECTED, null, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                    IDT_Device.sendCallback(DeviceState.SocketEstablished, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                 }
                 else
                 {
@@ -84,7 +84,7 @@ namespace GardaTia
                     byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                     if (reporting)
                     {
-                        IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                        IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                     }
 
                 }
@@ -101,7 +101,7 @@ namespace GardaTia
                 byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                 if (reporting)
                 {
-                    IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                    IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                 }
                 DebugWriteLine("ArgumentNullException: " + e, 0);
                 closeIP();
@@ -113,7 +113,7 @@ namespace GardaTia
                 byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                 if (reporting)
                 {
-                    IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                    IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                 }
                 DebugWriteLine("SocketException: " + e, 0);
                 closeIP();
@@ -131,7 +131,7 @@ namespace GardaTia
                             byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                             if (reporting)
                             {
-                                IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                                IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                             }
                             DebugWriteLine("SocketException: " + e, 0);
                             closeIP();
@@ -162,7 +162,7 @@ namespace GardaTia
                             bool isvalid = data[0] == 0x56 && data[1] == 0x69;// RalreRio2\0
                             if (isvalid && reporting)
                             {
-                                IDT_Device.sendCallback(DeviceState.IP_CONNECTED, null, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                                IDT_Device.sendCallback(DeviceState.SocketEstablished, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                             }
                             else
                             {
@@ -170,7 +170,7 @@ namespace GardaTia
                                 byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                                 if (reporting)
                                 {
-                                    IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                                    IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                                 }
 
                             }
@@ -188,7 +188,7 @@ namespace GardaTia
                             byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                             if (reporting)
                             {
-                                IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                                IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                             }
                             DebugWriteLine("ArgumentNullException: " + e, 0);
                             closeIP();
@@ -201,7 +201,7 @@ namespace GardaTia
                             byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                             if (reporting)
                             {
-                                IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                                IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                             }
                             DebugWriteLine("SocketException: " + e, 0);
                             closeIP();
@@ -214,7 +214,7 @@ namespace GardaTia
                             byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                             if (reporting)
                             {
-                                IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                                IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                             }
                             DebugWriteLine("Other Exception: " + e, 0);
                             closeIP();
@@ -228,7 +228,7 @@ namespace GardaTia
                     byte[] msgBytes = Encoding.ASCII.GetBytes(msg);
                     if (reporting)
                     {
-                        IDT_Device.sendCallback(DeviceState.TRANSACTION_FAILED, msgBytes, null, null, RETURN_CODE.SUCCESS, ipaddress);
+                        IDT_Device.sendCallback(DeviceState.SocketFailed, msgBytes, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ipaddress);
                     }
                     DebugWriteLine("Other Exception: " + e, 0);
                     closeIP();

@@ -3,7 +3,7 @@ namespace GardaTia
     public class MilaRexDevices
     {
         private string _name = "";
-        private IDT_DEVICE_Types _type = IDT_DEVICE_Types.idt_device_UNKNOWN;
+        private IDT_DEVICE_Types _type = IDT_DEVICE_Types.IDT_DEVICE_NONE;
         private DEVICE_PROTOCOL_Types _protocol;
         private bool _isSRED;
         private bool _isKB;

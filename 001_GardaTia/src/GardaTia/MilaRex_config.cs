@@ -39,7 +39,7 @@ public class MilaRex_config
                 return false;
             }
 
-            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUMPRO;
+            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO;
         }
     }
 
@@ -52,8 +52,8 @@ public class MilaRex_config
                 return false;
             }
 
-            var augusta = comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_SERIES;
-            if (!augusta && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_S)
+            var augusta = comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA;
+            if (!augusta && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA)
             {
                 augusta = comm.isKB && comm._isQCKB == 1;
                 if (augusta)
@@ -75,7 +75,7 @@ public class MilaRex_config
                 return false;
             }
 
-            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_S && comm.isKB;
+            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA && comm.isKB;
         }
     }
 
@@ -128,7 +128,7 @@ public class MilaRex_config
                 return false;
             }
 
-            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY_IDV;
+            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYI_V;
         }
     }
 
@@ -340,7 +340,7 @@ public class MilaRex_config
                 return false;
             }
 
-            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAGPRO;
+            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO;
         }
     }
 
@@ -396,7 +396,7 @@ public class MilaRex_config
             buffer = Common.getByteArray("7646210e000800000102030405060702006400");
         }
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, numResponse, 3000);
 
@@ -411,7 +411,7 @@ public class MilaRex_config
                     if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
 
-                return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             var data = new byte[response.Length - 1];
@@ -423,7 +423,7 @@ public class MilaRex_config
         {
             if (response.Length > 1) mNumber = Encoding.ASCII.GetString(response);
             else if (response[0] != 6 || response.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
         else if (SPECTRUMPRO)
         {
@@ -434,17 +434,17 @@ public class MilaRex_config
                     if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
 
-                return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             //find length of response
-            if (response.Length <= 16) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (response.Length <= 16) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             var len = 16 + response[16];
-            if (len + 2 >= response.Length) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (len + 2 >= response.Length) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             len += 2 + response[len + 2];
             len += 2;
             if (len >= response.Length || response[len] > response.Length - len - 2)
-                return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             var bytes = new byte[response[len]];
             for (var i = 0; i < bytes.Length; i++) bytes[i] = response[i + len + 2];
             mNumber = Encoding.ASCII.GetString(bytes);
@@ -457,12 +457,12 @@ public class MilaRex_config
     {
         var response = new byte[1];
 
-        if (slot < 0 || slot > 9) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (slot < 0 || slot > 9) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var buffer = new byte[] { (byte)slot };
 
         if (VP8800) response = Common.grsiP2Command(0x81, 0x05, buffer);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -490,7 +490,7 @@ public class MilaRex_config
         var buffer = new byte[1];
         if (VP8800) buffer = Common.grsiP2Command(0x81, 0x07);
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response);
 
@@ -516,12 +516,12 @@ public class MilaRex_config
     {
         var response = new byte[1];
 
-        if (slot < 0 || slot > 9) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (slot < 0 || slot > 9) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var buffer = new byte[] { (byte)slot };
 
         if (VP8800) response = Common.grsiP2Command(0x81, 0x09, buffer);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -549,7 +549,7 @@ public class MilaRex_config
         var buffer = new byte[1];
         if (VP8800) buffer = Common.grsiP2Command(0x81, 0x08);
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response);
 
@@ -577,7 +577,7 @@ public class MilaRex_config
         var buffer = new byte[1];
         if (VP8800 || SREDKEY2) buffer = Common.grsiP2Command(0x81, 0x0C);
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 6000);
 
@@ -595,9 +595,9 @@ public class MilaRex_config
         if (response != null && response.Length > 12 && response[11 + tResponse] != 0x00)
             return Common.getIDGError(response[9], response[11 + tResponse]);
 
-        if (response == null || response.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (response == null || response.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var slotsLen = response[12] * 0x100 + response[13];
-        if (slotsLen > response.Length - 14 - tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (slotsLen > response.Length - 14 - tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         keyslots = new byte[slotsLen];
         Array.Copy(response, 14 + tResponse, keyslots, 0, keyslots.Length);
         return rCode;
@@ -611,13 +611,13 @@ public class MilaRex_config
         {
             //validate index
             if (index != 0x01 && index != 0x02 && index != 0x05 && index != 0x14)
-                return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             //validate slot
             if (index == 0x01 || index == 0x02)
             {
-                if (slot < 0 || slot > 9) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+                if (slot < 0 || slot > 9) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 //validate keyslot to 0 only once it is known that the index is 1 or 2
-                if (slot != 0) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+                if (slot != 0) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             buffer = new byte[] { (byte)index, 0x00, (byte)slot };
@@ -627,13 +627,13 @@ public class MilaRex_config
         {
             //validate index
             if (index != 0x01 && index != 0x02 && index != 0x05 && index != 0x14 && index != 0x0A)
-                return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             buffer = new byte[] { (byte)index, (byte)((slot >> 8) & 0xFF), (byte)(slot & 0xFF) };
             response = Common.grsiP2Command(0x81, 0x0B, buffer);
         }
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -651,9 +651,9 @@ public class MilaRex_config
         if (buffer != null && buffer.Length > 12 && buffer[11 + tResponse] != 0x00)
             return Common.getIDGError(buffer[9], buffer[11 + tResponse]);
 
-        if (buffer == null || buffer.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (buffer == null || buffer.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var slotLen = buffer[12] * 0x100 + buffer[13];
-        if (slotLen > buffer.Length - 14 - tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (slotLen > buffer.Length - 14 - tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         keyslot = new byte[slotLen];
         Array.Copy(buffer, 14 + tResponse, keyslot, 0, keyslot.Length);
         return rCode;
@@ -664,7 +664,7 @@ public class MilaRex_config
         var response = new byte[1];
         var buffer = new byte[1];
         if (address == null || address.Length != 6)
-            return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+            return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (VP8800)
         {
             var tempStr = Common.getHexStringFromBytes(address).ToUpper();
@@ -672,7 +672,7 @@ public class MilaRex_config
             response = Common.grsiP2Command(0xD1, 0x16, Encoding.UTF8.GetBytes(ethMACAddr));
         }
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -718,7 +718,7 @@ public class MilaRex_config
         var request = new byte[1];
         if (VP8800)
         {
-            if (option != 0x00) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+            if (option != 0x00) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             request = Common.grsiP2Command(0xD1, 0x11, requestData);
         }
         else if (NEO2)
@@ -726,7 +726,7 @@ public class MilaRex_config
             request = Common.grsiP2Command(0xD1, 0x1B, requestData);
         }
 
-        if (request.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (request.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(request, ref response);
 
@@ -772,11 +772,11 @@ public class MilaRex_config
         if (!isDefault)
         {
             if (name == null || name.Length == 0 || name.Length > 25)
-                return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-            if (oldPW == null || oldPW.Length != 6) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-            if (newPW == null || newPW.Length != 6) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-            if (!IsDigitsOnly(oldPW)) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-            if (!IsDigitsOnly(newPW)) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+            if (oldPW == null || oldPW.Length != 6) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+            if (newPW == null || newPW.Length != 6) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+            if (!IsDigitsOnly(oldPW)) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+            if (!IsDigitsOnly(newPW)) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             //name+\0+oldPW+newPW
             data = new byte[13 + name.Length];
             var offset = 0;
@@ -794,7 +794,7 @@ public class MilaRex_config
 
         if (NEO2) buffer = Common.grsiP2Command(0x77, 0x81, data);
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 8000);
 
@@ -832,7 +832,7 @@ public class MilaRex_config
 
         if (VP8800 || NEO2) buffer = Common.grsiP2Command(0xD1, 0x13, Encoding.ASCII.GetBytes(data));
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 8000);
 
@@ -856,11 +856,11 @@ public class MilaRex_config
     public RETURN_CODE config_setWifiConfigNEO3(int mode, string ssid, string password, string address, string subnet,
         string gateway, string dns, string remoteIP = null, string remotePort = null)
     {
-        if (mode < 0 || mode > 3) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (mode < 0 || mode > 3) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (ssid.Length == 0 || ssid.Length > 32 || password.Length == 0 || password.Length > 32
             || address.Length == 0 || address.Length > 16 || subnet.Length == 0 || subnet.Length > 16
             || gateway.Length == 0 || gateway.Length > 16)
-            return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+            return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
         var response = new byte[1];
         var buffer = new byte[1];
@@ -877,7 +877,7 @@ public class MilaRex_config
 
         if (NEO2) buffer = Common.grsiP2Command(0xD1, 0x17, Encoding.ASCII.GetBytes(data));
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 8000);
 
@@ -906,7 +906,7 @@ public class MilaRex_config
 
         if (NEO2) response = Common.grsiP2Command(0xD1, 0x18, buffer);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -979,11 +979,11 @@ public class MilaRex_config
     public RETURN_CODE config_setWifiConfig(int mode, string ssid, string password, string address, string subnet,
         string gateway, string remoteIP = null, string remotePort = null)
     {
-        if (mode < 0 || mode > 3) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (mode < 0 || mode > 3) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (ssid.Length == 0 || ssid.Length > 32 || password.Length == 0 || password.Length > 32
             || address.Length == 0 || address.Length > 16 || subnet.Length == 0 || subnet.Length > 16
             || gateway.Length == 0 || gateway.Length > 16)
-            return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+            return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
         var response = new byte[1];
         var buffer = new byte[1];
@@ -1001,7 +1001,7 @@ public class MilaRex_config
 
         if (NEO2) buffer = Common.grsiP2Command(0xD1, 0x17, Encoding.ASCII.GetBytes(data));
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 8000);
 
@@ -1031,7 +1031,7 @@ public class MilaRex_config
         if (NEO2)
             response = Common.grsiP2Command(0xD1, 0x18, buffer);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -1101,14 +1101,14 @@ public class MilaRex_config
 
     public RETURN_CODE config_setWirelessWorkMode(int mode)
     {
-        if (mode < 0 || mode > 5) return RETURN_CODE.RETURN_CODE_INVALID_PARAMETER;
+        if (mode < 0 || mode > 5) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var response = new byte[1];
         var buffer = new byte[1];
         if (NEO2)
             buffer = Common.grsiP2Command(0xD1, 0x19,
                 new[] { (byte)(mode + '0'), (byte)(0)});
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 8000);
 
@@ -1136,7 +1136,7 @@ public class MilaRex_config
 
         if (NEO2) response = Common.grsiP2Command(0xD1, 0x1A, buffer);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -1166,14 +1166,14 @@ public class MilaRex_config
         var buffer = new byte[1];
 
         if (address == null || address.Length < 7 || address.Length > 16)
-            return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+            return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (port == 0) port = 1443;
         var data = Common.getByteArrayFromString(address + '\0' + '\0' + '\0' + '\0');
         data[data.Length - 3] = (byte)(port >> 8);
         data[data.Length - 2] = (byte)(port & 0xFF);
         if (NEO2) response = Common.grsiP2Command(0xD2, 0x01, data);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer, true, 8000);
 
@@ -1202,7 +1202,7 @@ public class MilaRex_config
 
         if (NEO2) response = Common.grsiP2Command(0xD2, 0x02, buffer);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -1222,11 +1222,11 @@ public class MilaRex_config
 
         rCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         //No config found
-        if (buffer == null || buffer.Length < 14) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (buffer == null || buffer.Length < 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var len = buffer[12] * 0x100 + buffer[13];
         if (len == 0) return rCode;
         //valid config found
-        if (len < 4 || len - 4 > buffer.Length - 14) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (len < 4 || len - 4 > buffer.Length - 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var temp = new byte[len - 4];
         Array.Copy(buffer, 14, temp, 0, temp.Length);
         address = Common.EncodeBytesToString(temp);
@@ -1243,7 +1243,7 @@ public class MilaRex_config
         data[1] = keyslot;
         var response = new byte[1];
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA3, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1274,10 +1274,10 @@ public class MilaRex_config
     public RETURN_CODE config_setRKLKeys(short keyNumber, byte[] tr31, byte[] nonce, byte[] hmac, ref byte[] kv,
         ref byte[] nonce_device, ref byte[] hmac_device)
     {
-        if (tr31 == null || nonce == null || hmac == null) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (tr31.Length == 0) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (nonce.Length != 8) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (hmac.Length != 32) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (tr31 == null || nonce == null || hmac == null) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (tr31.Length == 0) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (nonce.Length != 8) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (hmac.Length != 32) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var data = new byte[42 + tr31.Length];
         var offset = 0;
         data[0] = (byte)(keyNumber >> 8);
@@ -1290,7 +1290,7 @@ public class MilaRex_config
         Array.Copy(hmac, 0, data, offset, 32);
         var response = new byte[1];
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0x90, 0x24, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1310,9 +1310,9 @@ public class MilaRex_config
 
         rCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         offset = 14;
-        if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var len = data[12 + tResponse] * 0x100 + data[13];
-        if (len < 40 || len > data.Length - offset) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (len < 40 || len > data.Length - offset) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         kv = new byte[len - 40];
         Array.Copy(data, offset, kv, 0, kv.Length);
         offset += kv.Length;
@@ -1327,7 +1327,7 @@ public class MilaRex_config
     //PEK:true;DEK:false
     public RETURN_CODE config_setKeyslot_PEK_DEK(bool isPEK, byte keyslot)
     {
-        if (keyslot > 9) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (keyslot > 9) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var data = new byte[3];
         if (isPEK)
         {
@@ -1344,7 +1344,7 @@ public class MilaRex_config
 
         var response = new byte[1];
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA4, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1373,7 +1373,7 @@ public class MilaRex_config
         var data = new byte[1];
         var response = new byte[1];
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA5);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1411,10 +1411,10 @@ public class MilaRex_config
         data[6] = 0x00;
         data[7] = 0x00;
         var response = new byte[1];
-        if (workingKey > 2) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (keyUsage > 1) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (workingKey > 2) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (keyUsage > 1) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA2, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1448,10 +1448,10 @@ public class MilaRex_config
         data[6] = 0x00;
         data[7] = 0x00;
         var response = new byte[1];
-        if (outputMode > 2) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (variant > 1) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (outputMode > 2) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (variant > 1) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA2, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1477,9 +1477,9 @@ public class MilaRex_config
     {
         var data = new[] { type };
         var response = new byte[1];
-        if (type > 1) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (type > 1) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0x2F, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1505,9 +1505,9 @@ public class MilaRex_config
     {
         var data = new byte[1];
         var response = new byte[1];
-        if (type > 1) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (type > 1) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0x30);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1535,7 +1535,7 @@ public class MilaRex_config
         var data = new[] { keyindex };
         var response = new byte[1];
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0x81, 0x04, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1553,8 +1553,8 @@ public class MilaRex_config
         if (data != null && data.Length > 12 && data[11 + tResponse] != 0x00)
             return Common.getIDGError(data[9], data[11 + tResponse]);
 
-        if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
-        if (data[13 + tResponse] > data.Length - 14) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
+        if (data[13 + tResponse] > data.Length - 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         val = new byte[data[13 + tResponse]];
         Array.Copy(data, 14, val, 0, val.Length);
 
@@ -1569,7 +1569,7 @@ public class MilaRex_config
         if (isKCV) data[0] = (byte)'Q';
         var response = new byte[1];
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0x81, 0x0A, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data);
 
@@ -1587,8 +1587,8 @@ public class MilaRex_config
         if (data != null && data.Length > 12 && data[11 + tResponse] != 0x00)
             return Common.getIDGError(data[9], data[11 + tResponse]);
 
-        if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
-        if (data[13 + tResponse] > data.Length - 14) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
+        if (data[13 + tResponse] > data.Length - 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         val = new byte[data[13 + tResponse]];
         Array.Copy(data, 14, val, 0, val.Length);
 
@@ -1602,7 +1602,7 @@ public class MilaRex_config
         var buffer = new byte[1];
 
         if (address == null || address.Length < 7 || address.Length > 16)
-            return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+            return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         if (port == 0) port = 1443;
 
         var tBuffer = Common.getByteArrayFromString(address + '\0');
@@ -1614,7 +1614,7 @@ public class MilaRex_config
         Array.Copy(tBuffer, data, tBuffer.Length);
         if (NEO2) response = Common.grsiP2Command(0xD1, 0x1C, data);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer);
 
@@ -1645,14 +1645,14 @@ public class MilaRex_config
         if (VP8800 || NEO2)
             buffer = Common.grsiP2Command(0xD1, 0x15, response);
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
         int tResponse = 0;
-        if (response == null || response.Length < 16) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (response == null || response.Length < 16) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
         if (response != null && response.Length > 8)
         {
@@ -1670,7 +1670,7 @@ public class MilaRex_config
         isStatic = response[14] == 0x31;
 
         var arrLen = response[12 + tResponse] * 0x100 + response[13 + tResponse] - 2;
-        if (arrLen < 0 || arrLen > response.Length - 16 - tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (arrLen < 0 || arrLen > response.Length - 16 - tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var arr = new byte[arrLen];
         Array.Copy(response, 16 + tResponse, arr, 0, arr.Length);
         for (var k = 0; k < arr.Length; k++)
@@ -1699,22 +1699,22 @@ public class MilaRex_config
 
     public RETURN_CODE config_setMasking(byte prePAN, byte postPAN, byte asciiMask, byte hexMask, bool maskExp)
     {
-        if (prePAN < 0 || prePAN > 6) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (postPAN < 0 || postPAN > 6) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (asciiMask < 32 || asciiMask > 127) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (hexMask < 10 || hexMask > 15) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (prePAN < 0 || prePAN > 6) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (postPAN < 0 || postPAN > 6) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (asciiMask < 32 || asciiMask > 127) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (hexMask < 10 || hexMask > 15) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var data = new byte[] { 0xDF, 0xEE, 0x1D, 0x05, prePAN, postPAN, asciiMask, hexMask, 0x31 };
         if (maskExp) data[8] = 0x30;
         var response = new byte[1];
         var numResponse = true;
         if (NEO2) response = Common.grsiP2Command(0x04, 0x00, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data, numResponse, 3000);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
-        if (data.Length == 1 && data[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (data.Length == 1 && data[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (data[11] != 0x00) return Common.getIDGError(data[9], data[11]);
 
@@ -1728,19 +1728,19 @@ public class MilaRex_config
         var data = new byte[1];
         var numResponse = true;
         if (NEO2) data = Common.grsiP2Command(0x03, 0x02);
-        if (data.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (data.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(data, ref response, numResponse, 3000);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
-        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (response[11] != 0x00) return Common.getIDGError(response[9], response[11]);
 
-        if (response.Length < 14) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (response.Length < 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var len = response[12] * 0x100 + response[13];
-        if (len > response.Length - 14) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (len > response.Length - 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var tBytes = new byte[len];
         Array.Copy(response, 14, tBytes, 0, len);
         var bytes = Common.getTagData(tBytes, "DFEE1D");
@@ -1769,18 +1769,18 @@ public class MilaRex_config
     //2 is HID Keyboard
     public RETURN_CODE config_setTrackFormat(byte option)
     {
-        if (option < 0 || option > 0x02) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (option < 0 || option > 0x02) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var data = new byte[] { 0xDF, 0xEE, 0x7D, 0x01, option };
         var response = new byte[1];
         var numResponse = true;
         if (NEO2) response = Common.grsiP2Command(0x04, 0x00, data);
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref data, numResponse, 3000);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
-        if (data.Length == 1 && data[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (data.Length == 1 && data[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (data[11] != 0x00) return Common.getIDGError(data[9], data[11]);
 
@@ -1793,19 +1793,19 @@ public class MilaRex_config
         var data = new byte[1];
         var numResponse = true;
         if (NEO2) data = Common.grsiP2Command(0x03, 0x02);
-        if (data.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (data.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(data, ref response, numResponse, 3000);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
-        if (response == null || response.Length < 16) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (response == null || response.Length < 16) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
-        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (response[11] != 0x00) return Common.getIDGError(response[9], response[11]);
 
         var len = response[12] * 0x100 + response[13];
-        if (len > response.Length - 14) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+        if (len > response.Length - 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         var tBytes = new byte[len];
         Array.Copy(response, 14, tBytes, 0, len);
         var bytes = Common.getTagData(tBytes, "DFEE7D");
@@ -1825,13 +1825,13 @@ public class MilaRex_config
         if (NEO2)
             data = Common.grsiP2Command(0x90, 0x07, new byte[1]);
         else if (VP3300) data = Common.grsiP2Command(0x91, 0x10, blob);
-        if (data.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (data.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(data, ref response, numResponse, 3000);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
-        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         int tResponse = 0;
         if (response != null && response.Length > 8)
@@ -1850,7 +1850,7 @@ public class MilaRex_config
         rCode = comm.processCommand(data, ref response, numResponse, 3000);
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
-        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (response != null && response[11 + tResponse] != 0x00)
             return Common.getIDGError(response[9], response[11 + tResponse], response[10 + tResponse]);
@@ -1861,7 +1861,7 @@ public class MilaRex_config
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
-        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (response != null && response[11 + tResponse] != 0x00)
             return Common.getIDGError(response[9], response[11 + tResponse], response[10 + tResponse]);
@@ -1875,13 +1875,13 @@ public class MilaRex_config
         var data = new byte[1];
         var numResponse = true;
         if (NEO2) data = Common.grsiP2Command(0x2C, 0x51);
-        if (data.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (data.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(data, ref response, numResponse, 3000);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
-        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (response[11] != 0x00) return Common.getIDGError(response[9], response[11]);
 
@@ -1892,20 +1892,20 @@ public class MilaRex_config
             int blobLen = response[len++];
             if (blobLen == 0x81 && len < response.Length) blobLen = response[len++];
             if (blobLen == 0x82 && len + 1 < response.Length) blobLen = response[len++] * 256 + response[len++];
-            if (blobLen > response.Length - len) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (blobLen > response.Length - len) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             var buffer = new byte[blobLen];
             Array.Copy(response, len, buffer, 0, blobLen);
             len = 0;
             while (len < blobLen)
             {
                 if (len + 3 >= blobLen || buffer[len + 3] + 4 > blobLen - len)
-                    return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 if (buffer[len] == 0xFF)
                 {
-                    if (buffer[len + 3] < 8) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                    if (buffer[len + 3] < 8) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     var udlen = buffer[len + 7];
                     var alen = buffer[len + 3] - 8 - udlen;
-                    if (alen < 0) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                    if (alen < 0) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     var udid = new byte[udlen];
                     var attributes = new byte[alen];
                     Array.Copy(buffer, len + 8, udid, 0, udlen);
@@ -1931,9 +1931,9 @@ public class MilaRex_config
 
     public RETURN_CODE config_setDate(int year, int month, int day)
     {
-        if (year < 1950 || year > 2030) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (month < 1 || month > 12) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (day < 1 || day > 31) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (year < 1950 || year > 2030) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (month < 1 || month > 12) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (day < 1 || day > 31) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var response = new byte[1];
         byte[] buffer = null;
         if (VP3300 || KIOSKIII || VENDIII || VENDI || UNIPAYI_V)
@@ -1946,10 +1946,10 @@ public class MilaRex_config
             response = Common.grsiP2Command(0x25, 0x03, data);
         }
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer, true, 3000);
-        if (buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         int tResponse = 0;
         if (buffer != null && buffer.Length > 8)
@@ -1972,15 +1972,15 @@ public class MilaRex_config
         byte[] buffer = null;
         if (VP3300 || KIOSKIII || VENDIII || VENDI || UNIPAYI_V) response = Common.grsiP2Command(0x25, 0x04);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer, true, 3000);
-        if (buffer != null && buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (buffer != null && buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (buffer == null)
         {
             if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
-            return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
 
 
@@ -2012,8 +2012,8 @@ public class MilaRex_config
 
     public RETURN_CODE config_setTime(int hour, int minute)
     {
-        if (hour < 0 || hour > 23) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (minute < 0 || minute > 59) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (hour < 0 || hour > 23) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (minute < 0 || minute > 59) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
         var response = new byte[1];
         byte[] buffer = null;
         if (VP3300 || KIOSKIII || VENDIII || VENDI || UNIPAYI_V)
@@ -2022,11 +2022,11 @@ public class MilaRex_config
             response = Common.grsiP2Command(0x25, 0x01, data);
         }
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer, true, 3000);
 
-        if (buffer != null && buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (buffer != null && buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         int tResponse = 0;
         if (buffer != null && buffer.Length > 8)
@@ -2049,15 +2049,15 @@ public class MilaRex_config
         byte[] buffer = null;
         if (VP3300 || KIOSKIII || VENDIII || VENDI || UNIPAYI_V) response = Common.grsiP2Command(0x25, 0x02);
 
-        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer, true, 3000);
-        if (buffer != null && buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+        if (buffer != null && buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         if (buffer == null)
         {
             if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
-            return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
 
         int tResponse = 0;
@@ -2107,7 +2107,7 @@ public class MilaRex_config
             buffer = Common.grsiP2Command(0x12, 0x01);
         }
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, numResponse, 3000);
         if (response == null) response = new byte[0];
@@ -2205,7 +2205,7 @@ public class MilaRex_config
         }
         else if (VP3300 || UNIPAYI_V || KIOSKIII || VENDIII || VENDI || VP8800 || NEO2)
         {
-            if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+            if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
             int tResponse = 0;
             if (response != null && response.Length > 8)
@@ -2219,10 +2219,10 @@ public class MilaRex_config
             if (response != null && response[11 + tResponse] != 0x00)
                 return Common.getIDGError(response[9], response[11 + tResponse]);
 
-            if (response.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (response.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             var len = response[12 + tResponse] * 0x100 + response[13 + tResponse];
             if (len > 10) len = 10;
-            if (len > response.Length - 14 - tResponse) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (len > response.Length - 14 - tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             var bytes = new byte[len];
             Array.Copy(response, 14 + tResponse, bytes, 0, bytes.Length);
             sNumber = Encoding.ASCII.GetString(bytes);
@@ -2236,21 +2236,21 @@ public class MilaRex_config
                     if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
 
-                return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
-            if (response.Length <= 16) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (response.Length <= 16) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             var len = 16 + response[16] + 2;
-            if (len >= response.Length) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (len >= response.Length) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             len += 2 + response[len];
-            if (len >= response.Length) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (len >= response.Length) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             len += 2 + response[len];
-            if (len >= response.Length) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (len >= response.Length) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             len += 2 + response[len];
-            if (len >= response.Length) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (len >= response.Length) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             var bytes = new byte[response[len]];
             if (bytes.Length > 10) bytes = new byte[10];
-            if (bytes.Length > response.Length - len - 2) return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            if (bytes.Length > response.Length - len - 2) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             for (var i = 0; i < bytes.Length; i++) bytes[i] = response[i + len + 2];
             sNumber = Encoding.ASCII.GetString(bytes);
         }
@@ -2276,7 +2276,7 @@ public class MilaRex_config
                 "785301" + "11" + "08" + msrControl.ToString("X2") + iccControl.ToString("X2") + "000000000000");
         }
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, numResponse, 3000);
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
@@ -2288,7 +2288,7 @@ public class MilaRex_config
                 if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
             }
 
-            return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
 
         comm.bypassCheck = true;
@@ -2303,7 +2303,7 @@ public class MilaRex_config
         var numResponse = true;
         if (AUGUSTA) buffer = Common.getByteArray("78520111");
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, numResponse, 3000);
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
@@ -2315,7 +2315,7 @@ public class MilaRex_config
                 if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
             }
 
-            return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
 
         if (response[5] == 0)
@@ -2347,7 +2347,7 @@ public class MilaRex_config
             buffer = Common.getByteArray("78530112" + "04 " + control.ToString("X2") + "000000");
         }
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, numResponse, 3000);
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
@@ -2359,7 +2359,7 @@ public class MilaRex_config
                 if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
             }
 
-            return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
 
         comm.bypassCheck = true;
@@ -2374,7 +2374,7 @@ public class MilaRex_config
         var numResponse = true;
         if (AUGUSTA) buffer = Common.getByteArray("78520112");
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, numResponse, 3000);
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
@@ -2386,7 +2386,7 @@ public class MilaRex_config
                 if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
             }
 
-            return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
 
         if (response.Length > 5 && response[5] == 0)
@@ -2418,7 +2418,7 @@ public class MilaRex_config
             buffer = Common.grsiP2Command(0xC7, 0x36, buffer);
         }
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 3000);
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
@@ -2430,12 +2430,12 @@ public class MilaRex_config
                 if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
             }
 
-            return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
 
         if (VP3300 || NEO2 || UNIPAYI_V)
         {
-            if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+            if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
             int tResponse = 0;
             if (response != null && response.Length > 8)
@@ -2461,7 +2461,7 @@ public class MilaRex_config
             buffer = Common.getByteArray("78520107");
         else if (VP3300 || NEO2 || UNIPAYI_V) buffer = Common.grsiP2Command(0xC7, 0x37);
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 3000);
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
@@ -2474,12 +2474,12 @@ public class MilaRex_config
                     if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
 
-                return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
         if (VP3300 || NEO2 || UNIPAYI_V)
         {
-            if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_UNDEFINED;
+            if (response.Length == 1 && response[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
             int tResponse = 0;
             if (response != null && response.Length > 8)
@@ -2555,21 +2555,21 @@ public class MilaRex_config
                     break;
 
                 default:
-                    return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
         }
         else if (L100 || L80 || K100)
         {
             if (baud < 0x02 || baud > 0x09 || baud == 0x05 || baud == 0x08)
-                return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             buffer = Common.getByteArray("705301" + "41" + "013" + baud);
         }
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 3000);
 
-        if (rCode != RETURN_CODE.RETURN_CODE_UNDEFINED)
+        if (rCode != RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE)
         {
             if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -2581,7 +2581,7 @@ public class MilaRex_config
                         if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
                     }
 
-                    return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
         }
 
@@ -2641,7 +2641,7 @@ public class MilaRex_config
 
         if (L100 || L80 || K100) buffer = Common.getByteArray("705201" + "41");
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 3000);
 
@@ -2654,7 +2654,7 @@ public class MilaRex_config
                 if (response[0] == 0x15) return (RETURN_CODE)((response[1] << 8) + response[2]);
             }
 
-            return RETURN_CODE.RETURN_CODE_INVALID_RESPONSE;
+            return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         }
 
         baud = response[4] - 48;
@@ -2668,13 +2668,13 @@ public class MilaRex_config
         var response = new byte[1];
         var buffer = new byte[1];
 
-        if (swipeVal != 0 && swipeVal != 1) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (doneVal != 0 && doneVal != 1) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
-        if (delay > 30) return RETURN_CODE.RETURN_CODE_BAD_PARAMETER_WARNING;
+        if (swipeVal != 0 && swipeVal != 1) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (doneVal != 0 && doneVal != 1) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+        if (delay > 30) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
         if (NEO2) buffer = Common.grsiP2Command(0xF0, 0xF4, new byte[] { swipeVal, doneVal, delay });
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 3000);
 
@@ -2688,7 +2688,7 @@ public class MilaRex_config
 
         if (NEO2) buffer = Common.grsiP2Command(0xF0, 0xF5);
 
-        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_EXCEPTION;
+        if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(buffer, ref response, true, 3000);
 

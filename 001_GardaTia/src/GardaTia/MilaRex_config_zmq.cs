@@ -51,7 +51,7 @@ namespace GardaTia
             CommandGetDeviceSerialNumber info = this.comm.zmqDevice.SendCommand<CommandGetDeviceSerialNumber>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 // The device status is offset by 200 to land in the RETURN_CODE range, so a status

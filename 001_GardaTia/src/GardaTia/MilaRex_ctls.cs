@@ -37,7 +37,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_spectrumPro) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO) ? true : false;
             }
         }
 
@@ -49,8 +49,8 @@ namespace GardaTia
                     return false;
                 else
                 {
-                    Boolean bRet = (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_augusta) ? true : false;
-                    if (!bRet && comm.getDeviceType() == IDT_DEVICE_Types.idt_device_augustaKB)
+                    Boolean bRet = (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA) ? true : false;
+                    if (!bRet && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB)
                     {
                         bRet = comm.isKB && comm._isQCKB == 1;
                         if (bRet)
@@ -70,7 +70,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_augustaKB && comm.isKB) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB && comm.isKB) ? true : false;
             }
         }
 
@@ -81,7 +81,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_VP3300) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3300) ? true : false;
             }
         }
 
@@ -92,7 +92,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_NEO2 && !comm.l100PassthroughEnabled(string.Empty) && !comm.l80PassthroughEnabled(string.Empty)) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && !comm.l100PassthroughEnabled(string.Empty) && !comm.l80PassthroughEnabled(string.Empty)) ? true : false;
             }
         }
 
@@ -103,7 +103,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_VP8800) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP8800) ? true : false;
             }
         }
 
@@ -114,7 +114,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_UniPayIV) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYI_V) ? true : false;
             }
         }
 
@@ -125,7 +125,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_kioskIII) ? true : false;
+                    return (comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII) ? true : false;
             }
         }
 
@@ -136,7 +136,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_VendIII) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII) ? true : false;
             }
         }
 
@@ -147,7 +147,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_Vend) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI) ? true : false;
             }
         }
 
@@ -158,7 +158,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_unipay) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY) ? true : false;
             }
         }
 
@@ -169,7 +169,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_miniSmartII) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII) ? true : false;
             }
         }
 
@@ -180,7 +180,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_L100 || ((comm.getDeviceType() == IDT_DEVICE_Types.idt_device_NEO2) && comm.l100PassthroughEnabled(string.Empty))) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L100 || ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2) && comm.l100PassthroughEnabled(string.Empty))) ? true : false;
             }
         }
 
@@ -191,7 +191,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_L80 || ((comm.getDeviceType() == IDT_DEVICE_Types.idt_device_NEO2) && comm.l80PassthroughEnabled(string.Empty))) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L80 || ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2) && comm.l80PassthroughEnabled(string.Empty))) ? true : false;
             }
         }
 
@@ -202,7 +202,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_K100) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_K100) ? true : false;
             }
         }
 
@@ -213,7 +213,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_CM100) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_CM100) ? true : false;
             }
         }
 
@@ -227,8 +227,8 @@ namespace GardaTia
                     return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_tDynamo
                         || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_tDynamo
                         || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_AUDIO_MAGSTRIPE
-                        || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_unimag
-                        || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_unimag_Pro) ? true : false;
+                        || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG
+                        || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO) ? true : false;
             }
         }
 
@@ -250,7 +250,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_SREDKey2) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY2) ? true : false;
             }
         }
 
@@ -283,7 +283,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_unimag) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG) ? true : false;
             }
         }
 
@@ -294,7 +294,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_unimag_Pro) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO) ? true : false;
             }
         }
 
@@ -318,9 +318,9 @@ namespace GardaTia
         public RETURN_CODE ctls_removeApplicationData(byte[] AID)
         {
             if (AID == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             else if (AID.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
@@ -330,12 +330,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -371,12 +371,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -398,7 +398,7 @@ namespace GardaTia
             byte[] commandToSend = new byte[1];
 
             if (statusCode < 0 || statusCode > 2)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (statusCode == 0x01)
                 statusCode = 0x00;
             else if (statusCode == 0x00)
@@ -417,12 +417,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -441,9 +441,9 @@ namespace GardaTia
         public RETURN_CODE ctls_removeCAPK(byte[] capk)
         {
             if (capk == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             else if (capk.Length != 6)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
@@ -458,12 +458,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -493,12 +493,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -525,12 +525,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref receivedData, true, 10000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (receivedData.Length == 1 && receivedData[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (receivedData != null && receivedData.Length > 8)
@@ -573,11 +573,11 @@ namespace GardaTia
         public RETURN_CODE ctls_updateBalance(byte statusCode, byte[] authCode, byte[] date, byte[] time)
         {
             if (authCode != null && authCode.Length != 8)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (date != null && date.Length != 3)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (time != null && time.Length != 3)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             string dataToSend = Common.getHexStringFromBytes(new byte[] { statusCode });
             if (authCode != null)
@@ -595,13 +595,13 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
 
             RETURN_CODE rt = comm.processCommand(commandToSend, ref tlvs, true, 2000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (tlvs.Length == 1 && tlvs[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (tlvs != null && tlvs.Length > 8)
@@ -621,7 +621,7 @@ namespace GardaTia
         {
 
             if (AID == null || AID.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             byte[] result = Common.getByteArray("9F0600" + Common.getHexStringFromBytes(AID) + "DFEE4F0101");
 
             result[2] = (byte)AID.Length;
@@ -632,12 +632,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref result, true, 2000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (result.Length == 1 && result[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (result != null && result.Length > 8)
@@ -670,7 +670,7 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             if (comm.lastCommand != null && comm.lastCommand.Length == 16 && comm.lastCommand[10] == 0x03 && comm.lastCommand[11] == 0x05 && comm.lastResponse != null)
             {
@@ -683,7 +683,7 @@ namespace GardaTia
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -763,7 +763,7 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             if (comm.lastCommand != null && comm.lastCommand.Length == 16 && comm.lastCommand[10] == 0x03 && comm.lastCommand[11] == 0x05 && comm.lastResponse != null)
             {
@@ -775,7 +775,7 @@ namespace GardaTia
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (receivedData == null || (receivedData.Length == 1 && receivedData[0] == 0x00))
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (receivedData != null && receivedData.Length > 8)
@@ -894,9 +894,9 @@ namespace GardaTia
         {
 
             if (tlv == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             else if (tlv.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
@@ -906,12 +906,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 5000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -932,9 +932,9 @@ namespace GardaTia
         {
 
             if (tlv == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             else if (tlv.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
@@ -944,12 +944,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 5000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -978,12 +978,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 5000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1023,9 +1023,9 @@ namespace GardaTia
         public RETURN_CODE ctls_trySetTerminalData(byte[] tlv, ref byte[] rejectedTLV, ref byte[] convertedTLV)
         {
             if (tlv == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             else if (tlv.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             RETURN_CODE ret = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
             ret = ctls_setTerminalData(tlv);
@@ -1037,9 +1037,9 @@ namespace GardaTia
 
             Dictionary<string, string> d = Common.processTLVUnencrypted(tlv, false);
             if (d == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (d.Count == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             StringBuilder sbRejectedTags = new StringBuilder();
             StringBuilder sbConvertedTags = new StringBuilder();
@@ -1087,9 +1087,9 @@ namespace GardaTia
         public RETURN_CODE ctls_setTerminalData(byte[] tlv)
         {
             if (tlv == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             else if (tlv.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
@@ -1097,20 +1097,20 @@ namespace GardaTia
             {
                 Dictionary<string, string> d = Common.processTLVUnencrypted(tlv, false);
                 if (d == null)
-                    return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 if (d.Count == 0)
-                    return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 commandToSend = Common.grsiP2Command(0x04, 0x00, tlv, false);
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1131,9 +1131,9 @@ namespace GardaTia
         public RETURN_CODE ctls_setCAPK(byte[] key)
         {
             if (key == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (key.Length < 33)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             key = MilaRex_emv.formatCAPK(key);
 
@@ -1152,12 +1152,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1176,9 +1176,9 @@ namespace GardaTia
         public RETURN_CODE ctls_retrieveCAPK(byte[] capk, ref byte[] key)
         {
             if (capk == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             else if (capk.Length != 6)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
@@ -1193,12 +1193,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1223,9 +1223,9 @@ namespace GardaTia
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
             if (RID == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             else if (RID.Length != 5)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             if (VP8800)
             {
@@ -1238,12 +1238,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1284,12 +1284,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1348,7 +1348,7 @@ namespace GardaTia
 
             }
 
-            return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+            return RETURN_CODE.RETURN_CODE_FAILED;
 
         }
 
@@ -1367,7 +1367,7 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
@@ -1382,7 +1382,7 @@ namespace GardaTia
             }
 
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1409,12 +1409,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1436,20 +1436,20 @@ namespace GardaTia
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
             if (key == null || key.Length != 16)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (NEO2)
             {
                 commandToSend = Common.grsiP2Command(0x04, 0x10, key, false);
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
 
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1477,12 +1477,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1508,12 +1508,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response2, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response2.Length == 1 && response2[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response2 != null && response2.Length > 8)
@@ -1539,12 +1539,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1570,12 +1570,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1606,7 +1606,7 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
@@ -1624,7 +1624,7 @@ namespace GardaTia
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1655,12 +1655,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -1691,7 +1691,7 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
@@ -1709,7 +1709,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)(0xBB00 | response[1]);
                 }
-                return RETURN_CODE.RETURN_CODE_FAIL; // something else happened
+                return RETURN_CODE.RETURN_CODE_FAILED; // something else happened
             }
 
             return rt;
@@ -1719,7 +1719,7 @@ namespace GardaTia
         {
 
             if (timeout < 0 || timeout > 255)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             comm.setFastEMV(isFastEMV);
 
@@ -1791,13 +1791,13 @@ namespace GardaTia
             if (VP8800 || VP3300 || NEO2 || KIOSKIII || VENDIII || VENDI)
             {
                 if (commandToSend.Length < 2)
-                    return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 rt = comm.processCommand(commandToSend, ref response, blocking, 500, doEvents, false, false, false, false, false, false, 0);
             }
             else
             {
                 if (commandToSend.Length < 2)
-                    return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 rt = comm.processCommand(commandToSend, ref response, blocking, 500, doEvents, false, false, false, false, false, false, 0);
             }
 
@@ -1838,12 +1838,12 @@ namespace GardaTia
                     {
                         return (RETURN_CODE)(0xBB00 | response[1]);
                     }
-                    return RETURN_CODE.RETURN_CODE_FAIL; // something else happened
+                    return RETURN_CODE.RETURN_CODE_FAILED; // something else happened
                 }
             }
             else if (VP8800 || VP3300 || NEO2 || KIOSKIII || VENDIII || VENDI)
             {
-                if (rt == RETURN_CODE.RETURN_CODE_NO_RESPONSE)
+                if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 }
@@ -1916,7 +1916,7 @@ namespace GardaTia
 
             RETURN_CODE rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             rt = MilaRexComm.sendCommandKIII(commandToSend, ref response, blocking, 500);
 
 
@@ -1930,7 +1930,7 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
 
-            if (rt == RETURN_CODE.RETURN_CODE_NO_RESPONSE)
+            if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
             {
                 rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -1955,11 +1955,11 @@ namespace GardaTia
         {
 
             if (amount < 0 || amount > 9999999999.99)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (amtOther < 0 || amtOther > 9999999999.99)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (timeout < 0 || timeout > 255)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             bool blocking = false;
 
@@ -2126,7 +2126,7 @@ namespace GardaTia
             if (VP8800 || VP3300 || NEO2 || KIOSKIII || VENDIII || VENDI)
             {
                 if (commandToSend.Length < 2)
-                    return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 if (comm != null)
                 {
                     comm.emvEvent = true;
@@ -2144,7 +2144,7 @@ namespace GardaTia
             else
             {
                 if (commandToSend.Length < 2)
-                    return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 rt = comm.processCommand(commandToSend, ref response, blocking, 3000, false, false, false, false, false, false, false, 0);
 
             }
@@ -2195,12 +2195,12 @@ namespace GardaTia
                     }
                     if (comm != null)
                         comm.emvEvent = false;
-                    return RETURN_CODE.RETURN_CODE_FAIL; // something else happened
+                    return RETURN_CODE.RETURN_CODE_FAILED; // something else happened
                 }
             }
             else if (VP8800 || VP3300 || NEO2 || KIOSKIII || VENDIII || VENDI)
             {
-                if (rt == RETURN_CODE.RETURN_CODE_NO_RESPONSE)
+                if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 }
@@ -2318,7 +2318,7 @@ namespace GardaTia
 
             RETURN_CODE rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             rt = MilaRexComm.sendCommandKIII(commandToSend, ref response, blocking, 500);
 
 
@@ -2332,7 +2332,7 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
 
-            if (rt == RETURN_CODE.RETURN_CODE_NO_RESPONSE)
+            if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
             {
                 rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -2360,9 +2360,9 @@ namespace GardaTia
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
             if (key == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (key.Length != 16)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             if (VP8800 || VP3300 || NEO2 || KIOSKIII || VENDIII || VENDI || UNIPAYI_V)
             {
@@ -2370,12 +2370,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -2397,7 +2397,7 @@ namespace GardaTia
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
             if (numBlocks < 1 || numBlocks > 3 || blockList == null || blockList.Length < numBlocks * 2 || blockList.Length > numBlocks * 3)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (VP8800 || VP3300 || NEO2 || KIOSKIII || VENDIII || VENDI || UNIPAYI_V)
             {
                 response = new byte[blockList.Length + 2];
@@ -2408,12 +2408,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -2437,9 +2437,9 @@ namespace GardaTia
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
             if (block == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (block.Length != 16)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (VP8800 || VP3300 || NEO2 || KIOSKIII || VENDIII || VENDI || UNIPAYI_V)
             {
                 response = new byte[block.Length + 2];
@@ -2450,12 +2450,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -2476,19 +2476,19 @@ namespace GardaTia
             byte[] response2 = new byte[1];
             byte[] commandToSend = new byte[1];
             if (command == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (VP8800 || VP3300 || NEO2 || KIOSKIII || VENDIII || VENDI || UNIPAYI_V)
             {
                 commandToSend = Common.grsiP2Command(0x2c, 0x44, command, false);
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response2, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response2.Length == 1 && response2[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response2 != null && response2.Length > 8)
@@ -2512,18 +2512,18 @@ namespace GardaTia
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
             if (blockList == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (blockList.Length != 2 && blockList.Length != 4 && blockList.Length != 6 && blockList.Length != 8
                && blockList.Length != 3 && blockList.Length != 6 && blockList.Length != 9 && blockList.Length != 12)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (serviceCode == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (serviceCode.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             if (numBlocks < 1 || numBlocks > 4 || blockList == null || blockList.Length < numBlocks * 2 || blockList.Length > numBlocks * 3 ||
                serviceCode == null || serviceCode.Length < 2 || serviceCode.Length % 2 != 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             int numberOfServices = serviceCode.Length / 2;
             response = new byte[serviceCode.Length + blockList.Length + 3];
@@ -2539,12 +2539,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -2570,7 +2570,7 @@ namespace GardaTia
             byte[] commandToSend = new byte[1];
             if (blockCount < 1 || blockCount > 255 || blockList == null || blockList.Length < blockCount * 2 || blockList.Length > blockCount * 4
                || blockData == null || blockData.Length != 16 * blockCount || serviceCode == null || serviceCode.Length < 2 || serviceCode.Length % 2 != 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             int numberOfServices = serviceCode.Length / 2;
             response = new byte[serviceCode.Length + blockList.Length + 3 + blockData.Length];
@@ -2587,12 +2587,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response != null && response.Length > 8)
@@ -2617,7 +2617,7 @@ namespace GardaTia
             byte[] commandToSend = new byte[1];
             int timeout = 3000;
             if (nfcCmdPkt == null || nfcCmdPkt.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (nfcCmdPkt.Length == 2 && nfcCmdPkt[0] == 0xFF)
             {
                 timeout = (nfcCmdPkt[1] + 5) * 1000;
@@ -2629,12 +2629,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response2, true, timeout, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response2.Length == 1 && response2[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response2 != null && response2.Length > 8)
@@ -2658,9 +2658,9 @@ namespace GardaTia
             byte[] response2 = new byte[1];
             byte[] commandToSend = new byte[1];
             if (nodeCode == null)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             if (nodeCode.Length == 0)
-                return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             response2 = new byte[nodeCode.Length + 2];
             response2[0] = 0x02;
@@ -2673,12 +2673,12 @@ namespace GardaTia
             }
 
             if (commandToSend.Length < 2)
-                return RETURN_CODE.RETURN_CODE_INTERNAL_ERROR;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             RETURN_CODE rt = comm.processCommand(commandToSend, ref response2, true, 3000, false, false, false, false, false, false, false, 0);
             if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rt;
             if (response2.Length == 1 && response2[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
 
             int isExtHead = 0;
             if (response2 != null && response2.Length > 8)

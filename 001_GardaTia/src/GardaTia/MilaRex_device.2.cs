@@ -105,7 +105,7 @@ namespace GardaTia
                 }
                 Profile.DebugWriteLine(_ident, "device_cancelTransaction 6", 0);
 
-                if (RETURN_CODE.rT_SUCCESS != rt)
+                if (RETURN_CODE.RETURN_CODE_DO_SUCCESS != rt)
                 {
                     return rt;
                 }
@@ -167,7 +167,7 @@ namespace GardaTia
                 Profile.DebugWriteLine(_ident, "emv_cancelTransaction 10", 0);
                 if (!comm._cancelEMV)
                 {
-                    IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_TERMINATED, null, null, null, errorCodeSDK.rT_SUCCESS, _ident, false, (IDT_DEVICE_Types)(-1));
+                    IDT_Device.sendCallback(DeviceState.TransactionCancelled, null, null, null, errorCodeSDK.rT_SUCCESS, _ident, false, (IDT_DEVICE_Types)(-1));
                 }
                 comm._cancelEMV = false;
                 Profile.DebugWriteLine(_ident, "emv_cancelTransaction 11", 0);
@@ -193,7 +193,7 @@ namespace GardaTia
             int timeout = 30000;
             RETURN_CODE rt;
 
-            if (comm.getDeviceProtocol() != DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_IDG)
+            if (comm.getDeviceProtocol() != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 rt = errorCodeSDK.rT_CMD_IS_NOT_AVAILABLE;
 
@@ -208,7 +208,7 @@ namespace GardaTia
                 string IntializationCmd = "0x75";
                 string expCertCmdCode = "0x35";
                 //SPECTRUMPRO use 76 32 to call export cert
-                if (IDT_Device.getDeviceType(null) == IDT_DEVICE_Types.IDT_DEVICE_MILAREX_SPECTRUMPRO)
+                if (IDT_Device.getDeviceType(null) == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                 {
                     IntializationCmd = "0x76";
                     expCertCmdCode = "0x32";
@@ -260,9 +260,9 @@ namespace GardaTia
             DEVICE_PROTOCOL_Types protocol = comm.getDeviceProtocol();
             IDT_DEVICE_Types deviceType = comm.getDeviceType();
             int type = 0;
-            if (protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_GRS)
+            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                 type = 1;
-            else if (deviceType != IDT_DEVICE_Types.IDT_DEVICE_MILAREX_UNIMAG_III && deviceType != IDT_DEVICE_Types.IDT_DEVICE_MILAREX_SECUREMAG)
+            else if (deviceType != IDT_DEVICE_Types.IDT_DEVICE_UNIMAG && deviceType != IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG)
                 timeout = 10000;
 
             switch (type)
@@ -400,10 +400,10 @@ namespace GardaTia
             DEVICE_PROTOCOL_Types protocol = comm.getDeviceProtocol();
             IDT_DEVICE_Types deviceType = comm.getDeviceType();
             int type = 0;
-            if (protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_GRS)
+            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                 type = 1;
-            else if (protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_IDG
-                && deviceType != IDT_DEVICE_Types.IDT_DEVICE_MILAREX_UNIMAG_III)
+            else if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG
+                && deviceType != IDT_DEVICE_Types.IDT_DEVICE_UNIMAG)
                 type = 2;
 
             switch (type)
@@ -459,7 +459,7 @@ namespace GardaTia
                     string tempstring = "";
                     string[] cmdParametersText = { };
                     //SPECTRUMPRO use 76 32 to call export cert
-                    if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_MILAREX_SPECTRUMPRO)
+                    if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                     {
                         tt.createCommandString(cmdParametersText,
                                 "0x76", "0x32", ref tempstring);
@@ -482,7 +482,7 @@ namespace GardaTia
                                     + ((int)res1[2]));
                         }
                     }
-                    if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_MILAREX_SPECTRUMPRO)
+                    if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                     {
                         certCEK = new byte[(int)res1[6] + ((int)res1[7]) * 256];
                         certCSK = new byte[(int)res1[8 + certCEK.Length] + ((int)res1[9 + certCEK.Length]) * 256];
@@ -520,7 +520,7 @@ namespace GardaTia
             DEVICE_PROTOCOL_Types protocol = comm.getDeviceProtocol();
             responselog = "";
 
-            if (protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_IDG)
+            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 if (rkiUtil.cmdStringSetKeyIDG(rkmsKN, rkmsAP, rkmsKB, rkmsKA, rmksNonce, rkmsSC, ref commandstring, ref responselog))
                 {
@@ -582,7 +582,7 @@ namespace GardaTia
             DEVICE_PROTOCOL_Types protocol = comm.getDeviceProtocol();
             responselog = "";
 
-            if (protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_IDG)
+            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 if (!rkiUtil.cmdStringKeyVerificationIDG(rmksNonce, ref commandstring, ref responselog))
                 {
@@ -699,7 +699,7 @@ namespace GardaTia
 
             DEVICE_PROTOCOL_Types protocol = comm.getDeviceProtocol();
             result = errorCodeSDK.rT_CMD_IS_NOT_AVAILABLE;
-            if (protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_IDG || protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC3_IDG)
+            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC3_IDG)
             {
                 result = device_sendVivoCommandP2_ext(Common.getByteArray("90")[0], Common.getByteArray("07")[0], payload, ref response, 3000);
             }
@@ -733,7 +733,7 @@ namespace GardaTia
 
             RETURN_CODE rt;
 
-            if (comm.getDeviceProtocol() == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_GRS)
+            if (comm.getDeviceProtocol() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
             {
                 rt = errorCodeSDK.rT_CMD_IS_NOT_AVAILABLE;
 
@@ -746,7 +746,7 @@ namespace GardaTia
                 string[] cmdParametersText = { };
                 string IntializationCmd = "0x75";
 
-                if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_MILAREX_SPECTRUMPRO)
+                if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                 {
                     IntializationCmd = "0x76";
                 }
@@ -790,7 +790,7 @@ namespace GardaTia
             DEVICE_PROTOCOL_Types protocol = comm.getDeviceProtocol();
             IDT_DEVICE_Types deviceType = comm.getDeviceType();
             int type = 0;
-            if (protocol == DEVICE_PROTOCOL_Types.PROTOCOL_SPEC2_GRS)
+            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                 type = 1;
 
             switch (type)
@@ -846,7 +846,7 @@ namespace GardaTia
                     tt.comm = comm;
                     string tempstring = "";
                     string[] cmdParametersText = { };
-                    if ( deviceType == IDT_DEVICE_Types.IDT_DEVICE_MILAREX_SPECTRUMPRO)
+                    if ( deviceType == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                     {
                         tt.createCommandString(cmdParametersText,
                                 "0x76", "0x32", ref tempstring);
@@ -869,7 +869,7 @@ namespace GardaTia
                                     + ((int)res1[2]));
                         }
                     }
-                    if ( deviceType == IDT_DEVICE_Types.IDT_DEVICE_MILAREX_SPECTRUMPRO)
+                    if ( deviceType == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                     {
                         certCEK = new byte[(int)res1[6] + ((int)res1[7]) * 256];
                         certCSK = new byte[(int)res1[8 + certCEK.Length] + ((int)res1[9 + certCEK.Length]) * 256];

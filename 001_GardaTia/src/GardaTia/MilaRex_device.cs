@@ -16,7 +16,7 @@ namespace GardaTia
 		{
 			if (comm == null)
 			{
-				return RETURN_CODE.RETURN_CODE_MODEL_NOT_SUPPORTED;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			comm.clearAllCallbacks();
 			comm.transactionCallback = callback;
@@ -33,15 +33,15 @@ namespace GardaTia
 			bool flag = false;
 			if (amount < 0.0 || amount > 9999999999.9)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+				return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 			}
 			if (amtOther < 0.0 || amtOther > 9999999999.9)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+				return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 			}
 			if (timeout < 0 || timeout > 255)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+				return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 			}
 			bool flag2 = false;
 			byte[] ibuf = new byte[1];
@@ -92,14 +92,14 @@ namespace GardaTia
 								comm.bypassCheck = true;
 								return ZALNORIA_Device.SharedController.emv_startTransaction(amount, amtOther, exponent, type, timeout, tags, false, isFastEMV, _ident);
 							}
-							MilaRexComm milaRexComm = Profile.getComm(ZALNORIA_DEVICE_Types.idtdevice_MiniSmartII, DEVICE_INTERFACE_Types.deviceinterface_usb, "");
+							MilaRexComm milaRexComm = Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "");
 							if (milaRexComm == null)
                             {
-                                milaRexComm = Profile.getComm(ZALNORIA_DEVICE_Types.idtdevice_MiniSmartII, DEVICE_INTERFACE_Types.deviceinterface_streamingaudio, "");
+                                milaRexComm = Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO_JACK, "");
 							}
 							if (milaRexComm == null)
 							{
-								return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+								return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 							}
 							commands = Common.getByteArray("531A0131");
 							byte[] obuf = new byte[0];
@@ -296,7 +296,7 @@ namespace GardaTia
 					}
 					if (options.Length != 4)
 					{
-						return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+						return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 					}
 					if (options[3] == 1)
 					{
@@ -361,7 +361,7 @@ namespace GardaTia
 			flag = true;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE2 = comm.processCommand(commands, ref ibuf, flag3, 500, flag);
 			if (ibuf != null && ibuf.Length > 100)
@@ -381,7 +381,7 @@ namespace GardaTia
 				}
 				return rETURN_CODE2;
 			}
-			if (rETURN_CODE2 == RETURN_CODE.RETURN_CODE_NO_RESPONSE_DATA)
+			if (rETURN_CODE2 == RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE)
 			{
 				rETURN_CODE2 = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			}
@@ -417,7 +417,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: false, 2000);
 			if (obuf.Length > 11 && obuf[11] != 0)
@@ -443,7 +443,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: false, 20000);
 			int num = 0;
@@ -472,7 +472,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			int num = 0;
@@ -501,7 +501,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			int num = 0;
@@ -530,7 +530,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			int num = 0;
@@ -559,7 +559,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			int num = 0;
@@ -588,7 +588,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			int num = 0;
@@ -617,7 +617,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			int num = 0;
@@ -666,7 +666,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			int num = 0;
@@ -696,11 +696,11 @@ namespace GardaTia
 			}
 			if (hours < 0 || hours > 23)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+				return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 			}
 			if (minutes < 0 || minutes > 59)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+				return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 			}
 			bool isSecure = comm.isSecure;
 			byte[] commands = new byte[1];
@@ -714,7 +714,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: false, 2000);
 			int num = 0;
@@ -740,7 +740,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			int num = 0;
@@ -767,7 +767,7 @@ namespace GardaTia
 			RETURN_CODE rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
 			if (rETURN_CODE != 0)
@@ -776,7 +776,7 @@ namespace GardaTia
 			}
 			if (obuf == null)
 			{
-				return RETURN_CODE.RETURN_CODE_NO_RESPONSE_DATA;
+				return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 			}
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
@@ -802,7 +802,7 @@ namespace GardaTia
 		{
 			if (seconds == 0)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_INPUT;
+				return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 			}
 			byte[] obuf = new byte[1];
 			byte[] commands = new byte[1];
@@ -816,7 +816,7 @@ namespace GardaTia
 			}
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			Common.pause(200);
 			int num = (seconds + 5) * 1000;
@@ -864,7 +864,7 @@ namespace GardaTia
 			}
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			Common.pause(200);
 			comm.processCommand(commands, ref ibuf, ibuf_isLast: true, 3000);
@@ -918,13 +918,13 @@ namespace GardaTia
 			}
 			if (commands.Length < 2)
 			{
-				return RETURN_CODE.RETURN_CODE_INVALID_COMMAND;
+				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			Profile.DebugWriteLine(_ident, "device_resetTransaction 4");
 			Common.pause(200);
 			RETURN_CODE rETURN_CODE = comm.processCommand(commands, ref ibuf, ibuf_isLast: true, 3000);
 			Profile.DebugWriteLine(_ident, "device_resetTransaction 5");
-			if (rETURN_CODE == RETURN_CODE.RETURN_CODE_NO_RESPONSE_DATA)
+			if (rETURN_CODE == RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE)
 			{
 				rETURN_CODE = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 			}
@@ -952,7 +952,7 @@ namespace GardaTia
 					Profile.DebugWriteLine(_ident, "device_resetTransaction 8");
 					Common.pause(200);
 					ZALNORIA_Device.cancelKIII();
-					return RETURN_CODE.RETURN_CODE_OUT_OF_RANGE;
+					return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 				}
 				ZALNORIA_Device.cancelKIII();
 			}
@@ -985,7 +985,7 @@ namespace GardaTia
 			Profile.DebugWriteLine(_ident, "emv_cancelTransaction 10");
 			if (!comm._cancelEMV)
 			{
-				ZALNORIA_Device.sendCallback(DeviceState.EMV, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, _ident);
+				ZALNORIA_Device.sendCallback(DeviceState.TransactionCancelled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, _ident);
 			}
 			comm._cancelEMV = false;
 			Profile.DebugWriteLine(_ident, "emv_cancelTransaction 11");

@@ -52,7 +52,7 @@ namespace GardaTia
             CommandGetDeviceFirmwareVersion info = this.comm.zmqDevice.SendCommand<CommandGetDeviceFirmwareVersion>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 // The device status plus 200 gives the RETURN_CODE, for example status 0 gives
@@ -77,7 +77,7 @@ namespace GardaTia
             var info = this.comm.zmqDevice.SendCommand<CommandGetBootLoaderVersion>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 RETURN_CODE returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;
@@ -98,7 +98,7 @@ namespace GardaTia
             var info = this.comm.zmqDevice.SendCommand<CommandGetDeviceRT1050FirmwareVersion>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 RETURN_CODE returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;
@@ -119,7 +119,7 @@ namespace GardaTia
             var info = this.comm.zmqDevice.SendCommand<CommandGetDeviceModuleVersions>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 RETURN_CODE returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;
@@ -158,7 +158,7 @@ namespace GardaTia
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
             {
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else
             {
@@ -190,7 +190,7 @@ namespace GardaTia
                             if (returnCode != 0)
                             {
                                 returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;
-                                if (returnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESSWITH_MSG)
+                                if (returnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                     returnCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                             }
                         }
@@ -228,7 +228,7 @@ namespace GardaTia
             var info = this.comm.zmqDevice.SendCommand<CommandGetHardwareInformation>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 RETURN_CODE returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;
@@ -249,7 +249,7 @@ namespace GardaTia
             var info = this.comm.zmqDevice.SendCommand<CommandGetDeviceTime>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 RETURN_CODE returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;
@@ -277,7 +277,7 @@ namespace GardaTia
             var info = this.comm.zmqDevice.SendCommand<CommandGet24HRSelfCheckTime>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 RETURN_CODE returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;

@@ -45,7 +45,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_spectrumpro;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO;
             }
         }
         private bool AUGUSTA
@@ -56,8 +56,8 @@ namespace GardaTia
                 {
                     return false;
                 }
-                bool isNew =  comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_augusta;
-                if (!isNew && comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_augusta_K2)
+                bool isNew =  comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA;
+                if (!isNew && comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB)
                 {
                     isNew = comm.isKB && comm._isQCKB==1;
                     if (isNew)
@@ -74,7 +74,7 @@ namespace GardaTia
             get
             {
                 if (comm == null) return false;
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_augusta_K2 && comm.isKB;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB && comm.isKB;
             }
         }
         private bool VP3300
@@ -85,7 +85,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_vp3300;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3300;
             }
         }
         private bool NEO2
@@ -107,7 +107,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_vp8800;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP8800;
             }
         }
 
@@ -119,7 +119,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_unipay_i_VP;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAYI_V;
             }
         }
 
@@ -131,7 +131,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.isKiosk() || comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_kioskIII;
+                return comm.isKiosk() || comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII;
             }
         }
         private bool VENDIII
@@ -142,7 +142,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_ID_VP3300;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3300;
             }
         }
         private bool VENDI
@@ -153,7 +153,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_vendi;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VENDI;
             }
         }
         private bool UNIPAY
@@ -164,7 +164,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_unipay_I;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAYI_V;
             }
         }
         private bool MINISMARTII
@@ -175,7 +175,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_miniSmartII;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII;
             }
         }
         private bool L100
@@ -186,7 +186,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_DynaPro && comm.l100PassthroughEnabled(""));
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L100 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_DynaPro && comm.l100PassthroughEnabled(""));
             }
         }
 
@@ -198,7 +198,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L80 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_DynaPro && comm.l80PassthroughEnabled(""));
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L80 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_DynaPro && comm.l80PassthroughEnabled(""));
             }
         }
 
@@ -210,7 +210,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_K100;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_K100;
             }
         }
         private bool CM100
@@ -221,7 +221,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_id100_cm;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_CM100;
             }
         }
         private bool SECUREMAG
@@ -236,7 +236,7 @@ namespace GardaTia
                     comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_sedna_zim ||
                     comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_bt_reader ||
                     comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_kb ||
-                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_uniMag_II_ID);
+                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG);
             }
         }
         private bool SECUREKEY
@@ -258,7 +258,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_sredKey2;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SREDKEY2;
             }
         }
 
@@ -304,7 +304,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_uniMag_II_ID;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG;
             }
         }
 
@@ -354,7 +354,7 @@ namespace GardaTia
                         return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                     }
                 }
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             byte[] terminalIDB = new byte[buffer[0x07]];
             Array.Copy(buffer, 9, terminalIDB, 0, terminalIDB.Length);
@@ -397,7 +397,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -410,7 +410,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 int skip = 0;
                 if (SPECTRUMPRO)
@@ -429,7 +429,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -489,7 +489,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -502,7 +502,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 int skip = 0;
                 if (SPECTRUMPRO)
@@ -520,7 +520,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -571,11 +571,11 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -629,7 +629,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB)
             {
@@ -642,7 +642,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 byte[] responseB = new byte[buffer.Length - 1];
                 for (int i = 0; i < buffer.Length - 1; i++)
@@ -662,7 +662,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 byte[] responseB = new byte[buffer[7]];
                 Array.Copy(buffer, 7 + 2, responseB, 0, responseB.Length);
@@ -672,7 +672,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -705,11 +705,11 @@ namespace GardaTia
         {
             if (AID == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (AID.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -729,7 +729,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -762,11 +762,11 @@ namespace GardaTia
             }
             if (AID == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (AID.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -799,7 +799,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -812,14 +812,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP3300 || NEO2 || UNIPAYI_V || VP8800)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -851,11 +851,11 @@ namespace GardaTia
         {
             if (capk == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (capk.Length != 6)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -879,7 +879,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -910,11 +910,11 @@ namespace GardaTia
             }
             if (capk == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (capk.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -946,7 +946,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -959,14 +959,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -997,11 +997,11 @@ namespace GardaTia
             }
             if (crlList == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (crlList.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -1034,7 +1034,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -1047,14 +1047,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP8800||VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -1109,7 +1109,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -1122,14 +1122,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP8800||VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -1172,7 +1172,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -1221,7 +1221,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -1234,14 +1234,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP8800||VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -1285,7 +1285,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -1339,7 +1339,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -1352,14 +1352,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -1409,13 +1409,13 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -1442,7 +1442,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             return rt;
@@ -1471,11 +1471,11 @@ namespace GardaTia
             }
             if(buffer==null)
             {
-                return RETURN_CODE.RETURN_CODE_DO_FAILED_BUT_CONTINUE_WAITING;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             if (buffer != null && buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -1598,11 +1598,11 @@ namespace GardaTia
             }
             if (buffer == null)
             {
-                return RETURN_CODE.RETURN_CODE_DO_FAILED_BUT_CONTINUE_WAITING;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB)
             {
@@ -1615,7 +1615,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 try
                 {
@@ -1634,14 +1634,14 @@ namespace GardaTia
                             }
                             else
                             {
-                                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                             }
                         }
                     }
                 }
                 catch
                 {
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
 
             }
@@ -1656,7 +1656,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 try
                 {
@@ -1674,14 +1674,14 @@ namespace GardaTia
                 }
                 catch
                 {
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -1712,7 +1712,7 @@ namespace GardaTia
                 }
                 catch
                 {
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             return rt;
@@ -1727,11 +1727,11 @@ namespace GardaTia
         {
             if (tags == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (tags.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] buffer = new byte[1];
             byte[] tosend = new byte[1];
@@ -1769,7 +1769,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 int skip = 0;
                 if (SPECTRUMPRO)
@@ -1783,7 +1783,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -1841,11 +1841,11 @@ namespace GardaTia
             }
             if (name == null || tlv == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (name.Length == 0 || tlv.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -1854,12 +1854,12 @@ namespace GardaTia
 
             if (tags == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (tags.Count == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB)
             {
@@ -1889,7 +1889,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -1902,14 +1902,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP3300 || NEO2 || UNIPAYI_V||VP8800)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -1936,11 +1936,11 @@ namespace GardaTia
         {
             if (terminalID == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (terminalID.Length != 8)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] buffer = new byte[1];
             byte[] tosend = new byte[1];
@@ -1970,7 +1970,7 @@ namespace GardaTia
                         return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                     }
                 }
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return rt;
         }
@@ -2006,7 +2006,7 @@ namespace GardaTia
             }
             if (recvBuffer == null || recvBuffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (SPECTRUMPRO || AUGUSTA || AUGUSTA_KB || MINISMARTII)
             {
@@ -2019,7 +2019,7 @@ namespace GardaTia
                             return (RETURN_CODE)((recvBuffer[1] << 8) + recvBuffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
 
 
@@ -2036,7 +2036,7 @@ namespace GardaTia
             {
                 if (recvBuffer.Length == 1 && recvBuffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (recvBuffer != null && recvBuffer.Length > 8)
@@ -2065,7 +2065,7 @@ namespace GardaTia
         {
             if (configuration < 1 || configuration > 23)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] tag = new byte[] { (byte)configuration };
 
@@ -2100,7 +2100,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (VP3300 || NEO2 || UNIPAYI_V)
             {
@@ -2110,7 +2110,7 @@ namespace GardaTia
 
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -2138,7 +2138,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             return rt;
@@ -2166,7 +2166,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -2194,11 +2194,11 @@ namespace GardaTia
         {
             if (crl == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (crl.Length != 9 && crl.Length != 6)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -2225,7 +2225,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -2253,11 +2253,11 @@ namespace GardaTia
         {
             if (exception == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (exception.Length != 12)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -2277,7 +2277,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -2304,11 +2304,11 @@ namespace GardaTia
         {
             if (exception == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (exception.Length !=12)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -2328,7 +2328,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -2368,7 +2368,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -2395,11 +2395,11 @@ namespace GardaTia
         {
             if (crl == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (crl.Length != 9)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -2419,7 +2419,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -2461,7 +2461,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -2507,7 +2507,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -2550,7 +2550,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -2599,7 +2599,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -2646,7 +2646,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -2682,15 +2682,15 @@ namespace GardaTia
             byte[] tosend = new byte[1];
             if (cert == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (nonce == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (signature == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] tags = new byte[6 + cert.Length + nonce.Length + signature.Length];
             int pos = 0;
@@ -2724,7 +2724,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -2767,11 +2767,11 @@ namespace GardaTia
             byte[] tosend = new byte[1];
             if (cert == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (signature == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] tags = new byte[4 + cert.Length + signature.Length];
             int pos = 0;
@@ -2800,7 +2800,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -2849,7 +2849,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -2901,7 +2901,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -2931,7 +2931,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             return rt;
@@ -2949,11 +2949,11 @@ namespace GardaTia
         {
             if (tlv == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (tlv.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             byte[] original = null;
@@ -2980,12 +2980,12 @@ namespace GardaTia
             Dictionary<string, string> unencrypted_tags = Common.processTLVUnencrypted(original);
             if (unencrypted_tags == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (unencrypted_tags.Count == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             foreach (KeyValuePair<string, string> pair in unencrypted_tags)
             {//if they try to set any of the encrypted bits, remove them from the list
@@ -3091,11 +3091,11 @@ namespace GardaTia
         {
             if (tlv == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (tlv.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] original = null;
             emv_retrieveTerminalData(ref original);
@@ -3123,11 +3123,11 @@ namespace GardaTia
             }
             if (tlv == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (tlv.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -3136,12 +3136,12 @@ namespace GardaTia
 
             if (tags == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (tags.Count == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB)
             {
@@ -3171,7 +3171,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -3184,14 +3184,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -3214,16 +3214,16 @@ namespace GardaTia
         {
             if (tlv == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (config<1||config>4)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             }
             if (tlv.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -3232,12 +3232,12 @@ namespace GardaTia
 
             if (tags == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (tags.Count == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (VP8800)
             {
@@ -3254,11 +3254,11 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -3286,11 +3286,11 @@ namespace GardaTia
         {
             if (key == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (key.Length < 33)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -3320,7 +3320,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -3371,11 +3371,11 @@ namespace GardaTia
             }
             if (key == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (key.Length < 34)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             // Performing the_length_of_the_copy = the_length_of_the_tag - 34(length of the RID and checksum)
@@ -3416,7 +3416,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -3429,14 +3429,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP3300 || NEO2 || UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -3468,11 +3468,11 @@ namespace GardaTia
             }
             if (list == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (list.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -3513,7 +3513,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -3526,14 +3526,14 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (NEO2||VP8800||VP3300||UNIPAYI_V)
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -3561,7 +3561,7 @@ namespace GardaTia
         {
             if (AID == null || AID.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;                
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;                
             }
             byte[] tosend = Common.getByteArray("9F0600" + Common.getHexStringFromBytes(AID) + "DFEE4F0102");
             tosend[2]=(byte)AID.Length;
@@ -3584,7 +3584,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -3617,11 +3617,11 @@ namespace GardaTia
         {
             if (AID == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (AID.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] buffer = new byte[1];
@@ -3655,7 +3655,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB)
             {
@@ -3668,7 +3668,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 tlv = new byte[buffer.Length - 3];
                 for (int i = 0; i < tlv.Length; i++)
@@ -3687,7 +3687,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 tlv = new byte[buffer[7] + (buffer[8] * 256)];
                 Array.Copy(buffer, 7 + 2, tlv, 0, tlv.Length);
@@ -3696,7 +3696,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -3725,7 +3725,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -3799,11 +3799,11 @@ namespace GardaTia
         {
             if (capk == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (capk.Length != 6)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] buffer = new byte[1];
             byte[] tosend = new byte[1];
@@ -3827,7 +3827,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -3862,11 +3862,11 @@ namespace GardaTia
             }
             if (capk == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (capk.Length != 6)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] buffer = new byte[1];
             byte[] tosend = new byte[1];
@@ -3894,7 +3894,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB)
             {
@@ -3907,7 +3907,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 key = new byte[buffer.Length - 1];
                 for (int i = 0; i < key.Length; i++)
@@ -3926,7 +3926,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 key = new byte[buffer[5] + (buffer[6] * 256)];
                 Array.Copy(buffer, 5 + 2, key, 0, key.Length);
@@ -3935,7 +3935,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -3963,11 +3963,11 @@ namespace GardaTia
 
             if (RID == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (RID.Length != 5)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if(VP8800)
             {
@@ -3988,7 +3988,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             int offset = 0;
             if (buffer != null && buffer.Length > 8)
@@ -4047,7 +4047,7 @@ namespace GardaTia
             }
             if (buffer.Length == 1 && buffer[0] == 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             int offset = 0;
@@ -4149,7 +4149,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB)
             {
@@ -4162,7 +4162,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 keys = new byte[buffer.Length - 3];
                 for (int i = 0; i < keys.Length; i++)
@@ -4181,7 +4181,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 keys = new byte[buffer[7] + (buffer[8] * 256)];
                 Array.Copy(buffer, 7 + 2, keys, 0, keys.Length);
@@ -4190,7 +4190,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -4249,7 +4249,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -4262,7 +4262,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 int skip = 3;
                 if (SPECTRUMPRO)
@@ -4279,7 +4279,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 if (buffer != null && buffer.Length > 8)
@@ -4343,7 +4343,7 @@ namespace GardaTia
             }
             if (buffer == null || buffer.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             if (MINISMARTII || AUGUSTA || AUGUSTA_KB || SPECTRUMPRO)
             {
@@ -4356,7 +4356,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
                 int skip = 3;
                 if (SPECTRUMPRO)
@@ -4373,7 +4373,7 @@ namespace GardaTia
             {
                 if (buffer.Length == 1 && buffer[0] == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 int offset = 0;
                 int minlengthoffset = 0;
@@ -4403,7 +4403,7 @@ namespace GardaTia
         {
             if (result < 0 || result > 4)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (result == 0)
             {
@@ -4411,7 +4411,7 @@ namespace GardaTia
                 {
                     if (pinblock.Length != 8)
                     {
-                        return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                     }
                 }
             }
@@ -4422,7 +4422,7 @@ namespace GardaTia
             {
                 if (pinblock.Length != 8)
                 {
-                    return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 userint=new byte[] {(byte)result,pinblock[0], pinblock[1], pinblock[2], pinblock[3], pinblock[4], pinblock[5], pinblock[6], pinblock[7]};
             }
@@ -4447,7 +4447,7 @@ namespace GardaTia
                 if (userint != null)
                 {
                     MilaRex_parse parser = new MilaRex_parse(comm);
-                    parser.processReceivedData(ZALNORIA_DEVICE_Types.zalnoria_device_vp8800, userint);
+                    parser.processReceivedData(ZALNORIA_DEVICE_Types.IDT_DEVICE_VP8800, userint);
                     Array.Clear(userint, 0, userint.Length);
                 }
                 if (userint != null && ZALNORIA_Device.clearArrays)
@@ -4457,7 +4457,7 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
             }
-            if (rt == RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED)
+            if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -4509,23 +4509,23 @@ namespace GardaTia
 
             if (amount < 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (amount > 9999999999.99)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (amtOther < 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (amtOther > 9999999999.99)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (comm == null)
             {
-                return RETURN_CODE.RETURN_CODE_DO_FAILED;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             comm.clearAllCallbacks();
             comm.transactionCallback = callback;
@@ -4712,7 +4712,7 @@ namespace GardaTia
                     {
                         comm.emvEvent = false;
                     }
-                    if (Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_augusta, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_augusta, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "").pid == 0x3830)
+                    if (Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "").pid == 0x3830)
                     { //ksi 2.0..so add the extra FFE3 tags for 
                         comm._autoAuthenticate = true;
                         tags2 = Common.getByteArray(Common.getHexStringFromBytes(tags2) + "DFEE1A485F2857DF4ADF4C849F395F349F279F029F039F349F359F1E9F539F099F41DF4D9F269F10829F369F37959A9C9F339F15DF4FDF4F9F075F255F24DF4BDFEE23DFEE25DFEE265ADF34");
@@ -4774,10 +4774,10 @@ namespace GardaTia
                     {
                         comm.emvEvent = false;
                     }
-                    return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 tosend = Common.grsiP2Command(0x60, 0x10, Common.getByteArray(fb + timed + seconds + Common.getHexStringFromBytes(Common.encodeTags(taglist))), false);
-                if (UNIPAYI_V && Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_unipay_i_VP, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_unipay_i_VP, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "").pid == 0x3140)
+                if (UNIPAYI_V && Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAYI_V, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAYI_V, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "").pid == 0x3140)
                 { //ksi 2.0..so add the extra FFE3 tags for 
                     comm._autoAuthenticate = true;
                     string tags3 = Common.getHexStringFromBytes(Common.encodeTags(taglist)) + "DFEE1A485F2857DF4ADF4C849F395F349F279F029F039F349F359F1E9F539F099F41DF4D9F269F10829F369F37959A9C9F339F15DF4FDF4F9F075F255F24DF4BDFEE23DFEE25DFEE265ADF34";
@@ -4859,7 +4859,7 @@ namespace GardaTia
                 }
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
-            if (rt == RETURN_CODE.RETURN_CODE_ERROR_SEND_COMMAND_MORE_THAN_ONCE)
+            if (rt == RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV)
             {
                 rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -4941,7 +4941,7 @@ namespace GardaTia
                         {
                             comm.processingEMV = false;
                         }
-                        return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                        return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     }
 
                 }
@@ -5057,7 +5057,7 @@ namespace GardaTia
                         comm.emvEvent = false;
                     }
 
-                    if (Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_augusta, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_augusta, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "").pid == 0x3830)
+                    if (Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "").pid == 0x3830)
                     { //ksi 2.0..so add the extra FFE3 tags for 
                         comm._autoAuthenticate = true;
                         tags2 = Common.getByteArray(Common.getHexStringFromBytes(tags2) + "DFEE1A485F2857DF4ADF4C849F395F349F279F029F039F349F359F1E9F539F099F41DF4D9F269F10829F369F37959A9C9F339F15DF4FDF4F9F075F255F24DF4BDFEE23DFEE25DFEE265ADF34");
@@ -5132,11 +5132,11 @@ namespace GardaTia
                     {
                         comm.emvEvent = false;
                     }
-                    return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 tosend = Common.grsiP2Command(0x60, 0x10, Common.getByteArray(fb + timed + seconds + Common.getHexStringFromBytes(Common.encodeTags(taglist))), false);
-                if (UNIPAYI_V && Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_unipay_i_VP, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_unipay_i_VP, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "").pid == 0x3140)
+                if (UNIPAYI_V && Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAYI_V, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAYI_V, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "").pid == 0x3140)
                 { //ksi 2.0..so add the extra FFE3 tags for 
                     comm._autoAuthenticate = true;
                     string tags3 = Common.getHexStringFromBytes(Common.encodeTags(taglist)) + "DFEE1A485F2857DF4ADF4C849F395F349F279F029F039F349F359F1E9F539F099F41DF4D9F269F10829F369F37959A9C9F339F15DF4FDF4F9F075F255F24DF4BDFEE23DFEE25DFEE265ADF34";
@@ -5262,7 +5262,7 @@ namespace GardaTia
                     {
                         comm.processingEMV = false;
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V)
@@ -5312,7 +5312,7 @@ namespace GardaTia
             StringBuilder userint = new StringBuilder();
             string sel = selection.ToString("X2");
             string ty =((int)type).ToString("X2");
-            if (type==EMV_LCD_DISPLAY_MODE.LCD_Idle)
+            if (type==EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_CANCEL)
             {
                 userint.Append("0100" + ty);
             }
@@ -5330,7 +5330,7 @@ namespace GardaTia
             }
             else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V)
             {
-                if (type == EMV_LCD_DISPLAY_MODE.LCD_Idle)
+                if (type == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_CANCEL)
                 {
                     tosend = Common.grsiP2Command(0x61, 0x01, Common.getByteArray(ty), false);
                 }
@@ -5351,25 +5351,25 @@ namespace GardaTia
         public RETURN_CODE emv_callbackResponsePIN(EMV_PIN_MODE type, byte[] KSN, byte[] PIN)
         {
             byte[] buffer = new byte[1];
-            if (type != EMV_PIN_MODE.PIN_Display_AND_Return)
+            if (type != EMV_PIN_MODE.EMV_PIN_MODE_CANCEL)
             {
                 if (PIN == null)
                 {
-                    return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (PIN.Length == 0)
                 {
-                    return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
             }
             StringBuilder userint = new StringBuilder();
             int len = 0;
             int livInt = (int)type;
-            if (type == EMV_PIN_MODE.PIN_Display_AND_Return)
+            if (type == EMV_PIN_MODE.EMV_PIN_MODE_CANCEL)
             {
                 userint.Append("010000");
             }
-            else if (type==EMV_PIN_MODE.PIN_Display||type==EMV_PIN_MODE.PIN_Display_AND_PAM||type==EMV_PIN_MODE.PIN_Display_AND_CVM)
+            else if (type==EMV_PIN_MODE.EMV_PIN_MODE_OFFLINE||type==EMV_PIN_MODE.EMV_PIN_MODE_POG||type==EMV_PIN_MODE.EMV_PIN_MODE_MCPOG)
             {
                 len = 5 + PIN.Length;
                 userint.Append(len.ToString("X2") + "00");
@@ -5396,7 +5396,7 @@ namespace GardaTia
             {
                 userint = new StringBuilder();
                 userint.Append(livInt.ToString("X2"));
-                if (type != EMV_PIN_MODE.PIN_Display_AND_Return)
+                if (type != EMV_PIN_MODE.EMV_PIN_MODE_CANCEL)
                 {
                     if (KSN == null)
                     {
@@ -5434,11 +5434,11 @@ namespace GardaTia
 
             if (KCV == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (KCV.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (NEO2)
@@ -5460,24 +5460,24 @@ namespace GardaTia
 
             switch (type)//see if we need to put more placeholders for the KSN and PIN
             {
-                case EMV_PIN_MODE.PIN_Display_AND_Return: break;
-                case EMV_PIN_MODE.PIN_Confirm_And_Cancel: break;
+                case EMV_PIN_MODE.EMV_PIN_MODE_CANCEL: break;
+                case EMV_PIN_MODE.EMV_PIN_MODE_BYPASS: break;
                 default:
                     if (PIN == null)
                     {
-                        return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                     }
                     if (PIN.Length <8)
                     {
-                        return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                     }
                     if (KSN == null)
                     {
-                        return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                     }
                     if (KSN.Length <10)
                     {
-                        return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                     }
 
                     tosend = new byte[5 + PIN.Length + KSN.Length];
@@ -5511,11 +5511,11 @@ namespace GardaTia
 
             if (KSN == null)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (KSN.Length < 10)
             {
-                return RETURN_CODE.RETURN_CODE_INCORRECT_PARAMETER_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             tosend = new byte[KSN.Length];
@@ -5590,7 +5590,7 @@ namespace GardaTia
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V)
@@ -5620,7 +5620,7 @@ namespace GardaTia
 
             if (comm == null)
             {
-                return RETURN_CODE.RETURN_CODE_DO_FAILED;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             comm.clearAllCallbacks();
             comm.transactionCallback = callback;
@@ -5660,7 +5660,7 @@ namespace GardaTia
             if (AUGUSTA)
             {
 
-                if (Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_augusta, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.zalnoria_device_augusta, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_HID, "").pid == 0x3830)
+                if (Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "") != null && Profile.getComm(ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "").pid == 0x3830)
                 { //ksi 2.0..so add the extra FFE3 tags for 
                     updatedTLV = Common.getByteArray(Common.getHexStringFromBytes(updatedTLV) + "DFEE1A485F2857DF4ADF4C849F395F349F279F029F039F349F359F1E9F539F099F41DF4D9F269F10829F369F37959A9C9F339F15DF4FDF4F9F075F255F24DF4BDFEE23DFEE25DFEE265ADF34");
                     tosend = Common.getByteArray("72460502" + fb + seconds + Common.getHexStringFromBytes(updatedTLV));
@@ -5735,12 +5735,12 @@ namespace GardaTia
                     {
                         if (buffer[0] == (byte)ZALNORIADeviceProtocol.NAK)
                         {
-                            ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_ERROR, null, null, null, (RETURN_CODE)((buffer[1] << 8) + buffer[2]), comm.ident);
+                            ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionFailed, null, null, null, (RETURN_CODE)((buffer[1] << 8) + buffer[2]), comm.ident);
                             emv_cancelTransaction();
                             return (RETURN_CODE)((buffer[1] << 8) + buffer[2]);
                         }
                     }
-                    ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_ERROR, null, null, null, RETURN_CODE.RETURN_CODE_BAD_RESPONSE, comm.ident);
+                    ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionFailed, null, null, null, RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE, comm.ident);
                     emv_cancelTransaction();
                     if (AUGUSTA && comm._ledStatus > 0)
                     {
@@ -5751,7 +5751,7 @@ namespace GardaTia
                     {
                         comm.processingEMV = false;
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else 
@@ -5760,7 +5760,7 @@ namespace GardaTia
                 {
 
 
-                    if (rt == RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED)
+                    if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
                     {
                         rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     }
@@ -5851,7 +5851,7 @@ namespace GardaTia
             Profile.DebugWriteLine(comm.ident,"emv_completeTransaction：wait");
             if (comm == null)
             {
-                return RETURN_CODE.RETURN_CODE_DO_FAILED;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             comm.clearAllCallbacks();
             comm.transactionCallback = callback;
@@ -5995,7 +5995,7 @@ namespace GardaTia
                     {
                         comm.processingEMV = false;
                     }
-                    return RETURN_CODE.RETURN_CODE_BAD_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
 
             }
@@ -6029,12 +6029,12 @@ namespace GardaTia
                         if (buffer != null)
                         {
                             MilaRex_parse parser = new MilaRex_parse(comm);
-                            parser.processReceivedData(ZALNORIA_DEVICE_Types.zalnoria_device_vp8800, buffer);
+                            parser.processReceivedData(ZALNORIA_DEVICE_Types.IDT_DEVICE_VP8800, buffer);
                             Array.Clear(buffer, 0, buffer.Length);
                         }
                         return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     }
-                    if (rt == RETURN_CODE.RETURN_CODE_ERROR_NOT_SUPPORTED)
+                    if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
                     {
                         rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     }

@@ -52,7 +52,7 @@ namespace GardaTia
             CommandGetKernelVersion info = this.comm.zmqDevice.SendCommand<CommandGetKernelVersion>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if(info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 // The device status plus 200 gives the RETURN_CODE; on failure that code is
@@ -77,7 +77,7 @@ namespace GardaTia
             var info = this.comm.zmqDevice.SendCommand<CommandGetKernelCheckValue>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 RETURN_CODE returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;
@@ -99,7 +99,7 @@ namespace GardaTia
             var info = this.comm.zmqDevice.SendCommand<CommandGetConfigurationCheckValue>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
-                return RETURN_CODE.NO_RESPONSE_FROM_DEVICE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             else
             {
                 RETURN_CODE returnCode = (RETURN_CODE)info.CurrentResponse.Status + 200;

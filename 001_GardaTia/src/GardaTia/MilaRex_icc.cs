@@ -33,7 +33,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_SPECTRUMPRO;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO;
             }
         }
 
@@ -41,8 +41,8 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                bool lResult = comm.getDeviceType() == IDT_DEVICE_Types.idt_device_AUGUSTA_ENCRYPTED;
-                if (!lResult && comm.getDeviceType() == IDT_DEVICE_Types.idt_device_AUGUSTA_NON_ENCRYPTED) {
+                bool lResult = comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA;
+                if (!lResult && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB) {
                     lResult = comm.isKB && comm._isQCKB == 1;
                     if (lResult)
                         comm.calcNextNGA = true;
@@ -56,7 +56,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_AUGUSTA_NON_ENCRYPTED && comm.isKB;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB && comm.isKB;
             }
         }
 
@@ -64,7 +64,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_VP3300;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3300;
             }
         }
 
@@ -72,7 +72,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_NEO_2 && !comm.l100PassthroughEnabled("") && !comm.l80PassthroughEnabled("");
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && !comm.l100PassthroughEnabled("") && !comm.l80PassthroughEnabled("");
             }
         }
 
@@ -80,7 +80,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_VP8800;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP8800;
             }
         }
 
@@ -88,7 +88,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_UNIPAYI_V;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYI_V;
             }
         }
 
@@ -96,7 +96,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_KIOSKIII;
+                return comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII;
             }
         }
 
@@ -104,7 +104,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_VENDIII;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII;
             }
         }
 
@@ -112,7 +112,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_VENDI;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI;
             }
         }
 
@@ -128,7 +128,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_MINI_SMART_II;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII;
             }
         }
 
@@ -136,7 +136,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_ADYNAMO || (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_NEO_2 && comm.l100PassthroughEnabled(""));
+                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_ADYNAMO || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled(""));
             }
         }
 
@@ -144,14 +144,14 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_L80 || (comm.getDeviceType() == IDT_DEVICE_Types.idt_device_NEO_2 && comm.l80PassthroughEnabled(""));
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L80 || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled(""));
             }
         }
         private bool K100 {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_K100;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_K100;
             }
         }
 
@@ -159,7 +159,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_CM100;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_CM100;
             }
         }
 
@@ -167,7 +167,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_SECUREMAG || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_SECUREMAG || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_BTMAG || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_UNIMAG || comm.getDeviceType() == IDT_DEVICE_Types.idt_device_UNIMAG_PRO;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO;
             }
         }
 
@@ -175,7 +175,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_SECUREKEY;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREKEY;
             }
         }
 
@@ -183,7 +183,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_SREDKEY2;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY2;
             }
         }
 
@@ -191,7 +191,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_BTPAY;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY;
             }
         }
 
@@ -199,7 +199,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_BTMAG;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG;
             }
         }
 
@@ -207,7 +207,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_UNIMAG;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG;
             }
         }
 
@@ -215,7 +215,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_UNIMAG_PRO;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO;
             }
         }
 
@@ -223,7 +223,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.idt_device_TMS;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TMS;
             }
         }
         #endregion
@@ -252,10 +252,10 @@ namespace GardaTia {
                 CMD = Common.grsiP2Command(44, 18, new byte[] { interfaces }, false);
             }
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -267,7 +267,7 @@ namespace GardaTia {
                             return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                     }
 
-                    return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
 
                 ATR = new byte[reData.Length - 1];
@@ -277,7 +277,7 @@ namespace GardaTia {
             }
             else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V) {
                 if (reData.Length == 1 && reData[0] == 0x00)
-                    return RETURN_CODE.ID_DEVICE_INVALID_PARAMETER_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 int reDataOffset = 0;
                 if (reData != null && reData.Length > 8) {
@@ -300,7 +300,7 @@ namespace GardaTia {
                         if (reData[0] == 0x15)
                             return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                     }
-                    return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
 
                 ATR = new byte[0];
@@ -327,10 +327,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -341,7 +341,7 @@ namespace GardaTia {
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
 
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             if (reData.Length == 6) {
@@ -366,7 +366,7 @@ namespace GardaTia {
         public RETURN_CODE icc_setReadingCharacteristics(int mode) {
 
             if (mode < 0 || mode > 2)
-                return RETURN_CODE.FALSE_PARAM_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             byte[] reData = new byte[1];
             byte[] CMD = new byte[1];
@@ -376,10 +376,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -389,7 +389,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             //Only support for mode 0 and 2
@@ -430,10 +430,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -443,12 +443,12 @@ namespace GardaTia {
                         if (reData[0] == 0x15)
                             return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                     }
-                    return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V) {
                 if (reData.Length == 1 && reData[0] == 0x00)
-                    return RETURN_CODE.ID_DEVICE_INVALID_PARAMETER_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 int reDataOffset = 0;
                 if (reData != null && reData.Length > 8) {
@@ -482,13 +482,13 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
-            RETURN_CODE rs = RETURN_CODE.ID_SUCCESS_RC;
+            RETURN_CODE rs = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
 
             rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -498,7 +498,7 @@ namespace GardaTia {
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
 
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             if (SPECTRUMPRO) {
@@ -541,23 +541,23 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
-            RETURN_CODE rs = RETURN_CODE.ID_SUCCESS_RC;
+            RETURN_CODE rs = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
 
             rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
             if (VP8800 || VP3300 || NEO2 || UNIPAYI_V) {
                 if (reData == null)
-                    return RETURN_CODE.ID_DEVICE_INVALID_PARAMETER_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 if (reData.Length == 0)
-                    return RETURN_CODE.ID_DEVICE_INVALID_PARAMETER_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 if (reData.Length == 1 && reData[0] == 0 || reData.Length < 0x0F)
-                    return RETURN_CODE.ID_DEVICE_INVALID_PARAMETER_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 if (reData.Length > 11 && reData[11] != 0)
                     return Common.getIDGError(reData[9], reData[11], 0);
@@ -577,7 +577,7 @@ namespace GardaTia {
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
 
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             if (UNIPAY || MINISMARTII || AUGUSTA) {
@@ -622,7 +622,7 @@ namespace GardaTia {
 
             if (UNIPAY || MINISMARTII || AUGUSTA) {
                 if (c_APDU == null || c_APDU.Length == 0)
-                    return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 CMD = Common.getByteArray("724641" + c_APDU);
             }
             else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V) {
@@ -630,10 +630,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref rsp, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -643,14 +643,14 @@ namespace GardaTia {
                         if (rsp[0] == 0x15)
                             return (RETURN_CODE)((rsp[1] << 8) + rsp[2]);
                     }
-                    return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
 
                 reData = rsp;
             }
             else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V) {
                 if (rsp.Length == 1 && rsp[0] == 0x00)
-                    return RETURN_CODE.ID_DEVICE_INVALID_PARAMETER_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 int rspOffset = 0;
                 if (rsp != null && rsp.Length > 8) {
@@ -684,15 +684,15 @@ namespace GardaTia {
 
             if (UNIPAY || MINISMARTII || AUGUSTA) {
                 if (c_APDU == null || c_APDU.Length == 0)
-                    return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 CMD = Common.getByteArray("724663" + c_APDU);
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref rsp, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -701,7 +701,7 @@ namespace GardaTia {
                     if (rsp[0] == 0x15)
                         return (RETURN_CODE)((rsp[1] << 8) + rsp[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
 
@@ -727,10 +727,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -740,7 +740,7 @@ namespace GardaTia {
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
 
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             byte[] svc = reData;
@@ -749,7 +749,7 @@ namespace GardaTia {
             ksn = new byte[10];
 
             if (length - 1 != 10)
-                return RETURN_CODE.FALSE_LENGTH_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             for (int i = 1; i < length; i++) {
                 ksn[i - 1] = svc[i];
@@ -777,10 +777,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref rsp, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -789,7 +789,7 @@ namespace GardaTia {
                     if (rsp[0] == 0x15)
                         return (RETURN_CODE)((rsp[1] << 8) + rsp[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             reData = rsp;
@@ -810,7 +810,7 @@ namespace GardaTia {
             byte[] CMD = new byte[1];
 
             if (encryption != 0 && encryption != 1)
-                return RETURN_CODE.FALSE_PARAM_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             if (MINISMARTII || UNIPAY) {
                 string strCMD;
@@ -829,10 +829,10 @@ namespace GardaTia {
                 CMD = Common.getByteArray(strCMD);
             }
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -841,7 +841,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             #endregion
 
@@ -863,7 +863,7 @@ namespace GardaTia {
             bool mSCMD015or16 = true;
 
             if (val == null)
-                return RETURN_CODE.FALSE_PARAM_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             int LenData = val.Length;
 
             if (AUGUSTA || MINISMARTII) {
@@ -871,10 +871,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, mSCMD015or16, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -883,7 +883,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             #endregion
 
@@ -908,10 +908,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, mSCMD015or16, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -920,7 +920,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             if (reData[4] > 0) {
@@ -949,10 +949,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, mSCMD015or16, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -961,7 +961,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             value = reData[5];
@@ -990,10 +990,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -1003,7 +1003,7 @@ namespace GardaTia {
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
 
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             type = reData[5];
@@ -1034,16 +1034,16 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
             if (VP8800 || VP3300 || NEO2 || UNIPAYI_V || KIOSKIII) {
                 if (reData.Length == 1 && reData[0] == 0x00)
-                    return RETURN_CODE.ID_DEVICE_INVALID_PARAMETER_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 int reDataOffset = 0;
                 if (reData != null && reData.Length > 8) {
@@ -1067,7 +1067,7 @@ namespace GardaTia {
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
 
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             format = reData[5];
@@ -1089,7 +1089,7 @@ namespace GardaTia {
             byte[] CMD = new byte[1];
 
             if (encryption != 0 && encryption != 1)
-                return RETURN_CODE.FALSE_PARAM_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             if (MINISMARTII || UNIPAY) {
                 string strCMD;
@@ -1111,16 +1111,16 @@ namespace GardaTia {
                 CMD = Common.grsiP2Command(199, 0x32, new byte[] { encryption }, false);
             }
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
             if (VP8800 || VP3300 || NEO2 || UNIPAYI_V || KIOSKIII) {
                 if (reData.Length == 1 && reData[0] == 0x00)
-                    return RETURN_CODE.ID_DEVICE_INVALID_PARAMETER_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 int reDataOffset = 0;
                 if (reData != null && reData.Length > 8) {
@@ -1139,7 +1139,7 @@ namespace GardaTia {
                         if (reData[0] == 0x15)
                             return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                     }
-                    return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             #endregion
@@ -1162,20 +1162,20 @@ namespace GardaTia {
 
             if (MINISMARTII) {
                 if (prePan < 0 || prePan > 6)
-                    return RETURN_CODE.FALSE_PARAM_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 if (postPan < 0 || postPan > 4)
-                    return RETURN_CODE.FALSE_PARAM_RC;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 CMD = Common.getByteArray("7253012002" + prePan.ToString("X2") + postPan.ToString("X2"));
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
-            RETURN_CODE rs = RETURN_CODE.ID_SUCCESS_RC;
+            RETURN_CODE rs = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
             rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -1184,7 +1184,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             #endregion
 
@@ -1208,12 +1208,12 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
-            RETURN_CODE rs = RETURN_CODE.ID_SUCCESS_RC;
+            RETURN_CODE rs = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
             rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -1222,7 +1222,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             prePan = reData[reData.Length - 2];
@@ -1252,12 +1252,12 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
-            RETURN_CODE rs = RETURN_CODE.ID_SUCCESS_RC;
+            RETURN_CODE rs = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
             rs = comm.processCommand(CMD, ref reData, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -1266,7 +1266,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
 
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             #endregion
 
@@ -1297,10 +1297,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, mSCMD015or16, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -1309,7 +1309,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             #endregion
 
@@ -1332,10 +1332,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, mSCMD015or16, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -1344,7 +1344,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             #endregion
 
@@ -1368,10 +1368,10 @@ namespace GardaTia {
             }
 
             if (CMD.Length < 2)
-                return RETURN_CODE.FALSE_DATA_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
 
             RETURN_CODE rs = comm.processCommand(CMD, ref reData, mSCMD015or16, 3000, false, false, false, false, false, false, false, 0, false);
-            if (rs != RETURN_CODE.ID_SUCCESS_RC)
+            if (rs != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return rs;
 
             #region parse
@@ -1380,7 +1380,7 @@ namespace GardaTia {
                     if (reData[0] == 0x15)
                         return (RETURN_CODE)((reData[1] << 8) + reData[2]);
                 }
-                return RETURN_CODE.ID_DEVICE_RESPONSE_INVALID_RC;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             byte tmpenabled = reData[5];
             if (tmpenabled == 48)

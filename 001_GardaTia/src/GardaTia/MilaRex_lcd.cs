@@ -31,14 +31,14 @@ namespace GardaTia
             set { _comm = value; }
         }
         #endregion
-        bool SPECTRUMPRO { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUMPRO ? true : false); } }
+        bool SPECTRUMPRO { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO ? true : false); } }
         bool AUGUSTA
         {
             get 
             {
                 if (this.comm == null) { return false; }
                 bool result = (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA);
-                if (result == false && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_S)
+                if (result == false && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA)
                 {
                     result = (comm.isKB && comm._isQCKB == 1);
                     if (result)
@@ -50,22 +50,22 @@ namespace GardaTia
                 return result; 
             }
         }
-        bool AUGUSTA_KB { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_S && comm.isKB == true)? true : false); } }
+        bool AUGUSTA_KB { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA && comm.isKB == true)? true : false); } }
         bool VP3300 { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3300 ? true : false); } }
         bool NEO2 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled("") == false && comm.l80PassthroughEnabled("") == false) ? true : false); } }
         bool VP8800 { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP8800 ? true : false); } }
-        bool UNIPAYI_V { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY_I_V ? true : false); } }
+        bool UNIPAYI_V { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYI_V ? true : false); } }
         bool KIOSKIII { get { if (this.comm == null) { return false; } return ((comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)? true : false); } }
         bool VENDIII { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII ? true : false); } }
         bool VENDI { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3500 ? true : false); } } //just VP3500
-        bool UNIPAY { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY3 ? true : false); } }
-        bool MINISMARTII { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SMART_II ? true : false); } }
-        bool L100 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIV || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled("")) ? true : false); } }
+        bool UNIPAY { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY ? true : false); } }
+        bool MINISMARTII { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII ? true : false); } }
+        bool L100 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled("")) ? true : false); } }
         bool L80 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L80 || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled("")) ? true : false); } }
         bool K100 { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_K100 ? true : false); } }
         bool CM100 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_CM100) ? true : false); } }
         bool SECUREMAG { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO) ? true : false); } }
-        bool SECUREKEY { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY) ? true : false); } }
+        bool SECUREKEY { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY2) ? true : false); } }
         bool SREDKEY2 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY2) ? true : false); } }
         bool BTPAY { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY ? true : false); } }
         bool BTMAG { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG ? true : false); } }
@@ -84,7 +84,7 @@ namespace GardaTia
             }
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref responseArr);
@@ -121,7 +121,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response);
@@ -165,11 +165,11 @@ namespace GardaTia
 
             if (cmdCode.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(cmdCode, ref response, true, 1000, responseRequired);
-            if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS_LD)
+            if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -217,14 +217,14 @@ namespace GardaTia
             {
                 if (format < 1 || format > 3)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 dataToSend = Common.grsiP2Command(0x83, 0x02, new byte[] { (byte)timeout, (byte)format });
             }
             comm._timeout = timeout;
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             comm.sigEvent = true;
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true, 2000, false, true);
@@ -241,7 +241,7 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (screenName == null || screenName.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -257,7 +257,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -289,7 +289,7 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (name == null || name.Length == 0 || name.Length > 29)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -301,7 +301,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -328,7 +328,7 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (volume < 0 || volume > 20)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -337,11 +337,11 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
-            if (retCode == RETURN_CODE.RETURN_CODE_RSP_INVALID_COMMAND)
+            if (retCode == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -369,7 +369,7 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (volume < 0 || volume > 20)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -377,10 +377,10 @@ namespace GardaTia
             }
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
-            if (retCode == RETURN_CODE.RETURN_CODE_RSP_INVALID_COMMAND)
+            if (retCode == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -409,11 +409,11 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (name == null || name.Length == 0 || name.Length > 29)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (type < 0 || type > 1)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -427,11 +427,11 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
-            if (retCode == RETURN_CODE.RETURN_CODE_RSP_INVALID_COMMAND)
+            if (retCode == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -463,7 +463,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -526,11 +526,11 @@ namespace GardaTia
 
             if (cmdCode.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(cmdCode, ref dataArr, true, 6000);
-            if (retCode == RETURN_CODE.RETURN_CODE_RSP_INVALID_COMMAND)
+            if (retCode == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -564,7 +564,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true, 5000);
@@ -603,11 +603,11 @@ namespace GardaTia
 
             if (cmdCode.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(cmdCode, ref dataToSend, true, 6000);
-            if (retCode == RETURN_CODE.RETURN_CODE_RSP_INVALID_COMMAND)
+            if (retCode == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -642,7 +642,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -688,7 +688,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -732,7 +732,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -764,7 +764,7 @@ namespace GardaTia
             }
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -798,7 +798,7 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (screenName == null || screenName.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -807,7 +807,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -833,19 +833,19 @@ namespace GardaTia
         {
             if (alignment < 0 || alignment > 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord < 0 || xCord > 271)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (yCord < 0 || yCord > 479)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (LED == null || LED.Length != 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             return lcd_addItem(screenName, objectName, 6, alignment, xCord, yCord, 0, 0, 0, null, null, ref returnItem, null, "", null, LED);
         }
@@ -854,15 +854,15 @@ namespace GardaTia
         {
             if (alignment < 0 || alignment > 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord < 0 || xCord > 271)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (yCord < 0 || yCord > 479)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             return lcd_addItem(screenName, objectName, 5, alignment, xCord, yCord, 0, 0, 0, null, null, ref returnItem, null, "", null, null);
         }
@@ -871,23 +871,23 @@ namespace GardaTia
         {
             if (type < 1 || type > 3)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (alignment < 0 || alignment > 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord < 0 || xCord > 271)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (yCord < 0 || yCord > 479)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if ((label == null || label.Length == 0) && type != 3)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             return lcd_addItem(screenName, buttonName, type, alignment, xCord, yCord, 0, 0, 0, null, label, ref returnItem, callback, "", null, null);
@@ -898,35 +898,35 @@ namespace GardaTia
         {
             if (alignment < 0 || alignment > 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord < 0 || xCord > 271)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (yCord < 0 || yCord > 479)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (width < 1 || width > 272)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (height < 1 || height > 480)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (fontID < 0 || fontID > 41)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (color == null || color.Length != 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (label == null)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             return lcd_addItem(screenName, objectName, 0, alignment, xCord, yCord, width, height, fontID, color, label, ref returnItem, null, "", null, null);
@@ -936,19 +936,19 @@ namespace GardaTia
         {
             if (alignment < 0 || alignment > 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord < 0 || xCord > 271)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (yCord < 0 || yCord > 479)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (filename == null || filename.Length == 0 || filename.Length > 31)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             return lcd_addItem(screenName, objectName, 8, alignment, xCord, yCord, 0, 0, 0, null, filename, ref returnItem, null, "", null, null);
@@ -961,7 +961,7 @@ namespace GardaTia
 
             if (this.comm == null)
             {
-                return RETURN_CODE.RETURN_CODE_DO_NORESPONSE;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             byte[] response = new byte[1];
             byte[] dataToSend = new byte[1];
@@ -1017,7 +1017,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
 
@@ -1085,7 +1085,7 @@ namespace GardaTia
         {
             if (label == null || label.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] response = new byte[1];
             byte[] dataToSend = new byte[1];
@@ -1109,7 +1109,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1141,7 +1141,7 @@ namespace GardaTia
         {
             if (color == null || color.Length != 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] response = new byte[1];
             byte[] dataToSend = new byte[1];
@@ -1166,7 +1166,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1194,15 +1194,15 @@ namespace GardaTia
         {
             if (alignment < 0 || alignment > 4)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (new_xCord < 0 || new_xCord > 271)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (new_yCord < 0 || new_yCord > 479)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] response = new byte[1];
             byte[] dataToSend = new byte[1];
@@ -1228,7 +1228,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1269,7 +1269,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1305,7 +1305,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, responseRequired, 1500);
@@ -1315,7 +1315,7 @@ namespace GardaTia
             }
 
             if (response.Length == 1 && response[0] == 0x00)
-                return RETURN_CODE.RETURN_CODE_DO_SUCCESS_LD;
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
             int responseOffset = 0;
             if (response != null && response.Length > 8 && (response[8] == 0x33 || response[8] == 0x34))
@@ -1367,7 +1367,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1399,7 +1399,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1431,7 +1431,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1463,7 +1463,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1517,7 +1517,7 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (screenName == null || screenName.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -1527,7 +1527,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1581,7 +1581,7 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (screenName == null || screenName.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -1590,7 +1590,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1627,7 +1627,7 @@ namespace GardaTia
             byte[] dataToSend = new byte[1];
             if (screenName == null || screenName.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (NEO2)
             {
@@ -1636,7 +1636,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1689,7 +1689,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1734,7 +1734,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1783,7 +1783,7 @@ namespace GardaTia
                 dataToSend[0] = 0x01;
             if (backlightVal > 100)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_LCD_INVALID_BACKLIGHT_VALUE;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             dataToSend[1] = backlightVal;
 
@@ -1799,7 +1799,7 @@ namespace GardaTia
 
             if (cmdCode.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(cmdCode, ref dataToSend, true);
@@ -1829,15 +1829,15 @@ namespace GardaTia
         {
             if (text == null || text.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord < 0 || yCord < 0 || xWidth < 0 || yWidth < 0 || font < 0 || style < 0 || displayProp < 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord > 999 || yCord > 999 || xWidth > 999 || yWidth > 999 || font > 99 || style > 99 || displayProp > 9 || text.Length > 1899)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] response = new byte[1];
             byte[] dataToSend = new byte[1];
@@ -1853,7 +1853,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -1900,15 +1900,15 @@ namespace GardaTia
             }
             if (text == null || text.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord < 0 || yCord < 0 || xWidth < 0 || yWidth < 0 || font < 0 || style < 0 || displayProp < 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (xCord > 999 || yCord > 999 || xWidth > 999 || yWidth > 999 || font > 99 || style > 99 || displayProp > 99 || text.Length > 1899)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] response = new byte[1];
             byte[] dataToSend = new byte[1];
@@ -1928,7 +1928,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1962,11 +1962,11 @@ namespace GardaTia
             {
                 if (foreRGB == null || foreRGB.Length != 3)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (backRGB == null || backRGB.Length != 3)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 dataToSend = Common.grsiP2Command(0x83, 0x0A, new byte[] { 0, foreRGB[0], foreRGB[1], foreRGB[2], 0, backRGB[0], backRGB[1], backRGB[2] });
@@ -1974,7 +1974,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -2008,7 +2008,7 @@ namespace GardaTia
             }
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -2035,7 +2035,7 @@ namespace GardaTia
         {
             if (screenName == null || screenName.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] reqbuf = ASCIIEncoding.ASCII.GetBytes(screenName);
             byte[] totarr = new byte[reqbuf.Length + 2];
@@ -2052,7 +2052,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             totarr = null;
@@ -2085,14 +2085,14 @@ namespace GardaTia
             {
                 if (lineNumber < 1 || lineNumber > 4)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 lineNumber--;
                 dataToSend = GardaTia.Common.getByteArray("8A46010" + lineNumber.ToString());//convert string to hexadecimal
             }
             else if (VP8800)
             {
-                if (IDT_Device.SharedController.checkSDKStatus(comm.ident) == RETURN_CODE.RETURN_CODE_DEVICES_IN_USE)
+                if (IDT_Device.SharedController.checkSDKStatus(comm.ident) == RETURN_CODE.RETURN_CODE_SDK_BUSY_GET_EVENT)
                 {
                     clearFlag = true;
                     comm.resetSDKStatus();
@@ -2106,7 +2106,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true, 3000);
@@ -2145,7 +2145,7 @@ namespace GardaTia
                     {
                         return (RETURN_CODE)((response[1] << 8) + response[2]);
                     }
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else if (VP8800 || NEO2)
@@ -2182,7 +2182,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true, 3000);
@@ -2215,7 +2215,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         }
@@ -2227,18 +2227,18 @@ namespace GardaTia
             {
                 if (promptNumber < 0 || promptNumber > 9)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (prompt == null || prompt.Length == 0 || prompt.Length > 20)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 dataToSend = GardaTia.Common.getByteArray("8A46240" + promptNumber.ToString() + Common.stringToHexString(prompt));//convert string to hexadecimal
             }
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true, 3000);
@@ -2253,7 +2253,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             else
             {
@@ -2268,19 +2268,19 @@ namespace GardaTia
             {
                 if (lineNumber < 1 || lineNumber > 4)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 lineNumber--;
                 if (promptNumber < 0 || promptNumber > 9)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 dataToSend = GardaTia.Common.getByteArray("8A46250" + lineNumber.ToString() + "0" + promptNumber.ToString());//convert string to hexadecimal
             }
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true, 3000);
@@ -2295,7 +2295,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             else
             {
@@ -2311,12 +2311,12 @@ namespace GardaTia
             {
                 if (lineNumber < 1 || lineNumber > 4)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 lineNumber--;
                 if (message == null || message.Length == 0 || message.Length > 20)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 dataToSend = GardaTia.Common.getByteArray("8A46260" + lineNumber.ToString() + Common.stringToHexString(message));//convert string to hexadecimal
             }
@@ -2324,15 +2324,15 @@ namespace GardaTia
             {
                 if (lineNumber < 1 || lineNumber > 2)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (message == null || message.Length == 0 || (message.Length > 16 && lineNumber == 2))
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (message == null || message.Length == 0 || (message.Length > 32 && lineNumber == 1))
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (lineNumber == 1)
                 {
@@ -2346,7 +2346,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true, 3000);
@@ -2374,7 +2374,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         }
@@ -2394,7 +2394,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             retCode = comm.processCommand(dataToSend, ref response, true, 3000);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -2408,7 +2408,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         }
@@ -2423,7 +2423,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true, 3000);
@@ -2438,7 +2438,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             else
             {
@@ -2456,11 +2456,11 @@ namespace GardaTia
             {
                 if (file == null)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (file.Length == 0 || file.Length > 127)
                 {
-                    return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 response = Common.EncodeStringToBytes("1" + "\0" + file + "\0");
             }
@@ -2476,7 +2476,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -2506,11 +2506,11 @@ namespace GardaTia
 
             if (file == null)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (file.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             int setting = 2 * posMode;
@@ -2562,7 +2562,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
@@ -2592,15 +2592,15 @@ namespace GardaTia
 
             if (files == null)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (files.Length == 0)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (posMode < 0 || posMode > 2)
             {
-                return RETURN_CODE.RETURN_CODE_RSP_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             int setting = 0;
@@ -2632,7 +2632,7 @@ namespace GardaTia
 
             if (dataToSend.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_NG_INVALID_PARAMETERS_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);

@@ -80,7 +80,7 @@ namespace GardaTia
                 _cardTLV = new IDTTransactionData(null);// 202200217
                 //set independly for each device
                 IDT_Device.resetSDKStatus(comm.ident);
-                if (comm.getDeviceProtocol() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UDYNAMO)
+                if (comm.getDeviceProtocol() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
                 {
                     comm.parserEMVCallback(Common.getByteArray("00000000000002150049720110000300000200454e030081131c02000000af1903"));
                 }
@@ -89,7 +89,7 @@ namespace GardaTia
                     comm.parserEMVCallback(Common.getByteArray("02150049720110000300000200454e030081131c02000000af1903"));
                 }
 
-                RETURN_CODE r = RETURN_CODE.RETURN_CODE_UNKNOWNSTATE;
+                RETURN_CODE r = RETURN_CODE.RETURN_CODE_ERR_OTHER;
                 int j = 0;//wait for transaction result, up to 30 seconds
                 for (j = 0; j < 30 && r != RETURN_CODE.RETURN_CODE_DO_SUCCESS; j++)
                 {
@@ -106,7 +106,7 @@ namespace GardaTia
                 {
                     kbPresent = 1;
                     j = 0;
-                    r = RETURN_CODE.RETURN_CODE_UNKNOWNSTATE;
+                    r = RETURN_CODE.RETURN_CODE_ERR_OTHER;
                     if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_ADAM_SM)
                     {
                         comm.cardRemoved = false;//ADAM-SM has The special requirement to wait for 30 seconds for card removal after go-online first-gen-ac
@@ -128,7 +128,7 @@ namespace GardaTia
                         }
                         else if (kbPresent > 0)
                         {
-                            r = RETURN_CODE.RETURN_CODE_UNKNOWNSTATE;//retry
+                            r = RETURN_CODE.RETURN_CODE_ERR_OTHER;//retry
                             kbPresent = 1;
                         }
                         j++;
@@ -191,7 +191,7 @@ namespace GardaTia
 
             if (cData != null && cData.iccPresent != 1 && cData.msr_rawData != null && cData.msr_rawData.Length > 0)
             {
-                cData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FALLBACK;
+                cData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FALLBACK_TO_MSR;
                 byte[] command = Common.makeCommand(cData.msr_rawData);
                 cData.fastEMV = Common.getHexStringFromBytes(command);
                 //Report eventResponseData during fastEMV detection
@@ -202,7 +202,7 @@ namespace GardaTia
                 return false;
             }
 
-            RETURN_CODE encStatus = RETURN_CODE.RETURN_CODE_TRANSACTION_IN_PROGRESS;
+            RETURN_CODE encStatus = RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV;
 
             if (!_swipeCaptured || forceFastEMV == true)
             {
@@ -519,7 +519,7 @@ namespace GardaTia
 
                 StringBuilder hexString = new StringBuilder();
 
-                if (cleanTLV.ContainsKey("DFEE25") && _swipeCaptured == false && cData != null && cData.emv_resultCode != EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVAL)
+                if (cleanTLV.ContainsKey("DFEE25") && _swipeCaptured == false && cData != null && cData.emv_resultCode != EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED)
                 {
                     hexString.Append("DFEE25");
                     hexString.Append(Common.getHexStringFromBytes(new byte[] { (byte)(cleanTLV["DFEE25"].Length / 2) }));
@@ -536,7 +536,7 @@ namespace GardaTia
                 {
                     hexString.Append("DFEE25025005");
                 }
-                else if ((cData != null && cData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVAL) || forceFastEMV == true)
+                else if ((cData != null && cData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED) || forceFastEMV == true)
                 {
                     hexString.Append("DFEE25020001");
                 }
@@ -587,7 +587,7 @@ namespace GardaTia
 
                     _swipeCaptured = false;
                     hexString.Append(Common.getHexStringFromBytes(Common.encodeTags(cleanTLV)));
-                    cData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_SRED_CARD_DATA;// 20220217
+                    cData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;// 20220217
                     if (forceFastEMV)
                     {
                         cData.fastEMV = hexString.ToString();
@@ -598,12 +598,12 @@ namespace GardaTia
                         cData.fastEMV = hexString.ToString().ToUpper();
 
                         int i = 0;
-                        for (RETURN_CODE r = RETURN_CODE.RETURN_CODE_TRANSACTION_IN_PROGRESS; i < 10 && r != RETURN_CODE.RETURN_CODE_DO_SUCCESS; r = IDT_Device.SharedController.device_cancelTransaction(comm.ident), i++)
+                        for (RETURN_CODE r = RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV; i < 10 && r != RETURN_CODE.RETURN_CODE_DO_SUCCESS; r = IDT_Device.SharedController.device_cancelTransaction(comm.ident), i++)
                         {
                             Common.pause(500);// 20220323 device_cancelTransaction can fail if it does not delay a little bit (SDK-3040)
                             comm.bypassCheck = true;
                         }
-                        IDT_Device.sendCallback(DeviceState.COMM_CHANNEL_UP_TRANSACTION_RESULT, null, cData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident, false);
+                        IDT_Device.sendCallback(DeviceState.TransactionData, null, cData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident, false);
 
                         IDT_Device.resetSDKStatus(comm.ident);
                         return false;
@@ -621,7 +621,7 @@ namespace GardaTia
                         if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO && comm.useSecureMag)
                         {
                             int i = 0;
-                            for (RETURN_CODE r = RETURN_CODE.RETURN_CODE_TRANSACTION_IN_PROGRESS;
+                            for (RETURN_CODE r = RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV;
                                 i < 10 &&
                                 r != RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                 r = IDT_Device.SharedController.device_cancelTransaction(comm.ident), i++)

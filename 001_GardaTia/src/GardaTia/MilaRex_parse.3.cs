@@ -25,7 +25,7 @@ namespace GardaTia
 
             if (resData.Length == 1 && resData[0] == 0xDD)
             {
-                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, resData, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                IDT_Device.sendCallback(DeviceState.DataReceived, resData, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                 IDT_Device.resetSDKStatus(comm.ident);
                 if (resData != null)
                 {
@@ -41,8 +41,8 @@ namespace GardaTia
             {
                 if (resData != null && resData.Length == 4 && resData[2] == 0x5b && resData[3] == 0x2f)
                 {
-                    IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, resData, null, null, RETURN_CODE.SUCCESS, comm.ident);
-                    IDT_Device.sendCallback(DeviceState.DEVICE_RESET, null, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                    IDT_Device.sendCallback(DeviceState.DataReceived, resData, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
+                    IDT_Device.sendCallback(DeviceState.EnterKeyPressed, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                     IDT_Device.resetSDKStatus(comm.ident);
                     if (resData != null)
                     {
@@ -54,9 +54,9 @@ namespace GardaTia
                     return;
                 }
 
-                if (comm.manual && sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO && resData != null && resData.Length == 16 && resData[10] != 0)
+                if (comm.manual && sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300 && resData != null && resData.Length == 16 && resData[10] != 0)
                 {
-                    IDT_Device.sendCallback(DeviceState.INPUTLINE_COMPLETED, null, null, null, (RETURN_CODE)(resData[10] + 3328), comm.ident);
+                    IDT_Device.sendCallback(DeviceState.SwipeCanceled, null, null, null, (RETURN_CODE)(resData[10] + 3328), comm.ident);
                     IDT_Device.resetSDKStatus(comm.ident);
                     if (resData != null)
                     {
@@ -79,7 +79,7 @@ namespace GardaTia
                     if (resData[11] == 8)
                     {
                         comm.resetStatus();
-                        IDT_Device.sendCallback(DeviceState.IMAGECAPTURE_CANCELLED, null, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                        IDT_Device.sendCallback(DeviceState.CameraEventTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                         return;
                     }
 
@@ -91,7 +91,7 @@ namespace GardaTia
                         {
                             byte[] sigArray = new byte[dataLength];
                             Array.Copy(resData, 14, sigArray, 0, dataLength);
-                            IDT_Device.sendCallback(DeviceState.IMAGECAPTURE_COMPLETED, sigArray, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                            IDT_Device.sendCallback(DeviceState.CameraEventData, sigArray, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                         }
                         return;
                     }
@@ -132,11 +132,11 @@ namespace GardaTia
 
                         if (resData[0] == 2 || resData[0] == 0x3C)
                         {
-                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_SPPROV100 || sender == IDT_DEVICE_Types.IDT_DEVICE_SPSCAN100)
+                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO || sender == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                             {
                                 if (resData.Length == 13)
                                 {
-                                    IDT_Device.sendCallback(DeviceState.INPUTLINE_COMPLETED, null, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                                    IDT_Device.sendCallback(DeviceState.SwipeCanceled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                                     IDT_Device.resetSDKStatus(comm.ident);
                                     return;
                                 }
@@ -152,9 +152,9 @@ namespace GardaTia
                                     }
                                     swipeData.msr_rawData = new byte[resData.Length];
                                     Array.Copy(resData, swipeData.msr_rawData, resData.Length);
-                                    swipeData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                    swipeData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
 
-                                    IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, swipeData, null, RETURN_CODE.SUCCESS, comm.ident);
+                                    IDT_Device.sendCallback(DeviceState.TransactionData, null, swipeData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                                     IDT_Device.resetSDKStatus(comm.ident);
                                     return;
 
@@ -176,18 +176,18 @@ namespace GardaTia
                             IDTTransactionData notifData = new IDTTransactionData(null);
                             if (resData[14] == 0x00)
                             {
-                                notifData.Notification = EVENT_NOTIFICATION_Types.EMV_CARD_INSERTED;
+                                notifData.Notification = EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Insert_Tap_Card;
                             }
                             else if (resData[14] == 0x04)
                             {
-                                notifData.Notification = EVENT_NOTIFICATION_Types.LCD_MANUAL_ENTRY;
+                                notifData.Notification = EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Swipe_Card;
                             }
                             else if (resData[14] == 0x06 || resData[14] == 0x02)
                             {
-                                notifData.Notification = EVENT_NOTIFICATION_Types.MSR_START;
+                                notifData.Notification = EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Insert_Card;
                             }
 
-                            IDT_Device.sendCallback(DeviceState.SCREEN_NOTIF, null, notifData, null, RETURN_CODE.SUCCESS, comm.ident);
+                            IDT_Device.sendCallback(DeviceState.Notification, null, notifData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                             return;
                         }
                     }
@@ -271,12 +271,12 @@ namespace GardaTia
                                 }
                                 else
                                 {
-                                    IDT_Device.sendCallback(DeviceState.UNDEFINED_OPERATOR_INPUT, keyArray, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                                    IDT_Device.sendCallback(DeviceState.TenKeyEvent, keyArray, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                                 }
                             }
                             else
                             {
-                                IDT_Device.sendCallback(DeviceState.UNDEFINED_OPERATOR_INPUT, keyArray, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                                IDT_Device.sendCallback(DeviceState.TenKeyEvent, keyArray, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                             }
                         }
                         else if (resData[16] == 0x07)
@@ -342,12 +342,12 @@ namespace GardaTia
                             }
                             else
                             {
-                                IDT_Device.sendCallback(DeviceState.UNDEFINED_OPERATOR_INPUT, new byte[] { resData[14], resData[15], resData[16], resData[17] }, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                                IDT_Device.sendCallback(DeviceState.ButtonEvent, new byte[] { resData[14], resData[15], resData[16], resData[17] }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                             }
                         }
                         else
                         {
-                            IDT_Device.sendCallback(DeviceState.UNDEFINED_OPERATOR_INPUT, new byte[] { resData[14], resData[15], resData[16], resData[17] }, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                            IDT_Device.sendCallback(DeviceState.ButtonEvent, new byte[] { resData[14], resData[15], resData[16], resData[17] }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                         }
 
                         IDT_Device.sendDataReceiveCallback(sender, resData, comm.ident);
@@ -407,20 +407,20 @@ namespace GardaTia
                     if (resData.Length < 10)
                     {
                         int count = 0;
-                        RETURN_CODE response = RETURN_CODE.E_1_INTERNAL_ERROR;
+                        RETURN_CODE response = RETURN_CODE.RETURN_CODE_FAILED;
 
-                        while (count < 30 && response != RETURN_CODE.SUCCESS)
+                        while (count < 30 && response != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             comm.bypassCheck = true;
                             response = IDT_Device.SharedController.msr_startMSRSwipe(60, comm.ident);
-                            if (response != RETURN_CODE.SUCCESS)
+                            if (response != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
                                 Common.pause(500);
                             }
                             count++;
                         }
 
-                        if (response == RETURN_CODE.SUCCESS)
+                        if (response == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             _captureSwipe = true;
                             return;
@@ -491,10 +491,10 @@ namespace GardaTia
                     IDTTransactionData msrData = new IDTTransactionData(null);
                     msrData.msr_rawData = new byte[resData.Length];
                     Array.Copy(resData, msrData.msr_rawData, resData.Length);
-                    msrData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                    msrData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
 
                     IDT_Device.resetSDKStatus(comm.ident);
-                    IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, msrData, null, RETURN_CODE.SUCCESS, comm.ident);
+                    IDT_Device.sendCallback(DeviceState.TransactionData, null, msrData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                     return;
                 }
 
@@ -527,7 +527,7 @@ namespace GardaTia
                             byte[] cardTokens = new byte[resData[13] - 3];
                             Array.Copy(resData, 17, cardTokens, 0, cardTokens.Length);
                             IDT_Device.resetSDKStatus(comm.ident);
-                            IDT_Device.sendCallback(DeviceState.TERMINAL_CARD_RESPONSE, cardTokens, null, null, (RETURN_CODE)(3328 + resData[11]), comm.ident);
+                            IDT_Device.sendCallback(DeviceState.CardAction, cardTokens, null, null, (RETURN_CODE)(3328 + resData[11]), comm.ident);
                             return;
                         }
                     }
@@ -535,7 +535,7 @@ namespace GardaTia
 
                 if (emvEvent && resData != null && resData.Length == 16 && resData[10] == 0x02 && resData[0] == 0x56)
                 {
-                    IDT_Device.sendCallback(DeviceState.EMV_CARD_REMOVED, null, null, null, (RETURN_CODE)(3328 + resData[11]), comm.ident);
+                    IDT_Device.sendCallback(DeviceState.CommandTimeout, null, null, null, (RETURN_CODE)(3328 + resData[11]), comm.ident);
                     IDT_Device.resetSDKStatus(comm.ident);
                     return;
                 }
@@ -561,7 +561,7 @@ namespace GardaTia
                         }
                         else
                         {
-                            IDT_Device.sendCallback(DeviceState.LOG_DATA_AVAILABLE, logs, null, null, RETURN_CODE.SUCCESS, identifier);
+                            IDT_Device.sendCallback(DeviceState.LogEvent, logs, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, identifier);
                             return;
                         }
                     }
@@ -585,14 +585,14 @@ namespace GardaTia
 
                                 if (resData.Length == 9 && resData[3] == 0x15 && resData[4] == 0x19 && resData[5] == 0x00)
                                 {
-                                    IDT_Device.sendCallback(DeviceState.PINPAD_PAN_CLEAR_CMD, null, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                                    IDT_Device.sendCallback(DeviceState.PINCancelled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                                     IDT_Device.resetSDKStatus(comm.ident);
                                     return;
                                 }
 
                                 if (resData.Length == 9 && resData[3] == 0x15 && resData[4] == 0x81 && resData[5] == 0x00)
                                 {
-                                    IDT_Device.sendCallback(DeviceState.PINPAD_PAN_CLEAR_RESP, null, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                                    IDT_Device.sendCallback(DeviceState.PINTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                                     IDT_Device.resetSDKStatus(comm.ident);
                                     return;
                                 }
@@ -608,13 +608,13 @@ namespace GardaTia
                                 pinpadData.Base64 = Convert.ToBase64String(resData, 0, resData.Length);
                                 Common.parserEnhancedEncryptionMSRFormat(pinpadData, msrArray, false);
 
-                                pinpadData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                pinpadData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                 if ((sender == IDT_DEVICE_Types.IDT_DEVICE_AUDIO_MAC || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300) && cardSwiped)
                                 {
                                     IDT_Device.resetSDKStatus(comm.ident);
                                     IDT_Device.SharedController.msr_captureMode(true, false, comm.ident);
                                 }
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, pinpadData, null, RETURN_CODE.SUCCESS, comm.ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, pinpadData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                                 IDT_Device.resetSDKStatus(comm.ident);
                                 return;
                             }
@@ -624,7 +624,7 @@ namespace GardaTia
 
                 if (pinpadEvent && resData != null && resData.Length == 9 && resData[3] == 0x15 && resData[4] == 0x81 && resData[5] == 0x00)
                 {
-                    IDT_Device.sendCallback(DeviceState.PINPAD_PAN_CLEAR_RESP, null, null, null, RETURN_CODE.SUCCESS, comm.ident);
+                    IDT_Device.sendCallback(DeviceState.PINTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
                     IDT_Device.resetSDKStatus(comm.ident);
                     return;
                 }
@@ -640,7 +640,7 @@ namespace GardaTia
 
                 DEVICE_PROTOCOL_Types protocol = IDT_Device._protocolType;
                 if (resData[0] == 0x56)
-                    protocol = DEVICE_PROTOCOL_Types.DP_MAGTEKEMV;
+                    protocol = DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG;
                 IDT_DEVICE_Types type = IDT_Device._deviceType;
                 DEVICE_INTERFACE_Types connectionType = IDT_Device._connectionType;
 
@@ -648,14 +648,14 @@ namespace GardaTia
                 {
                     type = IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA;
                     sender = IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA;
-                    protocol = DEVICE_PROTOCOL_Types.DP_UNIPAYEMV;
+                    protocol = DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA;
                 }
 
                 if (comm.enablePassthroughl80)
                 {
                     type = IDT_DEVICE_Types.IDT_DEVICE_KIOSK2000;
                     sender = IDT_DEVICE_Types.IDT_DEVICE_KIOSK2000;
-                    protocol = DEVICE_PROTOCOL_Types.DP_UNIPAYEMV;
+                    protocol = DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA;
                 }
 
 
@@ -673,7 +673,7 @@ namespace GardaTia
 
                 if (resData.Length == 22 && resData[0] == 0x56 && resData[14] == 0xDF && resData[18] == 0x30 && resData[19] == 0x12 && resData[21] == 0x50)
                 {
-                    IDT_Device.sendCallback(DeviceState.PINPAD_CLEAR_ALL_RESP, null, null, null, RETURN_CODE.SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.TransactionIdle, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     if (resData != null)
                     {
                         if (IDT_Device.clearArrays)
@@ -688,7 +688,7 @@ namespace GardaTia
 
                 if (resData.Length == 16 && resData[0] == 0x56 && resData[10] == 0x83 && resData[11] == 0x0A && manual)
                 {
-                    IDT_Device.sendCallback(DeviceState.STARTING_KEYPRESS, null, null, null, RETURN_CODE.SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.InputEvent, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     if (resData != null)
                     {
                         if (IDT_Device.clearArrays)
@@ -706,7 +706,7 @@ namespace GardaTia
                     if (resData[11] == 8)
                     {
 
-                        IDT_Device.sendCallback(DeviceState.EMV_CARD_INSERTED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.SwipeTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         if (resData != null)
                         {
                             if (IDT_Device.clearArrays)
@@ -719,7 +719,7 @@ namespace GardaTia
                     }
                     else if (resData.Length > 20 && resData[19] == 0x30 && resData[20] == 0x12)
                     {
-                        IDT_Device.sendCallback(DeviceState.PINPAD_CLEAR_ALL_RESP, null, null, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionIdle, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         if (resData != null)
                         {
                             if (IDT_Device.clearArrays)
@@ -737,7 +737,7 @@ namespace GardaTia
                     if (resData[11] == 8)
                     {
 
-                        IDT_Device.sendCallback(DeviceState.EMV_CARD_REMOVED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.CommandTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         if (resData != null)
                         {
                             if (IDT_Device.clearArrays)
@@ -751,11 +751,11 @@ namespace GardaTia
                     }
                     else if (resData[13] == 0x01)
                     {
-                        IDT_Device.sendCallback(DeviceState.PINPAD_STATUS, new byte[] { resData[14] }, null, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.PINFail, new byte[] { resData[14] }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     }
                     else
                     {
-                        IDT_Device.sendCallback(DeviceState.PINPAD_STATUS, new byte[] { 0x00 }, null, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.PINFail, new byte[] { 0x00 }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     }
 
                     if (resData != null)
@@ -770,7 +770,7 @@ namespace GardaTia
                     return;
                 }
 
-                if (protocol == DEVICE_PROTOCOL_Types.DP_UNIPAYEMV && resData.Length > 12)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA && resData.Length > 12)
                 {
                     if ((resData[3] == 0x49 && resData[4] == 0x72) || ((resData[3] == 0x27 || resData[3] == 0x25) && resData[5] == 0xB0))
                     {
@@ -790,7 +790,7 @@ namespace GardaTia
                     }
                 }
 
-                if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                 {
                     if (resData.Length > 12)
                     {
@@ -815,13 +815,13 @@ namespace GardaTia
                 comm.__fallbackEMV = false;
 
 
-                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                 {
                     if (resData != null && resData.Length > (11 + offset) && resData[10] == 0x02)
                     {
                         if (resData[11 + offset] == 0x08)
                         {
-                            IDT_Device.sendCallback(DeviceState.EMV_CARD_INSERTED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                            IDT_Device.sendCallback(DeviceState.SwipeTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                             if (resData != null)
                             {
                                 if (IDT_Device.clearArrays)
@@ -849,7 +849,7 @@ namespace GardaTia
                     if (resData != null && resData.Length > 0)
                     {
                         MilaRexComm auCom = null;
-                        if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_EMV_MINI && comm.useSecureMag)
+                        if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII && comm.useSecureMag)
                         {
                             auCom = comm;
                         }
@@ -870,7 +870,7 @@ namespace GardaTia
                             if (resData.Length == 560) //nga
                             {
                                 len = 560;
-                                audioData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                audioData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                 audioData.msr_rawData = new byte[len];
                                 Array.Copy(resData, audioData.msr_rawData, len);
                                 parserPlaintextNGAMSRFormat(audioData, audioData.msr_rawData);
@@ -881,7 +881,7 @@ namespace GardaTia
                             {
 
 
-                                audioData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                audioData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
 
                                 if (len == 0 || !isWithin(resData, 3, len))
                                 {
@@ -913,23 +913,23 @@ namespace GardaTia
                                     IDT_Device.resetSDKStatus(ident);
                                 }
 
-                                if (!comm.isSMFallback && audioData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_FAILED)
+                                if (!comm.isSMFallback && audioData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED)
                                 {
-                                    audioData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_NO_CHIP_DETECTED;
+                                    audioData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FALLBACK_TO_MSR;
                                 }
 
                                 if (processFastEMV(ref audioData))
                                 {
                                     return;
                                 }
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, audioData, null, RETURN_CODE.SUCCESS, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, audioData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                             }
                             else if (comm.isSMFallback)
                             {
                                 IDT_Device.SharedController.emv_callbackResponseMSR(resData, comm.ident);
-                                if (audioData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_FAILED)
+                                if (audioData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED)
                                 {
-                                    audioData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_INSERT_SWIPE_NOT_ALLOWED;
+                                    audioData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_SWIPE_NON_ICC;
                                 }
                             }
                             else
@@ -943,7 +943,7 @@ namespace GardaTia
                                 {
                                     return;
                                 }
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, audioData, null, RETURN_CODE.SUCCESS, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, audioData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                             }
                         }
                         else
@@ -957,7 +957,7 @@ namespace GardaTia
                             {
                                 return;
                             }
-                            IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, resData, null, null, RETURN_CODE.SUCCESS, ident);
+                            IDT_Device.sendCallback(DeviceState.TransactionData, resData, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
 
                             if (comm != null)
                             {
@@ -1014,7 +1014,7 @@ namespace GardaTia
 
                     byte[] signatureArray = new byte[resData.Length - (16 + offset)];
                     Array.Copy(resData, 14 + offset, signatureArray, 0, signatureArray.Length);
-                    IDT_Device.sendCallback(DeviceState.SIGNATURE, signatureArray, null, null, RETURN_CODE.SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.Signature, signatureArray, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     comm.sigEvent = false;
                     comm.bypassCheck = true;
                     IDT_Device.SharedController.device_pingDevice(comm.ident);
@@ -1048,7 +1048,7 @@ namespace GardaTia
                 }
 
 
-                if (protocol == DEVICE_PROTOCOL_Types.DP_UNIPAYEMV && resData.Length > 12)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA && resData.Length > 12)
                 {
                     if ((resData[3] == 0x49 && resData[4] == 0x72) || ((resData[3] == 0x27 || resData[3] == 0x25) && resData[5] == 0xB0))
                     {
@@ -1066,7 +1066,7 @@ namespace GardaTia
                     }
                 }
 
-                if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                 {
                     if (resData.Length > 12)
                     {
@@ -1094,7 +1094,7 @@ namespace GardaTia
                 {
                     if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12)
                     {
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                         transData.msr_rawData = new byte[resData.Length];
                         Array.Copy(resData, transData.msr_rawData, resData.Length);
 
@@ -1102,16 +1102,16 @@ namespace GardaTia
                         {
                             //plaintext
                             parserUniPayPlaintextMSRFormat(transData, resData);
-                            if (transData.Event == EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_UNDEFINED)
+                            if (transData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_UNKNOWN)
                             {
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                             }
                         }
                         else
                         {
                             parserUniPayEncryptionMSRFormat(transData, resData, true);
                         }
-                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         return;
                     }
                 }
@@ -1128,7 +1128,7 @@ namespace GardaTia
                                 return;
                             }
                         }
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                         transData.msr_rawData = new byte[resData.Length];
                         Array.Copy(resData, transData.msr_rawData, resData.Length);
 
@@ -1137,9 +1137,9 @@ namespace GardaTia
                             byte[] newResData = new byte[resData.Length - 2];
                             Array.Copy(resData, 1, newResData, 0, newResData.Length);
                             parserUniPayPlaintextMSRFormat(transData, newResData);
-                            if (transData.Event == EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_UNDEFINED)
+                            if (transData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_UNKNOWN)
                             {
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                             }
                         }
                         else
@@ -1147,17 +1147,17 @@ namespace GardaTia
                             parserUniPayEncryptionMSRFormat(transData, resData);
                         }
 
-                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         return;
                     }
                 }
 
-                if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                 {
 
                     if (resData.Length > (20 + offset))
                     {
-                        if ((sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300) &&
+                        if ((sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300) &&
                             resData[10] == 0x83 &&
                             resData[11 + offset] == 0x00 &&
                             resData[14 + offset] == 0xDF &&
@@ -1236,10 +1236,10 @@ namespace GardaTia
                             transData.captured_SHA256 = ((tagdata & 0x01) == 0x01);
                             if ((tagdata & 0x20) == 0x20)
                             {
-                                transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_CAPS;
+                                transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
                                 if ((tagdata & 0x02) == 0x02)
                                 {
-                                    transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_STIFC;
+                                    transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
                                 }
                                 int macLength = resData[pos++];
                                 macLength += (resData[pos++] * 256);
@@ -1254,8 +1254,8 @@ namespace GardaTia
                                 }
                             }
 
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
-                            IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
+                            IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                             if (transData != null)
                             {
                                 if (transData.msr_encTrack1 != null)
@@ -1316,7 +1316,7 @@ namespace GardaTia
 
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
@@ -1373,8 +1373,8 @@ namespace GardaTia
                                 }
                             }
 
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
-                            IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
+                            IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                             if (transData != null)
                             {
                                 if (transData.msr_encTrack1 != null)
@@ -1435,7 +1435,7 @@ namespace GardaTia
 
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
@@ -1478,14 +1478,14 @@ namespace GardaTia
                             }
                             transData.msr_rawData = new byte[resData[3] * 256 + resData[4]];
                             Array.Copy(resData, 5, transData.msr_rawData, 0, transData.msr_rawData.Length);
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
 
                             int pos = 0;
                             char[] msrData = null;
                             int length = transData.msr_rawData[pos++];
                             if (length > 0)
                             {
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                 msrData = new char[length];
                                 Array.Copy(transData.msr_rawData, pos, msrData, 0, length);
                                 pos += length;
@@ -1496,7 +1496,7 @@ namespace GardaTia
                             length = transData.msr_rawData[pos++];
                             if (length > 0)
                             {
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                 msrData = new char[length];
                                 Array.Copy(transData.msr_rawData, pos, msrData, 0, length);
                                 pos += length;
@@ -1519,7 +1519,7 @@ namespace GardaTia
                                         {
                                             if (resData[11] == 0x23)
                                             {
-                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_APPROVED;
+                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE;
                                             }
                                             transData.isCTLS = 2;
                                         }
@@ -1527,7 +1527,7 @@ namespace GardaTia
                                         {
                                             if (resData[11] == 0x23)
                                             {
-                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_BYPASSPIN;
+                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE_CTLS;
                                             }
                                             transData.isCTLS = 1;
                                         }
@@ -1546,7 +1546,7 @@ namespace GardaTia
                             }
                             if (!comm._bypassCompletion)
                             {
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                             }
                             else
                             {
@@ -1554,7 +1554,7 @@ namespace GardaTia
                                 transData2.Base64 = Convert.ToBase64String(resData, 0, resData.Length);
                                 transData2.Event = transData.Event;
                                 transData2.emv_resultCode = transData.emv_resultCode;
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData2, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData2, null, responseCode, ident);
                             }
 
                             if (transData != null)
@@ -1617,7 +1617,7 @@ namespace GardaTia
                             comm._bypassCompletion = false;
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
@@ -1700,7 +1700,7 @@ namespace GardaTia
                     }
                 }
 
-                if (protocol == DEVICE_PROTOCOL_Types.DP_UNIPAWRFIDTEC || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                 {
                     if (resData != null)
                     {
@@ -1737,10 +1737,10 @@ namespace GardaTia
                                 int length = resData[2] * 256 + resData[3];
                                 if (resData.Length > length + 5)
                                 {
-                                    transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                    transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                     transData.msr_rawData = new byte[length];
                                     Array.Copy(resData, 4, transData.msr_rawData, 0, length);
-                                    IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                    IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                                     if (transData != null)
                                     {
                                         if (transData.msr_encTrack1 != null)
@@ -1801,7 +1801,7 @@ namespace GardaTia
 
                                     if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                                     {
-                                        if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                        if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                         {
                                             IDT_Device.cancelSP("");
                                         }
@@ -1840,7 +1840,7 @@ namespace GardaTia
                                 int length = resData[2] * 256 + resData[1];
                                 if (resData.Length > length + 2)
                                 {
-                                    transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                    transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                     transData.msr_rawData = new byte[length];
                                     Array.Copy(resData, 3, transData.msr_rawData, 0, length);
 
@@ -1872,7 +1872,7 @@ namespace GardaTia
                                         parserPlaintextNGAMSRFormat(transData, transData.msr_rawData);
                                     }
 
-                                    IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                    IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                                     if (transData != null)
                                     {
                                         if (transData.msr_encTrack1 != null)
@@ -1933,7 +1933,7 @@ namespace GardaTia
 
                                     if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                                     {
-                                        if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                        if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                         {
                                             IDT_Device.cancelSP("");
                                         }
@@ -1973,7 +1973,7 @@ namespace GardaTia
                 if (emvEvent)
                 {
                     //if protocol == 2 and not "0205" and not "0260", assume card removed
-                    if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                    if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                     {
                         if (resData.Length > 10)
                         {
@@ -1992,7 +1992,7 @@ namespace GardaTia
                     }
                 }
 
-                if (sender == IDT_DEVICE_Types.IDT_DEVICE_AUDIO_MAC || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_DYNAMAX || sender == IDT_DEVICE_Types.IDT_DEVICE_SPPROV100 || sender == IDT_DEVICE_Types.IDT_DEVICE_SPSCAN100 || sender == IDT_DEVICE_Types.IDT_DEVICE_EMV_MINI || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                if (sender == IDT_DEVICE_Types.IDT_DEVICE_AUDIO_MAC || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_DYNAMAX || sender == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO || sender == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                 {
                     if (comm != null)
                     {
@@ -2007,9 +2007,9 @@ namespace GardaTia
                     forceReset = true;
                 }
 
-                if (creditdebit && protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData.Length > (14 + offset) && resData[10] == 0x83 && resData[11 + offset] == 0x00)
+                if (creditdebit && protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData.Length > (14 + offset) && resData[10] == 0x83 && resData[11 + offset] == 0x00)
                 {
-                    IDT_Device.sendCallback(DeviceState.CREDIT_DEBIT_RESPONSE, new byte[] { resData[14 + offset] }, null, null, RETURN_CODE.SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.MenuItem, new byte[] { resData[14 + offset] }, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     if (comm != null)
                     {
                         comm.creditdebitEvent = false;
@@ -2030,7 +2030,7 @@ namespace GardaTia
                 {
                     if (resData.Length == 20 && resData[0] == 0x56 && resData[10] == 0x83 && resData[11] == 0x08)
                     {
-                        IDT_Device.sendCallback(DeviceState.PINPAD_PAN_CLEAR_RESP, null, transData, null, responseCode, ident);
+                        IDT_Device.sendCallback(DeviceState.PINTimeout, null, transData, null, responseCode, ident);
                         if (comm != null)
                         {
                             comm.pinpadEvent = false;
@@ -2047,10 +2047,10 @@ namespace GardaTia
                         return;
                     }
 
-                    transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_STIFC;
+                    transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
                     if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && resData.Length == 35)
                     {
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.PIN_DATA;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                         byte[] pinData = new byte[8];
                         Array.Copy(resData, 24, pinData, 0, 8);
                         transData.pin_pinblock = Common.getHexStringFromBytes(pinData);
@@ -2058,7 +2058,7 @@ namespace GardaTia
                         Array.Copy(resData, 12, ksnData, 0, 10);
                         transData.pin_KSN = Common.getHexStringFromBytes(ksnData);
                         IDT_Device.resetSDKStatus(ident);
-                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                         if (transData != null)
                         {
                             if (transData.msr_encTrack1 != null)
@@ -2118,7 +2118,7 @@ namespace GardaTia
                         }
                         if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                         {
-                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 IDT_Device.cancelSP("");
                             }
@@ -2148,15 +2148,15 @@ namespace GardaTia
 
                     if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && resData.Length == 12)
                     {
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.PIN_DATA;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                         IDT_Device.resetSDKStatus(ident);
                         if (resData[4] == 0x67 && resData[5] == 0x46)
                         {
-                            IDT_Device.sendCallback(DeviceState.PINPAD_PAN_CLEAR_CMD, null, transData, null, responseCode, ident);
+                            IDT_Device.sendCallback(DeviceState.PINCancelled, null, transData, null, responseCode, ident);
                         }
                         else
                         {
-                            IDT_Device.sendCallback(DeviceState.PINPAD_PAN_CLEAR_RESP, null, transData, null, responseCode, ident);
+                            IDT_Device.sendCallback(DeviceState.PINTimeout, null, transData, null, responseCode, ident);
                         }
                         if (comm != null)
                         {
@@ -2186,23 +2186,23 @@ namespace GardaTia
                         return;
                     }
 
-                    if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData.Length > 14)
+                    if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData.Length > 14)
                     {
                         if (resData[10] == 0x81 || resData[10] == 0x83)
                         {
                             if (resData[11 + offset] == 0x00)
                             {
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.PIN_DATA;
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                                 int pinExtra = 0;
                                 if (resData[13 + offset] == 0x30)
                                 {
-                                    transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_CAPS;
+                                    transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
                                     pinExtra = 16;
                                 }
                                 transData.pin_pinblock = Common.byteToString(resData, 14 + offset, 16 + pinExtra);
                                 transData.pin_KSN = Common.byteToString(resData, 14 + offset + 16 + pinExtra, 16);
                                 IDT_Device.resetSDKStatus(ident);
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                                 if (transData != null)
                                 {
                                     if (transData.msr_encTrack1 != null)
@@ -2262,7 +2262,7 @@ namespace GardaTia
                                 }
                                 if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                                 {
-                                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                     {
                                         IDT_Device.cancelSP("");
                                     }
@@ -2292,11 +2292,11 @@ namespace GardaTia
                         }
                     }
 
-                    if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData.Length > 14 && resData[10] == 0x62 && resData[11 + offset] == 0x00)
+                    if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData.Length > 14 && resData[10] == 0x62 && resData[11 + offset] == 0x00)
                     {
                         if (resData[13] == 0x02)
                         {
-                            IDT_Device.sendCallback(DeviceState.PINPAD_KEY_VALUE, new byte[] { resData[15] }, null, null, responseCode, ident);
+                            IDT_Device.sendCallback(DeviceState.PINpadKeypress, new byte[] { resData[15] }, null, null, responseCode, ident);
                             if (comm != null)
                             {
                                 comm.pinpadEvent = false;
@@ -2315,7 +2315,7 @@ namespace GardaTia
 
                         if (resData[13] == 0x11 || resData[13] == 0x10)
                         {
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.PIN_DATA;
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                             int keyLength = 16;
                             for (int k = 0; k < 16; k++)
                             {
@@ -2336,7 +2336,7 @@ namespace GardaTia
                                 transData.pin_KeyEntry = Common.byteToString(resData, 15 + offset, keyLength);
                             }
                             IDT_Device.resetSDKStatus(ident);
-                            IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                            IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                             if (transData != null)
                             {
                                 if (transData.msr_encTrack1 != null)
@@ -2410,13 +2410,13 @@ namespace GardaTia
                             return;
                         }
 
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.PIN_DATA;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                         int ksnExtra = 0;
                         int pinBlockExtra = 0;
-                        transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_STIFC;
+                        transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
                         if (resData[13 + offset] == 0x39)
                         {
-                            transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_CAPS;
+                            transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
                             ksnExtra = 4;
                             pinBlockExtra = 16;
                         }
@@ -2432,7 +2432,7 @@ namespace GardaTia
                             transData.pin_KSN = Common.byteToString(resData, 15 + offset, 20 + ksnExtra);
                         }
                         IDT_Device.resetSDKStatus(ident);
-                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                         if (transData != null)
                         {
                             if (transData.msr_encTrack1 != null)
@@ -2506,12 +2506,12 @@ namespace GardaTia
                         return;
                     }
 
-                    if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData.Length > 14 && resData[10] == 0x62 && resData[11 + offset] == 0x0A)
+                    if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData.Length > 14 && resData[10] == 0x62 && resData[11 + offset] == 0x0A)
                     {
                         IDT_Device.resetSDKStatus(ident);
                         if (resData[13] == 0x01)
                         {
-                            IDT_Device.sendCallback(DeviceState.PINPAD_STATUS, new byte[] { resData[14] }, null, null, RETURN_CODE.E_10_TIMEOUT, ident);
+                            IDT_Device.sendCallback(DeviceState.PINFail, new byte[] { resData[14] }, null, null, RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT, ident);
                             if (comm != null)
                             {
                                 comm.pinpadEvent = false;
@@ -2529,10 +2529,10 @@ namespace GardaTia
                         }
                     }
 
-                    if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData.Length > 14 && resData[10] == 0x62 && resData[11 + offset] == 0x08)
+                    if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData.Length > 14 && resData[10] == 0x62 && resData[11 + offset] == 0x08)
                     {
                         IDT_Device.resetSDKStatus(ident);
-                        IDT_Device.sendCallback(DeviceState.PINPAD_PAN_CLEAR_RESP, null, null, null, RETURN_CODE.E_10_TIMEOUT, ident);
+                        IDT_Device.sendCallback(DeviceState.PINTimeout, null, null, null, RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT, ident);
                         if (comm != null)
                         {
                             comm.pinpadEvent = false;
@@ -2549,10 +2549,10 @@ namespace GardaTia
                         return;
                     }
 
-                    if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData.Length > 14 && resData[10] == 0x62 && resData[11 + offset] == 0x0C)
+                    if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData.Length > 14 && resData[10] == 0x62 && resData[11 + offset] == 0x0C)
                     {
                         IDT_Device.resetSDKStatus(ident);
-                        IDT_Device.sendCallback(DeviceState.PINPAD_STATUS, new byte[] { 0x0C }, null, null, RETURN_CODE.E_10_TIMEOUT, ident);
+                        IDT_Device.sendCallback(DeviceState.PINFail, new byte[] { 0x0C }, null, null, RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT, ident);
                         if (comm != null)
                         {
                             comm.pinpadEvent = false;
@@ -2569,14 +2569,14 @@ namespace GardaTia
                         return;
                     }
 
-                    if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData.Length > (11 + offset))
+                    if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData.Length > (11 + offset))
                     {
                         if (resData[10] == 0x81 || resData[10] == 0x83)
                         {
                             if (resData[11 + offset] == 0x0A)
                             {
                                 IDT_Device.resetSDKStatus(ident);
-                                IDT_Device.sendCallback(DeviceState.PINPAD_PAN_CLEAR_CMD, null, transData, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.PINCancelled, null, transData, null, responseCode, ident);
                                 if (comm != null)
                                 {
                                     comm.pinpadEvent = false;
@@ -2609,7 +2609,7 @@ namespace GardaTia
 
                     if (resData.Length == 43 || resData.Length == 24 || resData.Length == 9 || resData.Length == 8)
                     {
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.PIN_DATA;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                         if (resData.Length == 43)
                         {
                             transData.pin_KSN = Common.byteToString(resData, 4, 20);
@@ -2625,7 +2625,7 @@ namespace GardaTia
                             transData.pin_KeyEntry = Common.byteToString(resData, 4, resData.Length - 7);
                         }
                         IDT_Device.resetSDKStatus(ident);
-                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                         if (transData != null)
                         {
                             if (transData.msr_encTrack1 != null)
@@ -2685,7 +2685,7 @@ namespace GardaTia
                         }
                         if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                         {
-                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 IDT_Device.cancelSP("");
                             }
@@ -2753,12 +2753,12 @@ namespace GardaTia
                             //assume card swiped
                             if (resData[6] != 0x06 && sender != IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM)
                             {
-                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_INSERT_SWIPE_NOT_ALLOWED;
+                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_SWIPE_NON_ICC;
                                 if (resData[5] == 0x11)
                                 {
-                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_NO_CHIP_DETECTED;
+                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FALLBACK_TO_MSR;
                                 }
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
 
                                 IDTTransactionData _transData = null;
                                 String captureFields = "9F399F029F039F359F1E9A9C9F339F15";
@@ -2794,7 +2794,7 @@ namespace GardaTia
                                     checkTTK(ref transData);
                                 }
 
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                 if (transData != null)
                                 {
                                     if (transData.msr_encTrack1 != null)
@@ -2855,7 +2855,7 @@ namespace GardaTia
 
                                 if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                                 {
-                                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                     {
                                         IDT_Device.cancelSP("");
                                     }
@@ -2881,10 +2881,10 @@ namespace GardaTia
                         }
 
                         int skip = 0;
-                        transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_INSERT_SWIPE_NOT_ALLOWED;
+                        transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_SWIPE_NON_ICC;
                         if (resData[5] == 0x11)
                         {
-                            transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_NO_CHIP_DETECTED;
+                            transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FALLBACK_TO_MSR;
                             skip = 1;
                         }
                         byte[] fallbackData = new byte[resData.Length - 10 - skip];
@@ -2920,7 +2920,7 @@ namespace GardaTia
                         {
                             parserPlaintextNGAMSRFormat(transData, resData);
                         }
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                         Profile.DebugWriteLine(comm.ident, "Fallback Data", 0);
                         IDT_Device.resetSDKStatus(ident);
                         if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM && comm.pid == IDT_DEVICE_PID.DEVICE_PID_KIOSK_ACCESS_SPECTRUM)
@@ -2935,7 +2935,7 @@ namespace GardaTia
                         {
                             return;
                         }
-                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         if (transData != null)
                         {
                             if (transData.msr_encTrack1 != null)
@@ -2995,7 +2995,7 @@ namespace GardaTia
                         }
                         if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                         {
-                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 IDT_Device.cancelSP("");
                             }
@@ -3021,7 +3021,7 @@ namespace GardaTia
 
                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO ||
                     sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_MOB ||
-                    sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_EMV_MINI || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
+                    sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
                 {
                     if (resData.Length > 10)
                     {
@@ -3040,7 +3040,7 @@ namespace GardaTia
                 {
                     Profile.DebugWriteLine(comm.ident, "processReceivedData step9", 0);
                     IDT_Device.resetSDKStatus(ident);
-                    IDT_Device.sendCallback(DeviceState.EMV_CARD_REMOVED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.CommandTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     if (resData != null)
                     {
                         if (IDT_Device.clearArrays)
@@ -3065,7 +3065,7 @@ namespace GardaTia
                             //start thead to monitor card removal status;
                             comm.bypassCheck = true;
                             Task.Factory.StartNew(() => IDT_Device.SharedController.device_listenForCardRemoval(comm.ident));
-                            IDT_Device.sendCallback(DeviceState.EMV_CARD_REMOVED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                            IDT_Device.sendCallback(DeviceState.CommandTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                             comm.bypassCheck = true;
                             IDT_Device.SharedController.emv_cancelTransaction(comm.ident);
                         }
@@ -3074,7 +3074,7 @@ namespace GardaTia
                     if (cardSwiped || manual)
                     {
                         IDT_Device.resetSDKStatus(ident);
-                        IDT_Device.sendCallback(DeviceState.INPUTLINE_COMPLETED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.SwipeCanceled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         comm.bypassCheck = true;
                         IDT_Device.SharedController.msr_cancelMSRSwipe(comm.ident);
                         if (resData != null)
@@ -3091,7 +3091,7 @@ namespace GardaTia
                     {
                         Profile.DebugWriteLine(comm.ident, "processReceivedData step3", 0);
                         IDT_Device.resetSDKStatus(ident);
-                        IDT_Device.sendCallback(DeviceState.EMV_CARD_INSERTED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.SwipeTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         comm.bypassCheck = true;
                         IDT_Device.SharedController.emv_cancelTransaction(comm.ident);
                         if (resData != null)
@@ -3107,7 +3107,7 @@ namespace GardaTia
 
                     Profile.DebugWriteLine(comm.ident, "processReceivedData step3", 0);
                     IDT_Device.resetSDKStatus(ident);
-                    IDT_Device.sendCallback(DeviceState.EMV_CARD_INSERTED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                    IDT_Device.sendCallback(DeviceState.SwipeTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                     if (resData != null)
                     {
                         if (IDT_Device.clearArrays)
@@ -3142,7 +3142,7 @@ namespace GardaTia
 
                         comm.bypassCheck = true;
                         IDT_Device.SharedController.msr_cancelMSRSwipe(comm.ident);
-                        IDT_Device.sendCallback(DeviceState.INPUTLINE_COMPLETED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.SwipeCanceled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         if (resData != null)
                         {
                             if (IDT_Device.clearArrays)
@@ -3156,7 +3156,7 @@ namespace GardaTia
                 }
 
                 Profile.DebugWriteLine(comm.ident, "processReceivedData step4", 0);
-                if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_EMV_MINI || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                 {
                     if (resData.Length > (14 + offset) && resData[10] == 0x03 && resData[11 + offset] == 0x00)
                     {
@@ -3179,7 +3179,7 @@ namespace GardaTia
                                 Dictionary<string, string> unencrypted = null;
                                 if (kid.TryGetValue("unencrypted", out unencrypted))
                                 {
-                                    IDT_Device.sendCallback(DeviceState.PINPAD_ID_RESPONSE, Common.encodeTags(unencrypted), null, null, RETURN_CODE.SUCCESS, ident);
+                                    IDT_Device.sendCallback(DeviceState.DeviceMessage, Common.encodeTags(unencrypted), null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                 }
                             }
                         }
@@ -3285,11 +3285,11 @@ namespace GardaTia
                             comm.emvEvent = false;
                             emvEvent = comm.emvEvent;
                         }
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
 
                         Byte[] recvData = null;
                         comm.bypassCheck = true;
-                        if (IDT_Device.SharedController.device_sendDataCommand("7E26", true, ref recvData, comm.ident) == RETURN_CODE.SUCCESS)
+                        if (IDT_Device.SharedController.device_sendDataCommand("7E26", true, ref recvData, comm.ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             if (recvData != null)
                             {
@@ -3312,7 +3312,7 @@ namespace GardaTia
                                 transData.emv_resultCode = (EMV_RESULT_CODE)recvData[1];
                             }
                         }
-                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                         if (transData != null)
                         {
                             if (transData.msr_encTrack1 != null)
@@ -3373,7 +3373,7 @@ namespace GardaTia
 
                         if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                         {
-                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 IDT_Device.cancelSP("");
                             }
@@ -3397,9 +3397,9 @@ namespace GardaTia
                         ;
                         return;
                     }
-                    else if (!IDT_Device.IsEligible(resData) && (protocol != DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && sender != IDT_DEVICE_Types.IDT_DEVICE_VP3300_AUDIO && sender != IDT_DEVICE_Types.IDT_DEVICE_VP3300 && sender != IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA))
+                    else if (!IDT_Device.IsEligible(resData) && (protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && sender != IDT_DEVICE_Types.IDT_DEVICE_VP3300 && sender != IDT_DEVICE_Types.IDT_DEVICE_VP3300 && sender != IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA))
                     {
-                        IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_ERROR, null, null, null, RETURN_CODE.E_2_FAIL_TO_REQUEST_TRANS_RESULT, ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionFailed, null, null, null, RETURN_CODE.RETURN_CODE_EMV_FAILED, ident);
                         if (comm != null)
                         {
                             comm.emvEvent = false;
@@ -3417,7 +3417,7 @@ namespace GardaTia
                         return;
                     }
 
-                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800)
+                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800)
                     {
                         Profile.DebugWriteLine(comm.ident, "processReceivedData VP8800", 0);
                         if (resData.Length > (13 + offset))
@@ -3427,7 +3427,7 @@ namespace GardaTia
 
                         if (resData[12 + offset] == 0x00 && resData[13 + offset] == 0x00 && resData[11 + offset] != 0x31 && resData[11 + offset] != 0x32) //non Military or Reversal
                         {
-                            if (responseCode == RETURN_CODE.E_06_TRAN_OFFLINE)
+                            if (responseCode == RETURN_CODE.RETURN_CODE_EMV_OFFLINE_DECLINED)
                             {
                                 if (comm._allowFallback || comm.isFastEMV)
                                 {
@@ -3449,7 +3449,7 @@ namespace GardaTia
                                     return;
                                 }
                             }
-                            if (responseCode == RETURN_CODE.E_08_SERVICE_NOT_ALLOWED && comm._allowFallback)
+                            if (responseCode == RETURN_CODE.RETURN_CODE_EMV_FALLBACK && comm._allowFallback)
                             {
                                 IDT_Device.resetSDKStatus(ident);
 
@@ -3469,7 +3469,7 @@ namespace GardaTia
 
                             if (!comm._bypassCompletion)
                             {
-                                IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_ERROR, null, null, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionFailed, null, null, null, responseCode, ident);
                             }
                             IDT_Device.resetSDKStatus(ident);
                             comm._bypassCompletion = false;
@@ -3488,7 +3488,7 @@ namespace GardaTia
                         {
                             if (resData[11 + offset] == 0x59)
                             {
-                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_PENDING_ADVICE;
+                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_ADVISE_REQUIRED;
                                 if (comm._autoAuthenticate)
                                 {
                                     if (resData != null)
@@ -3528,7 +3528,7 @@ namespace GardaTia
                             }
                             else
                             {
-                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_ONLINE_APPROVED;
+                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED;
                             }
 
 
@@ -3540,7 +3540,7 @@ namespace GardaTia
                             }
                             transData.msr_rawData = new byte[resData[12 + offset] * 256 + resData[13 + offset]];
                             Array.Copy(resData, 14 + offset, transData.msr_rawData, 0, transData.msr_rawData.Length);
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
 
                             if (resData[14 + offset] == 0x08)
                             {
@@ -3563,7 +3563,7 @@ namespace GardaTia
                                 Profile.processTLVStream(uniPayArray, ref transData, true);
                             }
 
-                            if (transData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_PENDING_ADVICE)
+                            if (transData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_ADVISE_REQUIRED)
                             {
                                 if (comm._autoAuthenticate || comm.isFastEMV)
                                 {
@@ -3606,7 +3606,7 @@ namespace GardaTia
                                 }
                             }
 
-                            if (transData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_ONLINE_APPROVED)
+                            if (transData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED)
                             {
                                 if (comm.isFastEMV)
                                 {
@@ -3665,7 +3665,7 @@ namespace GardaTia
 
                             if (!comm._bypassCompletion)
                             {
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                             }
                             else
                             {
@@ -3673,7 +3673,7 @@ namespace GardaTia
                                 transData2.Base64 = Convert.ToBase64String(resData, 0, resData.Length);
                                 transData2.Event = transData.Event;
                                 transData2.emv_resultCode = transData.emv_resultCode;
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData2, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData2, null, responseCode, ident);
                             }
                             if (transData != null)
                             {
@@ -3734,7 +3734,7 @@ namespace GardaTia
                             }
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
@@ -3766,26 +3766,26 @@ namespace GardaTia
                             switch (resData[11 + offset])
                             {
                                 case 0x31:
-                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_OFFLINE_APPROVED_RESPONSE;
+                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED_OFFLINE;
                                     break;
                                 case 0x32:
-                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_OFFLINE_DECLINED_RESPONSE;
+                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE;
                                     break;
                                 case 0x33:
-                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_FAILED_ADVICE_RESPONSE;
+                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_ADVISE_REQUIRED;
                                     transData.emv_hasAdvise = true;
                                     break;
                                 case 0x34:
-                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_FAILED_REVERSAL;
+                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_REVERSAL_REQUIRED;
                                     transData.emv_hasReversal = true;
                                     break;
                                 case 0x35:
-                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_FAILED_ADVICE_AND_REVERSAL;
+                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_ADVISE_REVERSAL_REQUIRED;
                                     transData.emv_hasAdvise = true;
                                     transData.emv_hasReversal = true;
                                     break;
                                 case 0x36:
-                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_NOT_PERFORMED;
+                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_NO_ADVISE_REVERSAL_REQUIRED;
                                     break;
 
                             }
@@ -3796,7 +3796,7 @@ namespace GardaTia
                             }
                             transData.msr_rawData = new byte[resData[12 + offset] * 256 + resData[13 + offset]];
                             Array.Copy(resData, 14 + offset, transData.msr_rawData, 0, transData.msr_rawData.Length);
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
 
                             byte[] uniPayArray = new byte[transData.msr_rawData.Length];
                             Array.Copy(transData.msr_rawData, uniPayArray, uniPayArray.Length);
@@ -3812,7 +3812,7 @@ namespace GardaTia
 
                             if (!comm._bypassCompletion)
                             {
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                             }
                             else
                             {
@@ -3820,7 +3820,7 @@ namespace GardaTia
                                 transData2.Base64 = Convert.ToBase64String(resData, 0, resData.Length);
                                 transData2.Event = transData.Event;
                                 transData2.emv_resultCode = transData.emv_resultCode;
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData2, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData2, null, responseCode, ident);
                             }
                             if (transData != null)
                             {
@@ -3881,7 +3881,7 @@ namespace GardaTia
                             }
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
@@ -3910,7 +3910,7 @@ namespace GardaTia
                         {
                             if (resData[14 + offset] < 0xc0 && (!Common.isSecureCommand))
                             {
-                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_APPROVED;
+                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE;
                                 if (!isWithin(resData, 14 + offset, resData[12 + offset] * 256 + resData[13 + offset]))
                                 {
                                     IDT_Device.resetSDKStatus(ident);
@@ -3918,7 +3918,7 @@ namespace GardaTia
                                 }
                                 transData.msr_rawData = new byte[resData[12 + offset] * 256 + resData[13 + offset]];
                                 Array.Copy(resData, 14 + offset, transData.msr_rawData, 0, transData.msr_rawData.Length);
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
 
                                 int pos = 0;
                                 char[] msrData = null;
@@ -3927,7 +3927,7 @@ namespace GardaTia
                                 if (length > 0)
                                 {
                                     msrFound = true;
-                                    transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                    transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                     msrData = new char[length];
                                     Array.Copy(transData.msr_rawData, pos, msrData, 0, length);
                                     pos += length;
@@ -3939,7 +3939,7 @@ namespace GardaTia
                                 if (length > 0)
                                 {
                                     msrFound = true;
-                                    transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                    transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                     msrData = new char[length];
                                     Array.Copy(transData.msr_rawData, pos, msrData, 0, length);
                                     pos += length;
@@ -3951,7 +3951,7 @@ namespace GardaTia
                                 if (length > 0)
                                 {
                                     msrFound = true;
-                                    transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                    transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                     msrData = new char[length];
                                     Array.Copy(transData.msr_rawData, pos, msrData, 0, length);
                                     pos += length;
@@ -3973,7 +3973,7 @@ namespace GardaTia
                                             {
                                                 if (resData[11 + offset] == 0x23)
                                                 {
-                                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_APPROVED;
+                                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE;
                                                 }
                                                 transData.isCTLS = 2;
                                             }
@@ -3981,7 +3981,7 @@ namespace GardaTia
                                             {
                                                 if (resData[11 + offset] == 0x23)
                                                 {
-                                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_BYPASSPIN;
+                                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE_CTLS;
                                                 }
                                                 transData.isCTLS = 1;
                                             }
@@ -4011,7 +4011,7 @@ namespace GardaTia
                                 {
                                     if (!comm._bypassCompletion)
                                     {
-                                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                                     }
                                     else
                                     {
@@ -4019,7 +4019,7 @@ namespace GardaTia
                                         transData2.Base64 = Convert.ToBase64String(resData, 0, resData.Length);
                                         transData2.Event = transData.Event;
                                         transData2.emv_resultCode = transData.emv_resultCode;
-                                        IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData2, null, responseCode, ident);
+                                        IDT_Device.sendCallback(DeviceState.TransactionData, null, transData2, null, responseCode, ident);
                                     }
                                     if (transData != null)
                                     {
@@ -4081,7 +4081,7 @@ namespace GardaTia
                                 }
                                 if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                                 {
-                                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                     {
                                         IDT_Device.cancelSP("");
                                     }
@@ -4216,7 +4216,7 @@ namespace GardaTia
                                 }
                             }
 
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                             if (comm.isFastEMV)
                             {
                                 IDT_Device.resetSDKStatus(ident);
@@ -4228,7 +4228,7 @@ namespace GardaTia
                             }
                             else
                             {
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                             }
                             if (transData != null)
                             {
@@ -4289,7 +4289,7 @@ namespace GardaTia
                             }
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
@@ -4309,7 +4309,7 @@ namespace GardaTia
                                 comm.emvEvent = false;
                                 emvEvent = comm.emvEvent;
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_VP800 || type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
                             {
                                 if (resData != null)
                                 {
@@ -4324,7 +4324,7 @@ namespace GardaTia
                         }
                         else
                         {
-                            transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_REJECT;
+                            transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_CARD_REJECTED;
                             if (!isWithin(resData, 14 + offset, resData[12 + offset] * 256 + resData[13 + offset]))
                             {
                                 IDT_Device.resetSDKStatus(ident);
@@ -4332,13 +4332,13 @@ namespace GardaTia
                             }
                             transData.msr_rawData = new byte[resData[12 + offset] * 256 + resData[13 + offset]];
                             Array.Copy(resData, 14 + offset, transData.msr_rawData, 0, transData.msr_rawData.Length);
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
 
                             int pos = 0;
 
                             transData.emv_transaction_Error_Code = (TRANS_ERROR_CODE)transData.msr_rawData[pos++];
 
-                            if (transData.emv_transaction_Error_Code == TRANS_ERROR_CODE.TRANS_ERROR_FATAL_ERROR)
+                            if (transData.emv_transaction_Error_Code == TRANS_ERROR_CODE.TRANS_ERROR_CODE_CONTACT_EMV)
                             {
                                 int value = (transData.msr_rawData[pos++] << 24);
                                 value += (transData.msr_rawData[pos++] << 16);
@@ -4369,7 +4369,7 @@ namespace GardaTia
                                             {
                                                 if (resData[11] == 0x23)
                                                 {
-                                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_APPROVED;
+                                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE;
                                                 }
                                                 transData.isCTLS = 2;
                                             }
@@ -4377,7 +4377,7 @@ namespace GardaTia
                                             {
                                                 if (resData[11] == 0x23)
                                                 {
-                                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_BYPASSPIN;
+                                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE_CTLS;
                                                 }
                                                 transData.isCTLS = 1;
                                             }
@@ -4410,7 +4410,7 @@ namespace GardaTia
 
                             if (!comm._bypassCompletion)
                             {
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                             }
                             else
                             {
@@ -4418,7 +4418,7 @@ namespace GardaTia
                                 transData2.Base64 = Convert.ToBase64String(resData, 0, resData.Length);
                                 transData2.Event = transData.Event;
                                 transData2.emv_resultCode = transData.emv_resultCode;
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData2, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData2, null, responseCode, ident);
                             }
                             if (transData != null)
                             {
@@ -4479,7 +4479,7 @@ namespace GardaTia
                             }
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
@@ -4510,7 +4510,7 @@ namespace GardaTia
                         Profile.DebugWriteLine(comm.ident, "processReceivedData step6", 0);
                         if (resData.Length == 16)
                         {
-                            IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, (RETURN_CODE)resData[11], ident);
+                            IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, (RETURN_CODE)resData[11], ident);
                             comm._bypassCompletion = false;
                             IDT_Device.resetSDKStatus(ident);
                             if (resData != null)
@@ -4540,7 +4540,7 @@ namespace GardaTia
                                     comm.emvEvent = false;
                                     emvEvent = comm.emvEvent;
                                 }
-                                IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_ERROR, null, null, null, responseCode, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionFailed, null, null, null, responseCode, ident);
                                 IDT_Device.resetSDKStatus(ident);
 
                                 comm.bypassCheck = true;
@@ -4559,7 +4559,7 @@ namespace GardaTia
                         }
 
                         int off = 0;
-                        if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV || resData[0] == 0x56)
+                        if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || resData[0] == 0x56)
                         {
                             if (resData.Length == 22 && resData[14 + offset] == 0xDF && resData[15 + offset] == 0xEE && resData[16 + offset] == 0x25)
                             {
@@ -4570,7 +4570,7 @@ namespace GardaTia
                                 //EMV_RESULT_SUCCESS_CARD_REUSED_AFTER_TIMEOUT OR EMV_RESULT_SUCCESS_PROCESS_THROUGH_FLAG
                                 if (st == 12306 || st == 12295)
                                 {
-                                    IDT_Device.sendCallback(DeviceState.PINPAD_CLEAR_ALL_RESP, null, null, null, RETURN_CODE.SUCCESS, ident);
+                                    IDT_Device.sendCallback(DeviceState.TransactionIdle, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                     comm._bypassCompletion = false;
                                     IDT_Device.resetSDKStatus(ident);
                                     if (resData != null)
@@ -4595,8 +4595,8 @@ namespace GardaTia
                                     comm.emvEvent = false;
                                     emvEvent = comm.emvEvent;
                                 }
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                 comm._bypassCompletion = false;
                                 IDT_Device.resetSDKStatus(ident);
                                 if (resData != null)
@@ -4614,10 +4614,10 @@ namespace GardaTia
                             attributeByte = resData[14 + offset];
                         }
 
-                        transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_CAPS;
+                        transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
                         if ((resData[6 + off] & 0x02) == 0x00)
                         {
-                            transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_STIFC;
+                            transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
                         }
                         if (resData.Length != 23)
                         {
@@ -4625,7 +4625,7 @@ namespace GardaTia
                         }
                         else
                         {
-                            transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_NONE;
+                            transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE;
                         }
 
                         if (comm != null)
@@ -4635,7 +4635,7 @@ namespace GardaTia
                         }
 
                         int dataLen2 = resData.Length - 10;
-                        if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV || resData[0] == 0x56)
+                        if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || resData[0] == 0x56)
                         {
                             dataLen2 = resData[12 + offset] * 256 + resData[13 + offset] - 1;
                             if (dataLen2 < 0)
@@ -4728,7 +4728,7 @@ namespace GardaTia
                         ;
 
 
-                        EMV_RESULT_CODE emvResult = EMV_RESULT_CODE.EMV_RESULT_FAILED;
+                        EMV_RESULT_CODE emvResult = EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED;
                         Boolean found = false;
 
                         if (transData != null && transData.emv_unencryptedTags != null && transData.emv_unencryptedTags.Length > 4)
@@ -4766,7 +4766,7 @@ namespace GardaTia
                                         {
                                             if (settings.Equals("0008"))
                                             {
-                                                IDT_Device.sendCallback(DeviceState.EMV_CARD_REMOVED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                                                IDT_Device.sendCallback(DeviceState.CommandTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                                 IDT_Device.resetSDKStatus(ident);
                                                 if (resData != null)
                                                 {
@@ -4781,7 +4781,7 @@ namespace GardaTia
 
                                             if (settings.Equals("3007") || settings.Equals("5025"))
                                             {
-                                                IDT_Device.sendCallback(DeviceState.INPUTLINE_COMPLETED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                                                IDT_Device.sendCallback(DeviceState.SwipeCanceled, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                                 IDT_Device.resetSDKStatus(ident);
                                                 if (resData != null)
                                                 {
@@ -4835,7 +4835,7 @@ namespace GardaTia
                                                             IDT_Device.resetSDKStatus(comm.ident);
                                                             comm.messageOverride = (int)IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA;
                                                             comm.bypassCheck = true;
-                                                            if (IDT_Device.SharedController.emv_startTransaction(comm.__amount, comm.__amtOther, comm.__exponent, comm.__type, comm.__timeout, comm.__tags, false, true, comm.ident) == RETURN_CODE.SUCCESS)
+                                                            if (IDT_Device.SharedController.emv_startTransaction(comm.__amount, comm.__amtOther, comm.__exponent, comm.__type, comm.__timeout, comm.__tags, false, true, comm.ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                                             {
                                                                 return;
                                                             }
@@ -4875,7 +4875,7 @@ namespace GardaTia
                         if (!found)
                         {
                             Profile.DebugWriteLine(comm.ident, "### Marker 5", 0);
-                            if (protocol != DEVICE_PROTOCOL_Types.DP_MAGTEKEMV)
+                            if (protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                             {
                                 emvResult = (EMV_RESULT_CODE)((resData[4] & 0xF0) * 256 + resData[5]);
                                 if (resData[4] > 0)
@@ -4890,32 +4890,32 @@ namespace GardaTia
                                 {
                                     if (resData[11 + offset] == 0x0A)
                                     {
-                                        transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_OFFLINE_DECLINED;
+                                        transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE;
                                     }
                                     else
                                     {
-                                        emvResult = EMV_RESULT_CODE.EMV_RESULT_DECLINED;
+                                        emvResult = EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED;
                                     }
                                 }
                             }
                         }
                         Profile.DebugWriteLine(comm.ident, "### Marker 6", 0);
                         transData.emv_resultCode = emvResult;
-                        if (transData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_NO_CHIP_DETECTED && transData.iccPresent == 1)
+                        if (transData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_FALLBACK_TO_MSR && transData.iccPresent == 1)
                         {
-                            transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_NO_CHIP_DETECTED_NOTAPPDATA;
+                            transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FALLBACK_SITUATION;
                         }
                         if (comm != null)
                         {
                             comm.emvEvent = false;
                             emvEvent = comm.emvEvent;
                         }
-                        transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                         Profile.DebugWriteLine(comm.ident, "### Marker 7", 0);
 
-                        if (emvResult == EMV_RESULT_CODE.EMV_RESULT_INSERT_SWIPE_AND_SMART_CHIP)
+                        if (emvResult == EMV_RESULT_CODE.EMV_RESULT_CODE_MSR_SWIPE_CAPTURED)
                         {
-                            MilaRexComm tTkComm = Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA, DEVICE_INTERFACE_Types.DI_USB, "");
+                            MilaRexComm tTkComm = Profile.getComm(IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "");
                             if (tTkComm != null)
                             {
                                 if (tTkComm.pid == IDT_DEVICE_PID.DEVICE_PID_KIOSK_ACCESS_REGATTA)
@@ -4923,17 +4923,17 @@ namespace GardaTia
                                     String captureFields = "DF4ADF4BDF4CDF34";
                                     comm.bypassCheck = true;
                                     IDT_Device.SharedController.emv_retrieveTransactionResult(Common.getByteArray(captureFields), ref transData, comm.ident);
-                                    transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
-                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_INSERT_SWIPE_AND_SMART_CHIP;
+                                    transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
+                                    transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_MSR_SWIPE_CAPTURED;
                                     checkTTK(ref transData);
                                 }
                             }
 
                             switch (emvResult)
                             {
-                                case EMV_RESULT_CODE.EMV_RESULT_ONLINE_APPROVED:
+                                case EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED:
                                     break;
-                                case EMV_RESULT_CODE.EMV_RESULT_DECLINED:
+                                case EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED:
                                     break;
                                 default:
                                     if (comm.isFastEMV)
@@ -4946,7 +4946,7 @@ namespace GardaTia
                                     }
                                     break;
                             }
-                            IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, RETURN_CODE.SUCCESS, ident);
+                            IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                             if (transData != null)
                             {
                                 if (transData.msr_encTrack1 != null)
@@ -5007,7 +5007,7 @@ namespace GardaTia
 
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
@@ -5031,7 +5031,7 @@ namespace GardaTia
                             return;
                         }
 
-                        if (emvResult == EMV_RESULT_CODE.EMV_RESULT_PENDING_ADVICE)
+                        if (emvResult == EMV_RESULT_CODE.EMV_RESULT_CODE_ADVISE_REQUIRED)
                         {
                             if (comm._autoAuthenticate || comm.isFastEMV)
                             {
@@ -5074,7 +5074,7 @@ namespace GardaTia
                             }
                         }
 
-                        if (emvResult == EMV_RESULT_CODE.EMV_RESULT_ONLINE_APPROVED && comm.isFastEMV)
+                        if (emvResult == EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED && comm.isFastEMV)
                         {
                             Profile.DebugWriteLine(comm.ident, "### Marker 8", 0);
                             if (resData != null)
@@ -5123,7 +5123,7 @@ namespace GardaTia
                         if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA && comm._ledStatus > 0)
                         {
                             Profile.DebugWriteLine(comm.ident, "### Marker 9", 0);
-                            if (emvResult != EMV_RESULT_CODE.EMV_RESULT_ONLINE_APPROVED && emvResult != EMV_RESULT_CODE.EMV_RESULT_DECLINED)
+                            if (emvResult != EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED && emvResult != EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED)
                             {
                                 Profile.DebugWriteLine(comm.ident, "### Marker 10", 0);
                                 comm.bypassCheck = true;
@@ -5150,9 +5150,9 @@ namespace GardaTia
 
                         switch (emvResult)
                         {
-                            case EMV_RESULT_CODE.EMV_RESULT_ONLINE_APPROVED:
+                            case EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED:
                                 break;
-                            case EMV_RESULT_CODE.EMV_RESULT_DECLINED:
+                            case EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED:
                                 break;
                             default:
                                 if (comm.isFastEMV)
@@ -5175,34 +5175,34 @@ namespace GardaTia
                             Boolean cameraEvent = comm.cameraEvent;
 
                             IDT_Device.resetSDKStatus(ident);
-                            RETURN_CODE res = RETURN_CODE.SUCCESS;
-                            if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData[11 + offset] == 0x0A)
+                            RETURN_CODE res = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+                            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData[11 + offset] == 0x0A)
                             {
                                 res = (RETURN_CODE)resData[11 + offset];
                             }
 
-                            if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData[11 + offset] == 0x08)
+                            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData[11 + offset] == 0x08)
                             {
                                 if (cameraEvent)
                                 {
-                                    IDT_Device.sendCallback(DeviceState.IMAGECAPTURE_CANCELLED, null, transData, null, RETURN_CODE.E_3_CANCELLED, ident);
+                                    IDT_Device.sendCallback(DeviceState.CameraEventTimeout, null, transData, null, RETURN_CODE.RETURN_CODE_CANCELED, ident);
                                 }
                                 else
                                 {
-                                    IDT_Device.sendCallback(DeviceState.EMV_CARD_INSERTED, null, transData, null, RETURN_CODE.E_3_CANCELLED, ident);
+                                    IDT_Device.sendCallback(DeviceState.SwipeTimeout, null, transData, null, RETURN_CODE.RETURN_CODE_CANCELED, ident);
                                 }
                             }
-                            else if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV)
+                            else if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                             {
 
                                 if (resData[10 + offset] == 0x02 || resData[10 + offset] == 0x60 || resData[10 + offset] == 0x83)
                                 {
-                                    IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, res, ident);
+                                    IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, res, ident);
                                 }
                             }
                             else
                             {
-                                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, res, ident);
+                                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, res, ident);
                             }
 
                             if (resData != null)
@@ -5223,12 +5223,12 @@ namespace GardaTia
                             transData2.Base64 = Convert.ToBase64String(resData, 0, resData.Length);
                             transData2.Event = transData.Event;
                             transData2.emv_resultCode = transData.emv_resultCode;
-                            RETURN_CODE res = RETURN_CODE.SUCCESS;
-                            if (protocol == DEVICE_PROTOCOL_Types.DP_MAGTEKEMV && resData[11 + offset] == 0x0A)
+                            RETURN_CODE res = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+                            if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && resData[11 + offset] == 0x0A)
                             {
                                 res = (RETURN_CODE)resData[11 + offset];
                             }
-                            IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData2, null, res, ident);
+                            IDT_Device.sendCallback(DeviceState.TransactionData, null, transData2, null, res, ident);
                             Profile.DebugWriteLine(comm.ident, "### Marker 17", 0);
                             if (transData != null)
                             {
@@ -5289,7 +5289,7 @@ namespace GardaTia
                             }
                             if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                             {
-                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                                if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     Profile.DebugWriteLine(comm.ident, "### Marker 18", 0);
                                     IDT_Device.cancelSP("");
@@ -5325,7 +5325,7 @@ namespace GardaTia
                             comm.resetSDKStatus();
                             cardSwiped = comm.cardSwiped;
                         }
-                        IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_ERROR, null, transData, null, (RETURN_CODE)(resData[1] * 256 + resData[2]), ident);
+                        IDT_Device.sendCallback(DeviceState.TransactionFailed, null, transData, null, (RETURN_CODE)(resData[1] * 256 + resData[2]), ident);
                         IDT_Device.resetSDKStatus(ident);
                         if (resData != null)
                         {
@@ -5342,7 +5342,7 @@ namespace GardaTia
                         if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000)
                         {
                             transData.msr_rawData = resData;
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                             byte[] parseData = new byte[resData.Length];
                             Array.Copy(resData, parseData, parseData.Length);
                             if (IDT_Device.allowEncrypt)
@@ -5357,10 +5357,10 @@ namespace GardaTia
                         else if (sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA)
                         {
                             transData.msr_rawData = resData;
-                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                             if (forceReset)
                             {
-                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                             }
                             IDT_Device.resetSDKStatus(ident);
 
@@ -5385,7 +5385,7 @@ namespace GardaTia
                                         comm.resetSDKStatus();
                                         cardSwiped = comm.cardSwiped;
                                     }
-                                    IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_ERROR, null, transData, null, (RETURN_CODE)(resData[4] * 256 + resData[5]), ident);
+                                    IDT_Device.sendCallback(DeviceState.TransactionFailed, null, transData, null, (RETURN_CODE)(resData[4] * 256 + resData[5]), ident);
                                     IDT_Device.resetSDKStatus(ident);
                                     if (resData != null)
                                     {
@@ -5408,7 +5408,7 @@ namespace GardaTia
                                         comm.resetSDKStatus();
                                         cardSwiped = comm.cardSwiped;
                                     }
-                                    IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_ERROR, null, transData, null, (RETURN_CODE)(resData[1] * 256 + resData[2]), ident);
+                                    IDT_Device.sendCallback(DeviceState.TransactionFailed, null, transData, null, (RETURN_CODE)(resData[1] * 256 + resData[2]), ident);
                                     IDT_Device.resetSDKStatus(ident);
                                     if (resData != null)
                                     {
@@ -5425,7 +5425,7 @@ namespace GardaTia
                             {
                                 if (0x15 == resData[4])
                                 {
-                                    IDT_Device.sendCallback(DeviceState.EMV_TRANSACTION_ERROR, null, null, null, (RETURN_CODE)(resData[5] * 256 + resData[6]), ident);
+                                    IDT_Device.sendCallback(DeviceState.TransactionFailed, null, null, null, (RETURN_CODE)(resData[5] * 256 + resData[6]), ident);
                                     IDT_Device.resetSDKStatus(ident);
                                     if (resData != null)
                                     {
@@ -5548,7 +5548,7 @@ namespace GardaTia
 
                                         if (!IDT_Device.IsEligible(newResData))
                                         {
-                                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_UNDEFINED;
+                                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_UNKNOWN;
                                         }
                                         else
                                         {
@@ -5561,7 +5561,7 @@ namespace GardaTia
 
                         if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO ||
                             sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_MOB ||
-                            sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_EMV_MINI || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
+                            sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
                         {
                             if (resData.Length > 10)
                             {
@@ -5583,10 +5583,10 @@ namespace GardaTia
                                                 transData.isCTLS = 2;
                                             }
 
-                                            transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_STIFC;
+                                            transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
                                             if ((resData[3] & 0x02) == 0x02)
                                             {
-                                                transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_CAPS;
+                                                transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
                                             }
 
                                             byte[] tlvEMVData = Common.subBytes(resData, 4, resData.Length - 6);
@@ -5607,14 +5607,14 @@ namespace GardaTia
                                             }
                                             ;
                                             IDTTransactionData.setTransactionAttributes(resData[3], ref transData, 0);
-                                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                         }
                                         else
                                         {
                                             if (resData[0] == 0x01 && resData[1] == 0x00 && resData[3] > 0x1F) //non fast swipe
                                             {
                                                 transData.ctlsApplication = (CTLS_APPLICATION)resData[2];
-                                                if (transData.ctlsApplication != CTLS_APPLICATION.CTLS_APPLICATION_NOAPP)
+                                                if (transData.ctlsApplication != CTLS_APPLICATION.CTLS_APPLICATION_NONE)
                                                 {
                                                     transData.isCTLS = 1;
                                                 }
@@ -5653,13 +5653,13 @@ namespace GardaTia
                                                 }
                                                 transData.msr_rawData = new byte[resData.Length];
                                                 Array.Copy(resData, transData.msr_rawData, resData.Length);
-                                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                             }
                                             else
                                             {
                                                 //CTLS Dip or Contactless manual
                                                 transData.ctlsApplication = (CTLS_APPLICATION)resData[2];
-                                                if (transData.ctlsApplication != CTLS_APPLICATION.CTLS_APPLICATION_NOAPP)
+                                                if (transData.ctlsApplication != CTLS_APPLICATION.CTLS_APPLICATION_NONE)
                                                 {
                                                     transData.isCTLS = 1;
                                                 }
@@ -5820,7 +5820,7 @@ namespace GardaTia
 
                                                             }
                                                         }
-                                                        transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                                        transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                                     }
                                                 }
 
@@ -5845,7 +5845,7 @@ namespace GardaTia
                                         if (statusCode == 0x08)
                                         {
                                             IDT_Device.resetSDKStatus(ident);
-                                            IDT_Device.sendCallback(DeviceState.EMV_CARD_REMOVED, null, null, null, RETURN_CODE.SUCCESS, ident);
+                                            IDT_Device.sendCallback(DeviceState.CommandTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                             if (resData != null)
                                             {
                                                 if (IDT_Device.clearArrays)
@@ -5858,7 +5858,7 @@ namespace GardaTia
                                         }
                                         else if (resData.Length == 23 && resData[0] == 0x56 && resData[15] == 0xDF && resData[19] == 0x30 && resData[20] == 0x12)
                                         {
-                                            IDT_Device.sendCallback(DeviceState.PINPAD_CLEAR_ALL_RESP, null, null, null, RETURN_CODE.SUCCESS, ident);
+                                            IDT_Device.sendCallback(DeviceState.TransactionIdle, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
                                             if (resData != null)
                                             {
                                                 if (IDT_Device.clearArrays)
@@ -5875,35 +5875,35 @@ namespace GardaTia
                                             responseCode = (RETURN_CODE)(statusCode + 3072);
                                             if (statusCode == 0x00)
                                             {
-                                                responseCode = RETURN_CODE.SUCCESS;
+                                                responseCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                             }
                                             if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && statusCode == 0x01)
                                             {
-                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_FAILED;
+                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED;
                                             }
                                             if (statusCode == 0x00)
                                             {
-                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_REJECT;
+                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_CARD_REJECTED;
                                             }
                                             if (statusCode == 0x30)
                                             {
-                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_FAILED;
+                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED;
                                             }
                                             if (statusCode == 0x23 || statusCode == 0x57)
                                             {
-                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_APPROVED;
+                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE;
                                             }
                                             if (statusCode == 0x0A)
                                             {
-                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_TIMEOUT;
+                                                transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_TIMEOUT;
                                             }
                                             int length = resData[12] * 256 + resData[13];
                                             int pos = 14;
 
-                                            transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_RECEIVED;
+                                            transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                             if (forceReset)
                                             {
-                                                transData.Event = EVENT_TRANSACTION_DATA_Types.TRANSACTION_DATA_COMPLETED;
+                                                transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                                             }
                                             if (sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA)
                                             {
@@ -6121,7 +6121,7 @@ namespace GardaTia
                                                         responseCode = (RETURN_CODE)(statusCode + 3328);
                                                         if (statusCode == 0x00)
                                                         {
-                                                            responseCode = RETURN_CODE.SUCCESS;
+                                                            responseCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                                         }
                                                         if (size3 > 3)
                                                         {
@@ -6287,7 +6287,7 @@ namespace GardaTia
                     }
                 }
 
-                IDT_Device.sendCallback(DeviceState.DATA_RECEIVED, null, transData, null, responseCode, ident);
+                IDT_Device.sendCallback(DeviceState.TransactionData, null, transData, null, responseCode, ident);
                 if (transData != null)
                 {
                     if (transData.msr_encTrack1 != null)
@@ -6347,7 +6347,7 @@ namespace GardaTia
                 }
                 if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
                 {
-                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
+                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                     {
                         IDT_Device.cancelSP("");
                     }

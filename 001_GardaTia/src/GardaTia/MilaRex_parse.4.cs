@@ -21,9 +21,9 @@ namespace GardaTia {
                 return;
             }
             cData.emv_maskedTags = null;
-            if (cData.Event == EVENT_TRANSACTION_DATA_Types.CT_INSERT) {
+            if (cData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA) {
                 return;
-            } else if (cData.Event == EVENT_TRANSACTION_DATA_Types.CT_REMOVAL) {
+            } else if (cData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA) {
                 bool success_n = false;
 
                 Dictionary<string, string> unencryptedDict = new Dictionary<string, string>();
@@ -69,7 +69,7 @@ namespace GardaTia {
                     }
                 }
                 ZALNORIATransactionData.setTransactionAttributes(attributeByte, ref cData, tornCheck);
-                if (cData.emv_resultCode == EMV_RESULT_CODE.APPROVED_OFFLINE) {
+                if (cData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED_OFFLINE) {
                     //approve
                     cData.iccPresent = 2;
                     //DF4A
@@ -158,7 +158,7 @@ namespace GardaTia {
                         }
 
                     } else {
-                        if (cData.emv_resultCode == EMV_RESULT_CODE.ERROR) {
+                        if (cData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED) {
                             customDict.Add("9F39", "9010");
                         }
                     }
@@ -283,7 +283,7 @@ namespace GardaTia {
                         customDict.Add("DF21", "");
                     }
                     //DF4F
-                    if (cData.emv_resultCode == EMV_RESULT_CODE.ERROR) {
+                    if (cData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED) {
                         customDict.Add("DF4F", "03");
                     } else if (unencryptedDict.TryGetValue("DF4F", out tValue)) {
                         if (tValue.Length == 0) {
@@ -318,7 +318,7 @@ namespace GardaTia {
                     } else {
                         customDict.Add("5F28", "");
                     }
-                    if (success_n || cData.emv_resultCode == EMV_RESULT_CODE.ERROR || cData.emv_resultCode == EMV_RESULT_CODE.APPROVED_OFFLINE) {
+                    if (success_n || cData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED || cData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED_OFFLINE) {
                         // DF4B
                         if (unencryptedDict.TryGetValue("DF4B", out tValue)) {
                             customDict.Add("DF4B", tValue);
@@ -349,7 +349,7 @@ namespace GardaTia {
                 }
                 cData.isCTLS = 2;
                 cData.iccPresent = 1;
-                cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.EMV_SRED_TAGS;
+                cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
 
                 cData.emv_encryptedTags = null;
 

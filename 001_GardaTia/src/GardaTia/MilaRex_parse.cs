@@ -32,8 +32,8 @@ namespace GardaTia
 		{
 			if (resData.Length < 6)
 				return;
-			cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.ENCRYPT_NO;
-			cData.captureCardType = CAPTURE_CARD_TYPE.TYPE_UNIVERSAL;
+			cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE;
+			cData.captureCardType = CAPTURE_CARD_TYPE.CAPTURE_CARD_TYPE_MSR;
 			cData.isCTLS = 2;
 			cData.msr_track1Length = resData[3];
 			cData.msr_track2Length = resData[4];
@@ -80,7 +80,7 @@ namespace GardaTia
 			}
 			cData.msr_rawData = new Byte[resData.Length];
 			Array.Copy(resData, cData.msr_rawData, resData.Length);
-			cData.Event = EVENT_TRANSACTION_DATA_Types.ET_TransactionData;
+			cData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
 		}
 		
 		private void parserUniPayEncryptionMSRFormat(IDTTransactionData cData, byte[] resData, bool bypassType = false)
@@ -101,10 +101,10 @@ namespace GardaTia
 				return;
 			
             if ((resData[0x00] & 0x02) == 0x02)
-                cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.ENCRYPT_MAGTEK;
+                cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
 
             if ((resData[0x00] & 0x02) == 0x0)
-                cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.ENCRYPT_DUKPT;
+                cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
 
 			IDTTransactionData.setTransactionAttributes(resData[0x00], ref cData, (byte) 0);
 			
@@ -117,7 +117,7 @@ namespace GardaTia
             char encDataStatus = (char)resData[0x0a];
 
 			int cBlockSize = 8;
-			if (cData.captureEncryptType == CAPTURE_ENCRYPT_TYPE.ENCRYPT_MAGTEK)
+			if (cData.captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES)
 				cBlockSize = 16;
 			
             if ((trackStatus & 0x20) == 0x20)
@@ -324,15 +324,15 @@ namespace GardaTia
 			{
 				kc = 0;
 				//no attributes, assume universal and no encryption
-				cData.captureCardType = CAPTURE_CARD_TYPE.TYPE_UNIVERSAL;
-				cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.ENCRYPT_NO;
+				cData.captureCardType = CAPTURE_CARD_TYPE.CAPTURE_CARD_TYPE_MSR;
+				cData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE;
 			}
 
 
             if (kc < resData.Length && resData[kc] == 0x25)
             {
                 string[] _tracks = Common.Split(new string(charData), (char)0x3f);
-                cData.msr_cardType = CAPTURE_ENCODE_TYPE.ET_CREDIT;
+                cData.msr_cardType = CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_ISOABA;
                 if (_tracks.Count() > 0)
                 {
                     string t1 = _tracks[0];
@@ -367,7 +367,7 @@ namespace GardaTia
                         cData.msr_track3Length = (cData.msr_track3).Length;
                         if ((cData.msr_track3).StartsWith("%"))
                         {
-                            cData.msr_cardType = CAPTURE_ENCODE_TYPE.ET_DEBIT;
+                            cData.msr_cardType = CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_Other;
                         }
                     }
                 }
@@ -377,7 +377,7 @@ namespace GardaTia
 
         private bool processNotification(byte[] respI, string ip)
         {
-            EVENT_NOTIFICATION_Types notiT = EVENT_NOTIFICATION_Types.ET_NONE;
+            EVENT_NOTIFICATION_Types notiT = EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_UNKNOWN;
             bool isNoti = Common.checkNotification(respI, ref notiT);
             if(isNoti)
             {
@@ -386,13 +386,13 @@ namespace GardaTia
                 cData.Notification = notiT;
                 switch(notiT)
                 {
-                    case EVENT_NOTIFICATION_Types.ET_NONE:
+                    case EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_UNKNOWN:
                         break;
-                    case EVENT_NOTIFICATION_Types.ET_DEVICE_DISCONNECTION:
-                    case EVENT_NOTIFICATION_Types.ET_DEVICE_STATE_RESET:
-                    case EVENT_NOTIFICATION_Types.ET_BATTERY_LOW:
+                    case EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Device_Unresponsive:
+                    case EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Device_Soft_Reboot_Complete:
+                    case EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_Unable_To_Soft_Reboot:
                         IDT_Device.resetSDKStatus(ip);
-                        IDT_Device.sendCallback(DeviceState.DeviceEvent, null, cData, null, result, ip, false);
+                        IDT_Device.sendCallback(DeviceState.Notification, null, cData, null, result, ip, false);
                         break;
                 }
             }

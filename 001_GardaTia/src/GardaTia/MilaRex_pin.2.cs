@@ -19,11 +19,11 @@ namespace GardaTia
             {
                 if (frequency < 200 || frequency > 20000)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (duration < 16 || duration > 65535)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 byte[] FrequencyBytes = Common.getByteArray(Common.stringToHexString(frequency.ToString("X4")));
                 byte[] DurationBytes = Common.getByteArray(Common.stringToHexString(duration.ToString("X4")));
@@ -36,23 +36,23 @@ namespace GardaTia
 
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
-            RETURN_CODE cardStatus = RETURN_CODE.SUCCESS;
+            RETURN_CODE cardStatus = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
             if (L100 || L80 || K100)
             {
                 byte[] openAudioChannel = { 0x75, 0x46, 0x01, 0x01, 0x01 };
 
                 cardStatus = comm.processCommand(openAudioChannel, ref @in, true, 3000, false, false, false, false, false, false, false, 0, false);
-                if (cardStatus != RETURN_CODE.SUCCESS)
+                if (cardStatus != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     return cardStatus;
                 }
             }
             cardStatus = comm.processCommand(@out, ref @in, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (cardStatus != RETURN_CODE.SUCCESS)
+            if (cardStatus != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return cardStatus;
             }
@@ -70,7 +70,7 @@ namespace GardaTia
                         return (RETURN_CODE)((@in[1] << 8) + @in[2]);
                     }
                 }
-                return RETURN_CODE.FAIL_INVALID_FORMAT;
+                return RETURN_CODE.RETURN_CODE_INVALID_STR;
             }
             return cardStatus;
         }
@@ -143,21 +143,21 @@ namespace GardaTia
             }
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE cardStatus = comm.processCommand(@out, ref @in, false, 100, isGetManualAsync, false, false, false, false, false, false, 0, false);
 
-            if (cardStatus == RETURN_CODE.CMD_SUPERCEDED)
+            if (cardStatus == RETURN_CODE.RETURN_CODE_CANCELED)
             {
-                cardStatus = RETURN_CODE.SUCCESS;
+                cardStatus = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
 
-            if (cardStatus == RETURN_CODE.SUCCESS && isGetManualAsync)
+            if (cardStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS && isGetManualAsync)
             {
                 if (@in == null || @in.Length == 0)
                 {
-                    if (cardStatus == RETURN_CODE.SUCCESS && comm != null)
+                    if (cardStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS && comm != null)
                     {
                         comm.manual = true;
                         comm.emvEvent = true;
@@ -184,7 +184,7 @@ namespace GardaTia
                     return Common.getIDGError(@in[9], @in[11 + offset], (byte)0);
                 }
             }
-            if (cardStatus == RETURN_CODE.SUCCESS && comm != null)
+            if (cardStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS && comm != null)
             {
                 comm.manual = true;
                 comm.emvEvent = true;
@@ -212,7 +212,7 @@ namespace GardaTia
                    type == 0x00 || type == 0x01 || type == 0x10 || type == 0x11 || type == 0x20
                 || type == 0x21 || type == 0x80 || type == 0x81 || type == 0x90 || type == 0x91))
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             bool pinVerify = (type == 0x80 || type == 0x81 || type == 0x90 || type == 0x91);
@@ -232,7 +232,7 @@ namespace GardaTia
             {
                 if (timeout != 0)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
             }
             if (timeout > 170 + PinVerifyMaxTimeout)
@@ -244,17 +244,17 @@ namespace GardaTia
             {
                 if (PAN.Length < 12 || PAN.Length > 19)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
             }
 
             if (minPIN > maxPIN)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (minPIN < 4 || minPIN > 12 || maxPIN < 4 || maxPIN > 12)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] @out = new byte[1];
@@ -282,7 +282,7 @@ namespace GardaTia
             }
             if (message1.Length > 16 || message2.Length > 16 || verify1.Length > 16 || verify2.Length > 16)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] msg1Bytes = System.Text.Encoding.ASCII.GetBytes(message1);
@@ -323,7 +323,7 @@ namespace GardaTia
             }
             if (userPromtLength > 33)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             dataToDevice[x++] = (byte)userPromtLength;
             if (msg1Bytes.Length != 0)
@@ -348,7 +348,7 @@ namespace GardaTia
 
                 if (verifyPromptLength > 33)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 dataToDevice[x++] = (byte)verifyPromptLength;
                 if (verify1Bytes.Length != 0)
@@ -372,7 +372,7 @@ namespace GardaTia
 
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             // set timeout
@@ -382,7 +382,7 @@ namespace GardaTia
 
             RETURN_CODE cardStatus = comm.processCommand(@out, ref dataToDevice, false, 3000, false, false, false, false, false, false, false, 0, false);
 
-            if (cardStatus == RETURN_CODE.SUCCESS)
+            if (cardStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 //set the pin pad flag so we know we should be expecting a pinpad return value
                 comm.pinpadEvent = true;
@@ -423,7 +423,7 @@ namespace GardaTia
             {
                 if (timeout != 0)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
             }
             if (timeout > 170)
@@ -484,14 +484,14 @@ namespace GardaTia
 
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             //Output to the reader the command for pinpad entry
 
             RETURN_CODE cardStatus = comm.processCommand(@out, ref dataToDevice, false, 3000, false, false, false, false, false, false, false, 0, false);
 
-            if (cardStatus == RETURN_CODE.SUCCESS)
+            if (cardStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 //set the pin pad flag so we know we should be expecting a pinpad return value
                 comm.pinpadEvent = true;
@@ -518,13 +518,13 @@ namespace GardaTia
             }
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
-            if (comm.processCommand(@out, ref @in, true, 3000, false, true, false, false, false, false, false, 0, false) == RETURN_CODE.SUCCESS)
+            if (comm.processCommand(@out, ref @in, true, 3000, false, true, false, false, false, false, false, 0, false) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 comm.pinpadEvent = true;// to process the async reply
             }
-            return RETURN_CODE.SUCCESS;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
         /// <summary>
@@ -552,7 +552,7 @@ namespace GardaTia
             {
                 if (timeout != 0)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
             }
             if (timeout > 170)
@@ -592,11 +592,11 @@ namespace GardaTia
 
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE cardStatus = comm.processCommand(@out, ref @in, true, 3000, false, isGetFunctionKeyAsync, false, false, false, false, false, 0, false);
 
-            if (cardStatus == RETURN_CODE.SUCCESS)
+            if (cardStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 //set the pin pad flag so we know we should be expecting a pinpad return value
                 comm.pinpadEvent = true;
@@ -611,7 +611,7 @@ namespace GardaTia
             {
                 return cardStatus;
             }
-            return RETURN_CODE.SUCCESS;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
         /// <summary>
@@ -629,11 +629,11 @@ namespace GardaTia
             }
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE cardStatus = comm.processCommand(@out, ref @in, true, 3000, false, false, false, false, false, false, false, 0, false);
 
-            if (cardStatus != RETURN_CODE.SUCCESS)
+            if (cardStatus != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return cardStatus;
             }
@@ -686,11 +686,11 @@ namespace GardaTia
             }
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             RETURN_CODE cardStatus = comm.processCommand(@out, ref @in, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (cardStatus != RETURN_CODE.SUCCESS)
+            if (cardStatus != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return cardStatus;
             }
@@ -712,7 +712,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)(0xBB00 + @in[1]);
                 }
-                return RETURN_CODE.FAIL_INVALID_FORMAT;
+                return RETURN_CODE.RETURN_CODE_INVALID_STR;
             }
             return cardStatus;
         }
@@ -745,10 +745,10 @@ namespace GardaTia
             }
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE cardStatus = comm.processCommand(@out, ref @in, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (cardStatus != RETURN_CODE.SUCCESS)
+            if (cardStatus != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return cardStatus;
             }
@@ -770,7 +770,7 @@ namespace GardaTia
                 {
                     comm.pinpadEvent = false;
                 }
-                return RETURN_CODE.FAIL_INVALID_FORMAT;
+                return RETURN_CODE.RETURN_CODE_INVALID_STR;
             }
             else
             {
@@ -801,24 +801,24 @@ namespace GardaTia
             {
                 if (messageID < 1 || messageID > 90) // 1-90
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 if (languageID < 0 || languageID > 4) // 0-4
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 // min and max validation
                 if (minLen > maxLen)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 else if (maxLen > 16)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 else if (minLen < 1)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 comm._timeout = timeout;
@@ -828,10 +828,10 @@ namespace GardaTia
 
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE cardStatus = comm.processCommand(@out, ref @in, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (cardStatus != RETURN_CODE.SUCCESS)
+            if (cardStatus != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return cardStatus;
             }
@@ -848,7 +848,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)(0xBB00 + @in[1]);
                 }
-                return RETURN_CODE.FAIL_INVALID_FORMAT;
+                return RETURN_CODE.RETURN_CODE_INVALID_STR;
             }
             else
             {
@@ -881,21 +881,21 @@ namespace GardaTia
             {
                 if (signature == null)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 // min and max validation
                 if (minLen > maxLen)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 else if (maxLen > 16)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 else if (minLen < 1)
                 {
-                    return RETURN_CODE.FAIL_INVALID_COMMAND;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 // set timeout
@@ -915,10 +915,10 @@ namespace GardaTia
 
             if (@out.Length < 2)
             {
-                return RETURN_CODE.FAIL_INVALID_COMMAND_LENGTH;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             RETURN_CODE cardStatus = comm.processCommand(@out, ref @in, true, 3000, false, false, false, false, false, false, false, 0, false);
-            if (cardStatus != RETURN_CODE.SUCCESS)
+            if (cardStatus != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return cardStatus;
             }
@@ -935,7 +935,7 @@ namespace GardaTia
                 {
                     return (RETURN_CODE)(0xBB00 + @in[1]);
                 }
-                return RETURN_CODE.FAIL_INVALID_FORMAT;
+                return RETURN_CODE.RETURN_CODE_INVALID_STR;
             }
             else
             {

@@ -41,7 +41,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_SPECTRUMPRO);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO);
             }
         }
 
@@ -52,11 +52,11 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                bool augusta = (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_AUGUSTA_II);
+                bool augusta = (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA);
 
                 if (!augusta)
                 {
-                    if (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_AUGUSTA_S)
+                    if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB)
                     {
                         augusta = (comm.isKB && comm._isQCKB == 1);
 
@@ -76,7 +76,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 //-- Version 309 and above
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_AUGUSTA_S) && comm.isKB;
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB) && comm.isKB;
             }
         }
 
@@ -87,7 +87,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_VP3300);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3300);
             }
         }
 
@@ -98,7 +98,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_NEO2 && !comm.l100PassthroughEnabled("") && !comm.l80PassthroughEnabled(""));
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && !comm.l100PassthroughEnabled("") && !comm.l80PassthroughEnabled(""));
             }
         }
 
@@ -109,7 +109,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_VP8800_SDI);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP8800);
             }
         }
 
@@ -120,7 +120,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_MILAREX_UNIPAY_IV);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYI_V);
             }
         }
 
@@ -131,7 +131,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_KIOSKIII);
+                return (comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII);
             }
         }
 
@@ -142,7 +142,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_VENDIII);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII);
             }
         }
 
@@ -153,7 +153,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_VENDI);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI);
             }
         }
 
@@ -164,7 +164,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_MILAREX_UNIPAY_I);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY);
             }
         }
 
@@ -175,7 +175,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_MINISMART_II);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII);
             }
         }
 
@@ -186,7 +186,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_L100_II) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_NEO2 && comm.l100PassthroughEnabled(""));
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L100) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled(""));
             }
         }
 
@@ -197,7 +197,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_L80) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_NEO2 && comm.l80PassthroughEnabled(""));
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L80) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled(""));
             }
         }
 
@@ -208,7 +208,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_K100_II);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_K100);
             }
         }
 
@@ -219,7 +219,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-				return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_CM100);
+				return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_CM100);
             }
         }
 
@@ -230,7 +230,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return ((comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_SECUREMAG) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_SECUREMAG2) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAG2SE) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAGIII) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAGPRO));
+                return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_IMAG) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAG2SE) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAGIII) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO));
             }
         }
 
@@ -241,7 +241,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_MILAREX_SECUREKEY;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREKEY;
             }
         }
 
@@ -252,7 +252,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_MILAREX_SREDKEY2;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY2;
             }
         }
 
@@ -263,7 +263,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_BT_PAY);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY);
             }
         }
 
@@ -274,7 +274,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_BT_MAG);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG);
             }
         }
 
@@ -285,7 +285,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAG);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG);
             }
         }
 
@@ -296,7 +296,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAGPRO);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO);
             }
         }
 
@@ -307,7 +307,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_VP67);
+                return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TMS);
             }
         }
 
@@ -327,22 +327,22 @@ namespace GardaTia
             {
                 if (mode < 0 || mode > 3)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 if ( PANSource < 0 || PANSource > 1 )
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 if ( startTimeout < 0 )
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 if ( entryTimeout < 0 )
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 //--- Process
@@ -357,7 +357,7 @@ namespace GardaTia
                     comm._timeout = entryTimeout + 10;
 
                     if (language == null || language.Length != 2)
-                        return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                     command = Common.getByteArray("7646AE0E00" +  mode.ToString("X2") +
                                                                         "0102" +
@@ -378,7 +378,7 @@ namespace GardaTia
                     comm._timeout = entryTimeout + 10;
 
                     if (language == null || language.Length != 2)
-                        return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                     command = Common.getByteArray("7646AE0D00" +
                                                                     mode.ToString("X2") +
@@ -399,11 +399,11 @@ namespace GardaTia
                     comm._timeout = entryTimeout + 10;
 
                     if (language == null || language.Length != 2)
-                        return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                     if (iccPAN == null || iccPAN.Length < 8)
                     {
-                        return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                     }
 
                     int cmdLen = 16 + iccPAN.Length;
@@ -428,7 +428,7 @@ namespace GardaTia
             }
 
             if (command.Length < 2)
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
             retVal = comm.processCommand( command, 
                                           ref buffer, 
@@ -479,7 +479,7 @@ namespace GardaTia
                 }
                 else
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_RETURN_INVALID;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else
@@ -499,14 +499,14 @@ namespace GardaTia
             //-- Check parameters
             if (timeout > 20 || timeout < 2)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (currencySymbol != null)
             {
                 if (currencySymbol.Length > 1)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 length += currencySymbol.Length;
@@ -516,7 +516,7 @@ namespace GardaTia
             {
                 if (displayAmount.Length > 50)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 length += displayAmount.Length;
@@ -586,7 +586,7 @@ namespace GardaTia
             }
 
             if (buffer.Length < 2)
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
             RETURN_CODE retVal = comm.processCommand(buffer, ref _response, true, 500, swap, false, false, false, false, false, false, 0, false);
 
@@ -631,12 +631,12 @@ namespace GardaTia
             //-- Check parameters
             if (timeout > 255 || timeout < 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (keyType > 0x04 || keyType < 0x00)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] _response = new byte[] { };
@@ -655,7 +655,7 @@ namespace GardaTia
 
             if (buffer.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             RETURN_CODE retVal = comm.processCommand(buffer, ref _response, true, 500, swap, false, false, false, false, false, false, 0, false);
@@ -707,12 +707,12 @@ namespace GardaTia
 
             if (PAN == null || PAN.Length < 5)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (timeout > 255)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             bool swap = false;
@@ -749,7 +749,7 @@ namespace GardaTia
             }
 
             if (command.Length < 2)
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
             RETURN_CODE retVal = comm.processCommand(command, ref buffer, true, 500, swap, false, false, false, false, false, false, 0, false);
 
@@ -779,7 +779,7 @@ namespace GardaTia
                     else
                     {
                         comm.pinpadEvent = false;
-                        return RETURN_CODE.RETURN_CODE_ERROR_RETURN_INVALID;
+                        return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     }
                 }
             }
@@ -812,7 +812,7 @@ namespace GardaTia
 
             if (timeout > 65535)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             bool swap = false;
@@ -841,7 +841,7 @@ namespace GardaTia
             }
 
             if (buffer.Length < 2)
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
             RETURN_CODE retVal = comm.processCommand(buffer, ref data, true, 500, swap, false, false, false, false, false, false, 0, false);
 
@@ -889,22 +889,22 @@ namespace GardaTia
             {
                 if (messageID < 1 || messageID > 90)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 if (languageID < 0 || languageID > 4)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 if (minLen > maxLen)
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 if (maxLen > 16)
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 if (minLen < 1)
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 comm._timeout = timeout;
 
@@ -912,7 +912,7 @@ namespace GardaTia
                 command = Common.getByteArray("754622" + mask.ToString("X2") + maxLen.ToString("X2") + minLen.ToString("X2") + pin_getSecureMessage(messageID, languageID));
             }
             if (command.Length < 2)
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
             //---- Send command
             RETURN_CODE retVal = comm.processCommand(command, ref buffer, true, 3000, false, false, false, false, false, false, false, 0, false);
@@ -934,7 +934,7 @@ namespace GardaTia
                 }
                 else
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_RETURN_INVALID;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
 
@@ -955,17 +955,17 @@ namespace GardaTia
             {
                 if (signature == null)
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
 
                 if (minLen > maxLen)
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 if (maxLen > 16)
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 if (minLen < 1)
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
                 comm._timeout = timeout;
 
@@ -976,7 +976,7 @@ namespace GardaTia
             }
 
             if (command.Length < 2)
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
             //---- Send command
             RETURN_CODE retVal = comm.processCommand(command, ref buffer, true, 3000, false, false, false, false, false, false, false, 0, false);
@@ -998,7 +998,7 @@ namespace GardaTia
                 }
                 else
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_RETURN_INVALID;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
 
@@ -1019,11 +1019,11 @@ namespace GardaTia
 
             if (secureMessage == null)
             {
-                return RETURN_CODE.RETURN_CODE_xId_MSR_PARAM_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (secureMessage.signature == null || secureMessage.signature.Length == 0)
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             return pin_promptForNumericKeyWithSwipe(timeout,
                                                     secureMessage.function,
@@ -1066,23 +1066,23 @@ namespace GardaTia
                 line2 = "";
 
             if (line1.Length > 16)
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             if (line2.Length > 16)
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
             if (signature == null)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (signature.Length != 256)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (timeout < 0)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             byte[] line1Bytes = Encoding.ASCII.GetBytes(line1);
@@ -1139,7 +1139,7 @@ namespace GardaTia
 
             if (buffer.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             RETURN_CODE retVal = comm.processCommand(buffer, ref command, false, 3000, false, false, false, false, false, false, false, 0, false);
@@ -1193,17 +1193,17 @@ namespace GardaTia
 
             if (signature == null)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (signature.Length != 256)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (timeout < 5 || timeout > 180)
             {
                 if (timeout != 0)
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (timeout > 170)
@@ -1246,7 +1246,7 @@ namespace GardaTia
 
             if (buffer.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             RETURN_CODE retVal = comm.processCommand(buffer, ref command, false, 3000, false, false, false, false, false, false, false, 0, false);
@@ -1302,17 +1302,17 @@ namespace GardaTia
 
             if (signature == null)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (signature.Length != 256)
             {
-                return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (timeout < 5 || timeout > 180)
             {
                 if (timeout != 0)
-                    return RETURN_CODE.RETURN_CODE_ERROR_INVALID_PARAMETER;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (timeout > 170)
@@ -1346,7 +1346,7 @@ namespace GardaTia
 
             if (buffer.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
 
             RETURN_CODE retVal = comm.processCommand(buffer, ref command, false, 3000, false, false, false, false, false, false, false, 0, false);
@@ -1395,7 +1395,7 @@ namespace GardaTia
             }
 
             if (buffer.Length < 2)
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
             RETURN_CODE retVal = comm.processCommand(buffer, ref data, true, 3000, false, false, false, false, false, false, false, 0, false);
 
@@ -1412,7 +1412,7 @@ namespace GardaTia
                 }
                 else
                 {
-                    return RETURN_CODE.RETURN_CODE_ERROR_RETURN_INVALID;
+                    return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
             else
@@ -1440,7 +1440,7 @@ namespace GardaTia
                 cmd = Common.getByteArray("7646AE010000");
 
             if (cmd.Length < 2)
-                return RETURN_CODE.RETURN_CODE_COMMAND_BUT_NOT_SENT;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
             RETURN_CODE retVal = comm.processCommand(cmd, ref buffer, true, 3000, false, false, false, false, false, false, false, 0, false);
 
@@ -1489,7 +1489,7 @@ namespace GardaTia
                     }
                     else
                     {
-                        return RETURN_CODE.RETURN_CODE_ERROR_RETURN_INVALID;
+                        return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     }
                 }
             }

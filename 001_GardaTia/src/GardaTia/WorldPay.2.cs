@@ -127,27 +127,27 @@ namespace GardaTia
                         reason = "CALL YOUR BANK";
                         approved = true;
                         break;
-                    case EMV_RESULT_CODE.CONTACT_NOT_ACCEPTED_USE_MAGSTRIPE:
+                    case EMV_RESULT_CODE.EMV_RESULT_CODE_NOT_ACCEPTED:
                         reason = "REASON: NOT ACCEPTED";
                         approved = true;
                         break;
-                    case EMV_RESULT_CODE.EMV_RESULT_CODE_TRANSACTION_TIMEOUT:
+                    case EMV_RESULT_CODE.EMV_RESULT_CODE_TIMEOUT:
                         reason = "TRANSACTION TIMEOUT";
                         approved = true;
                         break;
-                    case EMV_RESULT_CODE.EMV_RESULT_CODE_TWO_CARDS:
+                    case EMV_RESULT_CODE.EMV_RESULT_CODE_CTLS_TWO_CARDS:
                         reason = "TWO CARDS DETECTED";
                         approved = true;
                         break;
-                    case EMV_RESULT_CODE.EMV_RESULT_CODE_TERMINATE:
+                    case EMV_RESULT_CODE.EMV_RESULT_CODE_CTLS_TERMINATE:
                         reason = "REASON: TERMINATE";
                         approved = true;
                         break;
-                    case EMV_RESULT_CODE.TERMINAL_ERROR_TRY_ANOTHER_CARD:
+                    case EMV_RESULT_CODE.EMV_RESULT_CODE_CTLS_TERMINATE_TRY_ANOTHER:
                         reason = "TRY ANOTHER CARD";
                         approved = true;
                         break;
-                    case EMV_RESULT_CODE.EMV_RESULT_CODE_TRANSACTION_FAILURE:
+                    case EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED:
                         reason = "REASON: FAILED";
                         if (!string.IsNullOrEmpty(xml) && xml.Length < 35) reason = xml;
                         approved = true;
@@ -269,7 +269,7 @@ namespace GardaTia
             }
 
             // set card input code
-            if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_FROM_DIP)   // EMV Transaction
+            if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_CARD_TYPE_CONTACT)   // EMV Transaction
             {
 				if (card != null && card.isCTLS == 1)
 				{
@@ -278,19 +278,19 @@ namespace GardaTia
             }
             else
             {
-                if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_FROM_CONTACT_CHIP)
+                if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_CARD_TYPE_CTLS_EMV)
                 {
                     receiptData.entryMethod = ENTRY_METHOD.ENTRY_METHOD_CONTACT;
                 }
-                if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_FRONT_MSR_FALLBACK_CHIP_READER)
+                if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_CARD_TYPE_CTLS_MSD)
                 {
                     receiptData.entryMethod = ENTRY_METHOD.ENTRY_METHOD_CTLS;
                 }
-                if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_FROM_CONTACTLESS_FALLBACK_SWIPE)
+                if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_CARD_TYPE_UNKNOWN)
                 {
                     receiptData.entryMethod = ENTRY_METHOD.ENTRY_METHOD_CTLS;
                 }
-                if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_FROM_MSR)
+                if (card != null && card.captureCardType == CAPTURE_CARD_TYPE.CAPTURE_CARD_TYPE_MSR)
                 {
                     receiptData.entryMethod = ENTRY_METHOD.ENTRY_METHOD_SWIPE;
                 }
@@ -499,9 +499,9 @@ namespace GardaTia
         }
 		void MessageCallBack (IDT_DEVICE_Types type, DeviceState state, byte[] data, IDTTransactionData cardData, EMV_Callback emvCallback, RETURN_CODE transactionResultCode, string ident)
 		{
-            if (emvCallback != null && emvCallback.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_LCD && emvCallback.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_LANGUAGE_SELECTION)
+            if (emvCallback != null && emvCallback.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_LCD && emvCallback.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_LANGUAGE_SELECT)
             {
-                IDT_Device.SharedController.emv_callbackResponseLCD(EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_LANGUAGE_SELECTION, 1, "");
+                IDT_Device.SharedController.emv_callbackResponseLCD(EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_LANGUAGE_SELECT, 1, "");
                 return;
             }
 
@@ -540,22 +540,22 @@ namespace GardaTia
 
             if (IDT_Device.getIPCallback(ident, true) != null)
             {
-				if ((state != DeviceState.DEVICE_STATE_TRANSACTION_RESULT) && state != DeviceState.DEVICE_STATE_TRANSACTION_ERROR)
+				if ((state != DeviceState.DataReceived) && state != DeviceState.DataSent)
 				{
-					if (state == DeviceState.DEVICE_STATE_TRANSACTION_STATUS)
+					if (state == DeviceState.EMVCallback)
 					{
-						if (emvCallback != null && emvCallback.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_LCD && goOnline)
+						if (emvCallback != null && emvCallback.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_LCD && goOnline)
 						{
 							return;
 						}
 					}
                     // Transaction timeout or error
-                    if (state == DeviceState.DEVICE_STATE_ERROR)
+                    if (state == DeviceState.TransactionFailed)
 					{
-                        endTransaction(type, "EMV Transaction Failure", RETURN_CODE.RETURN_CODE_NAK, EMV_RESULT_CODE.EMV_RESULT_CODE_TRANSACTION_TIMEOUT, ident, cardData, cd.storeTransaction);
+                        endTransaction(type, "EMV Transaction Failure", RETURN_CODE.RETURN_CODE_FAILED, EMV_RESULT_CODE.EMV_RESULT_CODE_TIMEOUT, ident, cardData, cd.storeTransaction);
                     }
 
-                    if (state == DeviceState.DEVICE_STATE_IDLE)
+                    if (state == DeviceState.TransactionData)
 					{
 						if (cardData != null)
 						{
@@ -603,7 +603,7 @@ namespace GardaTia
                                         }
                                         if (cancel == true)
                                         {
-                                            endTransaction(type, declineReason, RETURN_CODE.RETURN_CODE_RKI_INDICATOR_NOT_SET_NO_MAGNESAFE_DEVICE_FOUND, EMV_RESULT_CODE.EMV_RESULT_CODE_NONE, ident, cardData);
+                                            endTransaction(type, declineReason, RETURN_CODE.RETURN_CODE_P2_DECLINED, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident, cardData);
                                             return;
                                         }
                                     }
@@ -613,13 +613,13 @@ namespace GardaTia
 
 							if (isCTLS == true && transactionResultCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) 
 							{
-								endTransaction(type, "Data Authentication Failure", transactionResultCode, EMV_RESULT_CODE.EMV_RESULT_CODE_NONE, ident, cardData);
+								endTransaction(type, "Data Authentication Failure", transactionResultCode, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident, cardData);
 								return;
 							}
 
 							if (isCTLS == true && cardData.emv_encryptedTags != null && cardData.emv_encryptedTags.Length != 0)
                             {
-                                cardData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_DUKPT_KSN_ERROR;
+                                cardData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_UNABLE_TO_REACH_HOST;
                                 transactionResultCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                             }
 
@@ -632,31 +632,31 @@ namespace GardaTia
                                 }
 										
 								RETURN_CODE ret = IDT_Device.SharedController.emv_authenticateTransaction (taglist, cd.deviceID);
-                                if (ret == RETURN_CODE.RETURN_CODE_GENERIC_FAIL)    // could be caused by required fields in the request.
+                                if (ret == RETURN_CODE.RETURN_CODE_FAILED)    // could be caused by required fields in the request.
                                     ret = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 								if (ret != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                 {
-                                    endTransaction(type, "Data Authentication Failure", ret, EMV_RESULT_CODE.EMV_RESULT_CODE_NONE, ident, cardData);
+                                    endTransaction(type, "Data Authentication Failure", ret, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident, cardData);
                                 }
 							}
-							else if (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE_1ST_GEN_AC)
+							else if (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE)
 							{
 								firstACData = cardData;
 								RETURN_CODE ret = IDT_Device.SharedController.emv_completeTransaction (true,null,null,null,null,cd.deviceID);
-                                if (ret == RETURN_CODE.RETURN_CODE_GENERIC_FAIL)    // could be caused by required fields in the request.
+                                if (ret == RETURN_CODE.RETURN_CODE_FAILED)    // could be caused by required fields in the request.
                                     ret = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                 if (ret != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                 {
-                                    endTransaction(type, "Complete Transaction Failure", ret, EMV_RESULT_CODE.EMV_RESULT_CODE_NONE, ident, cardData);
+                                    endTransaction(type, "Complete Transaction Failure", ret, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident, cardData);
                                     return;
                                 }
                                 goOnline = true;
 							}
                             else if (((int)cardData.emv_resultCode == -1 && msrData != null) ||
-							        cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_CARD_FAILURE ||
-							        cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_MAG_STRIPE ||
+							        cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_CARD_REJECTED ||
+							        cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_MSR_SWIPE_CAPTURED ||
 							        (int)cardData.emv_resultCode == 128 ||
-							        ((cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED && cardData.emv_unencryptedTags != null && cardData.emv_unencryptedTags.Length > 50) || ((goOnline || type == IDT_DEVICE_Types.IDT_DEVICE_VIVO) && (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED || cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED)) || cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_DUKPT_KSN_ERROR))
+							        ((cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED && cardData.emv_unencryptedTags != null && cardData.emv_unencryptedTags.Length > 50) || ((goOnline || type == IDT_DEVICE_Types.IDT_DEVICE_VIVO) && (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED || cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_APPROVED)) || cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_UNABLE_TO_REACH_HOST))
 							{
 								goOnline = false;
 								if (firstACData == null)
@@ -671,16 +671,16 @@ namespace GardaTia
 									cd.cardInputCode = WorldPay.CARD_INPUT_CODE.CARD_INPUT_CODE_MAGSTRIPE_READ;	// Swipe
 								}
 
-								else if (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_CARD_FAILURE)
+								else if (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_CARD_REJECTED)
 									cd.cardInputCode = WorldPay.CARD_INPUT_CODE.CARD_INPUT_CODE_MAGSTRIPE_READ_CHIP_READ_FAILURE;	// EMV Failure
 
-								else if (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_MAG_STRIPE)
+								else if (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_MSR_SWIPE_CAPTURED)
 									cd.cardInputCode = WorldPay.CARD_INPUT_CODE.CARD_INPUT_CODE_MAGSTRIPE_READ;	// Swipe
 
 								if ((int)cardData.emv_resultCode == 128)
 									cd.cardInputCode = WorldPay.CARD_INPUT_CODE.CARD_INPUT_CODE_MAGSTRIPE_READ;	// Swipe
 
-                                createQCKB(ref cd, isCTLS, msrData, cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_DUKPT_KSN_ERROR ? cardData : null, ident);                                
+                                createQCKB(ref cd, isCTLS, msrData, cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_UNABLE_TO_REACH_HOST ? cardData : null, ident);                                
 
                                 if (!string.IsNullOrEmpty(ident) && currentDataDict.ContainsKey (ident))
                                 {
@@ -695,7 +695,7 @@ namespace GardaTia
                                 string xmlData = worldPayXML(cd, true);
 								if (_requestOnly || cd.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_QUICK_CHIP_START)
 								{
-                                    endTransaction(type, xmlData, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_NONE, ident, cardData);
+                                    endTransaction(type, xmlData, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident, cardData);
                                 }
 								else
 								{
@@ -731,7 +731,7 @@ namespace GardaTia
                                     if (xmlReply.Contains ("ERROR:")) {
                                         if (returnRequest)
                                             xmlReply = PrettyXml(xmlData) + "\r\n\r\n" + xmlReply;
-                                        endTransaction(type, xmlReply, RETURN_CODE.RETURN_CODE_RKI_INDICATOR_NOT_SET_NO_MAGNESAFE_DEVICE_FOUND, cardData.emv_resultCode, ident, cardData, cd.storeTransaction);
+                                        endTransaction(type, xmlReply, RETURN_CODE.RETURN_CODE_P2_DECLINED, cardData.emv_resultCode, ident, cardData, cd.storeTransaction);
                                     } else {
                                         if (returnRequest)
                                             xmlReply = PrettyXml(xmlData) + "\r\n\r\n" + xmlReply;
@@ -747,13 +747,13 @@ namespace GardaTia
                                                 IDT_Device.SharedController.device_sendVivoCommandP2(3, 3, new byte[] { 0x01 }, ref pResponse, ident);
                                             }
                                         }
-                                        endTransaction(type, xmlReply, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_NONE, ident, cardData, cd.storeTransaction);
+                                        endTransaction(type, xmlReply, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident, cardData, cd.storeTransaction);
                                     }
                                 }
 							}
 							else
                             {
-                                endTransaction(type, "EMV Transaction Failure", RETURN_CODE.RETURN_CODE_RKI_INDICATOR_NOT_SET_NO_MAGNESAFE_DEVICE_FOUND, cardData.emv_resultCode, ident, cardData, cd.storeTransaction);
+                                endTransaction(type, "EMV Transaction Failure", RETURN_CODE.RETURN_CODE_P2_DECLINED, cardData.emv_resultCode, ident, cardData, cd.storeTransaction);
                             }
 						}
 					}
@@ -772,7 +772,7 @@ namespace GardaTia
         {
             if (reason != null && reason.ToUpper().StartsWith ("ERROR")) 
 			{
-				return_code = RETURN_CODE.RETURN_CODE_CMD_TIMEOUT;
+				return_code = RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT;
 			}
 
 			bool requestONLY = _requestOnly;
@@ -884,7 +884,7 @@ namespace GardaTia
             {
                 _myCallback = callback;
                 if (data == null || _myCallback == null)
-                    return RETURN_CODE.RETURN_CODE_ERROR_NO_EMV_KERNEL_PLUGGED_IN;
+                    return RETURN_CODE.RETURN_CODE_EMV_SYSTEM_ERROR;
                 myCallback = null;
                 __myCallback = null;
             }
@@ -892,7 +892,7 @@ namespace GardaTia
             {
                 __myCallback = callback2;
                 if (data == null || __myCallback == null)
-                    return RETURN_CODE.RETURN_CODE_ERROR_NO_EMV_KERNEL_PLUGGED_IN;
+                    return RETURN_CODE.RETURN_CODE_EMV_SYSTEM_ERROR;
                 myCallback = null;
                 _myCallback = null;
             }
@@ -903,29 +903,29 @@ namespace GardaTia
         void sendMessageID(byte id, string ident = "")
         {
             EMV_Callback c = new EMV_Callback();
-            c.callbackType = EMV_CALLBACK_TYPE.EMV_CALLBACK_LCD;
-            c.lcd_displayMode = EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MESSAGE_NO_ENTRY_INPUT_REQUIRED;
+            c.callbackType = EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_LCD;
+            c.lcd_displayMode = EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_MESSAGE;
             c.language = new byte[2] { 0x45, 0x4e };
             c.lcd_messages = new byte[] { 0x81, id, 0x1c };
 
             // Send message to screen via callback response
-			MessageCallBack (IDT_Device.getDeviceType(null), DeviceState.DEVICE_STATE_TRANSACTION_STATUS, null, null, c, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+			MessageCallBack (IDT_Device.getDeviceType(null), DeviceState.EMVCallback, null, null, c, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
         }
 
         void sendMessage(string msg, string ident = "")
         {
             EMV_Callback c = new EMV_Callback();
-            c.callbackType = EMV_CALLBACK_TYPE.EMV_CALLBACK_LCD;
+            c.callbackType = EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_LCD;
             byte[] smalllcdmessage = System.Text.Encoding.ASCII.GetBytes(msg);
             c.lcd_messages = new byte[smalllcdmessage.Length + 2];
             c.lcd_messages[0] = 1;
             c.lcd_messages[c.lcd_messages.Length - 1] = 28;
             Array.Copy(smalllcdmessage, 0, c.lcd_messages, 1, smalllcdmessage.Length);
             c.language = new byte[2] { 0x45, 0x4e };
-            c.lcd_displayMode = EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MESSAGE_NO_ENTRY_INPUT_REQUIRED;
+            c.lcd_displayMode = EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_MESSAGE;
 
             // Send message to screen via callback response
-			MessageCallBack (IDT_Device.getDeviceType(null), DeviceState.DEVICE_STATE_TRANSACTION_STATUS, null, null, c, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
+			MessageCallBack (IDT_Device.getDeviceType(null), DeviceState.EMVCallback, null, null, c, RETURN_CODE.RETURN_CODE_DO_SUCCESS, ident);
         }
     }
 }

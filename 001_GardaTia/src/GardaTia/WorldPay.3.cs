@@ -27,7 +27,7 @@ namespace GardaTia
                 if (string.IsNullOrEmpty(wp.accountID)) missing.Add("AccountID");
                 if (string.IsNullOrEmpty(wp.accountToken)) missing.Add("AccountToken");
                 if (string.IsNullOrEmpty(wp.acceptorID)) missing.Add("AcceptorID");
-                if (wp.transactionSetup < TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_NEW)
+                if (wp.transactionSetup < TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_CREATE)
                 {
                     if ((string.IsNullOrEmpty(wp.amount)) && (wp.transactionSetup != TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_CREDIT_CARD_AVS_ONLY)) missing.Add("Amount");
                     if ((string.IsNullOrEmpty(wp.terminalID)) && (wp.transactionSetup != TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_CREDIT_CARD_AVS_ONLY)) missing.Add("TerminalID");
@@ -55,7 +55,7 @@ namespace GardaTia
                 return false;
             }
 
-            if ((wp.transactionSetup == TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_NONE) || (wp.transactionSetup == TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_CREDIT_CARD_FORCE) || (wp.transactionSetup == TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_CHECK_SALE))
+            if ((wp.transactionSetup == TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_DEFAULT) || (wp.transactionSetup == TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_CREDIT_CARD_FORCE) || (wp.transactionSetup == TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_CHECK_SALE))
             {
                 error = "Invalid TransactionSetup value defined.";
                 return false;
@@ -235,7 +235,7 @@ namespace GardaTia
 
             string xml = worldPayHostedXML(data);
             bool doSAFcheck = false;
-            if ((data.transactionSetup >= TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_NEW) && (data.transactionSetup < TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_TOKEN_REPORT))
+            if ((data.transactionSetup >= TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_CREATE) && (data.transactionSetup < TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_TOKEN_REPORT))
             {
                 doSAFcheck = true;
             }
@@ -252,7 +252,7 @@ namespace GardaTia
                 return res;
             if (data.transactionSetup == TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_UPDATE)
                 return res;
-            if (data.transactionSetup >= TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_NEW)
+            if (data.transactionSetup >= TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_CREATE)
                 return res;
 
             string retVal = Common.getXMLValue(res, "TransactionSetupID");
@@ -421,7 +421,7 @@ namespace GardaTia
 
             record.pan = panData.ToLower().Replace("f", "").Replace("c", "*");
             record.name = nameData;
-            record.type = (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_NORMAL) ? "Sale" : "Pre-Auth";
+            record.type = (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_SALE) ? "Sale" : "Pre-Auth";
 
             record.amount = data.amount;
             record.url = postURL(data);
@@ -565,7 +565,7 @@ namespace GardaTia
             string saf_directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "saf_directory.json");
 
             if (!File.Exists(saf_directory))
-                return RETURN_CODE.RETURN_CODE_SAF_FORWARD_NODATA;
+                return RETURN_CODE.RETURN_CODE_COULD_NOT_READ_STORED_TRANSACTION;
 
             SAF_Record currentRecord = null;
             SAF_Records records = null;
@@ -574,7 +574,7 @@ namespace GardaTia
             {
                 records = JSON.Parse<SAF_Records>(File.ReadAllText(saf_directory));
                 if ((records == null) || (records.records == null) || (records.records.Count == 0))
-                    return RETURN_CODE.RETURN_CODE_SAF_FORWARD_EMPTY;
+                    return RETURN_CODE.RETURN_CODE_SAF_DIRECTORY_DOES_NOT_EXIST;
 
                 if (!string.IsNullOrEmpty(forwardID))
                 {
@@ -600,16 +600,16 @@ namespace GardaTia
             }
             catch
             {
-                return RETURN_CODE.RETURN_CODE_SAF_FORWARD_EMPTY;
+                return RETURN_CODE.RETURN_CODE_SAF_DIRECTORY_DOES_NOT_EXIST;
             }
 
             if (currentRecord == null)
-                return RETURN_CODE.RETURN_CODE_SAF_FORWARD_EMPTY;
+                return RETURN_CODE.RETURN_CODE_SAF_DIRECTORY_DOES_NOT_EXIST;
 
             string filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), currentRecord.id.ToString() + ".txt");
 
             if (!File.Exists(filepath))
-                return RETURN_CODE.RETURN_CODE_SAF_FORWARD_EMPTY;
+                return RETURN_CODE.RETURN_CODE_SAF_DIRECTORY_DOES_NOT_EXIST;
 
             string xmlData = File.ReadAllText(filepath);
             if (!string.IsNullOrEmpty(password))
@@ -618,16 +618,16 @@ namespace GardaTia
             if ((string.IsNullOrEmpty(xmlData)) || ((!xmlData.Contains("<Credentials>")) && (!xmlData.Contains("customerAccount"))))
             {
                 if (!string.IsNullOrEmpty(password))
-                    return RETURN_CODE.RETURN_CODE_SAF_FORWARD_BAD_PASSWORD;
+                    return RETURN_CODE.RETURN_CODE_INCORRECT_PASSWORD_STORED_TRANSACTION;
                 else
-                    return RETURN_CODE.RETURN_CODE_SAF_FORWARD_EMPTY;
+                    return RETURN_CODE.RETURN_CODE_SAF_DIRECTORY_DOES_NOT_EXIST;
             }
 
             if (!bypassNetworkChecking)
             {
                 if (!hostReachable(isWorldNet))
                 {
-                    return RETURN_CODE.RETURN_CODE_CONNECTION_TYPE_NOT_SET; // no connection
+                    return RETURN_CODE.RETURN_CODE_HOST_UNREACHABLE; // no connection
                 }
             }
 
@@ -661,20 +661,20 @@ namespace GardaTia
             {
                 string xmlReceived = postToWorldPay(false, xmlData, 20000, false, currentRecord.url, currentRecord.url.ToUpper().Contains("WORLDNET"), currentDataLocal);
 
-                ZALNORIA_DEVICE_Types device = ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE;
+                ZALNORIA_DEVICE_Types device = ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE;
                 if (comm != null)
                     device = comm.deviceType;
 
                 if (xmlReceived.Contains("ERROR:"))
                 {
                     ZALNORIA_Device.sendCallbackMessage(xmlReceived, ident);
-                    return RETURN_CODE.RETURN_CODE_TRANSACT_FAILED;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
 
                 if (returnRequest)
                     xmlReceived = PrettyXml(xmlData) + "\r\n\r\n" + xmlReceived;
 
-                endTransaction(device, xmlReceived, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_DO_GENERAL_ERROR, ident, card, false);
+                endTransaction(device, xmlReceived, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED, ident, card, false);
             }
 
             if (File.Exists(cardFilepath))
@@ -774,7 +774,7 @@ namespace GardaTia
 
         public RETURN_CODE validLicense(WorldPayData license)
         {
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_LICENSE_INVALID;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_INVALID_CUSTOMER_LICENSE;
             if (license == null)
                 return retVal;
             if (string.IsNullOrEmpty(license.license))

@@ -74,7 +74,7 @@ namespace GardaTia
 
             if (data == null || (myCallback == null && _myCallback == null && __myCallback == null))
             {
-                return RETURN_CODE.RETURN_CODE_NO_TRANSACTION;
+                return RETURN_CODE.RETURN_CODE_P2_NO_PAYMENT_TRANSACTION;
             }
 
             if (!string.IsNullOrEmpty(ident) && string.IsNullOrEmpty(data.deviceID))
@@ -96,7 +96,7 @@ namespace GardaTia
             {
                 if (comm == null)
                 {
-                    return RETURN_CODE.RETURN_CODE_PASSTHROUGH_COMM_ERROR;
+                    return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                 }
             }
             RETURN_CODE rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -136,7 +136,7 @@ namespace GardaTia
                 !checkAlive(data))
             {
                 comm.WorldPayActive = false;
-                return RETURN_CODE.WORLDPAY_NO_CONNECTION;
+                return RETURN_CODE.RETURN_CODE_HOST_UNREACHABLE;
             }
 
             if (!string.IsNullOrEmpty(data.paymentAccountID))
@@ -146,15 +146,15 @@ namespace GardaTia
                 result = postToWorldPay(data.isTest, sendPacket, 20000, false, data.worldNetURL, data.isWorldNet, data);
                 if (result.Contains("ERROR:"))
                 {
-                    endTransaction(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, result, RETURN_CODE.WORLDPAY_ERROR, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, ident);
-                    return RETURN_CODE.RETURN_CODE_PASSTHROUGH_WP_ERROR;
+                    endTransaction(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, result, RETURN_CODE.RETURN_CODE_FAILED, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident);
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
                 if (returnRequest == true)
                 {
                     result = PrettyXml(sendPacket) + "\r\n\r\n" + result;
                 }
                 currentDataLocal = data;
-                endTransaction(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, result, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, ident);
+                endTransaction(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, result, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident);
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
             
@@ -179,7 +179,7 @@ namespace GardaTia
                     if (string.IsNullOrEmpty(data.transactionID))
                     {
                         comm.WorldPayActive = false;
-                        return RETURN_CODE.RETURN_CODE_PASSTHROUGH_WP_BAD_REQUEST;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                     }
                 }                
                 if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_COMPLETION)
@@ -212,13 +212,13 @@ namespace GardaTia
                 else
                 {
                     comm.WorldPayActive = false;
-                    return RETURN_CODE.RETURN_CODE_PASSTHROUGH_WP_TYPE_ERROR;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 token = getToken(data.accountToken, data.isTest);
                 if (token == null || token.Length < 100)
                 {
                     comm.WorldPayActive = false;
-                    return RETURN_CODE.WORLDPAY_NO_CONNECTION;
+                    return RETURN_CODE.RETURN_CODE_HOST_UNREACHABLE;
                 }                
             }
             if (setOnline == false)
@@ -232,7 +232,7 @@ namespace GardaTia
             {
                 if (qcData == null)
                 {
-                    return RETURN_CODE.RETURN_CODE_PASSTHROUGH_WP_TYPE_ERROR;
+                    return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 }
                 data.cardData = qcData.cardData;
                 data.emvData = qcData.emvData;
@@ -316,7 +316,7 @@ namespace GardaTia
                                         currentDataLocal.transactionType = TRANSACTION_TYPE.TRANSACTION_TYPE_SALE;
                                     }
                                     
-                                    endTransaction(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, result, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, ident);
+                                    endTransaction(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, result, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, ident);
                                     return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                 }
                                 else
@@ -343,15 +343,15 @@ namespace GardaTia
                 {
                     if (_myCallback != null)
                     {
-                        _myCallback(ZALNORIA_DEVICE_Types.DEVICE_UNKNOWN, sendPacket1, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, data.deviceID, null, null);
+                        _myCallback(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, sendPacket1, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, data.deviceID, null, null);
                     }
                     else if (__myCallback != null)
                     {
-                        __myCallback(ZALNORIA_DEVICE_Types.DEVICE_UNKNOWN, sendPacket1, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, data.deviceID, null);
+                        __myCallback(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, sendPacket1, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, data.deviceID, null);
                     }
                     else
                     {
-                        myCallback(ZALNORIA_DEVICE_Types.DEVICE_UNKNOWN, sendPacket1, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, data.deviceID);
+                        myCallback(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, sendPacket1, RETURN_CODE.RETURN_CODE_DO_SUCCESS, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, data.deviceID);
                     }
                     if (comm != null)
                     {
@@ -364,7 +364,7 @@ namespace GardaTia
                 RETURN_CODE rc = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 if (result1.Contains("ERROR:"))
                 {
-                    rc = RETURN_CODE.RETURN_CODE_PASSTHROUGH_WP_ERROR;
+                    rc = RETURN_CODE.RETURN_CODE_FAILED;
                 }
                 if (returnRequest == true)
                 {
@@ -373,15 +373,15 @@ namespace GardaTia
                 if (_myCallback != null)
                 {
                     ReceiptData rd = ReceiptCTLS(qcCard, result1, ident);
-                    _myCallback(ZALNORIA_DEVICE_Types.DEVICE_UNKNOWN, result1, rc, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, data.deviceID, null, rd);
+                    _myCallback(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, result1, rc, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, data.deviceID, null, rd);
                 }
                 else if (__myCallback != null)
                 {
-                    __myCallback(ZALNORIA_DEVICE_Types.DEVICE_UNKNOWN, result1, rc, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, data.deviceID, null);
+                    __myCallback(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, result1, rc, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, data.deviceID, null);
                 }
                 else
                 {
-                    myCallback(ZALNORIA_DEVICE_Types.DEVICE_UNKNOWN, result1, rc, EMV_RESULT_CODE.EMV_RESULT_CODE_MAX_LENGTH, data.deviceID);
+                    myCallback(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, result1, rc, EMV_RESULT_CODE.EMV_RESULT_CODE_UNKNOWN, data.deviceID);
                 }
                 if (comm != null)
                 {
@@ -436,7 +436,7 @@ namespace GardaTia
                 cardType = 0x20;
             }
             RETURN_CODE rt1 = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
-            if (type == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTAS || comm.isCombinedInterface)
+            if (type == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA || comm.isCombinedInterface)
             {
                 string extraTags;
                 if(data.additionalTags != null)
@@ -478,7 +478,7 @@ namespace GardaTia
                 catch
                 {
                     comm.WorldPayActive = false;
-                    return RETURN_CODE.RETURN_CODE_PASSTHROUGH_WP_BAD_REQUEST;
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 }
                 rt1 = ZALNORIA_Device.SharedController.device_startTransaction(amount, 0, 2, cardType, data.timeout, tags, null, false, 0, data.deviceID);
             }
@@ -506,7 +506,7 @@ namespace GardaTia
                     catch
                     {
                         comm.WorldPayActive = false;
-                        return RETURN_CODE.RETURN_CODE_PASSTHROUGH_WP_BAD_REQUEST;
+                        return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                     }
                     if (data.enableCTLS == true)
                     {
@@ -522,7 +522,7 @@ namespace GardaTia
                     }
                 }
             }
-            if (rt1 == RETURN_CODE.RETURN_CODE_MSR_ACTIVE)
+            if (rt1 == RETURN_CODE.RETURN_CODE_SDK_BUSY_MSR)
             {
                 rt1 = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
@@ -610,7 +610,7 @@ namespace GardaTia
             }
 
             bool isPASS = false;
-            if (data.transactionSetup >= TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_GET && 
+            if (data.transactionSetup >= TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_CREATE && 
                 data.transactionSetup < TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_TRANSARMOR_FINAL)
             {
                 isPASS = true;
@@ -661,7 +661,7 @@ namespace GardaTia
         public string postURL(WorldPayData data)
         {
             bool isPASS = false;
-            if (data.transactionSetup >= TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_GET &&
+            if (data.transactionSetup >= TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_PAYMENT_ACCOUNT_CREATE &&
                 data.transactionSetup < TRANSACTION_SETUP_METHOD.TRANSACTION_SETUP_METHOD_TRANSARMOR_FINAL)
             {
                 isPASS = true;

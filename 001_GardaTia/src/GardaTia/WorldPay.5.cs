@@ -397,7 +397,7 @@ namespace GardaTia
 			json.AppendLine("\"");
 			json.AppendLine("},");
 			json.AppendLine("\"autoCapture\": ");
-			if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_CARD_PRESENT_SALE)
+			if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_SALE)
 			{
 				json.AppendLine("true,");
 			}
@@ -406,7 +406,7 @@ namespace GardaTia
 				json.AppendLine("false,");
 			}
 			json.Append("\"processAsSale\": ");
-			if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_CARD_PRESENT_SALE)
+			if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_SALE)
 			{
 				json.AppendLine("true");
 			}
@@ -476,7 +476,7 @@ namespace GardaTia
 			{
 				theTag = "CreditCardCredit";
 			}
-			if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_CARD_PRESENT_SALE ||
+			if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_SALE ||
 				data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_QUICK_CHIP_FINISH ||
 				data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_QUICK_CHIP_START)
 			{

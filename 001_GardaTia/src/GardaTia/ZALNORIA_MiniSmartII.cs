@@ -16,12 +16,12 @@ namespace GardaTia
 
         public static bool useSerialPort(int port)
         {
-            if ((ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
+            if ((ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII)
                 &&
-               (ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO))
+               (ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
                 return true;
-            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII,
-                                        DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_MODELII,
+            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII,
+                                        DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG,
                                         port);
         }
 
@@ -37,32 +37,32 @@ namespace GardaTia
 
         public static bool useSerialPort(int port, int baud)
         {
-            if ((ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
+            if ((ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII)
               &&
-             (ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO))
+             (ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
                 return true;
-            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII,
-                                        DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_MODELII,
+            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII,
+                                        DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG,
                                         port, baud, "", "");
         }
 
         public static bool useSerialPortLinux(string path)
         {
-            if ((ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
+            if ((ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII)
              &&
-            (ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO))
+            (ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
                 return true;
-            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII,
+            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII,
                                         DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_SERIAL,
                                         0, 0, path, "");
         }
         public static bool useSerialPortLinux(string path, int baud)
         {
-            if ((ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
+            if ((ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII)
              &&
-            (ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO))
+            (ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
                 return true;
-            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII,
+            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII,
                                         DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_SERIAL,
                                         0, baud, path, "");
         }

@@ -206,12 +206,12 @@ namespace GardaTia
        */
         public static bool useSerialPort(int port)
         {
-            if ((ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES) &&
-                (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.IPP_COMM_INTERFACE_SERIAL))
+            if ((ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2) &&
+                (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
             {
                 return true;
             }
-            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES, DEVICE_PROTOCOL_Types.PROT_SERIAL_WithChecksum, port);
+            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port);
         }
 
         /**
@@ -219,25 +219,25 @@ namespace GardaTia
        */
         public static bool useSerialPort(int port, int baud)
         {
-            if ((ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES) &&
-                (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.IPP_COMM_INTERFACE_SERIAL))
+            if ((ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2) &&
+                (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
             {
                 return true;
             }
-            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES,
-                        DEVICE_PROTOCOL_Types.PROT_SERIAL_WithChecksum, port, baud, "", "");
+            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2,
+                        DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port, baud, "", "");
         }
         /**
        * @brief  Use SerialPort Communication
        */
         public static bool useSerialPortLinux(string path)
         {
-            if ((ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES) &&
-                (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.IPP_COMM_INTERFACE_SERIAL))
+            if ((ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2) &&
+                (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
             {
                 return true;
             }
-            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES, DEVICE_PROTOCOL_Types.PROT_SERIAL_WithoutChecksum, 0, 0, path, "");
+            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2, DEVICE_PROTOCOL_Types.PROT_SERIAL_WithoutChecksum, 0, 0, path, "");
         }
 
         /**
@@ -245,12 +245,12 @@ namespace GardaTia
        */
         public static bool useSerialPortLinux(string path, int baud)
         {
-            if ((ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES) &&
-                (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.IPP_COMM_INTERFACE_SERIAL))
+            if ((ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2) &&
+                (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL))
             {
                 return true;
             }
-            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES,
+            return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2,
                             DEVICE_PROTOCOL_Types.PROT_SERIAL_WithoutChecksum, 0, baud, path, "");
         }
 
@@ -338,7 +338,7 @@ namespace GardaTia
         /// <see cref="closeSocket(string)">
         public static bool ip_switchToSocket(string IP)
         {
-            return ZALNORIA_Device.ip_switchToSocket(IP, ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES, DEVICE_PROTOCOL_Types.PROT_SERIAL_WithChecksum);
+            return ZALNORIA_Device.ip_switchToSocket(IP, ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace GardaTia
         /// <see cref="ip_switchToSocket(string)">
         public static bool closeSocket(string IP)
         {
-            return ZALNORIA_Device.ip_closeSocket(IP, ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NEO2_SERIES, DEVICE_PROTOCOL_Types.PROT_SERIAL_WithChecksum);
+            return ZALNORIA_Device.ip_closeSocket(IP, ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace GardaTia
             }
             else if (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES == deviceType)
                 return true;
-            else if (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE != deviceType)    //swap configuration
+            else if (ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE != deviceType)    //swap configuration
             {
                 if (Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                 {

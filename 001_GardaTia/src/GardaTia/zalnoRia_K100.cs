@@ -20,12 +20,12 @@ namespace GardaTia
         /// <returns>Returns a booleaen described whether or not the function is successful or not.</returns>
         public static bool useSerialPort(int port)
         {
-            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.zalnoria_device_K100 &&
+            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_K100 &&
                 ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             return ZALNORIA_Device.useSerialPort(
-                ZALNORIA_DEVICE_Types.zalnoria_device_K100,
-                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_ZALNORIA_ISC,
+                ZALNORIA_DEVICE_Types.IDT_DEVICE_K100,
+                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG,
                 port);
         }
 
@@ -55,12 +55,12 @@ namespace GardaTia
         /// <returns>Returns a booleaen described whether or not the function is successful or not.</returns>
         public static bool useSerialPort(int port, int baud)
         {
-            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.zalnoria_device_K100 &&
+            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_K100 &&
                 ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             return ZALNORIA_Device.useSerialPort(
-                ZALNORIA_DEVICE_Types.zalnoria_device_K100,
-                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_ZALNORIA_ISC,
+                ZALNORIA_DEVICE_Types.IDT_DEVICE_K100,
+                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG,
                 port, baud, "", ""
                 );
         }
@@ -72,11 +72,11 @@ namespace GardaTia
         /// <returns>Returns a booleaen described whether or not the function is successful or not.</returns>
         public static bool useSerialPortLinux(string path)
         {
-            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.zalnoria_device_K100 &&
+            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_K100 &&
                 ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             return ZALNORIA_Device.useSerialPort(
-                ZALNORIA_DEVICE_Types.zalnoria_device_K100,
+                ZALNORIA_DEVICE_Types.IDT_DEVICE_K100,
                 DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_ZALNORIA_ISC_LINUX,
                 0, 0,
                path,
@@ -92,11 +92,11 @@ namespace GardaTia
         /// <returns>Returns a booleaen described whether or not the function is successful or not.</returns>
         public static bool useSerialPortLinux(string path, int baud)
         {
-            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.zalnoria_device_K100 &&
+            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_K100 &&
                 ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             return ZALNORIA_Device.useSerialPort(
-                ZALNORIA_DEVICE_Types.zalnoria_device_K100,
+                ZALNORIA_DEVICE_Types.IDT_DEVICE_K100,
                 DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_ZALNORIA_ISC_LINUX,
                 0, baud,
              path,
@@ -110,12 +110,12 @@ namespace GardaTia
         /// <returns>Returns a booleaen described whether or not the function is successful or not.</returns>
         public static bool closeSerialPort()
         {
-            if (ZALNORIA_Device.getDeviceType(null) != ZALNORIA_DEVICE_Types.zalnoria_device_K100)
+            if (ZALNORIA_Device.getDeviceType(null) != ZALNORIA_DEVICE_Types.IDT_DEVICE_K100)
                 return false;
             if (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
             {
-                ZALNORIA_Device.closeDevice(ZALNORIA_DEVICE_Types.zalnoria_device_K100, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL, "");
-                ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.zalnoria_device_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_NONE, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NONE, "", -1);
+                ZALNORIA_Device.closeDevice(ZALNORIA_DEVICE_Types.IDT_DEVICE_K100, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL, "");
+                ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_UNKNOWN, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN, "", -1);
                 return true;
             }
             return false;
@@ -127,12 +127,12 @@ namespace GardaTia
         /// <returns>Returns a booleaen described whether or not the function is successful or not.</returns>
         public static bool closeUSB()
         {
-            if (ZALNORIA_Device.getDeviceType(null) != ZALNORIA_DEVICE_Types.zalnoria_device_K100)
+            if (ZALNORIA_Device.getDeviceType(null) != ZALNORIA_DEVICE_Types.IDT_DEVICE_K100)
                 return false;
             if (ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
             {
-                ZALNORIA_Device.closeDevice(ZALNORIA_DEVICE_Types.zalnoria_device_K100, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "");
-                ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.zalnoria_device_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_NONE, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NONE, "", -1);
+                ZALNORIA_Device.closeDevice(ZALNORIA_DEVICE_Types.IDT_DEVICE_K100, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, "");
+                ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_UNKNOWN, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN, "", -1);
                 return true;
             }
             return false;

@@ -25,12 +25,12 @@ namespace GardaTia
         /// <returns>Returns a booleaen described whether or not the function is successful or not.</returns>
         public static bool useSerialPort(int port)
         {
-            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIII &&
+            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII &&
                 ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             return ZALNORIA_Device.useSerialPort(
-                ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIII,
-                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_ZALNORIA_KIOSK1,
+                ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII,
+                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG,
                 port);
         }
 
@@ -41,11 +41,11 @@ namespace GardaTia
         /// <returns><em>true</em> if connected successfully, otherwise <em>false</em></returns>
         public static bool useSerialPortLinux(string path)
         {
-            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIII &&
+            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII &&
                 ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             return ZALNORIA_Device.useSerialPort(
-                ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIII,
+                ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII,
                 DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_ZALNORIA_KIOSK1_LINUX,
                 0,
                 0,
@@ -62,11 +62,11 @@ namespace GardaTia
         /// <returns><em>true</em> if connected successfully, otherwise <em>false</em></returns>
         public static bool useSerialPortLinux(string path, int baud)
         {
-            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIII &&
+            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII &&
                 ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             return ZALNORIA_Device.useSerialPort(
-                ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIII,
+                ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII,
                 DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_ZALNORIA_KIOSK1_LINUX,
                 0,
                 baud,
@@ -111,12 +111,12 @@ namespace GardaTia
         /// <returns>Returns a boolean described whether or not the function is successful or not.</returns>
         public static bool useSerialPort(int port, int baud, string ident = "")
         {
-            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIII &&
+            if (ZALNORIA_Device.getDeviceType(null) == ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII &&
                ZALNORIA_Device.getConnectionType(null) == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
             return ZALNORIA_Device.useSerialPort(
-                ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIII,
-                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_ZALNORIA_KIOSK1,
+                ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII,
+                DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG,
                 port, baud, ident, "");
         }
 

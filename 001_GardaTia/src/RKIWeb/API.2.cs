@@ -482,9 +482,9 @@ namespace RKIWeb
             // The certificate is sent as upper-case hex text.
             string strcertCSK = GardaTia.Common.getHexStringFromBytes(certCSK).ToUpper();
 		
-			GardaTia.RETURN_CODE rc  = GardaTia.RETURN_CODE.RETURN_CODE_DO_FAILURE;
+			GardaTia.RETURN_CODE rc  = GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
 
-		    if ( prottype == GardaTia.DEVICE_PROTOCOL_Types.VIPERPROTOCOL)
+		    if ( prottype == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
 			{
 				rc = ProcessRKI_NGA(true, isTest, false, serialnum, strcertCSK, ref rkmsBB, ref strOutputLog, ident, keyName);
 			}
@@ -529,10 +529,10 @@ namespace RKIWeb
 				strcertCEK = GardaTia.Common.getHexStringFromBytes(certCEK).ToUpper();
 			}
 		
-			GardaTia.RETURN_CODE rc  = GardaTia.RETURN_CODE.RETURN_CODE_DO_FAILURE;
+			GardaTia.RETURN_CODE rc  = GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
 		
 			// VIPER devices use only the CSK certificate, and the CEK is ignored on that path.
-			if ( prottype == GardaTia.DEVICE_PROTOCOL_Types.VIPERPROTOCOL)
+			if ( prottype == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
 			{
 				rc = ProcessRKI_NGA(true, isTest, IsMFG, serialnum, strcertCSK, ref rkmsBB, ref strOutputLog, ident, keyName);
 			}

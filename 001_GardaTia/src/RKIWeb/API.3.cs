@@ -24,7 +24,7 @@ namespace RKIWeb
 
             // Under VIPER_KB3, NGA calculation is turned off first. The switch below can still
             // override this for specific device types.
-            if (deviceProtocol == DEVICE_PROTOCOL_Types.VIPER_KB3)
+            if (deviceProtocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
             {
                 calcNextNGA = false;
             }
@@ -52,9 +52,9 @@ namespace RKIWeb
                     calcNextITP = false;
                     calcNextNGA = false;
                     break;
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SREDKB:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_SREDKEY2:
                     calcExtLoad = true;
-                    if (deviceProtocol == DEVICE_PROTOCOL_Types.VIPER_KB3)
+                    if (deviceProtocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
                     {
                         calcNextNGA = false;
                     }
@@ -65,7 +65,7 @@ namespace RKIWeb
             }
 
             // A QCKB connection switches SREDKEN to ITP-only calculation, whatever was set above.
-            if (devType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SREDKEN)
+            if (devType == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREKEY)
             {
                 if (comm.isQCKB)
                 {
@@ -79,7 +79,7 @@ namespace RKIWeb
             byte[] responseBuffer = new byte[2048];
             byte[] commandBuffer = null;
             int responseBufferLength = 0;
-            RETURN_CODE rt = RETURN_CODE.RETURN_CODE_SO_FAR_SO_GOOD;
+            RETURN_CODE rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 
             // The calculation flags are pushed to comm before any reader command, because each
             // commprocessCommand call below depends on them.
@@ -109,7 +109,7 @@ namespace RKIWeb
 
             // VIPER_KB3 readers get framed P2 commands (DEK, LOADPC, LSKEYPC). All other readers
             // get raw hex commands built from csr.
-            if (deviceProtocol == DEVICE_PROTOCOL_Types.VIPER_KB3)
+            if (deviceProtocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
             {
                 byte[] cmdBuf1 = GardaTia.Common.grsiP2Command((byte)GardaTia.MILAREX_COMMAND_IDS.MILAREX_RKI_COMMAND_ID, GardaTia.CLI_SUBCOMMANDS.DEK, commandBuffer, false);
                 rt = commprocessCommand(cmdBuf1, ref responseBuffer, false, responseBufferLength, false, false, false, false, false, false, false, 0xE100, false);
@@ -226,7 +226,7 @@ namespace RKIWeb
 
             // The server payload goes straight into the reader. Only the mapped devices prefix it
             // with the LOADKEYS_KSID command text.
-            if (deviceProtocol == DEVICE_PROTOCOL_Types.VIPER_KB3)
+            if (deviceProtocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
             {
                 commandBuffer = GardaTia.Common.getByteArray(errMsg);
                 byte[] cmdBuf2 = GardaTia.Common.grsiP2Command((byte)GardaTia.MILAREX_COMMAND_IDS.MILAREX_RKI_COMMAND_ID, GardaTia.CLI_SUBCOMMANDS.LOADPC, commandBuffer, false);
@@ -323,7 +323,7 @@ namespace RKIWeb
             csr = "";
             errMsg = errMsg.Substring(15, errMsg.Length - 15);
 
-            if (deviceProtocol == DEVICE_PROTOCOL_Types.VIPER_KB3)
+            if (deviceProtocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
             {
                 commandBuffer = GardaTia.Common.getByteArray(errMsg);
                 byte[] cmdBuf3 = GardaTia.Common.grsiP2Command((byte)GardaTia.MILAREX_COMMAND_IDS.MILAREX_RKI_COMMAND_ID, GardaTia.CLI_SUBCOMMANDS.LSKEYPC, commandBuffer, false);

@@ -52,7 +52,7 @@ namespace RKIWeb
 
                 // P2 protocol readers skip the per-model switch entirely. Only the ITP flags are
                 // set, and the PIN flags stay false.
-                if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_P2)
+                if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                 {
                     calcNextITP = true;
                     isCalcITP = true;
@@ -67,7 +67,7 @@ namespace RKIWeb
                             calcNextITP = true;
                             isCalcITP = true;
                             break;
-                        case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SP:// AUGUSTA_SP
+                        case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA:// AUGUSTA_SP
                             isPINRKI = true;
                             isPINACT = false;
                             calcNextITP = true;
@@ -101,7 +101,7 @@ namespace RKIWeb
                             isCalcITP = true;
                             timeOut = 30;
                             break;
-                        case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_UR: // Augusta UR
+                        case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA: // Augusta UR
                             isPINRKI = true;
                             isPINACT = false;
                             calcNextNGA = false;
@@ -152,7 +152,7 @@ namespace RKIWeb
                 if (SECUREMAG_GRSI)
                 {
                     timeOut = 10;
-                    if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_P2)
+                    if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                     {
                         sendData = GardaTia.Common.getByteArray(strDataB17);
                         rtError = commprocessCommand(sendData, ref received_buffer, isPIN, timeOut, isPINACT, isPINRKI, isCalcITP, calcNextNGA, calcNextITP, true, false, isQA, false, 5000, false);
@@ -304,14 +304,14 @@ namespace RKIWeb
                     byte[] CmdData = GardaTia.Common.grsiP2Command((byte)PLATFORM_CMD_Types.PLATFORM_CMD_GRSI, (byte)PLATFORM_CMD_P2_Type.EMV_A_I, sendData, true);
                     rtError = commprocessCommand(CmdData, ref received_buffer, false, timeOut, false, false, false, false, false, true, false, isQA, false, 5000, false);
                 }
-                else if (deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_UR)
+                else if (deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA)
                 {
                     // Augusta UR sends an empty GRSI P2 command here, so the payload from the web
                     // service is not passed to the reader at this step.
                     byte[] sendDataC = GardaTia.Common.grsiP2Command((byte)PLATFORM_CMD_Types.PLATFORM_CMD_GRSI, (byte)PLATFORM_CMD_P2_Type.EMV_A_I, null, true);
                     rtError = commprocessCommand(sendDataC, ref received_buffer, false, timeOut, false, false, false, false, false, true, false, isQA, false, 5000, false);
                 }
-                else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_P2)
+                else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                 {
                     // For P2, the start header and the web payload are joined as one hex string
                     // before the conversion to bytes.
@@ -351,7 +351,7 @@ namespace RKIWeb
                             strOutputLog += errorCode.getErrorString((RETURN_CODE)iCmdStatus);
                             return true;
                         }
-                        else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_P2 && received_buffer.Length == 5)
+                        else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && received_buffer.Length == 5)
                         {
                             short iCmdStatus = (short)(received_buffer[1] * 256 + received_buffer[2]);
                             strOutputLog += DateTime.UtcNow.ToString() + " : cardStatus : START ERROR" + " : " + String.Format("0x{0:X}", (UInt16)iCmdStatus) + " : ";
@@ -367,7 +367,7 @@ namespace RKIWeb
                     GardaTia.ZALNORIA_Device.aLog("Send Card Start Command ERROR" + strOutputLog);
                     // On P2, a failed start send is only logged. The session still posts the reply
                     // to the web service.
-                    if (protocolType != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_P2)
+                    if (protocolType != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                         return true;
                 }
                 GardaTia.ZALNORIA_Device.aLog("Card Start Command");
@@ -435,14 +435,14 @@ namespace RKIWeb
                     byte[] CmdData = GardaTia.Common.grsiP2Command((byte)PLATFORM_CMD_Types.PLATFORM_CMD_GRSI, (byte)PLATFORM_CMD_P2_Type.EMV_A_I, sendData, true);
                     rtError = commprocessCommand(CmdData, ref received_buffer, false, timeOut, false, false, false, false, false, true, false, isQA, false, 5000, false);
                 }
-                else if (deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_UR)
+                else if (deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA)
                 {
                     sendData = GardaTia.Common.getByteArray(strDataB16 + strData);
                     // Augusta UR passes its PIN and ITP flags through on the status command and
                     // uses a fixed 30-second timeout.
                     rtError = commprocessCommand(sendData, ref received_buffer, false, 30, isPIN, isPINACT, isPINRKI, isCalcITP, calcNextNGA, calcNextITP, true, isQA, false, 5000, false);
                 }
-                else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_P2)
+                else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                 {
                     sendData = GardaTia.Common.getByteArray(strDataB16 + strData);
                     rtError = commprocessCommand(sendData, ref received_buffer, false, timeOut, false, false, false, false, false, true, false, isQA, false, 5000, false);
@@ -480,7 +480,7 @@ namespace RKIWeb
                             GardaTia.ZALNORIA_Device.aLog("Send Card Status Command Result ERROR" + strOutputLog);
                             return true;
                         }
-                        else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_P2 && received_buffer.Length == 5)
+                        else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && received_buffer.Length == 5)
                         {
                             short iCmdStatus = (short)(received_buffer[1] * 256 + received_buffer[2]);
                             strOutputLog += "\n" + DateTime.UtcNow.ToString() + " : cardStatus : START ERROR" + " : " + String.Format("0x{0:X}", (UInt16)iCmdStatus) + " : ";

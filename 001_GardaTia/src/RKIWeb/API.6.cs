@@ -58,7 +58,7 @@ namespace RKIWeb
             if (!approved)
             {
                 strOutputLog += decryptedResponse + "\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             // The first two characters of the server reply are a status code, and "00" means
@@ -68,7 +68,7 @@ namespace RKIWeb
             {
                 strOutputLog += decryptedResponse.Substring(2, decryptedResponse.Length - 2) + "\r\n";
                 strOutputLog += "\r\nCreating RKI Key Request...\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             nOffset = (int)DEVICE_PROTOCOL_VALUES.IDG_HID_PROTOCOL;
@@ -108,7 +108,7 @@ namespace RKIWeb
             {
                 strOutputLog += "Response - NAK, D8 03 "
                             + string.Format("{0:X04}", (ushort)sdkResult) + "\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
             strOutputLog += "Response - ACK\r\n";
 
@@ -125,7 +125,7 @@ namespace RKIWeb
             {
                 strOutputLog += "createRKIKeyRequestCommandString - FAILED : "
                             + string.Format("{0:X04}", (ushort)sdkResult) + "\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             commandData = GardaTia.Common.getByteArray(tmpStr);
@@ -139,7 +139,7 @@ namespace RKIWeb
             {
                 strOutputLog += "createRKIKeyRequestCommandString - FAILED : "
                             + string.Format("{0:X04}", (ushort)sdkResult) + "\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
             strOutputLog += "Response - ACK\r\n\r\nSending RKI Key Response...\r\n";
 
@@ -149,14 +149,14 @@ namespace RKIWeb
             if (!approved)
             {
                 strOutputLog += decryptedResponse;
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (decryptedResponse.Substring(0, 2) != "00")
             {
                 strOutputLog += decryptedResponse + "\r\n";
                 strOutputLog += "send kme key response failed\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog += "send RKI-KME key response success\r\n";
@@ -180,7 +180,7 @@ namespace RKIWeb
             {
                 strOutputLog += "Response - NAK, D8 03 "
                             + string.Format("{0:X04}", (ushort)sdkResult) + "\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             tmpStr = "";
@@ -191,7 +191,7 @@ namespace RKIWeb
             {
                 strOutputLog += "createRKIKeyVerificationCommandString - FAILED : "
                             + string.Format("{0:X04}", (ushort)sdkResult) + "\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             byte[] cmdDataf10 = GardaTia.Common.grsiP2Command(0xA0, 0xf1, null, false);
@@ -200,7 +200,7 @@ namespace RKIWeb
             {
                 strOutputLog += "Response - NAK, D8 03 "
                             + string.Format("{0:X04}", (ushort)sdkResult) + "\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog += "Response - ACK\r\n";
@@ -210,7 +210,7 @@ namespace RKIWeb
             if (!approved)
             {
                 strOutputLog += decryptedResponse;
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             // Status "78" is handled before the general non-"00" check. It still ends the secure
@@ -220,13 +220,13 @@ namespace RKIWeb
                 strOutputLog += decryptedResponse + "\r\n";
                 rkmsBB = "1234567890";
                 sdkResult = EndSecureTask(ref decryptedResponse);
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
             if (decryptedResponse.Substring(0, 2) != "00")
             {
                 strOutputLog += decryptedResponse + "\r\n";
                 strOutputLog += "send kme key response failed\r\n";
-                return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+                return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             decryptedResponse = decryptedResponse.Substring(2, decryptedResponse.Length - 2);
@@ -252,14 +252,14 @@ namespace RKIWeb
             byte[] Data = new byte[1];
             Data[0] = 0x01;
             byte[] commandData = Data;
-            GardaTia.RETURN_CODE responseData = GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+            GardaTia.RETURN_CODE responseData = GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
 
             // comm is dereferenced without the null check used in ProcessRKI_IDG, so a null comm
             // throws here.
             GardaTia.DEVICE_PROTOCOL_Types dptype = comm.getDeviceProtocol();
             // A8 04 is sent only for the two ITC protocol types. For any other type no command is
             // sent and NAK is returned.
-            if (dptype == GardaTia.DEVICE_PROTOCOL_Types.MILAREX_EMV_ITC_PROTOCOL || dptype == GardaTia.DEVICE_PROTOCOL_Types.MILAREX_EMV_ITC_PROTOCOL_SHARED_BUFFER)
+            if (dptype == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || dptype == GardaTia.DEVICE_PROTOCOL_Types.MILAREX_EMV_ITC_PROTOCOL_SHARED_BUFFER)
             {
                 byte[] cmdDatak204 = GardaTia.Common.grsiP2Command(0xA8, 0x04, commandData, false);
                 responseData = commprocessCommand(cmdDatak204, ref Response, false, (int)DEVICE_PROTOCOL_VALUES.MILAREX_VP3300_NONENCRYPTED_PROTOCOL, true, false, false, false, false, false, false, (int)DEVICE_PROTOCOL_VALUES.IDG_HID_PROTOCOL, false);
@@ -290,7 +290,7 @@ namespace RKIWeb
                 }
             }
 
-            return GardaTia.RETURN_CODE.RETURN_CODE_NAK;
+            return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
         }
     }
 }

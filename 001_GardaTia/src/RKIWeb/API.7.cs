@@ -54,7 +54,7 @@ namespace RKIWeb
                 if (!SendToWebPKIRKI(isTest, isMfg, capktest, ref strValidateDUKPT_Request, ref webURL, ident))
                 {
                     strOutputLog = strOutputLog + strValidateDUKPT_Request + "\r\n";
-                    return GardaTia.RETURN_CODE.RKIUTIL_WEBSERVICE_ERROR;
+                    return GardaTia.RETURN_CODE.RETURN_CODE_HOST_UNREACHABLE;
                 }
                 // Substring(0, 5) throws if the reply is shorter than five characters; every later
                 // prefix check has the same limit.
@@ -92,7 +92,7 @@ namespace RKIWeb
                     if (rtn != GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         strOutputLog = strOutputLog + "DUBPDK_USB_CMD_CreateKBPK failed with status code [" + "0x" + System.String.Format("{0:X4}", ((ushort)rtn)) + "]" + "\r\n";
-                        return GardaTia.RETURN_CODE.RETURN_CODE_DO_FAIL;
+                        return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
                     }
                     strOutputLog = strOutputLog + "Response: [CAPK Verification]\r\n";
                     if (isMfg)
@@ -133,7 +133,7 @@ namespace RKIWeb
                     if (!SendToWebPKIRKI(isTest, isMfg, capktest, ref strValidateDUKPT_Request, ref webURL, ident))
                     {
                         strOutputLog = strOutputLog + strValidateDUKPT_Request;
-                        return GardaTia.RETURN_CODE.RKIUTIL_WEBSERVICE_ERROR;
+                        return GardaTia.RETURN_CODE.RETURN_CODE_HOST_UNREACHABLE;
                     }
                     // Only a reply starting with "RMKSN" continues the exchange. Any other reply
                     // ends at the "RMKS Request Server validation Failed" return below.
@@ -191,7 +191,7 @@ namespace RKIWeb
                         if (!SendToWebAPI(isTest, isMfg, capktest, ref strValidateDUKPT_Request, ident))
                         {
                             strOutputLog = strOutputLog + strValidateDUKPT_Request;
-                            return GardaTia.RETURN_CODE.RKIUTIL_WEBSERVICE_ERROR;
+                            return GardaTia.RETURN_CODE.RETURN_CODE_HOST_UNREACHABLE;
                         }
                         if (strValidateDUKPT_Request.Substring(0, 5) == "MSRSK")
                         {
@@ -208,25 +208,25 @@ namespace RKIWeb
                         {
                             strOutputLog = strOutputLog + strValidateDUKPT_Request + "\r\n";
                             strOutputLog = strOutputLog + "[Rcvd from Server]: " + "CAPK Signing Failed\r\n";
-                            return GardaTia.RETURN_CODE.RETURN_CODE_DO_FAIL;
+                            return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
                         }
                         strOutputLog = strOutputLog + strValidateDUKPT_Request + "\r\n";
                         // For an "ERROR" reply, the tag is removed and the remainder is passed to
                         // EndSecureTask before the web service error is returned.
                         strValidateDUKPT_Request = strValidateDUKPT_Request.Substring(5, strValidateDUKPT_Request.Length - 5);
                         rtn = EndSecureTask(ref strValidateDUKPT_Request);
-                        return GardaTia.RETURN_CODE.RKIUTIL_WEBSERVICE_ERROR;
+                        return GardaTia.RETURN_CODE.RETURN_CODE_HOST_UNREACHABLE;
                     }
                     strOutputLog = strOutputLog + strValidateDUKPT_Request + "\r\n";
                     strOutputLog = strOutputLog + "[Rcvd from Server]: " + "RMKS Request Server validation Failed\r\n";
-                    return GardaTia.RETURN_CODE.RETURN_CODE_DO_FAIL;
+                    return GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
                     
                 }
                 // The last 0x40 (64) characters of an error reply are left out of the log. The
                 // reply must be at least 64 characters long, or Substring throws.
                 strOutputLog = strOutputLog + strValidateDUKPT_Request.Substring(0, strValidateDUKPT_Request.Length - 0x40) + "\r\n";
                 strOutputLog = strOutputLog + "[Rcvd from Server]: " + "CAPK Verification Server validation Failed\r\n";
-                return GardaTia.RETURN_CODE.RKIUTIL_WEBSERVICE_ERROR;
+                return GardaTia.RETURN_CODE.RETURN_CODE_HOST_UNREACHABLE;
             }
         }
 
@@ -246,7 +246,7 @@ namespace RKIWeb
                     }
                     else
                     {
-                        return GardaTia.RETURN_CODE.RKIUTIL_GENAREATE_COMMAND_ERROR;
+                        return GardaTia.RETURN_CODE.RETURN_CODE_RKI_FAILURE;
                     }
                 }
                 else
@@ -257,7 +257,7 @@ namespace RKIWeb
                     }
                 }
             }    
-            return GardaTia.RETURN_CODE.RKIUTIL_GENAREATE_COMMAND_ERROR;
+            return GardaTia.RETURN_CODE.RETURN_CODE_RKI_FAILURE;
         }
 
         /// <summary>

@@ -79,49 +79,49 @@ namespace RKIWeb
         /// Each model check asks the device for its type again, so a single expression that tests
         /// several models queries it several times.
         /// </summary>
-        bool SPECTRUMPRO { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_SPECTRUM_PRO; } } }
-        bool AUGUSTA { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_AUGUSTA; } } }
-        bool VP3300 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_VP3300; } } }
+        bool SPECTRUMPRO { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO; } } }
+        bool AUGUSTA { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA; } } }
+        bool VP3300 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3300; } } }
         /// <summary>
         /// NEO2 counts only when the combined L80/DS6808/NEO2 type also has L100 or L80 passthrough
         /// turned on.
         /// </summary>
-        bool NEO2 { get { if (comm == null) { return false; } else { if (comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_L80_DS6808_NEO2 && (comm.l100PassthroughEnabled("") || comm.l80PassthroughEnabled(""))) return true; else return false; } } }
-        bool VP8800 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_VP8800; } } }
-        bool UNIPAYI_V { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_UNIPAYI_V; } } }
+        bool NEO2 { get { if (comm == null) { return false; } else { if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && (comm.l100PassthroughEnabled("") || comm.l80PassthroughEnabled(""))) return true; else return false; } } }
+        bool VP8800 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP8800; } } }
+        bool UNIPAYI_V { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYI_V; } } }
         /// <summary>
         /// Any device for which isKiosk() is true counts as KIOSKIII, whatever device type it
         /// reports.
         /// </summary>
-        bool KIOSKIII { get { if (comm == null) { return false; } else { return comm.isKiosk() || comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_KIOSKIII; } } }
-        bool VENDIII { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_VENDIII; } } }
-        bool VENDI { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_VENDI; } } }
-        bool UNIPAY { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_UNIPAY; } } }
-        bool MINISMARTII { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_MINISMARTII; } } }
+        bool KIOSKIII { get { if (comm == null) { return false; } else { return comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII; } } }
+        bool VENDIII { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII; } } }
+        bool VENDI { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI; } } }
+        bool UNIPAY { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY; } } }
+        bool MINISMARTII { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII; } } }
         /// <summary>
         /// The combined type also counts as L100 when L100 passthrough is on, so NEO2 and L100 can
         /// both be true at once.
         /// </summary>
-        bool L100 { get { if (comm == null) { return false; } else { if (comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_L100) return true; if (comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_L80_DS6808_NEO2 && comm.l100PassthroughEnabled("")) return true; return false; } } }
+        bool L100 { get { if (comm == null) { return false; } else { if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L100) return true; if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled("")) return true; return false; } } }
         /// <summary>
         /// The combined type also counts as L80 when L80 passthrough is on.
         /// </summary>
-        bool L80 { get { if (comm == null) { return false; } else { if (comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_L80) return true; if (comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_L80_DS6808_NEO2 && comm.l80PassthroughEnabled("")) return true; return false; } } }
-        bool K100 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_K100; } } }
-        bool CM100 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_CM100; } } }
-        bool AUGUSTA_KB { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_AUGUSTA_KB; } } }
+        bool L80 { get { if (comm == null) { return false; } else { if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L80) return true; if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled("")) return true; return false; } } }
+        bool K100 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_K100; } } }
+        bool CM100 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_CM100; } } }
+        bool AUGUSTA_KB { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB; } } }
         /// <summary>
         /// The plain, inside and outside SecureMag types all count as SECUREMAG.
         /// </summary>
-        bool SECUREMAG { get { if (comm == null) { return false; } else { if (comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_SECUREMAG) return true; if (comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_SECUREMAG_INSIDE) return true; if (comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_SECUREMAG_OUTSIDE) return true; return false; } } }
-        bool SECUREKEY { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_SECUREKEY; } } }
-        bool SREDKEY2 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_SREDKEY2; } } }
-        bool BTPAY { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_BTPAY; } } }
-        bool BTMAG { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_BTMAG; } } }
-        bool UNIMAG { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_UNIMAG; } } } 
-        bool UNIMAG_PRO { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_UNIMAG_PRO; } } } 
-        bool TMS { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_TMS; } } } 
-        bool IMAG { get { if (comm == null) { return false; } else { return comm.getDeviceType() == RETURN_CODE.RETURN_CODE_DO_SUCCESS_IMAG; } } } 
+        bool SECUREMAG { get { if (comm == null) { return false; } else { if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG) return true; if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG) return true; if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG) return true; return false; } } }
+        bool SECUREKEY { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREKEY; } } }
+        bool SREDKEY2 { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY2; } } }
+        bool BTPAY { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY; } } }
+        bool BTMAG { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG; } } }
+        bool UNIMAG { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG; } } } 
+        bool UNIMAG_PRO { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO; } } } 
+        bool TMS { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TMS; } } } 
+        bool IMAG { get { if (comm == null) { return false; } else { return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_IMAG; } } } 
 
         /// <summary>
         /// Returns true when the certificate's Basic Constraints extension data exactly matches one
@@ -181,18 +181,18 @@ namespace RKIWeb
             if (UNIPAY || MINISMARTII || AUGUSTA || SPECTRUMPRO || KIOSKIII || CM100 || VENDI || VENDIII || L100 || L80 || K100 || VP8800 || VP3300 || NEO2 || UNIPAYI_V || TMS)
             {
                 fMessageHasLRC = calcLRC;
-                if (cmd == null || cmd.Length == 0) return RETURN_CODE.RETURN_CODE_NG_EMPTY;
+                if (cmd == null || cmd.Length == 0) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 cmdbuf = Common.getByteArray(cmd);
             }
             else if (AUGUSTA_KB || BTMAG || SECUREMAG || SECUREKEY || SREDKEY2 || UNIMAG || UNIMAG_PRO)
             {
                 fMessageHasLRC = calcLRC;
-                if (cmd == null || cmd.Length == 0) return RETURN_CODE.RETURN_CODE_NG_EMPTY;
+                if (cmd == null || cmd.Length == 0) return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
                 cmdbuf = Common.getByteArray(cmd);
             }
             // A command with fewer than three bytes is rejected. This also catches models in
             // neither list above, because cmdbuf stays empty for them.
-            if (cmdbuf.Length < 3) return RETURN_CODE.RETURN_CODE_NG_INVALID_COMMAND_FORMAT;
+            if (cmdbuf.Length < 3) return RETURN_CODE.RETURN_CODE_COMMAND_FORMAT_ERROR;
             var result = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             // A timeout of zero or less falls back to 200.
             if (timeout > 0)
@@ -251,7 +251,7 @@ namespace RKIWeb
                         // gives 3.
                         return (RETURN_CODE)RXData[1] + RXData[2];
                     }
-                    return (RETURN_CODE)RETURN_CODE.RETURN_CODE_NG;
+                    return (RETURN_CODE)RETURN_CODE.RETURN_CODE_FAILED;
                 }
                 return result;
             }
@@ -290,7 +290,7 @@ namespace RKIWeb
                         return Common.getIDGError(RXData[0], RXData[1 + ipos], 0x01);
                     }
                     else
-                        result = RETURN_CODE.RETURN_CODE_NG;
+                        result = RETURN_CODE.RETURN_CODE_FAILED;
                 }
                 else
                 {
@@ -309,7 +309,7 @@ namespace RKIWeb
                     }
                     // Any reply that matches none of the known shapes is reported as a general
                     // failure, not a success.
-                    return RETURN_CODE.RETURN_CODE_NG;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
                 // Only the 0x45/0x62 path with a zero status byte reaches here, and it returns the
                 // general failure code together with the raw reply.

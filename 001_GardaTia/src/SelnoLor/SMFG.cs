@@ -289,7 +289,7 @@ namespace SelnoLor
             GardaTia.RETURN_CODE _signResult = GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types _protocolType = IDT_Device.getProtocolType();
             if (_protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 _signResult = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
             }
@@ -394,7 +394,7 @@ namespace SelnoLor
 
 
             if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 result = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
             }
@@ -458,7 +458,7 @@ namespace SelnoLor
             DEVICE_PROTOCOL_Types protocolType = IDT_Device.getProtocolType();
             IDT_DEVICE_Types deviceType = IDT_Device.getDeviceType();
             if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 result = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
             }
@@ -532,7 +532,7 @@ namespace SelnoLor
 
             DEVICE_PROTOCOL_Types protocolType = IDT_Device.getProtocolType();
             if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 result = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
             }
@@ -908,7 +908,7 @@ namespace SelnoLor
             RETURN_CODE _result;
             DEVICE_PROTOCOL_Types _protocolType = IDT_Device.getProtocolType();
             if (_protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 _result = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
@@ -1028,7 +1028,7 @@ namespace SelnoLor
             RETURN_CODE _result;
             DEVICE_PROTOCOL_Types _protocolType = IDT_Device.getProtocolType();
             if (_protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 _result = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
@@ -1049,7 +1049,7 @@ namespace SelnoLor
             RETURN_CODE _result;
             DEVICE_PROTOCOL_Types _protocolType = IDT_Device.getProtocolType();
             if (_protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 _result = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
@@ -1070,7 +1070,7 @@ namespace SelnoLor
             RETURN_CODE _result;
             DEVICE_PROTOCOL_Types _protocolType = IDT_Device.getProtocolType();
             if (_protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 _result = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
@@ -1090,7 +1090,7 @@ namespace SelnoLor
             RETURN_CODE _result;
             DEVICE_PROTOCOL_Types _protocolType = IDT_Device.getProtocolType();
             if (_protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA ||
-                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_VP3300)
+                _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN)
             {
                 _result = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 

@@ -10,7 +10,7 @@ namespace SelnoLor
         {
             byte[] result = null;
             int timeout = 1500;
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
 
             retVal = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
@@ -28,7 +28,7 @@ namespace SelnoLor
             byte[] result = null;
             byte[] cmd = null;
             int timeout = 5000;
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             string strResponse = "";
             string strCommand = "";
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
@@ -51,7 +51,7 @@ namespace SelnoLor
         {
             byte[] result = null;
             byte[] cmd = null;
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             string strResponse = "";
             string strCommand = "";
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
@@ -105,7 +105,7 @@ namespace SelnoLor
             byte[] result = null;
             byte[] cmd = null;
             int timeout = 15000;
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             string strResponse = "";
             string strCommand = "";
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
@@ -129,7 +129,7 @@ namespace SelnoLor
             byte[] cmd = null;
             int timeout = 3000;
 
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
 
             retVal = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
@@ -150,7 +150,7 @@ namespace SelnoLor
         {
             byte[] result = null;
             byte[] cmd = null;
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
             IDT_DEVICE_Types deviceType = IDT_Device.getDeviceType();
 
@@ -181,7 +181,7 @@ namespace SelnoLor
             byte[] data_ = new byte[1];
             int timeout = 10000;
 
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
 
             retVal = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
@@ -229,7 +229,7 @@ namespace SelnoLor
             byte[] result_ = new byte[1];
             byte[] data_ = new byte[1];
             int timeout = 30000;
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
 
             retVal = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
@@ -305,7 +305,7 @@ namespace SelnoLor
             byte[] certCEK_CSK = null;
             byte[] result_ = new byte[1];
             byte[] data_ = new byte[1];
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
             IDT_DEVICE_Types deviceType = IDT_Device.getDeviceType();
 
@@ -383,7 +383,7 @@ namespace SelnoLor
             byte[] certCEK_CSK = null;
             byte[] result_ = new byte[1];
             byte[] data_ = new byte[1];
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
             IDT_DEVICE_Types deviceType = IDT_Device.getDeviceType();
 
@@ -624,7 +624,7 @@ namespace SelnoLor
             byte[] result_ = new byte[1];
             byte[] data_ = new byte[1];
             int timeout = 15000;
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
 
             retVal = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
@@ -647,7 +647,7 @@ namespace SelnoLor
             byte[] res = new byte[1];
             byte[] cmd = new byte[1];
 
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
 
             retVal = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -683,7 +683,7 @@ namespace SelnoLor
             byte[] res = new byte[1];
             byte[] cmd = new byte[] { 0x01 };
 
-            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_DO_FAILED;
+            RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
 
             retVal = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;

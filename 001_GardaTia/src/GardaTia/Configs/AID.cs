@@ -27,7 +27,7 @@ namespace GardaTia.Configs
             {
                 rc = IDT_Device.SharedController.emv_retrieveAIDList(ref aa, ident);
             }
-            if (rc == RETURN_CODE.CANCELLED)
+            if (rc == RETURN_CODE.RETURN_CODE_CANCELED)
             {
                 return null;
             }
@@ -105,7 +105,7 @@ namespace GardaTia.Configs
                 {
                     rc = IDT_Device.SharedController.emv_retrieveApplicationData(name, ref aa, ident);
                 }
-                if (rc == RETURN_CODE.CANCELLED)
+                if (rc == RETURN_CODE.RETURN_CODE_CANCELED)
                 {
                     return null;
                 }
@@ -147,7 +147,7 @@ namespace GardaTia.Configs
             {
                 Profile.getComm(ident).bypassCheck = true;
                 RETURN_CODE rc = IDT_Device.SharedController.emv_removeAllApplicationData(ident);
-                if (rc == RETURN_CODE.CANCELLED || rc == RETURN_CODE.ERROR_writing_to_device)
+                if (rc == RETURN_CODE.RETURN_CODE_CANCELED || rc == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     return;
                 }
@@ -176,7 +176,7 @@ namespace GardaTia.Configs
             {
                 rc = IDT_Device.SharedController.emv_retrieveAIDList(ref aa, ident);
             }
-            if (rc == RETURN_CODE.CANCELLED)
+            if (rc == RETURN_CODE.RETURN_CODE_CANCELED)
             {
                 return;
             }
@@ -277,7 +277,7 @@ namespace GardaTia.Configs
                 {
                     Profile.getComm(ident).bypassCheck = true;
                     rc = IDT_Device.SharedController.ctls_setApplicationData(ConvertTlvForInput(data, false), ident);
-                    if (rc == RETURN_CODE.CANCELLED)
+                    if (rc == RETURN_CODE.RETURN_CODE_CANCELED)
                     {
                         return;
                     }
@@ -287,7 +287,7 @@ namespace GardaTia.Configs
                         Profile.getComm(ident).bypassCheck = true;
                         rc = IDT_Device.SharedController.ctls_setApplicationData(ConvertTlvForInput(data, false), ident);
                     }
-                    if (rc == RETURN_CODE.ERROR_bad_command)
+                    if (rc == RETURN_CODE.RETURN_CODE_P2_MAL_FORMATTED_DATA)
                     {
                         Profile.getComm(ident).bypassCheck = true;
                         rc = IDT_Device.SharedController.ctls_setApplicationData(ConvertTlvForInput(data, true), ident);
@@ -297,7 +297,7 @@ namespace GardaTia.Configs
                         Common.pause(100);
                         Profile.getComm(ident).bypassCheck = true;
                         rc = IDT_Device.SharedController.ctls_setApplicationData(ConvertTlvForInput(data, false), ident);
-                        if (rc == RETURN_CODE.ERROR_bad_command)
+                        if (rc == RETURN_CODE.RETURN_CODE_P2_MAL_FORMATTED_DATA)
                         {
                             Profile.getComm(ident).bypassCheck = true;
                             rc = IDT_Device.SharedController.ctls_setApplicationData(ConvertTlvForInput(data, true), ident);
@@ -307,8 +307,8 @@ namespace GardaTia.Configs
                 else
                 {
                     byte[] data2 = data;
-                    if (comm.getDeviceType() == GardaTia.IDT_DEVICE_Types.idt_device_kioskIII_USB ||
-                        comm.getDeviceType() == GardaTia.IDT_DEVICE_Types.idt_device_unimag2_plus_USB)
+                    if (comm.getDeviceType() == GardaTia.IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII ||
+                        comm.getDeviceType() == GardaTia.IDT_DEVICE_Types.IDT_DEVICE_UNIMAG)
                     {
                         data2 = ConvertTlvForInput(data, false);
                     }
@@ -321,7 +321,7 @@ namespace GardaTia.Configs
                     }
                 }
 
-                if (rc == RETURN_CODE.CANCELLED)
+                if (rc == RETURN_CODE.RETURN_CODE_CANCELED)
                 {
                     return;
                 }
@@ -434,7 +434,7 @@ namespace GardaTia.Configs
             {
                 rc = IDT_Device.SharedController.emv_removeApplicationData(name, ident);
             }
-            if (rc == RETURN_CODE.CANCELLED || rc == RETURN_CODE.ERROR_writing_to_device)
+            if (rc == RETURN_CODE.RETURN_CODE_CANCELED || rc == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
             {
                 return;
             }

@@ -184,7 +184,7 @@ namespace GardaTia.Configs
             {
                 return rc;
             }
-            else if (rc != RETURN_CODE.CANCELLED)
+            else if (rc != RETURN_CODE.RETURN_CODE_CANCELED)
             {
                 return rc;
             }

@@ -31,7 +31,7 @@ namespace GardaTia.Configs
         {
             MilaRexComm comm = Profile.getComm(ident);
             byte[] capk_list = null;
-            RETURN_CODE rt = RETURN_CODE.DO_NOTHING_RTN;
+            RETURN_CODE rt = RETURN_CODE.RETURN_CODE_ERR_OTHER;
             Profile.getComm(ident).bypassCheck = true;
             if (isCTLS)
             {
@@ -42,11 +42,11 @@ namespace GardaTia.Configs
                 rt = IDT_Device.SharedController.emv_retrieveCAPKList(ref capk_list, ident);
             }
 
-            if (rt == RETURN_CODE.RETURN_CODE_DO_SOMETHING)
+            if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
             {
                 return null;
             }
-            if (rt == RETURN_CODE.EMV_OK)
+            if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 if (capk_list.Length > 0)
                 {
@@ -69,7 +69,7 @@ namespace GardaTia.Configs
                 else
                 {
                     Profile.getComm(ident).verifyWarning = true;
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "No " + GetName(isCTLS) + " found", RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "No " + GetName(isCTLS) + " found", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
             }
             else
@@ -82,7 +82,7 @@ namespace GardaTia.Configs
         public Configs.Capk GetCapk(byte[] name, bool isCTLS, string ident)
         {
             byte[] capk_value = null;
-            RETURN_CODE rt = RETURN_CODE.DO_NOTHING_RTN;
+            RETURN_CODE rt = RETURN_CODE.RETURN_CODE_ERR_OTHER;
             Profile.getComm(ident).bypassCheck = true;
             if (isCTLS)
             {
@@ -92,17 +92,17 @@ namespace GardaTia.Configs
             {
                 rt = IDT_Device.SharedController.emv_retrieveCAPK(name, ref capk_value, ident);
             }
-            if (rt == RETURN_CODE.RETURN_CODE_DO_SOMETHING)
+            if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
             {
                 return null;
             }
-            if (rt == RETURN_CODE.EMV_OK)
+            if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 string nameHex = Common.getHexStringFromBytes(name);
                 string capkString = CheckCapkString(nameHex, capk_value);
                 if (capkString == null)
                 {
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_FAILED + "Incorrect CAPK format when trying to parse CAPK data.", RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_FAILED + "Incorrect CAPK format when trying to parse CAPK data.", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     return null;
                 }
                 byte[] modulusLength = Common.getByteArray(capkString.Substring(52, 4));
@@ -121,7 +121,7 @@ namespace GardaTia.Configs
                     ModulusLength = Common.getHexStringFromBytes(modulusLength),
                     Modulus = capkString.Substring(56, length * 2),
                 };
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get " + GetName(isCTLS) + " " + Common.getHexStringFromBytes(name), RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get " + GetName(isCTLS) + " " + Common.getHexStringFromBytes(name), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
 
                 return capk;
             }
@@ -193,7 +193,7 @@ namespace GardaTia.Configs
 
         public void RemoveAllCAPK(bool isCTLS, string ident)
         {
-            RETURN_CODE rt = RETURN_CODE.DO_NOTHING_RTN;
+            RETURN_CODE rt = RETURN_CODE.RETURN_CODE_ERR_OTHER;
             Profile.getComm(ident).bypassCheck = true;
             if (isCTLS)
             {
@@ -203,13 +203,13 @@ namespace GardaTia.Configs
             {
                 rt = IDT_Device.SharedController.emv_removeAllCAPK(ident);
             }
-            if (rt == RETURN_CODE.RETURN_CODE_DO_SOMETHING || rt == RETURN_CODE.SEND_ERROR)
+            if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT || rt == RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE)
             {
                 return;
             }
-            else if (rt == RETURN_CODE.EMV_OK)
+            else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove all " + GetName(isCTLS) + " Successful", RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove all " + GetName(isCTLS) + " Successful", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
             }
             else
             {
@@ -220,7 +220,7 @@ namespace GardaTia.Configs
         public void AddCAPKS(List<Capk> capks, bool isCTLS, string ident)
         {
             byte[] capk_list = null;
-            RETURN_CODE rt = RETURN_CODE.DO_NOTHING_RTN;
+            RETURN_CODE rt = RETURN_CODE.RETURN_CODE_ERR_OTHER;
             Profile.getComm(ident).bypassCheck = true;
             if (isCTLS)
             {
@@ -230,7 +230,7 @@ namespace GardaTia.Configs
             {
                 rt = IDT_Device.SharedController.emv_retrieveCAPKList(ref capk_list, ident);
             }
-            if (rt == RETURN_CODE.RETURN_CODE_DO_SOMETHING)
+            if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
             {
                 return;
             }
@@ -246,7 +246,7 @@ namespace GardaTia.Configs
                     else
                     {
                         Profile.getComm(ident).verifyWarning = true;
-                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + GetName(isCTLS) + " " + capk.Name + " already exist, skipped", RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + GetName(isCTLS) + " " + capk.Name + " already exist, skipped", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
                 }
             }
@@ -310,7 +310,7 @@ namespace GardaTia.Configs
             string acpk = capk.Name + capk.HashAlgorithm + capk.EncryptionAlgorithm + capk.HashValue + capk.Exponent + capk.ModulusLength + capk.Modulus;
             byte[] set = Common.getByteArray(acpk);
             byte[] set_switch = Common.getByteArray(capk.Name + capk.HashAlgorithm + capk.EncryptionAlgorithm + capk.HashValue + capk.Exponent + capk.ModulusLength.Substring(2, 2) + capk.ModulusLength.Substring(0, 2) + capk.Modulus);
-            RETURN_CODE rt = RETURN_CODE.DO_NOTHING_RTN;
+            RETURN_CODE rt = RETURN_CODE.RETURN_CODE_ERR_OTHER;
             if (isVerify == false)
             {
                 Profile.getComm(ident).bypassCheck = true;
@@ -322,11 +322,11 @@ namespace GardaTia.Configs
                 {
                     rt = IDT_Device.SharedController.emv_setCAPK(set, ident);
                 }
-                if (rt == RETURN_CODE.RETURN_CODE_DO_SOMETHING)
+                if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     return;
                 }
-                else if (rt != RETURN_CODE.EMV_OK)
+                else if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     Profile.getComm(ident).bypassCheck = true;
                     if (isCTLS)
@@ -338,7 +338,7 @@ namespace GardaTia.Configs
                         rt = IDT_Device.SharedController.emv_setCAPK(set_switch, ident);
                     }
                 }
-                if (rt != RETURN_CODE.EMV_OK)
+                if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     Common.pause(500);
                     Profile.getComm(ident).bypassCheck = true;
@@ -351,7 +351,7 @@ namespace GardaTia.Configs
                         rt = IDT_Device.SharedController.emv_setCAPK(set, ident);
                     }
                 }
-                if (rt != RETURN_CODE.EMV_OK)
+                if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     Common.pause(500);
                     Profile.getComm(ident).bypassCheck = true;
@@ -364,9 +364,9 @@ namespace GardaTia.Configs
                         rt = IDT_Device.SharedController.emv_setCAPK(set_switch, ident);
                     }
                 }
-                if (rt == RETURN_CODE.EMV_OK)
+                if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Save " + GetName(isCTLS) + " " + capk.Name, RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Save " + GetName(isCTLS) + " " + capk.Name, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
                 else
                 {
@@ -391,7 +391,7 @@ namespace GardaTia.Configs
             {
                 rt = IDT_Device.SharedController.emv_retrieveCAPK(name, ref capk_value, ident);
             }
-            if (rt == RETURN_CODE.EMV_OK)
+            if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 bool verified = acpk.ToUpper().Contains(Common.getHexStringFromBytes(capk_value).ToUpper());
                 if (!verified)
@@ -409,25 +409,25 @@ namespace GardaTia.Configs
                 }
                 if (verified)
                 {
-                    IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied" + contactCtls + "CAPK " + capk.Name, RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                    IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied" + contactCtls + "CAPK " + capk.Name, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
                 else
                 {
                     comm.verifyWarning = true;
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Different Data for " + contactCtls + "CAPK " + capk.Name, RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Different Data for " + contactCtls + "CAPK " + capk.Name, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
             }
             else
             {
                 comm.verifyWarning = true;
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Missing " + contactCtls + "CAPK " + capk.Name, RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Missing " + contactCtls + "CAPK " + capk.Name, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
             }
         }
         
         public void RemoveCAPK(Capk capk, bool isCTLS, string ident)
         {
             byte[] name = Common.getByteArray(capk.Name);
-            RETURN_CODE rt = RETURN_CODE.DO_NOTHING_RTN;
+            RETURN_CODE rt = RETURN_CODE.RETURN_CODE_ERR_OTHER;
             Profile.getComm(ident).bypassCheck = true;
             if (isCTLS)
             {
@@ -437,14 +437,14 @@ namespace GardaTia.Configs
             {
                 rt = IDT_Device.SharedController.emv_removeCAPK(name, ident);
             }
-            if (rt == RETURN_CODE.RETURN_CODE_DO_SOMETHING || rt == RETURN_CODE.SEND_ERROR)
+            if (rt == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT || rt == RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE)
             {
                 return;
             }
-            else if (rt == RETURN_CODE.EMV_OK)
+            else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 Profile.getComm(ident).bypassCheck = true;
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove " + GetName(isCTLS) + " " + capk.Name, RETURN_CODE.RETURN_CODE_VIVO_CONFIG_MESSAGE);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove " + GetName(isCTLS) + " " + capk.Name, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
             }
             else
             {

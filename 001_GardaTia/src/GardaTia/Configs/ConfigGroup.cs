@@ -54,7 +54,7 @@ namespace GardaTia.Configs
                         ConfigGroups.Add(cg);
                     }
 
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get all Configuration Groups", RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get all Configuration Groups", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     return ConfigGroups;
                 }
                 else
@@ -94,7 +94,7 @@ namespace GardaTia.Configs
             if ((int)rt == 0x0D05)
             {
                 Profile.getComm(ident).verifyWarning = true;
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + " No Configuration Group " + group + " found", RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + " No Configuration Group " + group + " found", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return null;
             }
 
@@ -110,7 +110,7 @@ namespace GardaTia.Configs
                     cg.Group = group;
                     cg.Data = Common.getHexStringFromBytes(Common.encodeTags(cgTLV));
 
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     return cg;
                 }
                 else
@@ -313,16 +313,16 @@ namespace GardaTia.Configs
                     if (returnTags != null && returnTags.Length > 0)
                     {
                         Profile.getComm(ident).verifyWarning = true;
-                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "The following TLV were rejected by firmware: " + Common.getHexStringFromBytes(returnTags), RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "The following TLV were rejected by firmware: " + Common.getHexStringFromBytes(returnTags), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
 
                     if(updatedTags != null && updatedTags.Length > 0)
                     {
                         Profile.getComm(ident).verifyWarning = true;
-                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "The following TLV are the updated values from a previous format: " + Common.getHexStringFromBytes(updatedTags), RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "The following TLV are the updated values from a previous format: " + Common.getHexStringFromBytes(updatedTags), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
 
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Save Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Save Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
                 else
                 {
@@ -334,14 +334,14 @@ namespace GardaTia.Configs
             if (readerCG == null)
             {
                 comm.verifyWarning = true;
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Missing Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Missing Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return;
             }
 
             if (readerCG.Data == null || readerCG.Data.Length == 0)
             {
                 comm.verifyWarning = true;
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Missing Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Missing Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return;
             }
 
@@ -375,17 +375,17 @@ namespace GardaTia.Configs
             {
                 if (compareResults == 1)
                 {
-                    IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verified Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                    IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verified Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
                 else
                 {
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verified with warning: Tags verified, but FW returning additional tags for " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verified with warning: Tags verified, but FW returning additional tags for " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
             }
             else
             {
                 comm.verifyWarning = true;
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Data Mismatch in Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Data Mismatch in Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
             }
         }
 
@@ -404,21 +404,21 @@ namespace GardaTia.Configs
             RETURN_CODE rt = IDT_Device.SharedController.ctls_removeConfigurationGroup(group, ident);
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
             }
             else
             {
                 if ((int)rt == 0x0D05)
                 {
                     Profile.getComm(ident).verifyWarning = true;
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + " Not allowed to remove Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + " Not allowed to remove Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     return;
                 }
 
                 switch (rt)
                 {
-                    case RETURN_CODE.RETURN_CODE_DO_GROUP_ACCESS_NOT_ALLOWED_NUMBER:
-                    case RETURN_CODE.RETURN_CODE_DO_OVERSIZE_OR_NOTHING:
+                    case RETURN_CODE.RETURN_CODE_NOT_ALLOWED:
+                    case RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE:
                         MilaRexComm comm = Profile.getComm(ident);
                         if (comm == null) return;
 
@@ -428,7 +428,7 @@ namespace GardaTia.Configs
                         rt = IDT_Device.SharedController.ctls_setConfigurationGroup(cgDataClean, ident);
                         if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
-                            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Clear Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Clear Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                         }
                         else
                         {
@@ -438,7 +438,7 @@ namespace GardaTia.Configs
                             rt = IDT_Device.SharedController.ctls_setConfigurationGroup(cgDataClean, ident);
                             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
-                                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Clear Configuration Group " + group, RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Clear Configuration Group " + group, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                             }
                             else
                             {
@@ -500,7 +500,7 @@ namespace GardaTia.Configs
                     else
                     {
                         Profile.getComm(ident).verifyWarning = true;
-                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + cg.Group + " already exist, skipped", RETURN_CODE.RETURN_CODE_LAST_DO_SUCCESS);
+                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + cg.Group + " already exist, skipped", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
                 }
             }

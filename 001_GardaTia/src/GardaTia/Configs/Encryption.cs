@@ -64,7 +64,7 @@ namespace GardaTia.Configs
             byte variant = 0;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rc = IDT_Device.SharedController.icc_getKeyTypeForICCDUKPT(ref variant, ident);
-            if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return null; }
+            if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return null; }
             if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 if (variant == 0)
@@ -104,7 +104,7 @@ namespace GardaTia.Configs
                 rc = IDT_Device.SharedController.icc_getKeyFormatForICCDUKPT(ref algo, ident);
             }
 
-            if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return null; }
+            if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return null; }
             if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 if(algo == 0x00 || algo == 0x31)
@@ -132,7 +132,7 @@ namespace GardaTia.Configs
             bool mE = false, iE = false;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rc = IDT_Device.SharedController.config_getEncryptionControl(ref mE, ref iE, ident);
-            if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return null; }
+            if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return null; }
             if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Encryption Control Status: " + (mE == true ? "MSR: ON " : "MSR: OFF ") + (iE == true ? "ICC: ON " : "ICC: OFF "));
@@ -149,7 +149,7 @@ namespace GardaTia.Configs
             bool mE = false, iE = false;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rc = IDT_Device.SharedController.config_getEncryptionControl(ref mE, ref iE, ident);
-            if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return null; }
+            if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return null; }
             if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Encryption Control Status: " + (mE == true ? "MSR: ON " : "MSR: OFF ") + (iE == true ? "ICC: ON " : "ICC: OFF "));
@@ -167,7 +167,7 @@ namespace GardaTia.Configs
             string tid = null;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rc = IDT_Device.SharedController.device_getTransArmorID(ref tid, ident);
-            if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return null; }
+            if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return null; }
             if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tid = Common.getHexStringFromBytes(Encoding.ASCII.GetBytes(tid));
@@ -186,7 +186,7 @@ namespace GardaTia.Configs
             byte[] r = null;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rc = IDT_Device.SharedController.device_getMsrSecurePar(true, false, false, false, ref r, ident);
-            if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return null; }
+            if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return null; }
             string secPar = "";
             secPar = Common.getHexStringFromBytes(r); 
             if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -217,12 +217,12 @@ namespace GardaTia.Configs
                     {
                         Profile.getComm(ident).bypassCheck = true;
                         rc = IDT_Device.SharedController.icc_setKeyTypeForICCDUKPT(variant, ident);
-                        if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return; }
+                        if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return; }
                         if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set Key Encryption Type Successful: " + encryption.DataEncryptionType);
                         }
-                        else if (rc == RETURN_CODE.RETURN_CODE_KEY_LIMITATION_ERROR)
+                        else if (rc == RETURN_CODE.RETURN_CODE_P2_ACCOUNT_DUKPT_KEY_KSN_EXHAUSTED)
                         {
                             IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Data Encryption Key Cerificate Exist");
                         }
@@ -270,12 +270,12 @@ namespace GardaTia.Configs
                     {
                         Profile.getComm(ident).bypassCheck = true;
                         rc = IDT_Device.SharedController.icc_setKeyFormatForICCDUKPT(algo, ident);
-                        if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return; }
+                        if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return; }
                         if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set Data Encryption Format Successful: " + encryption.DataEncryptionType);
                         }
-                        else if (rc == RETURN_CODE.RETURN_CODE_KEY_LIMITATION_ERROR)
+                        else if (rc == RETURN_CODE.RETURN_CODE_P2_ACCOUNT_DUKPT_KEY_KSN_EXHAUSTED)
                         {
                             IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Data Encryption Key Cerificate Exist");
                         }
@@ -323,12 +323,12 @@ namespace GardaTia.Configs
                 {
                     Profile.getComm(ident).bypassCheck = true;
                     rc = IDT_Device.SharedController.config_setEncryptionControl(mE, iE, ident);
-                    if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return; }
+                    if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return; }
                     if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set Encryption Control Successful: MSR - " + (mE == true ? "ON" : "OFF") + ", ICC - " + (iE == true ? "ON" : "OFF"));
                     }
-                    else if (rc == RETURN_CODE.RETURN_CODE_CARD_TAMPERED_ERROR)
+                    else if (rc == RETURN_CODE.RETURN_CODE_PKI_TM4_TAMPER)
                     {
                         IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Encryption Control is set up already");
                     }
@@ -373,7 +373,7 @@ namespace GardaTia.Configs
                 {
                     Profile.getComm(ident).bypassCheck = true;
                     rc = IDT_Device.SharedController.device_setTransArmorID(tid, ident);
-                    if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return; }
+                    if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return; }
                     if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set TransArmor TID Successful: " + encryption.Tid);
@@ -418,7 +418,7 @@ namespace GardaTia.Configs
             
             Profile.getComm(ident).bypassCheck = true;
             rc = IDT_Device.SharedController.config_setEncryptionControl(MsrEncryptionEnable, IccEncryptionEnable, ident);
-            if (rc == RETURN_CODE.RETURN_CODE_INVALID_AUTHENTICATION_STATE) { return; }
+            if (rc == RETURN_CODE.RETURN_CODE_NOT_AUTHENTICATED) { return; }
             if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "MSR Set Encryption Successful: MSR - " + (MsrEncryptionEnable == true ? "ON" : "OFF") + ", ICC - " + (IccEncryptionEnable == true ? "ON" : "OFF"));

@@ -54,13 +54,13 @@ namespace GardaTia.Configs
             byte[] productType = new byte[3];
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rt = IDT_Device.SharedController.device_getProductType(ref productType, ident);
-            if (rt == RETURN_CODE.RETURN_CODE_NOT_SUPPORT)
+            if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 return null;
             }
             else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Product Type: " + Common.getHexStringFromBytes(productType), RETURN_CODE.RETURN_CODE_GET_PRODUCT_TYPE_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Product Type: " + Common.getHexStringFromBytes(productType), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return Common.getHexStringFromBytes(productType);
             }
             else
@@ -76,7 +76,7 @@ namespace GardaTia.Configs
             byte[] processorType = new byte[2];
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rt = IDT_Device.SharedController.device_getProcessorType(ref processorType, ident);
-            if (rt == RETURN_CODE.RETURN_CODE_NOT_SUPPORT)
+            if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 return null;
             }
@@ -91,7 +91,7 @@ namespace GardaTia.Configs
                 {
                     processorTypeStr = "ARM Cortex-M4/ K81 Family";
                 }
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Processor Type: " + processorTypeStr, RETURN_CODE.RETURN_CODE_GET_PROCESSOR_TYPE_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Processor Type: " + processorTypeStr, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return processorTypeStr;
             }
             else
@@ -107,13 +107,13 @@ namespace GardaTia.Configs
             string hardwareInfor = "";
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rt = IDT_Device.SharedController.device_getHardwareInfor(ref hardwareInfor, ident);
-            if (rt == RETURN_CODE.RETURN_CODE_NOT_SUPPORT)
+            if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 return null;
             }
             else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Hardware Information: " + hardwareInfor, RETURN_CODE.RETURN_CODE_GET_HARDWARE_INFOR_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Hardware Information: " + hardwareInfor, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return hardwareInfor;
             }
             else
@@ -129,13 +129,13 @@ namespace GardaTia.Configs
             string serialNum = "";
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rt = IDT_Device.SharedController.config_getSerialNumber(ref serialNum, ident);
-            if (rt == RETURN_CODE.RETURN_CODE_NOT_SUPPORT)
+            if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 return null;
             }
             else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Serial Number: " + serialNum, RETURN_CODE.RETURN_CODE_CFG_GET_SERIAL_NUMBER_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Serial Number: " + serialNum, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return serialNum;
             }
             else
@@ -151,13 +151,13 @@ namespace GardaTia.Configs
             string firmwareVersion = "";
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rt = IDT_Device.SharedController.device_getFirmwareVersion(ref firmwareVersion, ident);
-            if (rt == RETURN_CODE.RETURN_CODE_NOT_SUPPORT)
+            if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 return null;
             }
             else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Firmware Version: " + firmwareVersion, RETURN_CODE.RETURN_CODE_DEVICE_GET_FIRMWARE_VERSION_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get Firmware Version: " + firmwareVersion, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return firmwareVersion;
             }
             else
@@ -173,13 +173,13 @@ namespace GardaTia.Configs
             string _uidOfMCU = "";
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rt = IDT_Device.SharedController.device_getUIDofMCU(ref _uidOfMCU, ident);
-            if (rt == RETURN_CODE.RETURN_CODE_NOT_SUPPORT)
+            if (rt == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)
             {
                 return null;
             }
             else if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get UID: " + _uidOfMCU, RETURN_CODE.RETURN_CODE_GET_UID_OF_MCU_SUCCESS);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get UID: " + _uidOfMCU, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return _uidOfMCU;
             }
             else

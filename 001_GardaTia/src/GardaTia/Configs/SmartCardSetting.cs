@@ -67,7 +67,7 @@ namespace GardaTia.Configs
                 RETURN_CODE rcode = IDT_Device.SharedController.icc_getSettings(this.iccID[i], ref buffer, ident);
                 if ((buffer != null) && (buffer.Length > 0))
                 {
-                    if ((rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS) || (rcode == RETURN_CODE.RETURN_CODE_INFO_UPDATE_AVAILABLE))
+                    if ((rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS) || (rcode == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING))
                     {
                         SmartCardSetting item = new SmartCardSetting {
                             FunctionID = Common.getHexStringFromBytes(new byte[] { this.iccID[i] }),
@@ -75,9 +75,9 @@ namespace GardaTia.Configs
                             Name = this.GetIccName(this.iccID[i])
                         };
                         list.Add(item);
-                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get ICC Settings Successful: " + item.FunctionID + " - " + item.Value, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Get ICC Settings Successful: " + item.FunctionID + " - " + item.Value, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
-                    else if (rcode != RETURN_CODE.RETURN_CODE_BAD_ERROR)
+                    else if (rcode != RETURN_CODE.RETURN_CODE_FAILED)
                     {
                         Error.PrintError(ident, "Get ICC Settings Failed: " + Common.getHexStringFromBytes(new byte[] { this.iccID[i] }), rcode);
                     }
@@ -113,11 +113,11 @@ namespace GardaTia.Configs
                             {
                                 Profile.getComm(ident).bypassCheck = true;
                                 rcode = IDT_Device.SharedController.icc_setSettings(byteArray[0], buffer2, ident);
-                                if ((rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS) || (rcode == RETURN_CODE.RETURN_CODE_INFO_UPDATE_AVAILABLE))
+                                if ((rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS) || (rcode == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING))
                                 {
                                     if (!isVerify)
                                     {
-                                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set ICC Settings Successful: " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set ICC Settings Successful: " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                                     }
                                 }
                                 else if (!isVerify)
@@ -132,26 +132,26 @@ namespace GardaTia.Configs
                             {
                                 if (buffer2[0] == b)
                                 {
-                                    IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                                    IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                                     continue;
                                 }
                                 c.verifyWarning = true;
-                                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: ICC Setting " + setting.FunctionID + " - " + setting.Value + ". Device Value = " + b.ToString("X2"), RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: ICC Setting " + setting.FunctionID + " - " + setting.Value + ". Device Value = " + b.ToString("X2"), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                                 continue;
                             }
                             c.verifyWarning = true;
-                            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Could not read ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Could not read ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                             continue;
                         }
                         if (!isVerify)
                         {
                             Profile.getComm(ident).bypassCheck = true;
                             RETURN_CODE rcode2 = IDT_Device.SharedController.icc_setSetting(byteArray[0], buffer2[0], ident);
-                            if ((rcode2 == RETURN_CODE.RETURN_CODE_DO_SUCCESS) || (rcode2 == RETURN_CODE.RETURN_CODE_INFO_UPDATE_AVAILABLE))
+                            if ((rcode2 == RETURN_CODE.RETURN_CODE_DO_SUCCESS) || (rcode2 == RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING))
                             {
                                 if (!isVerify)
                                 {
-                                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set ICC Settings Successful: " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set ICC Settings Successful: " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                                 }
                             }
                             else if (!isVerify)
@@ -166,18 +166,18 @@ namespace GardaTia.Configs
                         {
                             if (Common.getHexStringFromBytes(buffer3).ToUpper().Equals(setting.Value.ToUpper()))
                             {
-                                IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                                IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                             }
                             else
                             {
                                 c.verifyWarning = true;
-                                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: ICC Setting " + setting.FunctionID + " - " + setting.Value + ". Device Value = " + Common.getHexStringFromBytes(buffer3), RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: ICC Setting " + setting.FunctionID + " - " + setting.Value + ". Device Value = " + Common.getHexStringFromBytes(buffer3), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                             }
                         }
                         else
                         {
                             c.verifyWarning = true;
-                            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Cound not read ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Cound not read ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                         }
                     }
                 }

@@ -26,13 +26,13 @@ namespace GardaTia.Configs
             int num = 0;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rcode = IDT_Device.SharedController.emv_getTerminalMajorConfiguration(ref num, ident);
-            if (rcode == RETURN_CODE.TIMEOUT_ERROR)
+            if (rcode == RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT)
             {
                 return null;
             }
             if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + num.ToString() + "C", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + num.ToString() + "C", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return (num.ToString() + "C");
             }
             Error.PrintError(ident, "Get Terminal Configuration failed", rcode);
@@ -44,13 +44,13 @@ namespace GardaTia.Configs
             string messageReqMsg = "";
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rcode = IDT_Device.SharedController.emv_getEMVConfigurationCheckValue(ref messageReqMsg, ident);
-            if (rcode == RETURN_CODE.TIMEOUT_ERROR)
+            if (rcode == RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT)
             {
                 return null;
             }
             if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "EMV Configuration Check Value: " + messageReqMsg, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "EMV Configuration Check Value: " + messageReqMsg, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return messageReqMsg;
             }
             Error.PrintError(ident, "Get EMV Configuration Check Value failed", rcode);
@@ -62,13 +62,13 @@ namespace GardaTia.Configs
             byte[] buffer = null;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rcode = IDT_Device.SharedController.emv_retrieveTerminalData(ref buffer, ident);
-            if (rcode == RETURN_CODE.TIMEOUT_ERROR)
+            if (rcode == RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT)
             {
                 return null;
             }
             if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Retrieve Terminal Successful", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Retrieve Terminal Successful", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 return Common.getHexStringFromBytes(Common.encodeTags(Common.processTLVUnencrypted(buffer, false)));
             }
             Error.PrintError(ident, "Retrieve Terminal failed", rcode);
@@ -79,11 +79,11 @@ namespace GardaTia.Configs
         {
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rcode = IDT_Device.SharedController.emv_removeTerminalData(ident);
-            if ((rcode != RETURN_CODE.TIMEOUT_ERROR) && (rcode != RETURN_CODE.BAD_RESPONSE_ERROR))
+            if ((rcode != RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT) && (rcode != RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE))
             {
                 if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove Terminal Data Successful", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove Terminal Data Successful", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
                 else
                 {
@@ -98,7 +98,7 @@ namespace GardaTia.Configs
             byte[] buffer = null;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rcode = IDT_Device.SharedController.emv_retrieveTerminalData(ref buffer, ident);
-            if (rcode != RETURN_CODE.TIMEOUT_ERROR)
+            if (rcode != RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT)
             {
                 if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
@@ -131,12 +131,12 @@ namespace GardaTia.Configs
                 string terminalConfiguration = this.GetTerminalConfiguration(ident);
                 if ((terminalConfiguration != null) && terminalConfiguration.ToUpper().Equals(terminal.Configuration.ToUpper()))
                 {
-                    IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied Terminal Type " + terminal.Configuration, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                    IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied Terminal Type " + terminal.Configuration, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
                 else
                 {
                     c.verifyWarning = true;
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Terminal Type " + terminal.Configuration + ". Device Value = " + terminalConfiguration, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Terminal Type " + terminal.Configuration + ". Device Value = " + terminalConfiguration, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
             }
             if (((terminal.Data != null) && (terminal.Data != null)) && (terminal.Data.Length > 0))
@@ -151,7 +151,7 @@ namespace GardaTia.Configs
             byte[] buffer = null;
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rcode = IDT_Device.SharedController.emv_retrieveTerminalData(ref buffer, ident);
-            if (rcode != RETURN_CODE.TIMEOUT_ERROR)
+            if (rcode != RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT)
             {
                 if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
@@ -191,17 +191,17 @@ namespace GardaTia.Configs
                 }
                 if (num == 0)
                 {
-                    Error.PrintError(ident, "Set Configuration failed for " + configuration, RETURN_CODE.BAD_ARGUMENTS_ERROR);
+                    Error.PrintError(ident, "Set Configuration failed for " + configuration, RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER);
                 }
                 else
                 {
                     Profile.getComm(ident).bypassCheck = true;
                     RETURN_CODE rcode = IDT_Device.SharedController.emv_setTerminalMajorConfiguration(num, ident);
-                    if (rcode != RETURN_CODE.TIMEOUT_ERROR)
+                    if (rcode != RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT)
                     {
                         if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
-                            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set Terminal Configuration Successful: " + configuration, RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                            IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Set Terminal Configuration Successful: " + configuration, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                         }
                         else
                         {
@@ -220,7 +220,7 @@ namespace GardaTia.Configs
                 byte[] buffer2 = null;
                 Profile.getComm(ident).bypassCheck = true;
                 RETURN_CODE rcode = IDT_Device.SharedController.emv_trySetTerminalData(term, ref buffer, ref buffer2, overWrite, ident);
-                if (rcode == RETURN_CODE.TIMEOUT_ERROR)
+                if (rcode == RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT)
                 {
                     return;
                 }
@@ -229,14 +229,14 @@ namespace GardaTia.Configs
                     if ((buffer != null) && (buffer.Length > 0))
                     {
                         Profile.getComm(ident).verifyWarning = true;
-                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "The following TLV were rejected by firmware: " + Common.getHexStringFromBytes(buffer), RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "The following TLV were rejected by firmware: " + Common.getHexStringFromBytes(buffer), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
                     if ((buffer2 != null) && (buffer2.Length > 0))
                     {
                         Profile.getComm(ident).verifyWarning = true;
-                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "The following TLV are the updated values from a previous format: " + Common.getHexStringFromBytes(buffer2), RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "The following TLV are the updated values from a previous format: " + Common.getHexStringFromBytes(buffer2), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Save Terminal Successful", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Save Terminal Successful", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
                 else
                 {
@@ -254,23 +254,23 @@ namespace GardaTia.Configs
                 {
                     if (num == 1)
                     {
-                        IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied Terminal Settings", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                        IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied Terminal Settings", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
                     else
                     {
-                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verified with warning: Tags verified, but FW returning additional tags", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                        IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verified with warning: Tags verified, but FW returning additional tags", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                     }
                 }
                 else
                 {
                     c.verifyWarning = true;
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Terminal Settings Mismatch", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Terminal Settings Mismatch", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
             }
             else
             {
                 c.verifyWarning = true;
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Could not read Terminal Settings", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: Could not read Terminal Settings", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
             }
         }
 
@@ -278,11 +278,11 @@ namespace GardaTia.Configs
         {
             Profile.getComm(ident).bypassCheck = true;
             RETURN_CODE rcode = IDT_Device.SharedController.emv_removeTerminalData(ident);
-            if ((rcode != RETURN_CODE.TIMEOUT_ERROR) && (rcode != RETURN_CODE.BAD_RESPONSE_ERROR))
+            if ((rcode != RETURN_CODE.RETURN_CODE_ERR_TIMEDOUT) && (rcode != RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE))
             {
                 if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove Terminal Data Successful", RETURN_CODE.RETURN_CODE_VP3300_KERNEL_ERROR);
+                    IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_SUCCESS + "Remove Terminal Data Successful", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                 }
                 else
                 {

@@ -112,7 +112,7 @@ namespace GardaTia.Format1_0_0
 
             // Only the keyboard-mode device type is switched; other types proceed in their current
             // mode even when HID mode is required.
-            if (InstallRules.RequiresHidMode && comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB)
+            if (InstallRules.RequiresHidMode && comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB)
             {
                 // ident is passed by ref because the mode switch can change the device's
                 // identifier, and all later steps use the updated value.
@@ -527,7 +527,7 @@ namespace GardaTia.Format1_0_0
             // Both flags are reset only on full success; the cancel paths leave them as they were.
             comm.cancelvivoUpdate = false;
             comm.vivoUpdate = false;
-            ZALNORIA_Device.sendViVOConfigCallback(ident, "ViVOconfig > Finished loading profile to device", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_FINISH_SUCCESS);
+            ZALNORIA_Device.sendViVOConfigCallback(ident, "ViVOconfig > Finished loading profile to device", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS);
             return true;
         }
 

@@ -66,7 +66,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_SPECTRUMPRO;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO;
             }
         }
 
@@ -79,7 +79,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_AUGUSTA;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA;
             }
         }
 
@@ -92,7 +92,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP3300;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3300;
             }
         }
 
@@ -105,7 +105,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_NEO2 && !comm.l100PassthroughEnabled() && !comm.l80PassthroughEnabled();
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && !comm.l100PassthroughEnabled() && !comm.l80PassthroughEnabled();
             }
         }
 
@@ -118,7 +118,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP8800;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP8800;
             }
         }
 
@@ -131,7 +131,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_UNIPAYIV;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAYI_V;
             }
         }
 
@@ -144,7 +144,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return (comm.isKiosk() || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_UNIKIOSKIII));
+                return (comm.isKiosk() || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII));
             }
         }
 
@@ -157,7 +157,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VENDIII;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VENDIII;
             }
         }
 
@@ -170,7 +170,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VENDI;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VENDI;
             }
         }
 
@@ -183,7 +183,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_UNIPAY;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAY;
             }
         }
 
@@ -199,7 +199,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_UNIMINI;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII;
             }
         }
 
@@ -212,7 +212,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP3350) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_NEO2 && comm.l100PassthroughEnabled()));
+                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP3350) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled()));
             }
         }
 
@@ -224,7 +224,7 @@ namespace GardaTia.RKIWeb
                 {
                     return false;
                 }
-                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP5300) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_NEO2 && comm.l80PassthroughEnabled()));
+                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP5300) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled()));
             }
         }
 
@@ -237,7 +237,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_K80;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_K100;
             }
         }
 
@@ -250,7 +250,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_KIOSKIV;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII;
             }
         }
 
@@ -266,7 +266,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_AUGUSTA_KB;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB;
             }
         }
 
@@ -282,7 +282,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return (comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_SECUREMAG || comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_SECUREMAG || comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_MINIMAG);
+                return (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_IMAG);
             }
         }
 
@@ -298,7 +298,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_UNIMAG_CLASSIC;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG;
             }
         }
 
@@ -314,7 +314,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_SREDKEY2;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SREDKEY2;
             }
         }
 
@@ -327,7 +327,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_BTPAY;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BTPAY;
             }
         }
 
@@ -340,7 +340,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_MINIMAG;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_IMAG;
             }
         }
 
@@ -353,7 +353,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_UNIMAGII;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG;
             }
         }
 
@@ -366,7 +366,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_UNIMAG_PRO;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO;
             }
         }
 
@@ -447,7 +447,7 @@ namespace GardaTia.RKIWeb
                 temp = calcLRC;
                 if ((cmd == null) || (cmd.Length == 0))
                 {
-                    return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
                 cmd40 = Common.getByteArray(cmd);
             }
@@ -456,17 +456,17 @@ namespace GardaTia.RKIWeb
                 temp = calcLRC;
                 if ((cmd == null) || (cmd.Length == 0))
                 {
-                    return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
                 cmd40 = Common.getByteArray(cmd);
             }
 
             if (cmd40.Length < 1)
             {
-                return RETURN_CODE.RETURN_CODE_CMD_DATA_SIZE_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
-            RETURN_CODE retcode = RETURN_CODE.RETURN_CODE_OK;
+            RETURN_CODE retcode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             if (timeout > 0)
             {
                 retcode = commprocessCommand(cmd40, ref xresponse, temp, timeout, false, noResponse, false, false, false, false, false, 0, false);
@@ -478,10 +478,10 @@ namespace GardaTia.RKIWeb
 
             if (noResponse)
             {
-                return RETURN_CODE.RETURN_CODE_OK;
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
 
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 if (xresponse != null)
                 {
@@ -520,7 +520,7 @@ namespace GardaTia.RKIWeb
                     {
                         return (RETURN_CODE)(0x0000BB00 + xresponse[1]);
                     }
-                    return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
                 else
                 {
@@ -536,7 +536,7 @@ namespace GardaTia.RKIWeb
                 }
                 else if (xresponse.Length == 1 && xresponse[0] == 0x00)
                 {
-                    return RETURN_CODE.RETURN_CODE_NO_RESPONSE;
+                    return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
                 }
                 else if (xresponse[0] == (byte)COMM_STRUCTURE.NGA_PACKET_VERSION)
                 {
@@ -554,7 +554,7 @@ namespace GardaTia.RKIWeb
                         return Common.getIDGError(xresponse[9], xresponse[11 + retrycnt], 0x00);
                     }
 
-                    retcode = RETURN_CODE.RETURN_CODE_OK;
+                    retcode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 }
                 else if ((xresponse[0] != (byte)COMM_STRUCTURE.ACK) && (xresponse[0] != (byte)COMM_STRUCTURE.STX))
                 {
@@ -569,7 +569,7 @@ namespace GardaTia.RKIWeb
                     {
                         return (RETURN_CODE)(0x0000BB00 + xresponse[1]);
                     }
-                    return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
 
                 response = xresponse;
@@ -823,7 +823,7 @@ namespace GardaTia.RKIWeb
 
             bool xret = false;
             string certcskstr = Common.getHexStringFromBytes(certCSK).ToUpper();
-            RETURN_CODE retcode = RETURN_CODE.RETURN_CODE_CMD_OPCODE_ERROR;
+            RETURN_CODE retcode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             if (prottype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
             {
                 retcode = this.ProcessRKI_NGA(false, isTest, false, serialnum, certcskstr, ref rkmsBB, ref strOutputLog, ident, keyName);
@@ -833,7 +833,7 @@ namespace GardaTia.RKIWeb
                 retcode = this.ProcessRKI_IDG(isTest, false, serialnum, certcskstr, ref rkmsBB, ref strOutputLog, ident, keyName);
             }
 
-            if (retcode == RETURN_CODE.RETURN_CODE_OK)
+            if (retcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 xret = true;
             }
@@ -862,7 +862,7 @@ namespace GardaTia.RKIWeb
             {
                 certceskstr = Common.getHexStringFromBytes(certCEK).ToUpper();
             }
-            RETURN_CODE retcode = RETURN_CODE.RETURN_CODE_CMD_OPCODE_ERROR;
+            RETURN_CODE retcode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             if (prottype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
             {
                 retcode = this.ProcessRKI_NGA(false, isTest, isMFG, serialnum, certcskstr, ref rkmsBB, ref strOutputLog, ident, keyName);
@@ -876,7 +876,7 @@ namespace GardaTia.RKIWeb
                 retcode = this.ProcessRKI_IDG2_URL(isTest, isMFG, serialnum, certcskstr, certceskstr, ref rkmsBB, ref strOutputLog, ref webURL, ident, keyName);
             }
 
-            if (retcode == RETURN_CODE.RETURN_CODE_OK)
+            if (retcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 xret = true;
             }
@@ -941,38 +941,38 @@ namespace GardaTia.RKIWeb
             bool xbridgermk = false;
             bool ksnRequired = false;
             int timeOut = (int)TIME_Out.TIMEOUT_10000MS;
-            if ((siprot != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA) && (mtktype != GardaTia.ZALNORIA_DEVICE_Types.zalnoria_device_NEO2))
+            if ((siprot != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA) && (mtktype != GardaTia.ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2))
             {
                 ITPorNGA = false;
                 timeOut = (int)TIME_Out.TIMEOUT_5000MS;
             }
             switch (mtktype)
             {
-                case ZALNORIA_DEVICE_Types.zalnoria_device_AUGUSTA:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA:
                     {
                         isDUKPTV3 = true;
                         ITPorNGA = false;
                         break;
                     }
-                case ZALNORIA_DEVICE_Types.zalnoria_device_AUGUSTA_BOLT:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA:
                     {
                         ITPorNGA = false;
                         break;
                     }
-                case ZALNORIA_DEVICE_Types.zalnoria_device_SECUREMAG:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG:
                     {
                         xbridgermk = true;
                         ITPorNGA = true;
                         timeOut = (int)TIME_Out.TIMEOUT_10000MS;
                         break;
                     }
-                case ZALNORIA_DEVICE_Types.zalnoria_device_UNIMINI:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII:
                     {
                         ksnRequired = true;
                         ITPorNGA = false;
                         break;
                     }
-                case ZALNORIA_DEVICE_Types.zalnoria_device_AUGUSTA_KB:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB:
                     {
                         if (comm.isQCKB)
                         {
@@ -992,7 +992,7 @@ namespace GardaTia.RKIWeb
             //****************************************            
             timeOut = (int)TIME_Out.TIMEOUT_20000MS;
 
-            RETURN_CODE retcode = RETURN_CODE.RETURN_CODE_ERR_UNKNOWN;
+            RETURN_CODE retcode = RETURN_CODE.RETURN_CODE_ERR_OTHER;
             comm.calcNextITP = ITPorNGA;
             comm.calcNextNGA = !ITPorNGA;
 
@@ -1021,7 +1021,7 @@ namespace GardaTia.RKIWeb
 
             Common.pause(1000);
             string cmd = ("55524B4935");
-            if (siprot == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_PKTDATA)
+            if (siprot == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 cmd40 = Common.grsiP2Command((byte)ZALNORIA_P2_IDGSetTable.IDG_TABLE_MILAREX, (byte)ZALNORIA_P2_ParameterList.MILAREX_GROUP_REVERSE_SIGHT_INJECTION, cmd40, false);
                 retcode = this.commprocessCommand(cmd40, ref xresponse, false, timeOut);
@@ -1039,7 +1039,7 @@ namespace GardaTia.RKIWeb
                 retcode = this.commprocessCommand(cmd40, ref xresponse, true, timeOut);
             }
 
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strweb = Common.getHexStringFromBytes(xresponse).ToUpper();
                 temp1 = "Error Code: 0x" + string.Format("{0:X}", (ushort)retcode) + ": " + errorCode.getErrorString(retcode) + "\r\n";
@@ -1108,7 +1108,7 @@ namespace GardaTia.RKIWeb
             cmd = "55524B4936";
 
             temp1 = temp1.Substring(9, temp1.Length - 9);
-            if (siprot == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_PKTDATA)
+            if (siprot == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 cmd40 = Common.getByteArray(temp1);
 
@@ -1133,7 +1133,7 @@ namespace GardaTia.RKIWeb
                 retcode = this.commprocessCommand(cmd40, ref xresponse, true, timeOut);
             }
 
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 temp1 = "Failed on key request command. Error: 0x" + string.Format("{0:X}", (ushort)retcode) + ": " + errorCode.getErrorString(retcode) + "\r\n";
                 strOutputLog = (strOutputLog + (DateTime.UtcNow.ToString() + ": " + temp1 + "\r\n"));
@@ -1186,7 +1186,7 @@ namespace GardaTia.RKIWeb
             cmd = "55524B4937";
 
             temp1 = temp1.Substring(9, temp1.Length - 9);
-            if (siprot == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_PKTDATA)
+            if (siprot == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 cmd40 = Common.getByteArray(temp1);
                 cmd40 = Common.grsiP2Command((byte)ZALNORIA_P2_IDGSetTable.IDG_TABLE_MILAREX, (byte)ZALNORIA_P2_ParameterList.MILAREX_GROUP_REVERSE_SIGHT_FINAL, cmd40, false);
@@ -1209,7 +1209,7 @@ namespace GardaTia.RKIWeb
 
 
             Common.pause(1000);
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 temp1 = "Failed to set request command. Error: 0x" + string.Format("{0:X}", (ushort)retcode) + ": " + errorCode.getErrorString(retcode) + "\r\n";
                 strOutputLog = (strOutputLog + (DateTime.UtcNow.ToString() + ": " + temp1 + "\r\n"));
@@ -1314,7 +1314,7 @@ namespace GardaTia.RKIWeb
                     wrapNGA = true;
                     calcNxtNGA = true;
                 }
-                else if (mtktype != ZALNORIA_DEVICE_Types.zalnoria_device_NEO2)
+                else if (mtktype != ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2)
                 {
                     wrapNGA = true;
                     calcNxtNGA = false;
@@ -1324,7 +1324,7 @@ namespace GardaTia.RKIWeb
 
                 switch (mtktype)
                 {
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_SECUREMAG:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG:
                         {
                             xbridgermk = true;
                             wrapNGA = true;
@@ -1333,21 +1333,21 @@ namespace GardaTia.RKIWeb
                             timeOut = (int)TIME_Out.TIMEOUT_10000MS;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_AUGUSTA:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA:
                         {
                             wrapNGA = true;
                             calcNxtNGA = true;
                             calcNxtITP = false;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_AUGUSTA_KB:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB:
                         {
                             wrapNGA = true;
                             calcNxtNGA = true;
                             calcNxtITP = false;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_AUGUSTA_BOLT:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA:
                         {
                             xquacreek = true;
                             wrapNGA = true;
@@ -1355,7 +1355,7 @@ namespace GardaTia.RKIWeb
                             calcNxtITP = false;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_UNIMAG_CLASSIC:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG:
                         {
                             secureKey = true;
                             wrapNGA = true;
@@ -1363,7 +1363,7 @@ namespace GardaTia.RKIWeb
                             calcNxtITP = false;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_UNIMINI:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_MINISMARTII:
                         {
                             wrapNGA = true;
                             calcNxtNGA = true;
@@ -1440,11 +1440,11 @@ namespace GardaTia.RKIWeb
                     retcode = this.commprocessCommand(cmd40, ref xresponse, wrapNGA, timeOut);
 
                     //SECUREMAG issue... Till we get the fixed device, do the following two retries:
-                    if (SECUREMAG && retcode != RETURN_CODE.RETURN_CODE_OK)
+                    if (SECUREMAG && retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         retcode = this.commprocessCommand(cmd40, ref xresponse, wrapNGA, timeOut);
                     }
-                    if (SECUREMAG && retcode != RETURN_CODE.RETURN_CODE_OK)
+                    if (SECUREMAG && retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         retcode = this.commprocessCommand(cmd40, ref xresponse, wrapNGA, timeOut);
                     }
@@ -1462,7 +1462,7 @@ namespace GardaTia.RKIWeb
                             retcode = this.commprocessCommand(cmd40, ref xresponse, wrapNGA, timeOut, false);
 
 
-                            if (retcode == RETURN_CODE.RETURN_CODE_OK)
+                            if (retcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
                                 break;
                             }
@@ -1487,7 +1487,7 @@ namespace GardaTia.RKIWeb
                 //****************************************
                 // if we get error, return it to user
                 //****************************************
-                if (retcode != RETURN_CODE.RETURN_CODE_OK)
+                if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     strOutputLog = strOutputLog + "Initialize Device Fail " +
                         "Error Code: 0x" + string.Format("{0:X}", (ushort)retcode) + ": " + errorCode.getErrorString(retcode) + "\r\n";
@@ -1575,17 +1575,17 @@ namespace GardaTia.RKIWeb
                     cmd40 = Common.grsiP2Command((byte)ZALNORIA_P2_IDGSetTable.IDG_TABLE_MILAREX, (byte)ZALNORIA_P2_ParameterList.MILAREX_GROUP_REVERSE_SIGHT_CONFIRMATION, cmd40, false);
                     retcode = this.commprocessCommand(cmd40, ref xresponse, false, timeOut);
                 }
-                else if (mtktype == ZALNORIA_DEVICE_Types.zalnoria_device_SECUREMAG)
+                else if (mtktype == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG)
                 {
                     cmd40 = Common.getByteArray(cmd + strweb);
                     retcode = this.commprocessCommand(cmd40, ref xresponse, true, 30000);
 
                     //SECUREMAG issue... Till we get the fixed device, do the following two retries:
-                    if (SECUREMAG && retcode != RETURN_CODE.RETURN_CODE_OK)
+                    if (SECUREMAG && retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         retcode = this.commprocessCommand(cmd40, ref xresponse, true, 30000);
                     }
-                    if (SECUREMAG && retcode != RETURN_CODE.RETURN_CODE_OK)
+                    if (SECUREMAG && retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         retcode = this.commprocessCommand(cmd40, ref xresponse, true, 30000);
                     }
@@ -1612,7 +1612,7 @@ namespace GardaTia.RKIWeb
                         ZALNORIA_Device.aLog("SEND KEY REQUEST TO DEVICE Failed 6: " + strOutputLog);
                         return false;
                     }
-                    else if (mtktype == ZALNORIA_DEVICE_Types.zalnoria_device_SECUREMAG && xresponse.Length == 46)
+                    else if (mtktype == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG && xresponse.Length == 46)
                     {
                         short nummb = (short)((short)(xresponse[2] * 0x100) + (short)xresponse[3]);
                         strOutputLog = (strOutputLog + "Failed on key request command. Error Code: 0x" +
@@ -1622,11 +1622,11 @@ namespace GardaTia.RKIWeb
 
                 }
 
-                if (retcode != RETURN_CODE.RETURN_CODE_OK)
+                if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     strOutputLog = (strOutputLog + "Failed on key request command. Error Code: 0x" + string.Format("{0:X}", (ushort)retcode) + ": " + errorCode.getErrorString(retcode) + "\r\n");
                     ZALNORIA_Device.aLog("SEND KEY REQUEST TO DEVICE Failed General: " + strOutputLog);
-                    if (mtktype != ZALNORIA_DEVICE_Types.zalnoria_device_SECUREMAG)
+                    if (mtktype != ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG)
                     {
                         return false;
                     }
@@ -1708,14 +1708,14 @@ namespace GardaTia.RKIWeb
                     cmd40 = Common.grsiP2Command((byte)ZALNORIA_P2_IDGSetTable.IDG_TABLE_MILAREX, (byte)ZALNORIA_P2_ParameterList.MILAREX_GROUP_REVERSE_SIGHT_CONFIRMATION, cmd40, false);
                     retcode = this.commprocessCommand(cmd40, ref xresponse, false, timeOut);
                 }
-                else if (mtktype == ZALNORIA_DEVICE_Types.zalnoria_device_SECUREMAG)
+                else if (mtktype == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG)
                 {
                     cmd40 = Common.getByteArray(cmd + strweb);
                     Common.pause(500);      //Additional delay before the next command - this is needed for SECUREMAG
                     for (int atmpt = 1; atmpt < 4; atmpt++)
                     {
                         retcode = this.commprocessCommand(cmd40, ref xresponse, true, 40000);
-                        if (retcode == RETURN_CODE.RETURN_CODE_OK)
+                        if (retcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             break;
                     }
                 }
@@ -1741,7 +1741,7 @@ namespace GardaTia.RKIWeb
                     }
                 }
 
-                if (retcode != RETURN_CODE.RETURN_CODE_OK)
+                if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     strOutputLog = (strOutputLog + "Failed to set key. Error: 0x" + string.Format("{0:X}", (ushort)retcode) + ": " + errorCode.getErrorString(retcode) + "\r\n");
                     ZALNORIA_Device.aLog(" SET KEY TO DEVICE Failed 3 : " + strOutputLog);
@@ -1843,14 +1843,14 @@ namespace GardaTia.RKIWeb
             if (!this.SendToWebAPI(isTest, isMfg, postData, ref webResponse, ident))
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (webResponse.Substring(0, 9) != "MILAREX01Y")
             {
                 strOutputLog = (strOutputLog + (webResponse.Substring(9, webResponse.Length - 9) + "\r\n"));
                 strOutputLog = (strOutputLog + "Failed to initiate RKI.\r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             numbbytes = 9;
@@ -1881,10 +1881,10 @@ namespace GardaTia.RKIWeb
             cmdByte40 = Common.grsiP2Command((byte)ZALNORIA_P2_IDGSetTable.IDG_TABLE_NPSCLIENT, (byte)ZALNORIA_P2_ParameterList.NPSCLIENT_PARAM_ID_SET_HOST_CERT, cmdByte40, false);
 
             retcode = this.commprocessCommand(cmdByte40, ref xresponse, false, timeOut);
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Failed to validate Host certificates.  \r\n. PEDI command failed. Error : 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog = (strOutputLog + "Host certificates were validated.\r\n");
@@ -1901,10 +1901,10 @@ namespace GardaTia.RKIWeb
             //****************************************
             strData = "";
             retcode = this.Create_KeyRequestCommandString(devProtocol, rmksNonce, ref strData);
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Key request failed. Error Code: 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             //Send command 
@@ -1913,10 +1913,10 @@ namespace GardaTia.RKIWeb
             retcode = this.commprocessCommand(cmdByte40, ref xresponse, false, timeOut);
 
             strData = Common.getHexStringFromBytes(xresponse).ToUpper();
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Key request failed. Error Code: 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             strOutputLog = (strOutputLog + "Key request from device was successful.\r\n");
 
@@ -1929,14 +1929,14 @@ namespace GardaTia.RKIWeb
             if (!this.SendToWebAPI(isTest, isMfg, postData, ref webResponse, ident))
             {
                 strOutputLog = (strOutputLog + webResponse);
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (webResponse.Substring(0, 9) != "MILAREX02Y")
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
                 strOutputLog = (strOutputLog + "Host key request failed.\r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog = (strOutputLog + "Received key from the host.\r\n");
@@ -1956,7 +1956,7 @@ namespace GardaTia.RKIWeb
 
             retcode = this.commprocessCommand(cmdByte40, ref xresponse, false, timeOut);
 
-            if (retcode == RETURN_CODE.RETURN_CODE_OK)
+            if (retcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Device successfully loaded the key.\r\n");
                 strData = Common.getHexStringFromBytes(xresponse).ToUpper();
@@ -1964,7 +1964,7 @@ namespace GardaTia.RKIWeb
             else
             {
                 strOutputLog = (strOutputLog + "Device failed to load keys. Error: 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             //****************************************
@@ -1972,20 +1972,20 @@ namespace GardaTia.RKIWeb
             //****************************************
             strData = "";
             retcode = this.Create_KeyVerificationCommandString(devProtocol, rmksNonce, ref strData);
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Failed to create key verification command. Error 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             byte[] cmd = null;  //This command can be empty
             cmdByte40 = Common.grsiP2Command((byte)ZALNORIA_P2_IDGSetTable.IDG_TABLE_NPSCLIENT, (byte)ZALNORIA_P2_ParameterList.NPSCLIENT_PARAM_ID_KEY_VERIFICATION, cmd, false);
             retcode = this.commprocessCommand(cmdByte40, ref xresponse, false, timeOut);
 
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Failed to send key verification. Error : 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             else
             {
@@ -2002,7 +2002,7 @@ namespace GardaTia.RKIWeb
             if (!this.SendToWebAPI(isTest, isMfg, postData, ref webResponse, ident))
             {
                 strOutputLog = (strOutputLog + webResponse);
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (webResponse.Substring(0, 9) == "MILAREX03M")
@@ -2013,13 +2013,13 @@ namespace GardaTia.RKIWeb
 
                 retcode = EndSecureTask(ref webResponse);
 
-                return RETURN_CODE.RETURN_CODE_OK;
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
             else if (webResponse.Substring(0, 9) != "MILAREX03Y")
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
                 strOutputLog = (strOutputLog + "Host failed to verify device key.\r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             webResponse = webResponse.Substring(9, webResponse.Length - 9);
@@ -2032,7 +2032,7 @@ namespace GardaTia.RKIWeb
 
             retcode = EndSecureTask(ref webResponse);
 
-            return RETURN_CODE.RETURN_CODE_OK;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
         public RETURN_CODE EndSecureTask(ref string strResponse)
@@ -2042,9 +2042,9 @@ namespace GardaTia.RKIWeb
             RETURN_CODE iret;
 
             DEVICE_PROTOCOL_Types xprottype = comm.getDeviceProtocol();
-            iret = RETURN_CODE.RETURN_CODE_CMD_NOT_SUPPORTED;
-            if (xprottype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_PKTDATA ||
-                xprottype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_CR01)
+            iret = RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+            if (xprottype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG ||
+                xprottype == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
             {
                 cmd40 = Common.grsiP2Command((byte)ZALNORIA_P2_IDGSetTable.IDG_TABLE_MILAREX, (byte)ZALNORIA_P2_ParameterList.NPSCLIENT_PARAM_ID_CARD_STATUS, cmd40, false);
                 iret = this.commprocessCommand(cmd40, ref xresponse, false, (int)TIME_Out.TIMEOUT_3000MS);
@@ -2067,18 +2067,18 @@ namespace GardaTia.RKIWeb
             {
                 //Direct
                 strCommand = rkmsNonce;
-                return RETURN_CODE.RETURN_CODE_OK;
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
             else if (deviceProtocol == "NGA")
             {
                 RKIUtility.RKIUtil mytw = new RKIUtility.RKIUtil();
                 if (mytw.cmdStringKeyRequest(rkmsNonce, ref strCommand))
                 {
-                    return RETURN_CODE.RETURN_CODE_OK;
+                    return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 }
             }
 
-            return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+            return RETURN_CODE.RETURN_CODE_FAILED;
         }
 
         private RETURN_CODE ProcessRKI_IDG2_URL(bool isTest, bool isMfg, string serialnum, string stringCSK, string stringCEK, ref string rkmsBB, ref string strOutputLog, ref string webURL, string ident, string keyName)
@@ -2121,14 +2121,14 @@ namespace GardaTia.RKIWeb
             if (!this.SendToWebPKIRKI(isTest, isMfg, postData, ref webResponse, ref webURL, ident))
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (webResponse.Substring(0, 9) != "MILAREX01Y")
             {
                 strOutputLog = (strOutputLog + (webResponse.Substring(9, webResponse.Length - 9) + "\r\n"));
                 strOutputLog = (strOutputLog + "Failed to initiate RKI.\r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             numbbytes = 9;
@@ -2159,10 +2159,10 @@ namespace GardaTia.RKIWeb
             cmdByte40 = Common.grsiP2Command((byte)ZALNORIA_P2_IDGSetTable.IDG_TABLE_NPSCLIENT, (byte)ZALNORIA_P2_ParameterList.NPSCLIENT_PARAM_ID_SET_HOST_CERT, cmdByte40, false);
 
             retcode = this.commprocessCommand(cmdByte40, ref xresponse, false, timeOut);
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Failed to validate Host certificates.  \r\n. PEDI command failed. Error : 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog = (strOutputLog + "Host certificates were validated.\r\n");
@@ -2179,10 +2179,10 @@ namespace GardaTia.RKIWeb
             //****************************************
             strData = "";
             retcode = this.Create_KeyRequestCommandString(devProtocol, rmksNonce, ref strData);
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Key request failed. Error Code: 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             //Send command 
@@ -2191,10 +2191,10 @@ namespace GardaTia.RKIWeb
             retcode = this.commprocessCommand(cmdByte40, ref xresponse, false, timeOut);
 
             strData = Common.getHexStringFromBytes(xresponse).ToUpper();
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Key request failed. Error Code: 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             strOutputLog = (strOutputLog + "Key request from device was successful.\r\n");
 
@@ -2207,14 +2207,14 @@ namespace GardaTia.RKIWeb
             if (!this.SendToWebPKIRKI(isTest, isMfg, postData, ref webResponse, ref webURL, ident))
             {
                 strOutputLog = (strOutputLog + webResponse);
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (webResponse.Substring(0, 9) != "MILAREX02Y")
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
                 strOutputLog = (strOutputLog + "Host key request failed.\r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog = (strOutputLog + "Received key from the host.\r\n");
@@ -2234,7 +2234,7 @@ namespace GardaTia.RKIWeb
 
             retcode = this.commprocessCommand(cmdByte40, ref xresponse, false, timeOut);
 
-            if (retcode == RETURN_CODE.RETURN_CODE_OK)
+            if (retcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Device successfully loaded the key.\r\n");
                 strData = Common.getHexStringFromBytes(xresponse).ToUpper();
@@ -2242,7 +2242,7 @@ namespace GardaTia.RKIWeb
             else
             {
                 strOutputLog = (strOutputLog + "Device failed to load keys. Error: 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             //****************************************
@@ -2250,10 +2250,10 @@ namespace GardaTia.RKIWeb
             //****************************************
             strData = "";
             retcode = this.Create_KeyVerificationCommandString(devProtocol, rmksNonce, ref strData);
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Failed to create key verification command. Error 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             byte[] cmd = null;
@@ -2261,10 +2261,10 @@ namespace GardaTia.RKIWeb
 
             retcode = this.commprocessCommand(cmdByte40, ref xresponse, false, timeOut);
 
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + "Failed to send key verification. Error : 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             else
             {
@@ -2281,7 +2281,7 @@ namespace GardaTia.RKIWeb
             if (!this.SendToWebAPI(isTest, isMfg, postData, ref webResponse, ident))
             {
                 strOutputLog = (strOutputLog + webResponse);
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (webResponse.Substring(0, 9) == "MILAREX03M")
@@ -2292,13 +2292,13 @@ namespace GardaTia.RKIWeb
 
                 retcode = EndSecureTask(ref webResponse);
 
-                return RETURN_CODE.RETURN_CODE_OK;
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
             else if (webResponse.Substring(0, 9) != "MILAREX03Y")
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
                 strOutputLog = (strOutputLog + "Host failed to verify device key.\r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             webResponse = webResponse.Substring(9, webResponse.Length - 9);
@@ -2306,14 +2306,14 @@ namespace GardaTia.RKIWeb
 
             retcode = EndSecureTask(ref webResponse);
 
-            return RETURN_CODE.RETURN_CODE_OK;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
         public RETURN_CODE Create_KeyVerificationCommandString(string deviceProtocol, string rmksNonce, ref string strCommand)
         {
             if ((deviceProtocol != "IDG") && (deviceProtocol != "NGA"))
             {
-                return RETURN_CODE.RETURN_CODE_CMD_NOT_SUPPORTED;
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             }
             string unknownResponse = "";
 
@@ -2322,18 +2322,18 @@ namespace GardaTia.RKIWeb
             {
                 if (mytw.cmdStringKeyVerificationIDG(rmksNonce, ref strCommand, ref unknownResponse))
                 {
-                    return RETURN_CODE.RETURN_CODE_OK;
+                    return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 }
             }
             else
             {
                 if (mytw.cmdStringKeyVerification(rmksNonce, ref strCommand))
                 {
-                    return RETURN_CODE.RETURN_CODE_OK;
+                    return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 }
             }
 
-            return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+            return RETURN_CODE.RETURN_CODE_FAILED;
         }
 
         private RETURN_CODE ProcessRKI_NGA(bool isQA, bool isTest, bool isMfg, string serialnum, string stringCSK, ref string rkmsBB, ref string strOutputLog, string ident, string keyName)
@@ -2371,7 +2371,7 @@ namespace GardaTia.RKIWeb
                         Timing = true;
                         break;
                     }
-                case ZALNORIA_DEVICE_Types.zalnoria_device_NEO2:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2:
                     {
                         if (lpassthroughEnabled)
                         {
@@ -2402,14 +2402,14 @@ namespace GardaTia.RKIWeb
             if (!xret || String.IsNullOrEmpty(strweb))
             {
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + strweb.ToString());
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (strweb.Substring(0, 9) != "IDTECHN1Y")
             {
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + strweb.Substring(9, strweb.Length - 9) + "\r\n");
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Failed to initiate RKI.\r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Host certificates were received.\r\n");
@@ -2419,7 +2419,7 @@ namespace GardaTia.RKIWeb
 
             if (strData.Length < 2)
             {
-                return RETURN_CODE.RETURN_CODE_CMD_DATA_SIZE_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
 
@@ -2436,7 +2436,7 @@ namespace GardaTia.RKIWeb
 
             retcode = this.commprocessCommand(senddata40, ref xresponse, true, timeOut);
 
-            if (retcode == RETURN_CODE.RETURN_CODE_OK)
+            if (retcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 if (xresponse[0] != (byte)COMM_STRUCTURE.ACK || xresponse.Length < 2)
                 {
@@ -2446,21 +2446,21 @@ namespace GardaTia.RKIWeb
                     }
                     else
                     {
-                        retcode = RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                        retcode = RETURN_CODE.RETURN_CODE_FAILED;
                     }
                 }
             }
 
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog +
                     DateTime.UtcNow.ToString() + ": Failed to validate Host certificates.  \r\n. PEDI command failed. Error : 0x" +
                     string.Format("{0:X}", (ushort)retcode) + ": \r\n");
 
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            if (mtktype == ZALNORIA_DEVICE_Types.zalnoria_device_SPECTRUMPRO)
+            if (mtktype == ZALNORIA_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
             {
                 ethernet_bridge = "0x76";
                 eth_key_req_bridge23 = "0x35";
@@ -2481,7 +2481,7 @@ namespace GardaTia.RKIWeb
                             eth_key_req_bridge23 = "0x37";
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_NEO2:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2:
                         {
                             if (lpassthroughEnabled)
                             {
@@ -2503,7 +2503,7 @@ namespace GardaTia.RKIWeb
                 strOutputLog = (strOutputLog + "Device failed on Key Request command." + "Error Code: 0x" +
     string.Format("{0:X}", (ushort)retcode) + ": \r\n");
 
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             timeOut = (int)TIME_Out.TIMEOUT_10000MS;
             if (Timing)
@@ -2519,7 +2519,7 @@ namespace GardaTia.RKIWeb
 
             strweb = Common.getHexStringFromBytes(xresponse);
 
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": Key request failed Error Code: 0x" +
                     string.Format("{0:X}", (ushort)retcode) + "\r\n");
@@ -2535,7 +2535,7 @@ namespace GardaTia.RKIWeb
                     strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": Key request failed Error Code: 0x" + string.Format("{0:X}", (ushort)retcode) + "\r\n");
                 }
 
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             //***********************
@@ -2553,14 +2553,14 @@ namespace GardaTia.RKIWeb
             if (!xret)
             {
                 strOutputLog = (strOutputLog + (DateTime.UtcNow.ToString() + ": " + temp1));
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             if (temp1.Substring(0, 9) != "IDTECHN2Y")
             {
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + temp1 + "\r\n");
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Error receiving key from the host.\r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Received key from the host.\r\n");
@@ -2592,7 +2592,7 @@ namespace GardaTia.RKIWeb
                 retcode = this.commprocessCommand(senddata40, ref xresponse, true, timeOut);
             }
 
-            if (retcode == RETURN_CODE.RETURN_CODE_OK)
+            if (retcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 int ii = 0;
                 iserr = false;
@@ -2614,7 +2614,7 @@ namespace GardaTia.RKIWeb
                 if (!iserr)
                 {
                     strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Device successfully loaded the key.\r\n");
-                    return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
             }
             else
@@ -2622,13 +2622,13 @@ namespace GardaTia.RKIWeb
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Device failed to load the key.Error: 0x" +
                     string.Format("{0:X}", (ushort)retcode) + ": \r\n");
 
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Device successfully loaded the key.\r\n");
             strweb = "";
 
-            if (mtktype == ZALNORIA_DEVICE_Types.zalnoria_device_SPECTRUMPRO)
+            if (mtktype == ZALNORIA_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
             {
                 ethernet_bridge = "0x76";
                 eth_key_req_bridge23 = "0x37";
@@ -2651,7 +2651,7 @@ namespace GardaTia.RKIWeb
                             timeOut = (int)TIME_Out.TIMEOUT_120000MS;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_NEO2:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2:
                         {
                             if (lpassthroughEnabled)
                             {
@@ -2671,7 +2671,7 @@ namespace GardaTia.RKIWeb
             {
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Failed creating key verification command. Error 0x" +
                        string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             timeOut = (int)TIME_Out.TIMEOUT_15000MS;
@@ -2687,11 +2687,11 @@ namespace GardaTia.RKIWeb
 
             retcode = this.commprocessCommand(senddata40, ref xresponse, true, timeOut);
 
-            if (retcode != RETURN_CODE.RETURN_CODE_OK)
+            if (retcode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Device failed on key verification command." +
                         "Error : 0x" + string.Format("{0:X}", (ushort)retcode) + ": \r\n");
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Device key verification command was successful.\r\n");
@@ -2705,7 +2705,7 @@ namespace GardaTia.RKIWeb
             if (!xret)
             {
                 temp1 = Common.getHexStringFromBytes(xresponse);
-                return RETURN_CODE.RETURN_CODE_CMD_OPCODE_ERROR;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             postData = ("IDTECHN3" + serialnum + strweb);
@@ -2717,21 +2717,21 @@ namespace GardaTia.RKIWeb
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + temp1 + "\r\n");
                 strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + "Host failed to verify device key.\r\n");
 
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
             else
             {
                 if (!xret)
                 {
                     strOutputLog = (strOutputLog + DateTime.UtcNow.ToString() + ": " + temp1);
-                    return RETURN_CODE.RETURN_CODE_ERR_INVALID;
+                    return RETURN_CODE.RETURN_CODE_FAILED;
                 }
             }
 
             temp1 = temp1.Substring(9, temp1.Length - 9);
             rkmsBB = temp1.Substring(0, 1);
 
-            return RETURN_CODE.RETURN_CODE_OK;
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
         public bool GetRKIDataFromServer(bool IsProduction, bool isMFG, bool isQA, string postData, ref string responseText, ref string strweb, string ident)

@@ -1188,7 +1188,7 @@ namespace FWUtility
                             break;
                         case RETURN_CODE.RETURN_CODE_DO_SUCCESS:
                             SetOutputText(" Firmware Update Successful\n", ident);
-                            if (type == IDT_DEVICE_Types.IDVENDOR_VEND_2020)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_IDVENDOR_VEND_2020)
                             {
                                 SetOutputText("The device will now reboot and validate the firmware file.  This process may take up to 5 minutes. You may proceed once device is recognized" + "\n", ident);
                             }

@@ -17,11 +17,11 @@ namespace EFT.PinPad
 
     public async Task<PinPadResult> RequestPinMilaRex(string pan, int timeout, string devicePath)
     {
-      IDT_NEO2.setCallbackIP(MessageCallBack, "");
+      ZALNORIA_NEO2.setCallbackIP(MessageCallBack, "");
       string data = "";
       string strHardwareInfo = "";
-      IDT_NEO2.SharedController.device_getFirmwareVersion(ref data, "");
-      IDT_NEO2.SharedController.device_getHardwareInfor(ref strHardwareInfo, "");
+      ZALNORIA_NEO2.SharedController.device_getFirmwareVersion(ref data, "");
+      ZALNORIA_NEO2.SharedController.device_getHardwareInfor(ref strHardwareInfo, "");
       var identValue = getIdentValue();
 
       byte[] index = Common.getByteArray("91");

@@ -320,7 +320,7 @@ namespace GardaTia
 
                 return checkSDKStatus(ident);
             }
-            if (getDeviceType() == IDT_DEVICE_Types.milarex_quickchip_25096_qa)
+            if (getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_QUICKCHIP_25096_QA)
             {
 
                 return ctls_activateTransaction(timeout, tags, false,isFastEMV,"");
@@ -603,7 +603,7 @@ namespace GardaTia
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
-            if (_deviceType == IDT_DEVICE_Types.milarex_shuttle_31313_uniprobe && MilaRexComm.inMSRLoop)
+            if (_deviceType == IDT_DEVICE_Types.IDT_DEVICE_SHUTTLE_31313_UNIPROBE && MilaRexComm.inMSRLoop)
             {
                 status = new byte[6];
                 MilaRexComm.cardStatus = new byte[6];

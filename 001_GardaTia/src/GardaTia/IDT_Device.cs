@@ -128,7 +128,7 @@ namespace GardaTia
             // check for keyboard and switch to USB Serial
             if (isKB && comm != null)
             {
-                if (comm.getDeviceType() == IDT_DEVICE_Types.tDynamo_USB_KB || comm.getDeviceType() == IDT_DEVICE_Types.DynaPro_USB_KB)
+                if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO_USB_KB || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_DYNAPRO_USB_KB)
                 {
                     if (comm == null)
                     {
@@ -1464,7 +1464,7 @@ namespace GardaTia
 
                                     if (isKB && comm != null)
                                     {
-                                        if (comm.getDeviceType() == IDT_DEVICE_Types.tDynamo_USB_KB || comm.getDeviceType() == IDT_DEVICE_Types.DynaPro_USB_KB)
+                                        if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO_USB_KB || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_DYNAPRO_USB_KB)
                                         {
                                             if (comm == null)
                                             {

@@ -28,7 +28,7 @@ namespace GardaTia
         {
             get
             {
-                if (_deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_QPOSMINI && this.enablePassthrough)
+                if (_deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_QPOSMINI && this.enablePassthrough)
                 {
                     return DEVICE_PROTOCOL_Types.HID_ONLY;
                 }
@@ -786,7 +786,7 @@ namespace GardaTia
                         {
                             try
                             {
-                                if (this.deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_A3700 && this.COM != 100)
+                                if (this.deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_A3700 && this.COM != 100)
                                 {
                                     //just loop to open port
                                     int cnt = 0;

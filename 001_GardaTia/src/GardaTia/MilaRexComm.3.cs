@@ -40,7 +40,7 @@ namespace GardaTia
                     rv = true;
 
                 //new profile integrated 
-                if (command.Length > 11 && 'V' == (char)command[0] && command[10] == 0x01 && command[11] == 0x01 && deviceType != ZALNORIA_DEVICE_Types.milarex_shuttle_credit)
+                if (command.Length > 11 && 'V' == (char)command[0] && command[10] == 0x01 && command[11] == 0x01 && deviceType != ZALNORIA_DEVICE_Types.IDT_DEVICE_SHUTTLE_CREDIT)
                     rv = true;
                 if (command.Length > 11 && 'V' == (char)command[0] && command[10] == 0x01 && command[11] == 0x0a)
                     rv = true;
@@ -268,7 +268,7 @@ namespace GardaTia
             {
                 deviceOpen(false);
                 Profile.noUSBMonitoring = false;
-                return (RETURN_CODE)(RETURN_CODE.RETURN_CODE_DO_NOT_SUCCESS + 256 + response[11]);
+                return (RETURN_CODE)(0x0C00 + 256 + response[11]);
             }
 
             //expected result:
@@ -404,7 +404,7 @@ namespace GardaTia
             {
                 deviceOpen(false);
                 Profile.noUSBMonitoring = false;
-                return (RETURN_CODE)(RETURN_CODE.RETURN_CODE_DO_NOT_SUCCESS + 256 + response[11]);
+                return (RETURN_CODE)(0x0C00 + 256 + response[11]);
             }
 
             //expected result:
@@ -524,7 +524,7 @@ namespace GardaTia
             }
             else if (!isKB && protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA && !isC775)
             {
-                if (deviceType == ZALNORIA_DEVICE_Types.milarex_mpos || deviceType == ZALNORIA_DEVICE_Types.milarex_spp)
+                if (deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_MPOS || deviceType == ZALNORIA_DEVICE_Types.IDT_DEVICE_SPP)
                 {
                     sdklog.Warn("usbRebootRequest: !isC775; command:" + Common.getHexStringFromBytes(command));
                     return usbRebootRequestNGA(command, ref response, wrapNGA, isFWReboot);
@@ -627,7 +627,7 @@ namespace GardaTia
             if (rv == RETURN_CODE.RETURN_CODE_DO_SUCCESS && response != null &&
                 response.Length == 16 && response[0] == (int)'V' && response[11] != 0x00)
             {
-                rv = (RETURN_CODE)(response[11] + RETURN_CODE.RETURN_CODE_DO_NOT_SUCCESS + 256);
+                rv = (RETURN_CODE)(response[11] + 0x0C00 + 256);
             }
 
             if (rv == RETURN_CODE.RETURN_CODE_DO_SUCCESS && response != null &&

@@ -243,7 +243,7 @@ namespace GardaTia
         {
             Profile.logManager.GetDeviceLogger(ident).Info("verifySerialData");
 
-            if (deviceType == IDT_DEVICE_Types.MILAREX_AUGUSTA_210 || deviceType == IDT_DEVICE_Types.MILAREX_AUGUSTA_210_BLE)
+            if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_210 || deviceType == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_210_BLE)
             {
                 if (protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA && res > 13 && data[res - 1] == 13)
                 {
@@ -281,7 +281,7 @@ namespace GardaTia
                 return false;
             }
 
-            if (deviceType == IDT_DEVICE_Types.MILAREX_AUGUSTA_210_SSCRA || deviceType == IDT_DEVICE_Types.MILAREX_RAPTOR)
+            if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_210_SSCRA || deviceType == IDT_DEVICE_Types.IDT_DEVICE_RAPTOR)
             {
                 return true;
             }
@@ -545,7 +545,7 @@ namespace GardaTia
             {
                 return true;
             }
-            if (deviceType == IDT_DEVICE_Types.MILAREX_AUGUSTA_210_SSCRA || deviceType == IDT_DEVICE_Types.MILAREX_RAPTOR)
+            if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_210_SSCRA || deviceType == IDT_DEVICE_Types.IDT_DEVICE_RAPTOR)
             {
                 return true;
             }

@@ -17,7 +17,7 @@ namespace GardaTia
             public string ver1050VersionString = "";
             public string blVersionString = "";
             public string fwVersionString = "";
-            public MilaRex_device.FWManifest manifest;
+            public FWManifest manifest;
             public string manifestFilePath;
             public string ident;
             public FirmwareUpdateCallback callback;
@@ -33,8 +33,8 @@ namespace GardaTia
             public bool failedFlag;
             public int ADFState;
             public bool isK81;
-            public MilaRex_device.RETURN_CODE error;
-            public MilaRex_device.FWScript script;
+            public RETURN_CODE error;
+            public FWScript script;
             public bool isFWScript;
             public bool isKB;
             public bool errorTriggered;

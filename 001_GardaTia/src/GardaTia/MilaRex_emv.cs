@@ -96,7 +96,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_DynaPro && !comm.l100PassthroughEnabled("") && !comm.l80PassthroughEnabled("");
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_DYNAPRO && !comm.l100PassthroughEnabled("") && !comm.l80PassthroughEnabled("");
             }
         }
         private bool VP8800
@@ -186,7 +186,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L100 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_DynaPro && comm.l100PassthroughEnabled(""));
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L100 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_DYNAPRO && comm.l100PassthroughEnabled(""));
             }
         }
 
@@ -198,7 +198,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L80 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_DynaPro && comm.l80PassthroughEnabled(""));
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L80 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_DYNAPRO && comm.l80PassthroughEnabled(""));
             }
         }
 
@@ -232,10 +232,10 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return (comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_sedna_zim ||
-                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_sedna_zim ||
-                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_bt_reader ||
-                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_kb ||
+                return (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SEDNA_ZIM ||
+                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SEDNA_ZIM ||
+                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BT_READER ||
+                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KB ||
                     comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG);
             }
         }
@@ -247,7 +247,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_shuttle;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SHUTTLE;
             }
         }
         private bool SREDKEY2
@@ -270,7 +270,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_bt;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BT;
             }
         }
 
@@ -282,7 +282,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_bt_reader;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BT_READER;
             }
         }
         private bool UNIMAG
@@ -292,7 +292,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_kb;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KB;
             }
         }
 
@@ -316,7 +316,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_Kernel;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KERNEL;
             }
         }
 
@@ -4931,7 +4931,7 @@ namespace GardaTia
                         }
                         if (buffer.Length == 2 && buffer[0] == (byte)ZALNORIADeviceProtocol.NAK)
                         {
-                            return (RETURN_CODE)(((int)RETURN_CODE.RETURN_CODE_ERROR_badARG) + (int)buffer[1]);
+                            return (RETURN_CODE)((0x0D00) + (int)buffer[1]);
                         }
                         if (comm != null)
                         {
@@ -4966,7 +4966,7 @@ namespace GardaTia
                         {
                             comm.emvEvent = false;
                         }
-                        return (RETURN_CODE)(buffer[11 + offset] + (int)RETURN_CODE.RETURN_CODE_ERROR_CommandFormatError);
+                        return (RETURN_CODE)(buffer[11 + offset] + 0x0D00);
                     }
                 }
 
@@ -5252,7 +5252,7 @@ namespace GardaTia
                     }
                     if (buffer.Length == 2 && buffer[0] == (byte)ZALNORIADeviceProtocol.NAK)
                     {
-                        return (RETURN_CODE)(((int)RETURN_CODE.RETURN_CODE_ERROR_badARG) + (int)buffer[1]);
+                        return (RETURN_CODE)((0x0D00) + (int)buffer[1]);
                     }
                     if (comm != null)
                     {
@@ -5288,7 +5288,7 @@ namespace GardaTia
                     }
                     emv_cancelTransaction();
                    
-                    return (RETURN_CODE)(buffer[11 + offset] + (int)RETURN_CODE.RETURN_CODE_ERROR_CommandFormatError);
+                    return (RETURN_CODE)(buffer[11 + offset] + 0x0D00);
                 }
 
             }
@@ -5813,7 +5813,7 @@ namespace GardaTia
                     {
 
                         emv_cancelTransaction();
-                        return (RETURN_CODE)(buffer[11 + offset] + (int)RETURN_CODE.RETURN_CODE_ERROR_CommandFormatError);                          
+                        return (RETURN_CODE)(buffer[11 + offset] + 0x0D00);                          
                     }
         
                 }
@@ -6015,7 +6015,7 @@ namespace GardaTia
                 else
                 {
                     emv_cancelTransaction();
-                    return (RETURN_CODE)(buffer[11 + offset] + (int)RETURN_CODE.RETURN_CODE_ERROR_CommandFormatError);                                      
+                    return (RETURN_CODE)(buffer[11 + offset] + 0x0D00);                                      
                 }
             }
             else 

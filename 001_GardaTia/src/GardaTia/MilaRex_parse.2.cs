@@ -13,13 +13,8 @@ using static GardaTia.RemoteDeviceRemoteService;
 
 namespace GardaTia
 {
-    public class MilaRex_parse
+    public partial class MilaRex_parse
     {
-        public bool _captureSwipe = false;
-        public bool _swipeCaptured = false;
-        public byte[] firstGenACTags;
-        public IDTTransactionData _cardTLV;
-        public MilaRexComm comm { get; set; }
         public bool processFastEMV(ref IDTTransactionData cData, bool forceFastEMV = false)
         {
             string swipeResult = null;

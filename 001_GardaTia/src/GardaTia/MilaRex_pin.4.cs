@@ -1,6 +1,6 @@
 namespace GardaTia
 {
-	public class MilaRex_pin {
+	public partial class MilaRex_pin {
 		private class SecureMessage {
 			public byte function;
 			public int minLen;

@@ -230,7 +230,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
 
-                return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_IMAG) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAG2SE) || (comm.getDeviceType() == IDT_DEVICE_Types.DEVICE_UNIMAGIII) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO));
+                return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_IMAG) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG2SE) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAGIII) || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO));
             }
         }
 

@@ -9,7 +9,7 @@ namespace GardaTia
     /// Provides methods for communicating with MilaRex devices.
     /// </para>
     /// </summary>
-    public sealed partial class ZALNORIA_Device
+    public sealed partial class IDT_Device
     {
         public RETURN_CODE emv_getTransactionLogRecord(ref byte[] record, ref int remaining, string ident = "") { MilaRex_emv device = get_emv(ident); if (device == null) { return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND; } if (device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS) { return device.comm.checkSDKStatus(); } return device.emv_getTransactionLogRecord(ref record, ref remaining); }
         public RETURN_CODE msr_getSwipeEncryption(ref byte encryption, string ident = "") { MilaRex_msr device = get_msr(ident); if (device == null) { return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND; } if (device.comm.checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS) { return device.comm.checkSDKStatus(); } return device.msr_getSwipeEncryption(ref encryption); }

@@ -13,43 +13,43 @@ namespace GardaTia
 
 		public static bool useSerialPort(int port)
 		{
-			if (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES == ZALNORIA_Device.getDeviceType() &&
+			if (ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES == ZALNORIA_Device.getDeviceType() &&
                 DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL == ZALNORIA_Device.getConnectionType())
 				return true;
-			return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port);
+			return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port);
 		}
 
 		public static bool useSerialPort(int port, int baud)
 		{
-			if (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES == ZALNORIA_Device.getDeviceType() &&
+			if (ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES == ZALNORIA_Device.getDeviceType() &&
                 DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL == ZALNORIA_Device.getConnectionType())
 				return true;
-			return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port, baud);
+			return ZALNORIA_Device.useSerialPort(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, port, baud);
 		}
 
 		public static bool useUSB()
 		{
             ZALNORIA_DEVICE_Types deviceType = ZALNORIA_Device.getDeviceType();
-            if (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES == deviceType &&
+            if (ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES == deviceType &&
                 DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB == ZALNORIA_Device.getConnectionType())
             {
                 return true;
             }
-            else if (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES == deviceType)
+            else if (ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES == deviceType)
                 return true;
             else if (ZALNORIA_DEVICE_Types.IDT_DEVICE_NONE != deviceType)    //swap configuration
             {
-                if (Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
+                if (Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                 {
-                    ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                    ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                     return true;
                 }    
             }
-            bool retResult = Profile.initializeDeviceUSB(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false);
+            bool retResult = Profile.initializeDeviceUSB(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false);
             if (retResult)
             {
-                if (!(ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES))
-                    ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                if (!(ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES))
+                    ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                 ZALNORIA_Device.sendCallback(DeviceState.Connected, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                 return true;
             }
@@ -69,28 +69,28 @@ namespace GardaTia
 					}
 				}
                 ZALNORIA_DEVICE_Types deviceType = ZALNORIA_Device.getDeviceType();
-				if (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES == deviceType)
+				if (ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES == deviceType)
 				{
                     return sharedController;
 				}
 				else
 				{
-                    if (!Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
+                    if (!Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                     {
-                        bool retResult = Profile.initializeDeviceUSB(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false);
+                        bool retResult = Profile.initializeDeviceUSB(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false);
                         if (retResult)
                         {
-                            if (!(ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES))
-                                ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                            if (!(ZALNORIA_Device.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES))
+                                ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                             ZALNORIA_Device.sendCallback(DeviceState.Connected, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                             return sharedController;
                         }
-                        Profile.closeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
+                        Profile.closeDevice(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
                     }
                     else
                     {
-                        if (Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
-                            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
+                        if (Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
+                            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.IDT_DEVICE_PISCES, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                     }
                     return sharedController;
 				}

@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.ServiceModel;
+using RKIWeb;
 
 namespace PKIWeb
 {
@@ -935,7 +936,7 @@ namespace PKIWeb
                 if (isTest)
                 {
                     GardaTia.PKIService.CertServiceSoapClient client = new GardaTia.PKIService.CertServiceSoapClient();
-                    GardaTia.PKIService.SecuredWebServiceHeader header = new GardaTia.PKIService.SecuredWebServiceHeader();
+                    GardaTia.PKIService2.SecuredWebServiceHeader header = new GardaTia.PKIService2.SecuredWebServiceHeader();
 
                     header.Username = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
                     header.Password = "";
@@ -992,7 +993,7 @@ namespace PKIWeb
                 if (isTest)
                 {
                     GardaTia.PKIService.CertServiceSoapClient client = new GardaTia.PKIService.CertServiceSoapClient();
-                    GardaTia.PKIService.SecuredWebServiceHeader header = new GardaTia.PKIService.SecuredWebServiceHeader();
+                    GardaTia.PKIService2.SecuredWebServiceHeader header = new GardaTia.PKIService2.SecuredWebServiceHeader();
 
                     header.Username = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
                     header.Password = "";
@@ -1092,7 +1093,7 @@ namespace PKIWeb
                 if (isTest)
                 {
                     GardaTia.PKIService.CertServiceSoapClient client = new GardaTia.PKIService.CertServiceSoapClient();
-                    GardaTia.PKIService.SecuredWebServiceHeader header = new GardaTia.PKIService.SecuredWebServiceHeader();
+                    GardaTia.PKIService2.SecuredWebServiceHeader header = new GardaTia.PKIService2.SecuredWebServiceHeader();
 
                     header.Username = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
                     header.DeviceSerialNumber = serialnum;

@@ -106,7 +106,7 @@ namespace PKIWeb
             String operatorName = Environment.UserDomainName + "\\" + Environment.UserName;
             WebParamAuth authParam = new WebParamAuth();
 
-            GardaTia.AuthService.SecuredWebServiceHeader authHeader;
+            GardaTia.PKIService2.SecuredWebServiceHeader authHeader;
 
             try
             {
@@ -126,7 +126,7 @@ namespace PKIWeb
                 if (isTest)
                 {
                     GardaTia.AuthService.WebServiceSoapClient client = new GardaTia.AuthService.WebServiceSoapClient();
-                    authHeader = new GardaTia.AuthService.SecuredWebServiceHeader();
+                    authHeader = new GardaTia.PKIService2.SecuredWebServiceHeader();
                     authHeader.UserToken = _userToken;
                     authHeader.ProductName = "NEO2";
                     authHeader.SupervisorSecurity = _supervisorSecurity;

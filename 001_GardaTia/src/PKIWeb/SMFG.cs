@@ -19,10 +19,10 @@ namespace PKIWeb
                 String operatorName = Environment.UserDomainName + "\\" + Environment.UserName;
 
                 GardaTia.PKIService.CertServiceSoapClient client = new GardaTia.PKIService.CertServiceSoapClient();
-                GardaTia.PKIService.SecuredWebServiceHeader authHeader;
+                GardaTia.PKIService2.SecuredWebServiceHeader authHeader;
 
                 //init auth
-                authHeader = new GardaTia.PKIService.SecuredWebServiceHeader();
+                authHeader = new GardaTia.PKIService2.SecuredWebServiceHeader();
 
                 authHeader.Username = operatorName;
                 authHeader.Password = "";

@@ -10,11 +10,6 @@ namespace RKIWeb
     public partial class API : IWebAPI
     {
         /// <summary>
-        /// Device link used by commprocessCommand. It must be set before commands are sent.
-        /// </summary>
-        public MilaRexComm comm { get; set; }
-
-        /// <summary>
         /// Posts a JSON body built around username to the key service. It returns true with the
         /// service reply, or false with error text in responseText.
         /// </summary>

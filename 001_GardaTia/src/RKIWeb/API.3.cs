@@ -28,7 +28,7 @@ namespace RKIWeb
             {
                 calcNextNGA = false;
             }
-            else if (devType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UIC)
+            else if (devType != ZALNORIA_DEVICE_Types.IDT_DEVICE_UIC)
             {
                 calcNextNGA = true;
                 calcNextITP = false;
@@ -38,17 +38,17 @@ namespace RKIWeb
             // it. The SREDKEN check that follows overrides both.
             switch (devType)
             {
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VP5300:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
                     calcNextMainBoot = true;
                     calcNextITP = true;
                     calcNextNGA = false;
                     break;
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_TDYNAMO:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_TDYNAMO:
                     calcNextLocal = true;
                     calcNextITP = true;
                     calcNextNGA = false;
                     break;
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_N3_WISC:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_N3_WISC:
                     calcNextITP = false;
                     calcNextNGA = false;
                     break;

@@ -61,7 +61,7 @@ namespace RKIWeb
                 {
                     switch (deviceType)
                     {
-                        case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_EDYNAMO: // EDYNAMO
+                        case ZALNORIA_DEVICE_Types.IDT_DEVICE_EDYNAMO: // EDYNAMO
                             isPINRKI = false;
                             isPINACT = false;
                             calcNextITP = true;
@@ -73,28 +73,28 @@ namespace RKIWeb
                             calcNextITP = true;
                             isCalcITP = true;
                             break;
-                        case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSK_IDVENDOR: // Kiosk IDVendor
+                        case ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSK_IDVENDOR: // Kiosk IDVendor
                             isPINRKI = true;
                             isPINACT = false;
                             calcNextITP = true;
                             isCalcITP = true;
                             timeOut = 30;
                             break;
-                        case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSK_IDVENDOR_AUG: // Kiosk IDVendor
+                        case ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSK_IDVENDOR_AUG: // Kiosk IDVendor
                             isPINRKI = true;
                             isPINACT = false;
                             calcNextITP = true;
                             isCalcITP = true;
                             timeOut = 30;
                             break;
-                        case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSK_IDVENDOR_SLIM: // Kiosk IDVendor SLIM
+                        case ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSK_IDVENDOR_SLIM: // Kiosk IDVendor SLIM
                             isPINRKI = true;
                             isPINACT = false;
                             calcNextITP = true;
                             isCalcITP = true;
                             timeOut = 30;
                             break;
-                        case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSK_IDVENDOR_SLIM_AUG: // Kiosk IDVendor SLIM
+                        case ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSK_IDVENDOR_SLIM_AUG: // Kiosk IDVendor SLIM
                             isPINRKI = true;
                             isPINACT = false;
                             calcNextITP = true;
@@ -107,7 +107,7 @@ namespace RKIWeb
                             calcNextNGA = false;
                             timeOut = 30;
                             break;
-                        case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SCRA_USB:
+                        case ZALNORIA_DEVICE_Types.IDT_DEVICE_SCRA_USB:
                             isPINRKI = true;
                             isPINACT = false;
                             calcNextITP = false;

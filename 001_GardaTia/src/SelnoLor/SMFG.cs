@@ -332,7 +332,7 @@ namespace SelnoLor
             {
                 byte[] sRSP = new byte[1];
                 String outputString = Common.hexStringToString(_serialnum);
-                sRSP = Common.getByteArray(RKIUtility.StringHelper.ASCIItoHex("000000" + _serialnum));
+                sRSP = Common.getByteArray(SelnoLor.StringHelper.ASCIItoHex("000000" + _serialnum));
                 result = IDT_Device.sharedController.device_getNonce(sRSP, ref devicenonce);
             }
             else
@@ -354,7 +354,7 @@ namespace SelnoLor
             {
                 byte[] sRSP = new byte[1];
                 String outputString = Common.hexStringToString(_serialnum);
-                sRSP = Common.getByteArray(RKIUtility.StringHelper.ASCIItoHex("000000" + _serialnum));
+                sRSP = Common.getByteArray(SelnoLor.StringHelper.ASCIItoHex("000000" + _serialnum));
                 result = IDT_Device.sharedController.device_getNonce(sRSP, ref devicenonce);
             }
             else
@@ -381,7 +381,7 @@ namespace SelnoLor
             String outputString = Common.hexStringToString(_serialnum);
 
 
-            sRSP = Common.getByteArray(RKIUtility.StringHelper.ASCIItoHex("000000" + _serialnum));
+            sRSP = Common.getByteArray(SelnoLor.StringHelper.ASCIItoHex("000000" + _serialnum));
             return IDT_Device.sharedController.device_getNonce(sRSP, ref devicenonce);
         }
 
@@ -401,7 +401,7 @@ namespace SelnoLor
             else
             {
                 string cpuNonce = Common.getHexStringFromBytes(noncebyte).ToUpper();
-                string serialnumber = RKIUtility.StringHelper.ASCIItoHex(serialnum);
+                string serialnumber = SelnoLor.StringHelper.ASCIItoHex(serialnum);
                 string command = Common.getHexStringFromBytes(commandbyte);
                 string subcommand = Common.getHexStringFromBytes(subcommandbyte);
                 dataTosign = cpuNonce + serialnumber + Common.getHexStringFromBytes(commandbyte) + Common.getHexStringFromBytes(subcommandbyte) + fileContent;
@@ -469,7 +469,7 @@ namespace SelnoLor
                     previousTimeout = 20000;
                 }
                 string cpuNonce = Common.getHexStringFromBytes(devicenonce).ToUpper();
-                string serialnumber = RKIUtility.StringHelper.ASCIItoHex(serialnum);
+                string serialnumber = SelnoLor.StringHelper.ASCIItoHex(serialnum);
                 string command = Common.getHexStringFromBytes(commandbyte);
                 string subcommand = Common.getHexStringFromBytes(subcommandbyte);
 
@@ -539,7 +539,7 @@ namespace SelnoLor
             else
             {
                 string cpuNonce = Common.getHexStringFromBytes(devicenonce).ToUpper();
-                string serialnumber = RKIUtility.StringHelper.ASCIItoHex(serialnum);
+                string serialnumber = SelnoLor.StringHelper.ASCIItoHex(serialnum);
                 string command = Common.getHexStringFromBytes(commandbyte);
                 string subcommand = Common.getHexStringFromBytes(subcommandbyte);
                 if (String.IsNullOrEmpty(fileContent))
@@ -702,7 +702,7 @@ namespace SelnoLor
                         strResponse = "";
                         string[] fileContent_t = { datatosign };
                         _commandHelper.createSignCommandString(fileContent_t, _head, "0x2F", ref subcommandString);
-                        string _serialnumber = RKIUtility.StringHelper.ASCIItoHex(serialnum);
+                        string _serialnumber = SelnoLor.StringHelper.ASCIItoHex(serialnum);
                         dataTosign = cpuNonce + _serialnumber + subcommandString;
                         dataTosign = dataTosign.ToUpper();
                         byte[] commandToSign = Common.getByteArray(dataTosign);
@@ -789,7 +789,7 @@ namespace SelnoLor
                     strResponse = "";
                     string[] fileContent_t = { datatosign };
                     _commandHelper.createSignCommandString(fileContent_t, _head, "0x2F", ref subcommandString);
-                    string _serialnumber = RKIUtility.StringHelper.ASCIItoHex(serialnum);
+                    string _serialnumber = SelnoLor.StringHelper.ASCIItoHex(serialnum);
                     dataTosign = cpuNonce + _serialnumber + subcommandString;
                     dataTosign = dataTosign.ToUpper();
                     byte[] commandToSign = Common.getByteArray(dataTosign);
@@ -963,7 +963,7 @@ namespace SelnoLor
                 string cpuNonce = Common.getHexStringFromBytes(_devicenonce).ToUpper();
                 string[] filecontent = null;
                 util.createSignCommandString(filecontent, "0x76", "0x41", ref dataTosign);
-                string _serialnumber = RKIUtility.StringHelper.ASCIItoHex(serialnum);
+                string _serialnumber = SelnoLor.StringHelper.ASCIItoHex(serialnum);
                 dataTosign = cpuNonce + _serialnumber + dataTosign;
                 dataTosign = dataTosign.ToUpper();
 

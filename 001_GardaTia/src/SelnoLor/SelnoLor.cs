@@ -209,7 +209,7 @@ namespace SelnoLor
                 
                 string tolken = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
                 
-                GardaTia.PKIService2.CertServiceSoapClient ws = new GardaTia.PKIService2.CertServiceSoapClient();
+                GardaTia.PKIService.CertServiceSoapClient ws = new GardaTia.PKIService.CertServiceSoapClient();
                 GardaTia.PKIService2.SecuredWebServiceHeader hd = new GardaTia.PKIService2.SecuredWebServiceHeader();
                 hd.Username = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
                 hd.Password = "";

@@ -34,7 +34,7 @@ namespace GardaTia.Configs
             List<string> crlList; // Declare a list to hold the CRL data
 
             // Check if the device type is VP5300
-            if (comm.getDeviceType() == IDT_DEVICE_Types.idt_DEVICE_VP5300)
+            if (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP5300)
             {
                 // Initialize an empty byte array to hold the CRL status
                 var crlStatus = Array.Empty<byte>();

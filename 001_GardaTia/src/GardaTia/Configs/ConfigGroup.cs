@@ -18,7 +18,7 @@ namespace GardaTia.Configs
         {
             MilaRexComm comm = Profile.getComm(ident);
             if (comm == null) return 0;
-            if(comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_DynaPROmini)
+            if(comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_DYNAPROMINI)
             {
                 return 15;
             }

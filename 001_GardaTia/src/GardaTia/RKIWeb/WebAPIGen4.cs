@@ -212,7 +212,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP3350) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled()));
+                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled()));
             }
         }
 
@@ -224,7 +224,7 @@ namespace GardaTia.RKIWeb
                 {
                     return false;
                 }
-                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP5300) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled()));
+                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled()));
             }
         }
 
@@ -378,7 +378,7 @@ namespace GardaTia.RKIWeb
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_VP3350TMS;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350TMS;
             }
         }
 
@@ -390,7 +390,7 @@ namespace GardaTia.RKIWeb
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.zalnoria_device_NINJA;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NINJA;
             }
         }
 
@@ -954,7 +954,7 @@ namespace GardaTia.RKIWeb
                         ITPorNGA = false;
                         break;
                     }
-                case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA_BOLT:
                     {
                         ITPorNGA = false;
                         break;
@@ -1347,7 +1347,7 @@ namespace GardaTia.RKIWeb
                             calcNxtITP = false;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_AUGUSTA_BOLT:
                         {
                             xquacreek = true;
                             wrapNGA = true;
@@ -1370,8 +1370,8 @@ namespace GardaTia.RKIWeb
                             calcNxtITP = false;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_VP3350:
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_VP5300:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
                         {
                             wrapNGA = true;
                             calcNxtNGA = true;
@@ -2359,13 +2359,13 @@ namespace GardaTia.RKIWeb
             }
             switch (mtktype)
             {
-                case ZALNORIA_DEVICE_Types.zalnoria_device_VP3350:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350:
                     {
                         ethernet_bridge = "0x75";
                         Timing = true;
                         break;
                     }
-                case ZALNORIA_DEVICE_Types.zalnoria_device_VP5300:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
                     {
                         ethernet_bridge = "0x75";
                         Timing = true;
@@ -2469,13 +2469,13 @@ namespace GardaTia.RKIWeb
             {
                 switch (mtktype)
                 {
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_VP3350:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350:
                         {
                             ethernet_bridge = "0x75";
                             eth_key_req_bridge23 = "0x37";
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_VP5300:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
                         {
                             ethernet_bridge = "0x75";
                             eth_key_req_bridge23 = "0x37";
@@ -2637,14 +2637,14 @@ namespace GardaTia.RKIWeb
             {
                 switch (mtktype)
                 {
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_VP3350:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350:
                         {
                             ethernet_bridge = "0x75";
                             eth_key_req_bridge23 = "0x39";
                             timeOut = (int)TIME_Out.TIMEOUT_120000MS;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.zalnoria_device_VP5300:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
                         {
                             ethernet_bridge = "0x75";
                             eth_key_req_bridge23 = "0x39";

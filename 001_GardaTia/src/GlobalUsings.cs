@@ -2,4 +2,3 @@
 // transaction data by both spellings (see README, "One definition per type").
 global using ZALNORIA_DEVICE_Types = GardaTia.IDT_DEVICE_Types;
 global using ZALNORIATransactionData = GardaTia.IDTTransactionData;
-global using ZALNORIA_Device = GardaTia.IDT_Device;

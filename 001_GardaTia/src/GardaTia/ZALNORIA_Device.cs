@@ -1,3 +1,4 @@
+global using ZALNORIA_Device = GardaTia.IDT_Device;
 using System;
 
 namespace GardaTia

@@ -1,5 +1,5 @@
 /*
- * Declares loading a profile from a file and capturing one from commands; both take the device
+ * Declares loading a profile into the reader and capturing one from it; both take the device
  * ident by ref.
  */
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ namespace GardaTia
 {
     public interface IBaseFormat
     {
-        RETURN_CODE LoadProfile(ref string ident, string filepath, bool isVerify);
-        RETURN_CODE CaptureProfile(ref string ident, string memo, InstallRules rules, List<DeviceCommand> cmds, Config cConfig);
+        bool LoadProfile(ref string ident);
+        bool CaptureProfile(ref string ident, string memo = null);
     }
 }

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System;
 using System.IO.Ports;
 using System.ServiceModel.Channels;
-using GardaTia.MilaRex_SharedDataModel;
 using System.Net.WebSockets;
 using System.Security;
 

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using NLog;
 using System.Diagnostics.CodeAnalysis;
-using Common = GardaTia.HELPER.Common;
 using GardaTia.SerialPorts.Abstractions;
 using System.Threading.Tasks;
 

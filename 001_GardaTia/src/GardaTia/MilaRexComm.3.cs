@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using GardaTia.HID;
 using HidSharp;
 using NLog;
-using RemoteClientModel;
 
 namespace GardaTia
 {

@@ -1,12 +1,6 @@
-using MilaRex.SharedFiles;
 using Newtonsoft.Json.Linq;
-using PayloadFW;
-using RKIKeyVerification;
-using RKISetKeys;
-using RKIUpdateKeys;
 using RKIWeb;
 using System;
-using static MilaRex.SharedFiles.Network;
 
 namespace GardaTia
 {

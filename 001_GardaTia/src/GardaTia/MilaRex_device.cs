@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using GardaTia;
-using UniMag_Device;
 
 namespace GardaTia
 {

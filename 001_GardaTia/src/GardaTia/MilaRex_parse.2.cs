@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using TeldeNixListener;
 using System.Linq;
 using System.Text;
 using System.ServiceModel;
 using GardaTia;
 using NLog;
-using MilaRexProducts;
 using Newtonsoft.Json;
-using MilaRex.CrashDumpUploader;
-using static GardaTia.RemoteDeviceRemoteService;
 
 namespace GardaTia
 {

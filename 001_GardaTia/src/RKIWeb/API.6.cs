@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.ServiceModel;
 using MilaRexZSDKClient;
-using GardaTia_RemoteClientModel;
 
 namespace RKIWeb
 {

@@ -1,4 +1,3 @@
-using GardaTia.RemoteClientModel;
 using Newtonsoft.Json;
 using System;
 

@@ -1,4 +1,3 @@
-using GardaTia_RemoteClientModel;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ namespace GardaTia.RKIWeb
     using GardaTia;
     using Newtonsoft.Json;
     using NLog;
-    using RemoteClientModel;
     using System;
     using System.IO;
     using System.Linq;

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace GardaTia
+{
+    public class MsrSetting
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace GardaTia
+{
+    public class TerminalInfo
+    {
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+using HidSharp;
+
+namespace GardaTia.HID
+{
+}

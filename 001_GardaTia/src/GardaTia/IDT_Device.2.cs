@@ -232,9 +232,10 @@ namespace GardaTia
         }
         public RETURN_CODE device_startTransactionCB(double amount, double amtOther, int exponent, int type, int timeout, byte[] tags, byte[] options, CallBackIP callback,string ident="",bool isFastEMV=false, int transMode = 0)
         {
+            MilaRexComm _dev;
             if (isZSDK)
             {
-                MilaRexComm _dev = Profile.getComm(ident);
+                _dev = Profile.getComm(ident);
                 if(_dev == null)
                     return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
                 if(_dev.zmqDevice == null)
@@ -253,7 +254,7 @@ namespace GardaTia
             {
                 return Profile.getComm(ident).checkSDKStatus();
             }
-            MilaRexComm _dev = Profile.getComm(ident);
+            _dev = Profile.getComm(ident);
             if (checkSDKStatus(ident) == RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV)
             {
                 _dev._cancelEMV = true;

@@ -43,7 +43,7 @@ namespace GardaTia
             {
                 bool adfMode = false;
                 SharedController.adf_ApplicationControl(ADF_APP_CONTROL.ADF_APP_CONTROL_STOP_ALL, ident);
-                if (adf_getADFMode(out adfMode, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                if (adf_getADFMode(ref adfMode, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (!adfMode)
                     {
@@ -76,7 +76,7 @@ namespace GardaTia
 
                 // retrieve current module versions
                 byte[] response = null;
-                if (SharedController.device_sendVivoCommandP2(199, 199, new byte[] { 3, 1 }, out response, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                if (SharedController.device_sendVivoCommandP2(199, 199, new byte[] { 3, 1 }, ref response, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (response != null && response.Length > 64)
                     {
@@ -84,7 +84,7 @@ namespace GardaTia
                     }
                 }
 
-                if (SharedController.device_sendVivoCommandP2(199, 199, new byte[] { 3, 0 }, out response, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                if (SharedController.device_sendVivoCommandP2(199, 199, new byte[] { 3, 0 }, ref response, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (response != null && response.Length > 64)
                     {
@@ -218,7 +218,7 @@ namespace GardaTia
                     comm.bypassCheck = true;
                 }
 
-                RETURN_CODE getFWRet = device_getFirmwareVersion(out pFWVer, ident);
+                RETURN_CODE getFWRet = device_getFirmwareVersion(ref pFWVer, ident);
 
                 if (getFWRet == RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND)  // in boot mode
                 {
@@ -228,7 +228,7 @@ namespace GardaTia
                 else if (getFWRet == RETURN_CODE.RETURN_CODE_FAILED)
                 {
                     Common.pause(500);
-                    getFWRet = device_getFirmwareVersion(out pFWVer, ident);
+                    getFWRet = device_getFirmwareVersion(ref pFWVer, ident);
                 }
                 else
                 {
@@ -297,7 +297,7 @@ namespace GardaTia
                     {
                         comm.bypassCheck = true;
                     }
-                    RETURN_CODE retGetBL = device_getBootloaderVersion(out blVer, ident);
+                    RETURN_CODE retGetBL = device_getBootloaderVersion(ref blVer, ident);
                     if (retGetBL != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         log.Error("could not get bootloader version, rt: {}", retGetBL);
@@ -313,7 +313,7 @@ namespace GardaTia
                     {
                         comm.bypassCheck = true;
                     }
-                    RETURN_CODE retGetRT1050 = device_getRT1050FirmwareVersion(out ver1050, ident);
+                    RETURN_CODE retGetRT1050 = device_getRT1050FirmwareVersion(ref ver1050, ident);
                     if (retGetRT1050 != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         log.Debug("could not get rt1050 fw, rt: {}", retGetRT1050);
@@ -334,7 +334,7 @@ namespace GardaTia
                             comm.bypassCheck = true;
                         }
 
-                        retGetRT1050 = device_getDeviceTreeVersion(out devtreever, true, ident);
+                        retGetRT1050 = device_getDeviceTreeVersion(ref devtreever, true, ident);
                         if (retGetRT1050 != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             log.Debug("could not get device tree fw, rt: {}", retGetRT1050);
@@ -354,7 +354,7 @@ namespace GardaTia
                     {
                         comm.bypassCheck = true;
                     }
-                    RETURN_CODE retGetModuleVer = device_getModuleVer(out modVer, ident);
+                    RETURN_CODE retGetModuleVer = device_getModuleVer(ref modVer, ident);
                     if (retGetModuleVer != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         log.Debug("could not get device module ver, rt: {}", retGetModuleVer);
@@ -869,7 +869,7 @@ namespace GardaTia
                                     }
                                     List<byte[]> moduleBytes = null;
                                     comm.bypassCheck = true;
-                                    if (SharedController.adf_getModuleBytes(requestType, out moduleBytes, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                                    if (SharedController.adf_getModuleBytes(requestType, ref moduleBytes, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                     {
                                         if (moduleBytes != null)
                                         {
@@ -1608,7 +1608,7 @@ namespace GardaTia
                                         log.Info("script: Getting ADF State");
                                         sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(s), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
                                         bool adfOn = false;
-                                        rt = SharedController.adf_getADFMode(out adfOn, ident);
+                                        rt = SharedController.adf_getADFMode(ref adfOn, ident);
                                         if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                                         {
                                             log.Debug("ADF state: {}", adfOn);
@@ -1902,7 +1902,7 @@ namespace GardaTia
                             {
                                 comm.bypassCheck = true;
                             }
-                            var t = device_getFirmwareVersion(out pFWVer, ident);
+                            var t = device_getFirmwareVersion(ref pFWVer, ident);
                             log.Debug("verification, getFirmwareVersion rt: {}", t);
                             verificationFailed = !pFWVer.Contains(scriptElement.versionVerificationString);
                         }
@@ -1918,7 +1918,7 @@ namespace GardaTia
                             {
                                 comm.bypassCheck = true;
                             }
-                            var t = device_getBootloaderVersion(out blVer, ident);
+                            var t = device_getBootloaderVersion(ref blVer, ident);
                             log.Debug("verification, getBootloaderVersion: {}", t);
                             verificationFailed = !blVer.Contains(scriptElement.versionVerificationString);
                         }
@@ -1934,7 +1934,7 @@ namespace GardaTia
                             {
                                 comm.bypassCheck = true;
                             }
-                            var t = device_getRT1050FirmwareVersion(out ver1050, ident);
+                            var t = device_getRT1050FirmwareVersion(ref ver1050, ident);
                             log.Debug("verification, RT1050fwVer: {}", t);
                             verificationFailed = !ver1050.Contains(scriptElement.versionVerificationString);
                         }
@@ -1950,7 +1950,7 @@ namespace GardaTia
                             {
                                 comm.bypassCheck = true;
                             }
-                            var t = device_getDeviceTreeVersion(out devtreever, true, ident);
+                            var t = device_getDeviceTreeVersion(ref devtreever, true, ident);
                             log.Debug("verification, devuce tree: {}", t);
                             verificationFailed = !devtreever.Contains(scriptElement.versionVerificationString);
                         }
@@ -1966,7 +1966,7 @@ namespace GardaTia
                             {
                                 comm.bypassCheck = true;
                             }
-                            var t = device_getModuleVer(out modVer, ident);
+                            var t = device_getModuleVer(ref modVer, ident);
                             log.Debug("verification, ModuleVersion: {}", t);
                             verificationFailed = !modVer.Contains(scriptElement.versionVerificationString);
                         }
@@ -1978,7 +1978,7 @@ namespace GardaTia
                         log.Debug("Failed, try read firmware version");
                         string fwVerTemp = null;
                         comm.bypassCheck = true;
-                        var t = device_getFirmwareVersion(out fwVerTemp, ident);
+                        var t = device_getFirmwareVersion(ref fwVerTemp, ident);
                         log.Debug("fwversion rt: {}, version: {}", t, (fwVerTemp != null ? fwVerTemp : "<empty>"));
                         if (fwVerTemp == null)
                         {
@@ -2051,7 +2051,7 @@ namespace GardaTia
                                     comm.bypassCheck = true;
                                 }
 
-                                var t = device_getFirmwareVersion(out pFWVer, ident);
+                                var t = device_getFirmwareVersion(ref pFWVer, ident);
                                 log.Debug("fw ver rt: {}, ver: {}", t, (pFWVer != null ? pFWVer : "<empty>"));
 
                                 log.Debug("checking bootloader version");
@@ -2063,7 +2063,7 @@ namespace GardaTia
                                 {
                                     comm.bypassCheck = true;
                                 }
-                                var v = device_getBootloaderVersion(out blVer, ident);
+                                var v = device_getBootloaderVersion(ref blVer, ident);
                                 log.Debug("bootloader version rt: {}, ver: {}", v, (blVer != null ? blVer : "<empty>"));
 
                                 log.Debug("checking rt1050 ver");
@@ -2075,7 +2075,7 @@ namespace GardaTia
                                 {
                                     comm.bypassCheck = true;
                                 }
-                                var x = device_getRT1050FirmwareVersion(out ver1050, ident);
+                                var x = device_getRT1050FirmwareVersion(ref ver1050, ident);
                                 log.Debug("rt1050 rt: {}, ver: {}", x, "<empty>");
 
 
@@ -2088,7 +2088,7 @@ namespace GardaTia
                                 {
                                     comm.bypassCheck = true;
                                 }
-                                var y = device_getModuleVer(out modVer, ident);
+                                var y = device_getModuleVer(ref modVer, ident);
                                 log.Debug("module version rt: {}, ver: {}", y, (modVer != null ? modVer : "<empty>"));
                                 if (blVer == null)
                                 {

@@ -7,6 +7,7 @@ using System.Threading;
 using NLog;
 using System.Diagnostics.CodeAnalysis;
 using GardaTia.SerialPorts.Abstractions;
+using GardaTia.HID;
 using System.Threading.Tasks;
 
 namespace GardaTia
@@ -680,7 +681,7 @@ namespace GardaTia
                     this.baudRate = Profile.serialBaudRate(this.deviceType);
                 }
 
-                if (Profile.XamarinAndroid || Profile.MauiAndroid || this.connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
+                if (Profile.XamarinAndroid || Profile.MauiAndroid)
                 {
                     if ((this.connection != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL) && (!ZALNORIA_Device.mySerialAndroidUSB(this.baudRate)))
                     {

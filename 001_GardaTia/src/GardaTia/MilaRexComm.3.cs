@@ -106,11 +106,11 @@ namespace GardaTia
             {
                 var HIDDevices = DeviceList.Local.GetHidDevices();
 
-                if (HIDDevices.Any(s => currentUSBAddress.Equals(s.USBPhysicalAddress)))
+                if (HIDDevices.Any(s => currentUSBAddress.Equals(s.DevicePath)))
                 {
                     try
                     {
-                        hidDevice = HIDDevices.First(s => currentUSBAddress.Equals(s.USBPhysicalAddress));
+                        hidDevice = HIDDevices.First(s => currentUSBAddress.Equals(s.DevicePath));
                         rv = updateHIDDevice(hidDevice, false);
                         
                     }
@@ -717,7 +717,7 @@ namespace GardaTia
         }
 
 
-        public RETURN_CODE processCommand(byte[] command, ref byte[] response, bool wrapNGA, int timeout = 3000, bool possibleResponse = false, bool noResponse = false, bool secondResponse = false,
+        public RETURN_CODE processCommand(byte[] command, ref byte[] response, bool wrapNGA = false, int timeout = 3000, bool possibleResponse = false, bool noResponse = false, bool secondResponse = false,
                                             bool responseOnly = false, bool bypassLogging = false, bool secondAttempt = false, bool bypassReboot = false,
                                             int rebootTime = 0, bool bypassPauseHID = false)
         {

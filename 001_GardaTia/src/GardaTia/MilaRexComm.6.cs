@@ -168,7 +168,7 @@ namespace GardaTia
 							}
 
 							logger.Info("Dequeue element from commandQueue");
-							this.commandQueue.Dequeue ();
+							commandQueue.Dequeue ();
 
 						}
 
@@ -757,7 +757,7 @@ namespace GardaTia
 
 								if (!isDDResponse) {
 									logger.Info ("_DataReceived: dequeue cmd elem");
-									this.commandQueue.Dequeue ();
+									commandQueue.Dequeue ();
 								} else {
 									logger.Info ("_DataReceived: isDD resp, no dequeue of cmd elem");
 								}

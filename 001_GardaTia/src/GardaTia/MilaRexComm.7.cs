@@ -806,7 +806,7 @@ namespace GardaTia
                             }
                         }
                     }
-                    this.emvCallbackContinueWhenNoResponse();
+                    emvCallbackContinueWhenNoResponse();
                     int pos = 8 + add;
                     var len = buffer[pos] + (buffer[pos + 1] * 256);
                     if (len == 1)

@@ -46,14 +46,14 @@ namespace GardaTia
         public RETURN_CODE getFW(ref byte[] response)
         {
             byte[] firmwarePacket = Common.getByteArray("5669564f74656368320029000000dea0");
-            return processCommand(firmwarePacket, ref response, usbFix: false, 1000, bypassProcessing: false);
+            return processCommand(firmwarePacket, ref response, false, 1000);
         }
 
         private static object processCommandLock = new object();
         public void writeARResponsePacket()
         {
             byte[] Packet = Common.getByteArray("5669564f74656368320061010003ff0000ead4");
-            processCommand(Packet, ref Packet, usbFix: false, 1000, bypassProcessing: false);
+            processCommand(Packet, ref Packet, false, 1000);
         }
 
         public bool isKBFormat()
@@ -266,7 +266,7 @@ namespace GardaTia
         }
 
         private static readonly object dataReceivedLock = new object();
-        private static readonly object syncRoot7 = new object();
+        private static object syncRoot7 = new object();
 
         private static readonly object syncRoot8 = new object();
 

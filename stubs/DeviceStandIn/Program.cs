@@ -1,0 +1,380 @@
+// Stand-in for a card reader (ViVOtech2 frames over a pseudo-terminal or TCP), used to run the SDK here; not part of the product.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Mono.Unix;
+using Mono.Unix.Native;
+
+namespace DeviceStandIn
+{
+    // One connection to the SDK: the pty (Sock == null) or a TCP client.
+    class Link
+    {
+        public string Name;
+        public Socket Sock;
+        public List<byte> Buf = new List<byte>();
+    }
+
+    static partial class Program
+    {
+        static readonly byte[] Header = Encoding.ASCII.GetBytes("ViVOtech2\0");
+        static string fw = "VP3300 USB NEO v1.01.090", serial = "1234567890", hw = "VP3300 HW Rev A", bl = "V3.10.003", rt1050 = "RT1050 v1.00.000";
+        static string linkPath, syslogDir, statePath, pin = "1234";
+        static bool pinCancel, inBoot;
+        static int tcpPort, ksnCounter;
+        static readonly List<byte> image = new List<byte>(), rtImage = new List<byte>();
+        static readonly object ptyLock = new object(), handleLock = new object(), stateLock = new object();
+        static int masterFd = -1, slaveFd = -1;
+        static volatile bool stopping;
+        static readonly Link pty = new Link { Name = "pty" };
+
+        const int O_RDWR = 2, O_NOCTTY = 0x100, POLLIN = 1;
+
+        [StructLayout(LayoutKind.Sequential)]
+        struct PollFd { public int fd; public short events; public short revents; }
+
+        [DllImport("libc", SetLastError = true)] static extern int posix_openpt(int flags);
+        [DllImport("libc", SetLastError = true)] static extern int grantpt(int fd);
+        [DllImport("libc", SetLastError = true)] static extern int unlockpt(int fd);
+        [DllImport("libc")] static extern IntPtr ptsname(int fd);
+        [DllImport("libc", SetLastError = true)] static extern int open(string path, int flags);
+        [DllImport("libc")] static extern int close(int fd);
+        [DllImport("libc", SetLastError = true)] static extern int tcgetattr(int fd, byte[] termios);
+        [DllImport("libc")] static extern void cfmakeraw(byte[] termios);
+        [DllImport("libc", SetLastError = true)] static extern int tcsetattr(int fd, int when, byte[] termios);
+        [DllImport("libc", SetLastError = true)] static extern IntPtr read(int fd, byte[] buf, IntPtr count);
+        [DllImport("libc", SetLastError = true)] static extern IntPtr write(int fd, byte[] buf, IntPtr count);
+        [DllImport("libc", SetLastError = true)] static extern int poll([In, Out] PollFd[] fds, uint n, int timeout);
+        [DllImport("libc", SetLastError = true)] static extern int symlink(string target, string link);
+        [DllImport("libc")] static extern int unlink(string path);
+
+        static int Main(string[] args)
+        {
+            foreach (string a in args)
+            {
+                int c = a.IndexOf(':');
+                string name = (c < 0 ? a : a.Substring(0, c)).TrimStart('-').ToLower(), v = c < 0 ? "" : a.Substring(c + 1);
+                switch (name)
+                {
+                    case "link": linkPath = v; break;
+                    case "tcp": tcpPort = int.Parse(v); break;
+                    case "fw": fw = v; break;
+                    case "serial": serial = v; break;
+                    case "hw": hw = v; break;
+                    case "bl": bl = v; break;
+                    case "rt1050": rt1050 = v; break;
+                    case "syslog": syslogDir = v; break;
+                    case "pin": pin = v; break;
+                    case "pincancel": pinCancel = true; break;
+                    case "state": statePath = v; break;
+                    default: Console.Error.WriteLine("unknown option " + a); return 2;
+                }
+            }
+            if (linkPath == null && tcpPort == 0)
+            {
+                Console.Error.WriteLine("usage: DeviceStandIn -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>] [-pin:] [-pincancel] [-state:<file>]");
+                return 2;
+            }
+            LoadState();
+            if (linkPath != null)
+            {
+                OpenPty();
+                new Thread(PtyLoop) { IsBackground = true }.Start();
+            }
+            if (tcpPort != 0)
+            {
+                new Thread(TcpLoop) { IsBackground = true }.Start();
+            }
+            Log("ready: fw \"" + fw + "\", serial " + serial);
+            UnixSignal.WaitAny(new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) });
+            stopping = true;
+            Log("stopping: unplug");
+            if (linkPath != null)
+            {
+                ClosePty();
+            }
+            return 0;
+        }
+
+        static void Log(string s)
+        {
+            Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + s);
+        }
+
+        #region pty and TCP
+
+        static void OpenPty()
+        {
+            int m = posix_openpt(O_RDWR | O_NOCTTY);
+            if (m < 0 || grantpt(m) != 0 || unlockpt(m) != 0)
+            {
+                throw new IOException("posix_openpt failed, errno " + Marshal.GetLastWin32Error());
+            }
+            string slave = Marshal.PtrToStringAnsi(ptsname(m));
+            int s = open(slave, O_RDWR | O_NOCTTY);
+            byte[] t = new byte[256];
+            if (s < 0 || tcgetattr(s, t) != 0)
+            {
+                throw new IOException("cannot open " + slave + ", errno " + Marshal.GetLastWin32Error());
+            }
+            cfmakeraw(t);
+            tcsetattr(s, 0, t);
+            unlink(linkPath);
+            if (symlink(slave, linkPath) != 0)
+            {
+                throw new IOException("cannot link " + linkPath + ", errno " + Marshal.GetLastWin32Error());
+            }
+            lock (ptyLock)
+            {
+                masterFd = m;
+                slaveFd = s;
+                pty.Buf.Clear();
+            }
+            Log("pty " + slave + " linked at " + linkPath);
+        }
+
+        static void ClosePty()
+        {
+            lock (ptyLock)
+            {
+                unlink(linkPath);
+                if (masterFd >= 0)
+                {
+                    close(masterFd);
+                }
+                if (slaveFd >= 0)
+                {
+                    close(slaveFd);
+                }
+                masterFd = slaveFd = -1;
+            }
+            Log("pty closed, " + linkPath + " removed");
+        }
+
+        static void PtyLoop()
+        {
+            byte[] buf = new byte[4096];
+            PollFd[] p = new PollFd[1];
+            while (!stopping)
+            {
+                int n = 0;
+                lock (ptyLock)
+                {
+                    if (masterFd >= 0)
+                    {
+                        p[0].fd = masterFd;
+                        p[0].events = POLLIN;
+                        p[0].revents = 0;
+                        if (poll(p, 1, 0) > 0 && (p[0].revents & POLLIN) != 0)
+                        {
+                            n = (int)read(masterFd, buf, (IntPtr)buf.Length);
+                        }
+                    }
+                }
+                if (n > 0)
+                {
+                    Feed(pty, buf, n);
+                }
+                else
+                {
+                    Thread.Sleep(20);
+                }
+            }
+        }
+
+        static void TcpLoop()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, tcpPort);
+            listener.Start();
+            Log("listening on 127.0.0.1:" + tcpPort);
+            while (!stopping)
+            {
+                Socket s = listener.AcceptSocket();
+                s.NoDelay = true;
+                Link l = new Link { Name = "tcp " + s.RemoteEndPoint, Sock = s };
+                Log(l.Name + " connected");
+                new Thread(() => TcpClientLoop(l)) { IsBackground = true }.Start();
+            }
+        }
+
+        static void TcpClientLoop(Link l)
+        {
+            byte[] buf = new byte[4096];
+            try
+            {
+                int n;
+                while ((n = l.Sock.Receive(buf)) > 0)
+                {
+                    Feed(l, buf, n);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            Log(l.Name + " closed");
+            l.Sock.Close();
+        }
+
+        // Collects bytes and hands each whole frame to Handle (frames may come split or joined).
+        static void Feed(Link l, byte[] b, int n)
+        {
+            for (int i = 0; i < n; i++)
+            {
+                l.Buf.Add(b[i]);
+            }
+            while (true)
+            {
+                int h = IndexOfHeader(l.Buf);
+                if (h < 0)
+                {
+                    if (l.Buf.Count >= Header.Length)
+                    {
+                        Log(l.Name + " <- skipped " + Hex(l.Buf.Take(l.Buf.Count - Header.Length + 1).ToArray()));
+                        l.Buf.RemoveRange(0, l.Buf.Count - Header.Length + 1);
+                    }
+                    return;
+                }
+                if (h > 0)
+                {
+                    Log(l.Name + " <- skipped " + Hex(l.Buf.Take(h).ToArray()));
+                    l.Buf.RemoveRange(0, h);
+                }
+                if (l.Buf.Count < 14)
+                {
+                    return;
+                }
+                int total = 16 + (l.Buf[12] << 8 | l.Buf[13]);
+                if (l.Buf.Count < total)
+                {
+                    return;
+                }
+                byte[] f = l.Buf.Take(total).ToArray();
+                l.Buf.RemoveRange(0, total);
+                lock (handleLock)
+                {
+                    Handle(l, f);
+                }
+            }
+        }
+
+        static int IndexOfHeader(List<byte> buf)
+        {
+            for (int i = 0; i + Header.Length <= buf.Count; i++)
+            {
+                int j = 0;
+                while (j < Header.Length && buf[i + j] == Header[j])
+                {
+                    j++;
+                }
+                if (j == Header.Length)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        // One response frame per write, CRC high byte first, after a short pause.
+        static void Send(Link l, byte cmd, byte status, byte[] data)
+        {
+            data = data ?? new byte[0];
+            List<byte> f = new List<byte>(Header) { cmd, status, (byte)(data.Length >> 8), (byte)data.Length };
+            f.AddRange(data);
+            ushort crc = Crc(f.ToArray(), f.Count);
+            f.Add((byte)(crc >> 8));
+            f.Add((byte)crc);
+            byte[] frame = f.ToArray();
+            Thread.Sleep(100);
+            Log(l.Name + " -> " + Hex(frame));
+            if (l.Sock != null)
+            {
+                try
+                {
+                    l.Sock.Send(frame);
+                }
+                catch (Exception e)
+                {
+                    Log(l.Name + " write failed: " + e.Message);
+                }
+                return;
+            }
+            lock (ptyLock)
+            {
+                int done = 0;
+                while (masterFd >= 0 && done < frame.Length)
+                {
+                    byte[] rest = frame.Skip(done).ToArray();
+                    int w = (int)write(masterFd, rest, (IntPtr)rest.Length);
+                    if (w <= 0)
+                    {
+                        Log("pty write failed, errno " + Marshal.GetLastWin32Error());
+                        break;
+                    }
+                    done += w;
+                }
+            }
+        }
+
+        // Reboot: the pty goes away (unplug), then a new one appears at the same link; a TCP client is dropped.
+        static void Reboot(Link l)
+        {
+            Thread.Sleep(500); // let the SDK read the answer first: closing the master drops unread input
+            if (l.Sock != null)
+            {
+                Log(l.Name + " reboot: closing the connection");
+                l.Sock.Close();
+                return;
+            }
+            Log("reboot: unplug, back in 2 s");
+            ClosePty();
+            Thread.Sleep(2000);
+            if (!stopping)
+            {
+                OpenPty();
+            }
+        }
+
+        #endregion
+
+        static ushort Crc(byte[] d, int n)
+        {
+            int crc = 0xFFFF;
+            for (int i = 0; i < n; i++)
+            {
+                crc ^= d[i] << 8;
+                for (int k = 0; k < 8; k++)
+                {
+                    crc = (crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1;
+                }
+            }
+            return (ushort)(crc & 0xFFFF);
+        }
+
+        static string Hex(byte[] b)
+        {
+            return BitConverter.ToString(b).Replace("-", "").ToLower();
+        }
+
+        static byte[] Bytes(string hex)
+        {
+            byte[] b = new byte[hex.Length / 2];
+            for (int i = 0; i < b.Length; i++)
+            {
+                b[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+            }
+            return b;
+        }
+
+        static byte[] Ascii(string s)
+        {
+            return Encoding.ASCII.GetBytes(s);
+        }
+    }
+}

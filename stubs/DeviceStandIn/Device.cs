@@ -32,6 +32,24 @@ namespace DeviceStandIn
                 case 0x2900: // firmware version
                     Send(l, cmd, 0, Ascii(inBoot ? fw.Split(' ')[0] + " Boot-BL-" + bl : fw));
                     return;
+                case 0x2901: // hardware information
+                    Send(l, cmd, 0, Ascii(hw));
+                    return;
+                case 0x2902: // USB bootloader version
+                    Send(l, cmd, 0, Ascii(bl));
+                    return;
+                case 0x2903: // bootloader version
+                    Send(l, cmd, 0, Ascii(fw.Split(' ')[0] + " Boot-BL-" + bl));
+                    return;
+                case 0x2904: // RT1050 firmware version
+                    Send(l, cmd, 0, Ascii(rt1050));
+                    return;
+                case 0x4C4C: // syslog list [is1050][recursive][getFileSize]
+                    SyslogList(l, d);
+                    return;
+                case 0x4C52: // syslog read [is1050][name]
+                    SyslogRead(l, d);
+                    return;
                 case 0x1201: // serial number
                     Send(l, 0x12, 0, Ascii(serial));
                     return;
@@ -69,8 +87,9 @@ namespace DeviceStandIn
                     }
                     return;
                 case 0xC748:
-                case 0xC745: // RT1050 image start [type][length LE 4]
+                case 0xC745: // RT1050 image start [type][length LE 4]; type 10 firmware, 11 device tree
                     rtImage.Clear();
+                    rtType = d.Length > 0 ? d[0] : 0;
                     Send(l, cmd, 0, null);
                     return;
                 case 0xC746: // RT1050 block [type][0][block LE 2][data]
@@ -79,10 +98,13 @@ namespace DeviceStandIn
                     return;
                 case 0xC747: // RT1050 apply
                     Send(l, cmd, 0, null);
-                    string rv = VersionIn(rtImage.ToArray(), rt1050);
-                    Log(rv == null ? "no version string in the RT1050 image, keeping " + rt1050 : "new RT1050 firmware " + rv);
-                    rt1050 = rv ?? rt1050;
-                    SaveState();
+                    if (rtType == 0x10)
+                    {
+                        string rv = VersionIn(rtImage.ToArray(), rt1050);
+                        Log(rv == null ? "no version string in the RT1050 image, keeping " + rt1050 : "new RT1050 firmware " + rv);
+                        rt1050 = rv ?? rt1050;
+                        SaveState();
+                    }
                     if (d.Length > 0 && (d[0] == 0x10 || d[0] == 0x11))
                     {
                         Reboot(l);
@@ -105,6 +127,45 @@ namespace DeviceStandIn
             }
             return m.Success ? m.Value : null;
         }
+
+        #region syslog
+
+        // The files of the -syslog folder, "NAME:SIZE,..." (names only without getFileSize).
+        static void SyslogList(Link l, byte[] d)
+        {
+            bool sizes = d.Length < 3 || d[2] != 0;
+            IEnumerable<FileInfo> files = syslogDir != null && Directory.Exists(syslogDir) ? new DirectoryInfo(syslogDir).GetFiles().OrderBy(f => f.Name) : Enumerable.Empty<FileInfo>();
+            Send(l, 0x4C, 0, Ascii(string.Join(",", files.Select(f => sizes ? f.Name + ":" + f.Length : f.Name))));
+        }
+
+        // Answers, then streams the file in 83 frames: [00][ASCII total size][type][00][chunk],
+        // type '3' single chunk, else '2' first, '0' middle, '1' last.
+        static void SyslogRead(Link l, byte[] d)
+        {
+            string name = Encoding.ASCII.GetString(d, 1, d.Length - 1);
+            string path = syslogDir == null ? null : Path.Combine(syslogDir, Path.GetFileName(name));
+            if (path == null || !File.Exists(path))
+            {
+                Send(l, 0x4C, 0x0A, null);
+                return;
+            }
+            byte[] file = File.ReadAllBytes(path);
+            Send(l, 0x4C, 0, null);
+            const int chunk = 2048;
+            int count = Math.Max(1, (file.Length + chunk - 1) / chunk);
+            for (int i = 0; i < count; i++)
+            {
+                byte type = (byte)(count == 1 ? '3' : i == 0 ? '2' : i == count - 1 ? '1' : '0');
+                List<byte> p = new List<byte> { 0 };
+                p.AddRange(Ascii(file.Length.ToString()));
+                p.Add(type);
+                p.Add(0);
+                p.AddRange(file.Skip(i * chunk).Take(chunk));
+                Send(l, 0x83, 0, p.ToArray());
+            }
+        }
+
+        #endregion
 
         #region PIN
 

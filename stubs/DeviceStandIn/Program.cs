@@ -28,7 +28,7 @@ namespace DeviceStandIn
         static string fw = "VP3300 USB NEO v1.01.090", serial = "1234567890", hw = "VP3300 HW Rev A", bl = "V3.10.003", rt1050 = "RT1050 v1.00.000";
         static string linkPath, syslogDir, statePath, pin = "1234";
         static bool pinCancel, inBoot;
-        static int tcpPort, ksnCounter;
+        static int tcpPort, ksnCounter, rtType;
         static readonly List<byte> image = new List<byte>(), rtImage = new List<byte>();
         static readonly object ptyLock = new object(), handleLock = new object(), stateLock = new object();
         static int masterFd = -1, slaveFd = -1;

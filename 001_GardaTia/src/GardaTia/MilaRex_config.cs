@@ -464,7 +464,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -492,7 +492,7 @@ public class MilaRex_config
 
         if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(buffer, ref response);
+        var rCode = comm.processCommand(buffer, ref response, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -523,7 +523,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -551,7 +551,7 @@ public class MilaRex_config
 
         if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(buffer, ref response);
+        var rCode = comm.processCommand(buffer, ref response, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -635,7 +635,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -674,7 +674,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -728,7 +728,7 @@ public class MilaRex_config
 
         if (request.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(request, ref response);
+        var rCode = comm.processCommand(request, ref response, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -908,7 +908,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1033,7 +1033,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1138,7 +1138,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1204,7 +1204,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1245,7 +1245,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA3, data);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1292,7 +1292,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0x90, 0x24, data);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1346,7 +1346,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA4, data);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1375,7 +1375,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA5);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1416,7 +1416,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA2, data);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1453,7 +1453,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0xA2, data);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1481,7 +1481,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0x2F, data);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1509,7 +1509,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0xC7, 0x30);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1537,7 +1537,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0x81, 0x04, data);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1562,6 +1562,28 @@ public class MilaRex_config
         return rCode;
     }
 
+    // the DUKPT encryption type is the DUKPT key format (C7 32 / C7 33)
+    public RETURN_CODE config_getDUKPTEncryptionType(ref byte type)
+    {
+        return comm.icc.icc_getKeyFormatForICCDUKPT(ref type);
+    }
+
+    public RETURN_CODE config_setDUKPTEncryptionType(byte type)
+    {
+        return comm.icc.icc_setKeyFormatForICCDUKPT(type);
+    }
+
+    public RETURN_CODE config_getDUKPT_KSN(ref byte[] ksn)
+    {
+        return config_getKSN_KCV(false, ref ksn);
+    }
+
+    // no reader here names a salt key
+    public RETURN_CODE config_getSalt_KCV(ref byte[] kcv)
+    {
+        return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+    }
+
     //isKCV false:get Key Serial Number true:get Key Check Value
     public RETURN_CODE config_getKSN_KCV(bool isKCV, ref byte[] val)
     {
@@ -1571,7 +1593,7 @@ public class MilaRex_config
         if (NEO2 || KIOSKIII) response = Common.grsiP2Command(0x81, 0x0A, data);
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref data);
+        var rCode = comm.processCommand(response, ref data, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1616,7 +1638,7 @@ public class MilaRex_config
 
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(response, ref buffer);
+        var rCode = comm.processCommand(response, ref buffer, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 
@@ -1647,7 +1669,7 @@ public class MilaRex_config
 
         if (buffer.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
-        var rCode = comm.processCommand(buffer, ref response);
+        var rCode = comm.processCommand(buffer, ref response, true);
 
         if (rCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS) return rCode;
 

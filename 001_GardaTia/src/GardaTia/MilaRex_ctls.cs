@@ -1135,7 +1135,7 @@ namespace GardaTia
             if (key.Length < 33)
                 return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
 
-            key = MilaRex_emv.formatCAPK(key);
+            key = MilaRex_emv.formatCAPK(key, false);
 
             byte[] response = new byte[1];
             byte[] commandToSend = new byte[1];
@@ -1398,6 +1398,26 @@ namespace GardaTia
         }
 
         //reset configuration group
+        public RETURN_CODE ctls_cancelTransaction()
+        {
+            return comm.device.device_cancelTransaction();
+        }
+
+        public RETURN_CODE ctls_removeAllApplicationData()
+        {
+            byte[][] aids = null;
+            RETURN_CODE rt = ctls_retrieveAIDList(ref aids);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS || aids == null)
+                return rt;
+            foreach (byte[] aid in aids)
+            {
+                rt = ctls_removeApplicationData(aid);
+                if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                    return rt;
+            }
+            return rt;
+        }
+
         public RETURN_CODE ctls_resetConfigurationGroup(int group)
         {
 

@@ -47,7 +47,7 @@ namespace GardaTia
 			byte[] commands = new byte[1];
 			bool flag3 = false;
 			comm.setFastEMV(isFastEMV);
-			comm.setSetEMV(set: false, "");
+			comm.setSetEMV(false, "");
 			comm.clearAllCallbacks();
 			if (comm != null)
 			{
@@ -105,7 +105,7 @@ namespace GardaTia
 							milaRexComm.cardSwiped = true;
 							milaRexComm.emvEvent = true;
 							milaRexComm.swipeTimeout = timeout * 1000;
-							rETURN_CODE = milaRexComm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+							rETURN_CODE = milaRexComm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 							if (rETURN_CODE != 0)
 							{
 								milaRexComm.cardSwiped = false;
@@ -418,7 +418,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: false, 2000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: false, 2000);
 			if (obuf.Length > 11 && obuf[11] != 0)
 			{
 				return Common.getIDGError(obuf[9], obuf[11]);
@@ -444,7 +444,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: false, 20000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: false, 20000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -473,7 +473,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -502,7 +502,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -531,7 +531,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -560,7 +560,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -589,7 +589,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -618,7 +618,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -667,7 +667,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -715,7 +715,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: false, 2000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: false, 2000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -741,7 +741,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			int num = 0;
 			if (obuf != null && obuf.Length > 8)
 			{
@@ -768,7 +768,7 @@ namespace GardaTia
 			{
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
-			rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, 3000);
+			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, 3000);
 			if (rETURN_CODE != 0)
 			{
 				return rETURN_CODE;
@@ -819,7 +819,7 @@ namespace GardaTia
 			}
 			Common.pause(200);
 			int num = (seconds + 5) * 1000;
-			RETURN_CODE rETURN_CODE = comm.processCommand(commands, ref obuf, ibuf_isLast: true, num);
+			RETURN_CODE rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: true, num);
 			if (rETURN_CODE != 0)
 			{
 				return rETURN_CODE;
@@ -866,7 +866,7 @@ namespace GardaTia
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			Common.pause(200);
-			comm.processCommand(commands, ref ibuf, ibuf_isLast: true, 3000);
+			comm.processCommand(commands, ref ibuf, wrapNGA: true, 3000);
 			return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
 		}
 
@@ -908,7 +908,7 @@ namespace GardaTia
 			else if (CM100)
 			{
 				byte[] ibuf2 = null;
-				comm.processCommand(Common.getByteArray("7E0201"), ref ibuf2, ibuf_isLast: true, 3000);
+				comm.processCommand(Common.getByteArray("7E0201"), ref ibuf2, wrapNGA: true, 3000);
 				commands = Common.getByteArray("781600");
 			}
 			else if (VP8800 || VP3300 || NEO2 || UNIPAYI_V || KIOSKIII || VENDIII || VENDI)
@@ -921,7 +921,7 @@ namespace GardaTia
 			}
 			Profile.DebugWriteLine(_ident, "device_resetTransaction 4");
 			Common.pause(200);
-			RETURN_CODE rETURN_CODE = comm.processCommand(commands, ref ibuf, ibuf_isLast: true, 3000);
+			RETURN_CODE rETURN_CODE = comm.processCommand(commands, ref ibuf, wrapNGA: true, 3000);
 			Profile.DebugWriteLine(_ident, "device_resetTransaction 5");
 			if (rETURN_CODE == RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE)
 			{

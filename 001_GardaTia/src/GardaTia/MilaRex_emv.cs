@@ -1380,6 +1380,12 @@ namespace GardaTia
         /// This method removes all AID entries from the AID list.
         /// </summary>
         /// <returns></returns>
+        // the configuration groups are shared with the contactless kernel (04 10 DFEE2D)
+        public RETURN_CODE emv_resetConfigurationGroup(int group)
+        {
+            return comm.ctls.ctls_resetConfigurationGroup(group);
+        }
+
         public RETURN_CODE emv_removeAllApplicationData()
         {
             byte[] buffer = new byte[1];
@@ -4533,14 +4539,14 @@ namespace GardaTia
             if (VP8800)
             {
 
-                Dictionary<string, string> taglist = Common.processTLVUnencrypted(tags);
+                Dictionary<string, string> ctlsTaglist = Common.processTLVUnencrypted(tags);
                 if (forceOnline)
                 {
-                    taglist.Add("DFEE0D", "01");
+                    ctlsTaglist.Add("DFEE0D", "01");
                 }
 
                 comm.bypassCheck = true;
-                return ZALNORIA_Device.SharedController.device_startTransaction(amount, amtOther, exponent, type, timeout, Common.encodeTags(taglist), new byte[] { 0x06, 0x00, 0x00, 0x00 }, isFastEMV, 0, comm.ident);
+                return ZALNORIA_Device.SharedController.device_startTransaction(amount, amtOther, exponent, type, timeout, Common.encodeTags(ctlsTaglist), new byte[] { 0x06, 0x00, 0x00, 0x00 }, isFastEMV, 0, comm.ident);
 
             }
             comm.clearAllCallbacks();

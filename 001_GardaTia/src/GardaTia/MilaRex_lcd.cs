@@ -87,7 +87,7 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
-            RETURN_CODE retCode = comm.processCommand(dataToSend, ref responseArr);
+            RETURN_CODE retCode = comm.processCommand(dataToSend, ref responseArr, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return retCode;
@@ -124,7 +124,7 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
-            RETURN_CODE retCode = comm.processCommand(dataToSend, ref response);
+            RETURN_CODE retCode = comm.processCommand(dataToSend, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return retCode;
@@ -2301,6 +2301,36 @@ namespace GardaTia
             {
                 return retCode;
             }
+        }
+
+        public void lcd_setButtonCallback(string screenName, string buttonName, buttonCallback callback)
+        {
+            comm.addButtonToDict(screenName + buttonName, callback);
+        }
+
+        public void lcd_setPinInputCallback(SwipeCallback callback)
+        {
+            comm.pinInputCallback = callback;
+        }
+
+        public void lcd_setPinSwipeCallback(SwipeCallback callback)
+        {
+            comm.pinSwipeCallback = callback;
+        }
+
+        public void lcd_setPinFailureCallback(FailureCallback callback)
+        {
+            comm.pinFailureCallback = callback;
+        }
+
+        public void lcd_setPinTimeoutCallback(TimeoutCallback callback)
+        {
+            comm.pinTimeoutCallback = callback;
+        }
+
+        public void lcd_setPinCancelPromptCallback(CancelPromptCallback callback)
+        {
+            comm.pinCancelPromptCallback = callback;
         }
 
         public RETURN_CODE lcd_displayMessage(int lineNumber, String message)

@@ -5,6 +5,12 @@ namespace GardaTia
 {
     public partial class MilaRex_pin
     {
+        // L100/L80/K100 hold their signed prompts: the command names the prompt and its language
+        private string pin_getSecureMessage(int messageID, int languageID)
+        {
+            return messageID.ToString("X2") + languageID.ToString("X2");
+        }
+
         private SecureMessage pin_getSecureMessage(int messageID)
         {
             SecureMessage secureMessage = new SecureMessage();

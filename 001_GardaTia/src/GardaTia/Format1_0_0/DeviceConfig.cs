@@ -503,16 +503,14 @@ namespace GardaTia.Format1_0_0
                     {
                         return false;
                     }
-                    // false is passed as the first argument, in line with the other contact-side
-                    // calls.
-                    xDeviceCommand.InstallDeviceCommands(false, DeviceCommands, ident);
+                    xDeviceCommand.InstallDeviceCommands(DeviceCommands, ref ident, xMode, false);
 
                     //break after we sent protocol ITP in the list
                     foreach (var deviceCommand in DeviceCommands)
                     {
                         // Protocol is compared after removing spaces and upper-casing, so " itp"
                         // matches "ITP"; a null protocol yields null and never matches.
-                        string protocol = deviceCommand.Protocol?.Replace(" ", "").ToUpper();
+                        string protocol = deviceCommand.protocol?.Replace(" ", "").ToUpper();
                         if (protocol == "ITP")
                         {
                             break;

@@ -933,14 +933,14 @@ namespace GardaTia.RKIWeb
             string temp1 = "";
             strOutputLog = "";
 
-            ZALNORIA_DEVICE_Types mtktype = GardaTia.ZALNORIA_Device.getDeviceType(ident);
+            ZALNORIA_DEVICE_Types mtktype = ZALNORIA_Device.getDeviceType(ident);
             DEVICE_PROTOCOL_Types siprot = ZALNORIA_Device.getProtocolType(ident);
             bool ITPorNGA = false;
             bool isDUKPTV3 = false;
             bool xbridgermk = false;
             bool ksnRequired = false;
             int timeOut = (int)TIME_Out.TIMEOUT_10000MS;
-            if ((siprot != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA) && (mtktype != GardaTia.ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2))
+            if ((siprot != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA) && (mtktype != ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2))
             {
                 ITPorNGA = false;
                 timeOut = (int)TIME_Out.TIMEOUT_5000MS;
@@ -1289,7 +1289,7 @@ namespace GardaTia.RKIWeb
             bool xret = false;
             try
             {
-                ZALNORIA_DEVICE_Types mtktype = GardaTia.ZALNORIA_Device.getDeviceType(ident);
+                ZALNORIA_DEVICE_Types mtktype = ZALNORIA_Device.getDeviceType(ident);
                 DEVICE_PROTOCOL_Types siprot = ZALNORIA_Device.getProtocolType(ident);
 
                 string strHex = "";

@@ -15,12 +15,13 @@ namespace DeviceStandIn
         // Stored configuration: "store|key" -> hex of what was written.
         static readonly SortedDictionary<string, string> cfg = new SortedDictionary<string, string>();
 
+        static string BootVersion => fw.Split(' ')[0] + " Boot-BL-" + bl;
+
         static void Handle(Link l, byte[] f)
         {
             Log(l.Name + " <- " + Hex(f));
-            byte cmd = f[10], sub = f[11];
+            byte cmd = f[10], sub = f[11], c1 = f[f.Length - 2], c2 = f[f.Length - 1];
             ushort crc = Crc(f, f.Length - 2);
-            byte c1 = f[f.Length - 2], c2 = f[f.Length - 1];
             if (!(c1 == (byte)(crc >> 8) && c2 == (byte)crc) && !(c1 == (byte)crc && c2 == (byte)(crc >> 8)))
             {
                 Send(l, cmd, 0x04, null); // CRC error
@@ -29,62 +30,43 @@ namespace DeviceStandIn
             byte[] d = f.Skip(14).Take(f.Length - 16).ToArray();
             switch (cmd << 8 | sub)
             {
-                case 0x2900: // firmware version
-                    Send(l, cmd, 0, Ascii(inBoot ? fw.Split(' ')[0] + " Boot-BL-" + bl : fw));
-                    return;
-                case 0x2901: // hardware information
-                    Send(l, cmd, 0, Ascii(hw));
-                    return;
-                case 0x2902: // USB bootloader version
-                    Send(l, cmd, 0, Ascii(bl));
-                    return;
-                case 0x2903: // bootloader version
-                    Send(l, cmd, 0, Ascii(fw.Split(' ')[0] + " Boot-BL-" + bl));
-                    return;
-                case 0x2904: // RT1050 firmware version
-                    Send(l, cmd, 0, Ascii(rt1050));
-                    return;
-                case 0x4C4C: // syslog list [is1050][recursive][getFileSize]
-                    SyslogList(l, d);
-                    return;
-                case 0x4C52: // syslog read [is1050][name]
-                    SyslogRead(l, d);
-                    return;
-                case 0x1201: // serial number
-                    Send(l, 0x12, 0, Ascii(serial));
-                    return;
-                case 0x6201: // PIN capture
-                    CapturePin(l, d);
-                    return;
+                case 0x2900: Send(l, cmd, 0, Ascii(inBoot ? BootVersion : fw)); return; // firmware version
+                case 0x2901: Send(l, cmd, 0, Ascii(hw)); return;                       // hardware information
+                case 0x2902: Send(l, cmd, 0, Ascii(bl)); return;                       // USB bootloader version
+                case 0x2903: Send(l, cmd, 0, Ascii(BootVersion)); return;              // bootloader version
+                case 0x2904: Send(l, cmd, 0, Ascii(rt1050)); return;                   // RT1050 firmware version
+                case 0x1201: Send(l, 0x12, 0, Ascii(serial)); return;                  // serial number
+                case 0x4C4C: SyslogList(l, d); return;                                 // [is1050][recursive][getFileSize]
+                case 0x4C52: SyslogRead(l, d); return;                                 // [is1050][name]
+                case 0x6201: CapturePin(l, d); return;
                 case 0xF0FC:
                 case 0xF0FD: // LCD line 1 / line 2
                     Console.WriteLine("LCD line " + (sub == 0xFC ? 1 : 2) + ": " + Encoding.ASCII.GetString(d));
                     Send(l, 0xF0, 0, null);
                     return;
-                case 0x7705: // reboot
+                case 0x7705: // reboot (and the VP3300 resets)
                 case 0xD130:
                 case 0xD127:
                     Send(l, cmd, 0, null);
                     Reboot(l);
                     return;
-                case 0xC741: // to bootloader
+                case 0xC741: // to the bootloader
                     Send(l, cmd, 0, null);
                     inBoot = true;
                     image.Clear();
                     Reboot(l);
                     return;
-                case 0xC743: // firmware block: [address LE 4][data]; address FFFFFFFF is the last one
+                case 0xC743: // firmware block [address LE 4][data]; address FFFFFFFF is the last one, then the reader reboots
                     image.AddRange(d.Skip(4));
                     Send(l, cmd, 0, null);
-                    if (d.Length >= 4 && d[0] == 0xFF && d[1] == 0xFF && d[2] == 0xFF && d[3] == 0xFF)
-                    {
-                        string v = VersionIn(image.ToArray(), fw);
-                        Log(v == null ? "no version string in the image, keeping " + fw : "new firmware " + v);
-                        fw = v ?? fw;
-                        inBoot = false;
-                        SaveState();
-                        Reboot(l);
-                    }
+                    if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xFF || d[2] != 0xFF || d[3] != 0xFF)
+                        return;
+                    string v = VersionIn(image.ToArray(), fw);
+                    Log(v == null ? "no version string in the image, keeping " + fw : "new firmware " + v);
+                    fw = v ?? fw;
+                    inBoot = false;
+                    SaveState();
+                    Reboot(l);
                     return;
                 case 0xC748:
                 case 0xC745: // RT1050 image start [type][length LE 4]; type 10 firmware, 11 device tree
@@ -96,7 +78,7 @@ namespace DeviceStandIn
                     rtImage.AddRange(d.Skip(4));
                     Send(l, cmd, 0, null);
                     return;
-                case 0xC747: // RT1050 apply
+                case 0xC747: // RT1050 apply; 10/11 reboot
                     Send(l, cmd, 0, null);
                     if (rtType == 0x10)
                     {
@@ -106,44 +88,37 @@ namespace DeviceStandIn
                         SaveState();
                     }
                     if (d.Length > 0 && (d[0] == 0x10 || d[0] == 0x11))
-                    {
                         Reboot(l);
-                    }
                     return;
             }
             byte[] reply;
             int status = Config(cmd, sub, d, out reply);
-            Send(l, cmd, (byte)(status < 0 ? 0 : status), reply);
+            Send(l, cmd, (byte)Math.Max(status, 0), reply); // anything else: status 00, no data
         }
 
-        // The first printable run in the image that holds a version "vN.N.N", preferring one that starts with the old model name.
+        // The first printable run in the image holding a version "vN.N.N", preferring one that starts with the old model name.
         static string VersionIn(byte[] img, string old)
         {
             string text = new string(img.Select(b => b >= 0x20 && b < 0x7F ? (char)b : '\0').ToArray());
             Match m = Regex.Match(text, Regex.Escape(old.Split(' ')[0]) + @"[ -~]{0,40}?[vV]\d+\.\d+\.\d+");
             if (!m.Success)
-            {
                 m = Regex.Match(text, @"[A-Za-z0-9][ -~]{0,40}?[vV]\d+\.\d+\.\d+");
-            }
             return m.Success ? m.Value : null;
         }
-
-        #region syslog
 
         // The files of the -syslog folder, "NAME:SIZE,..." (names only without getFileSize).
         static void SyslogList(Link l, byte[] d)
         {
             bool sizes = d.Length < 3 || d[2] != 0;
-            IEnumerable<FileInfo> files = syslogDir != null && Directory.Exists(syslogDir) ? new DirectoryInfo(syslogDir).GetFiles().OrderBy(f => f.Name) : Enumerable.Empty<FileInfo>();
+            FileInfo[] files = syslogDir != null && Directory.Exists(syslogDir) ? new DirectoryInfo(syslogDir).GetFiles().OrderBy(f => f.Name).ToArray() : new FileInfo[0];
             Send(l, 0x4C, 0, Ascii(string.Join(",", files.Select(f => sizes ? f.Name + ":" + f.Length : f.Name))));
         }
 
-        // Answers, then streams the file in 83 frames: [00][ASCII total size][type][00][chunk],
-        // type '3' single chunk, else '2' first, '0' middle, '1' last.
+        // Answers, then streams the file in 83 frames [00][ASCII total size][type][00][chunk]:
+        // type '3' for a single chunk, else '2' first, '0' middle, '1' last (what MilaRexComm.DataReceived takes).
         static void SyslogRead(Link l, byte[] d)
         {
-            string name = Encoding.ASCII.GetString(d, 1, d.Length - 1);
-            string path = syslogDir == null ? null : Path.Combine(syslogDir, Path.GetFileName(name));
+            string path = syslogDir == null || d.Length < 2 ? null : Path.Combine(syslogDir, Path.GetFileName(Encoding.ASCII.GetString(d, 1, d.Length - 1)));
             if (path == null || !File.Exists(path))
             {
                 Send(l, 0x4C, 0x0A, null);
@@ -155,17 +130,11 @@ namespace DeviceStandIn
             int count = Math.Max(1, (file.Length + chunk - 1) / chunk);
             for (int i = 0; i < count; i++)
             {
-                byte type = (byte)(count == 1 ? '3' : i == 0 ? '2' : i == count - 1 ? '1' : '0');
-                List<byte> p = new List<byte> { 0 };
-                p.AddRange(Ascii(file.Length.ToString()));
-                p.Add(type);
-                p.Add(0);
-                p.AddRange(file.Skip(i * chunk).Take(chunk));
-                Send(l, 0x83, 0, p.ToArray());
+                char type = count == 1 ? '3' : i == 0 ? '2' : i == count - 1 ? '1' : '0';
+                byte[] head = Ascii("\0" + file.Length + type + "\0");
+                Send(l, 0x83, 0, head.Concat(file.Skip(i * chunk).Take(chunk)).ToArray());
             }
         }
-
-        #endregion
 
         #region PIN
 
@@ -173,8 +142,7 @@ namespace DeviceStandIn
         // 62 00 [00] + KSN (20 hex chars) + PIN block (16 hex chars), or 62 0A [01] (cancelled) with -pincancel.
         static void CapturePin(Link l, byte[] d)
         {
-            int panLen = d.Length > 1 ? d[1] : 0;
-            string pan = Encoding.ASCII.GetString(d, 2, Math.Min(panLen, d.Length - 2));
+            string pan = d.Length > 1 ? Encoding.ASCII.GetString(d, 2, Math.Min(d[1], d.Length - 2)) : "";
             Send(l, 0x62, 0, null);
             new Thread(() =>
             {
@@ -187,14 +155,11 @@ namespace DeviceStandIn
                 }
                 byte[] ksn;
                 lock (stateLock)
-                {
-                    ksnCounter++;
-                    ksn = Ksn(ksnCounter);
-                }
+                    ksn = Ksn(++ksnCounter);
                 SaveState();
-                string block = Hex(PinBlock(pin, pan, ksn)).ToUpper();
-                Log("PIN entered for PAN " + pan + ", KSN " + Hex(ksn).ToUpper() + ", PIN block " + block);
-                Send(l, 0x62, 0, new byte[] { 0x00 }.Concat(Ascii(Hex(ksn).ToUpper() + block)).ToArray());
+                string text = Hex(ksn).ToUpper() + Hex(PinBlock(pin, pan, ksn)).ToUpper();
+                Log("PIN entered for PAN " + pan + ", KSN and PIN block " + text);
+                Send(l, 0x62, 0, new byte[] { 0x00 }.Concat(Ascii(text)).ToArray());
             }) { IsBackground = true }.Start();
         }
 
@@ -217,9 +182,8 @@ namespace DeviceStandIn
         {
             string p = ("0" + pinDigits.Length.ToString("X") + pinDigits).PadRight(16, 'F');
             string digits = (pan.Length > 0 ? pan.Substring(0, pan.Length - 1) : "").PadLeft(12, '0');
-            string a = "0000" + digits.Substring(digits.Length - 12);
             byte[] pinKey = Xor(SessionKey(ksn), Bytes("00000000000000FF00000000000000FF"));
-            return TripleDes(pinKey, Xor(Bytes(p), Bytes(a)));
+            return TripleDes(pinKey, Xor(Bytes(p), Bytes("0000" + digits.Substring(digits.Length - 12))));
         }
 
         static byte[] SessionKey(byte[] ksn)
@@ -230,17 +194,15 @@ namespace DeviceStandIn
             byte[] reg = ksn.Skip(2).ToArray();
             int counter = (ksn[7] & 0x1F) << 16 | ksn[8] << 8 | ksn[9];
             reg[5] &= 0xE0;
-            reg[6] = 0;
-            reg[7] = 0;
+            reg[6] = reg[7] = 0;
             for (int bit = 0x100000; bit > 0; bit >>= 1)
             {
-                if ((counter & bit) != 0)
-                {
-                    reg[5] |= (byte)(bit >> 16);
-                    reg[6] |= (byte)(bit >> 8);
-                    reg[7] |= (byte)bit;
-                    key = NextKey(Xor(key, KeyMask), reg).Concat(NextKey(key, reg)).ToArray();
-                }
+                if ((counter & bit) == 0)
+                    continue;
+                reg[5] |= (byte)(bit >> 16);
+                reg[6] |= (byte)(bit >> 8);
+                reg[7] |= (byte)bit;
+                key = NextKey(Xor(key, KeyMask), reg).Concat(NextKey(key, reg)).ToArray();
             }
             return key;
         }
@@ -268,207 +230,114 @@ namespace DeviceStandIn
             }
         }
 
-        static byte[] Xor(byte[] a, byte[] b)
-        {
-            return a.Select((x, i) => (byte)(x ^ b[i])).ToArray();
-        }
+        static byte[] Xor(byte[] a, byte[] b) => a.Select((x, i) => (byte)(x ^ b[i])).ToArray();
 
         #endregion
 
         #region configuration
 
         // Configuration writes are stored and the matching reads return them (so WRITE_VERIFY reads back).
-        // Returns the status, or -1 for a command that is not a configuration command.
+        // Returns the status (0A when a read finds nothing), or -1 for a command that is not a configuration command.
         static int Config(byte cmd, byte sub, byte[] d, out byte[] reply)
         {
             reply = null;
-            string key;
             switch (cmd << 8 | sub)
             {
-                case 0x0400: // ctls terminal data: TLV, merged tag by tag
-                    Put("ctls-term", "", MergeTlv(Get("ctls-term", "") ?? new byte[0], d));
-                    return 0;
-                case 0x0302:
-                    reply = Get("ctls-term", "");
-                    return 0;
-                case 0x0403: // configuration group: FFE4 01 gg / DFEE2D 01 gg + TLV
-                    Put("ctls-group", Group(d), d);
-                    return 0;
-                case 0x0306:
-                    reply = Get("ctls-group", Group(d));
-                    return reply == null ? 0x0A : 0;
-                case 0x0307:
-                    reply = All("ctls-group");
-                    return 0;
-                case 0x0405:
-                    Remove("ctls-group", Group(d));
-                    return 0;
-                case 0x0402: // ctls AID: TLV with 9F06
-                    Put("ctls-aid", TagValue(d, 0x9F06), d);
-                    return 0;
-                case 0x0305:
-                    reply = All("ctls-aid");
-                    return 0;
-                case 0x0404:
-                    Remove("ctls-aid", TagValue(d, 0x9F06));
-                    return 0;
-                case 0xD003: // CAPK: RID(5) index(1) ...
-                    Put("capk", Hex(d.Take(6).ToArray()), d);
-                    return 0;
-                case 0xD001:
-                    reply = Get("capk", Hex(d));
-                    return reply == null ? 0x0A : 0;
-                case 0xD004:
-                    Remove("capk", Hex(d.Take(6).ToArray()));
-                    return 0;
-                case 0xD005:
-                    Remove("capk", null);
-                    return 0;
-                case 0xD006: // RID list
-                    reply = Keys("capk").Select(k => k.Substring(0, 10)).Distinct().SelectMany(Bytes).ToArray();
-                    return 0;
-                case 0xD007: // RID + its indexes
-                    key = Hex(d);
-                    reply = d.Concat(Keys("capk").Where(k => k.StartsWith(key)).Select(k => Bytes(k)[5])).ToArray();
-                    return 0;
-                case 0x6006: // emv terminal data: [count][00] TLV
-                    byte[] term = MergeTlv(Get("emv-term", "") ?? new byte[0], d.Skip(2).ToArray());
-                    Put("emv-term", "", term);
-                    return 0;
+                case 0x0400: Put("ctls-term", "", MergeTlv(Get("ctls-term", ""), d)); return 0; // ctls terminal TLV, merged by tag
+                case 0x0302: reply = Get("ctls-term", ""); return 0;
+                case 0x0403: Put("ctls-group", Group(d), d); return 0;  // FFE4 01 gg / DFEE2D 01 gg + TLV
+                case 0x0306: return Found(reply = Get("ctls-group", Group(d)));
+                case 0x0307: reply = All("ctls-group"); return 0;
+                case 0x0405: Remove("ctls-group", Group(d)); return 0;
+                case 0x0402: Put("ctls-aid", TagValue(d, "9f06"), d); return 0; // ctls AID TLV
+                case 0x0305: reply = All("ctls-aid"); return 0;
+                case 0x0404: Remove("ctls-aid", TagValue(d, "9f06")); return 0;
+                case 0xD003: Put("capk", Hex(d.Take(6).ToArray()), d); return 0; // CAPK: RID(5) index(1) ...
+                case 0xD001: return Found(reply = Get("capk", Hex(d)));
+                case 0xD004: Remove("capk", Hex(d.Take(6).ToArray())); return 0;
+                case 0xD005: Remove("capk", null); return 0;
+                case 0xD006: reply = Keys("capk").Select(k => k.Substring(0, 10)).Distinct().SelectMany(Bytes).ToArray(); return 0; // RIDs
+                case 0xD007: reply = d.Concat(Keys("capk").Where(k => k.StartsWith(Hex(d))).Select(k => Bytes(k)[5])).ToArray(); return 0; // RID + indexes
+                case 0x6006: Put("emv-term", "", MergeTlv(Get("emv-term", ""), d.Skip(2).ToArray())); return 0; // [count][00] TLV
                 case 0x6004:
                     byte[] t = Get("emv-term", "") ?? new byte[0];
-                    reply = new byte[] { (byte)CountTlv(t), 0 }.Concat(t).ToArray();
+                    reply = new byte[] { (byte)SplitTlv(t).Count, 0 }.Concat(t).ToArray();
                     return 0;
-                case 0x6005:
-                    Remove("emv-term", null);
+                case 0x6005: Remove("emv-term", null); return 0;
+                case 0x6003: Put("emv-aid", Hex(d.Skip(2).Take(d[0]).ToArray()), d.Skip(2 + d[0]).ToArray()); return 0; // [nameLen][00][name][count][00] TLV
+                case 0x6001: return Found(reply = Get("emv-aid", Hex(d)));
+                case 0x6007: // [count][00] then [len][00][name] each
+                    List<string> names = Keys("emv-aid");
+                    reply = new byte[] { (byte)names.Count, 0 }.Concat(names.SelectMany(k => new byte[] { (byte)(k.Length / 2), 0 }.Concat(Bytes(k)))).ToArray();
                     return 0;
-                case 0x6003: // emv AID: [nameLen][00][name][count][00] TLV
-                    Put("emv-aid", Hex(d.Skip(2).Take(d[0]).ToArray()), d.Skip(2 + d[0]).ToArray());
-                    return 0;
-                case 0x6001:
-                    reply = Get("emv-aid", Hex(d));
-                    return reply == null ? 0x0A : 0;
-                case 0x6007: // AID list: [count][00] then [len][00][name] each
-                    List<byte> list = new List<byte> { (byte)Keys("emv-aid").Count, 0 };
-                    foreach (string k in Keys("emv-aid"))
-                    {
-                        list.Add((byte)(k.Length / 2));
-                        list.Add(0);
-                        list.AddRange(Bytes(k));
-                    }
-                    reply = list.ToArray();
-                    return 0;
-                case 0x6002:
-                    Remove("emv-aid", d.Length == 0 ? null : Hex(d));
-                    return 0;
-                case 0x600A: // emv CAPK
-                    Put("emv-capk", Hex(d.Take(6).ToArray()), d);
-                    return 0;
-                case 0x6008:
-                    reply = Get("emv-capk", Hex(d));
-                    return reply == null ? 0x0A : 0;
-                case 0x600B:
-                    reply = Keys("emv-capk").SelectMany(Bytes).ToArray();
-                    return 0;
-                case 0x6009:
-                    Remove("emv-capk", d.Length == 0 ? null : Hex(d.Take(6).ToArray()));
-                    return 0;
-                case 0x6016: // terminal major configuration
-                    Put("emv-major", "", d);
-                    return 0;
-                case 0x6015:
-                    reply = Get("emv-major", "");
-                    return reply == null ? 0x0A : 0;
+                case 0x6002: Remove("emv-aid", d.Length == 0 ? null : Hex(d)); return 0;
+                case 0x600A: Put("emv-capk", Hex(d.Take(6).ToArray()), d); return 0;
+                case 0x6008: return Found(reply = Get("emv-capk", Hex(d)));
+                case 0x600B: reply = Keys("emv-capk").SelectMany(Bytes).ToArray(); return 0;
+                case 0x6009: Remove("emv-capk", d.Length == 0 ? null : Hex(d.Take(6).ToArray())); return 0;
+                case 0x6016: Put("emv-major", "", d); return 0; // terminal major configuration
+                case 0x6015: return Found(reply = Get("emv-major", ""));
             }
             return -1;
         }
 
+        static int Found(byte[] reply) => reply == null ? 0x0A : 0;
+
         static string Group(byte[] d)
         {
-            string h = Hex(d).ToUpper();
-            if (h.StartsWith("FFE401") && d.Length > 3)
-            {
-                return d[3].ToString();
-            }
-            return h.StartsWith("DFEE2D01") && d.Length > 4 ? d[4].ToString() : "0";
+            string h = Hex(d);
+            return h.StartsWith("ffe401") && d.Length > 3 ? d[3].ToString() : h.StartsWith("dfee2d01") && d.Length > 4 ? d[4].ToString() : "0";
         }
 
         static void Put(string store, string key, byte[] value)
         {
             lock (stateLock)
-            {
                 cfg[store + "|" + key] = Hex(value);
-            }
             SaveState();
         }
 
         static byte[] Get(string store, string key)
         {
+            string v;
             lock (stateLock)
-            {
-                string v;
                 return cfg.TryGetValue(store + "|" + key, out v) ? Bytes(v) : null;
-            }
         }
 
         static List<string> Keys(string store)
         {
             lock (stateLock)
-            {
                 return cfg.Keys.Where(k => k.StartsWith(store + "|")).Select(k => k.Substring(store.Length + 1)).ToList();
-            }
         }
 
-        static byte[] All(string store)
-        {
-            return Keys(store).SelectMany(k => Get(store, k)).ToArray();
-        }
+        static byte[] All(string store) => Keys(store).SelectMany(k => Get(store, k)).ToArray();
 
         // key null: the whole store.
         static void Remove(string store, string key)
         {
             lock (stateLock)
-            {
                 foreach (string k in cfg.Keys.Where(k => k.StartsWith(store + "|") && (key == null || k == store + "|" + key)).ToList())
-                {
                     cfg.Remove(k);
-                }
-            }
             SaveState();
         }
 
-        // Splits BER-TLV into (tag hex, whole element); stops at anything malformed.
+        // BER-TLV split into (tag hex, whole element); stops at anything malformed.
         static List<KeyValuePair<string, byte[]>> SplitTlv(byte[] d)
         {
             List<KeyValuePair<string, byte[]>> r = new List<KeyValuePair<string, byte[]>>();
-            int i = 0;
-            while (i < d.Length)
+            for (int i = 0; i < d.Length;)
             {
                 int start = i;
                 if ((d[i++] & 0x1F) == 0x1F)
-                {
-                    while (i < d.Length && (d[i++] & 0x80) != 0)
-                    {
-                    }
-                }
+                    while (i < d.Length && (d[i++] & 0x80) != 0) { }
                 if (i >= d.Length)
-                {
                     break;
-                }
-                int tagEnd = i, len = d[i++];
-                if (len > 0x80)
-                {
-                    int n = len & 0x7F;
+                int tagEnd = i, len = d[i++], n = len > 0x80 ? len & 0x7F : 0;
+                if (n > 0)
                     len = 0;
-                    for (int k = 0; k < n && i < d.Length; k++)
-                    {
-                        len = len << 8 | d[i++];
-                    }
-                }
+                for (int k = 0; k < n && i < d.Length; k++)
+                    len = len << 8 | d[i++];
                 if (i + len > d.Length)
-                {
                     break;
-                }
                 i += len;
                 r.Add(new KeyValuePair<string, byte[]>(Hex(d.Skip(start).Take(tagEnd - start).ToArray()), d.Skip(start).Take(i - start).ToArray()));
             }
@@ -478,62 +347,31 @@ namespace DeviceStandIn
         static byte[] MergeTlv(byte[] old, byte[] add)
         {
             List<KeyValuePair<string, byte[]>> a = SplitTlv(add);
-            return SplitTlv(old).Where(o => !a.Any(n => n.Key == o.Key)).Concat(a).SelectMany(e => e.Value).ToArray();
+            return SplitTlv(old ?? new byte[0]).Where(o => !a.Any(n => n.Key == o.Key)).Concat(a).SelectMany(e => e.Value).ToArray();
         }
 
-        static int CountTlv(byte[] d)
-        {
-            return SplitTlv(d).Count;
-        }
-
-        static string TagValue(byte[] d, int tag)
-        {
-            string t = tag.ToString("x4");
-            foreach (KeyValuePair<string, byte[]> e in SplitTlv(d))
-            {
-                if (e.Key == t)
-                {
-                    return Hex(e.Value.Skip(3).ToArray());
-                }
-            }
-            return "";
-        }
+        static string TagValue(byte[] d, string tag) => SplitTlv(d).Where(e => e.Key == tag).Select(e => Hex(e.Value.Skip(tag.Length / 2 + 1).ToArray())).FirstOrDefault() ?? "";
 
         #endregion
 
         #region state file
 
-        // Plain key=value lines: fw, rt1050, ksn (capture counter) and cfg.<store>|<key> = hex.
+        // Plain key=value lines: fw, rt1050, ksn (capture counter) and cfg.<store>|<key>=<hex>.
         static void LoadState()
         {
             if (statePath == null || !File.Exists(statePath))
-            {
                 return;
-            }
-            foreach (string line in File.ReadAllLines(statePath))
+            foreach (string line in File.ReadAllLines(statePath).Where(x => x.Contains('=')))
             {
-                int c = line.IndexOf('=');
-                if (c < 0)
-                {
-                    continue;
-                }
-                string k = line.Substring(0, c), v = line.Substring(c + 1);
+                string k = line.Substring(0, line.IndexOf('=')), v = line.Substring(line.IndexOf('=') + 1);
                 if (k == "fw")
-                {
                     fw = v;
-                }
                 else if (k == "rt1050")
-                {
                     rt1050 = v;
-                }
                 else if (k == "ksn")
-                {
                     ksnCounter = int.Parse(v);
-                }
                 else if (k.StartsWith("cfg."))
-                {
                     cfg[k.Substring(4)] = v;
-                }
             }
             Log("state read from " + statePath);
         }
@@ -541,15 +379,9 @@ namespace DeviceStandIn
         static void SaveState()
         {
             if (statePath == null)
-            {
                 return;
-            }
             lock (stateLock)
-            {
-                List<string> lines = new List<string> { "fw=" + fw, "rt1050=" + rt1050, "ksn=" + ksnCounter };
-                lines.AddRange(cfg.Select(e => "cfg." + e.Key + "=" + e.Value));
-                File.WriteAllLines(statePath, lines);
-            }
+                File.WriteAllLines(statePath, new[] { "fw=" + fw, "rt1050=" + rt1050, "ksn=" + ksnCounter }.Concat(cfg.Select(e => "cfg." + e.Key + "=" + e.Value)));
         }
 
         #endregion

@@ -1,4 +1,6 @@
 // Stand-in for a card reader (ViVOtech2 frames over a pseudo-terminal or TCP), used to run the SDK here; not part of the product.
+// Usage: mono DeviceStandIn.exe -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>]
+//        [-pin:<digits>] [-pincancel] [-state:<file>]. SIGINT/SIGTERM close the pty (the SDK sees an unplug) and remove the link.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,7 +9,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Mono.Unix;
 using Mono.Unix.Native;
@@ -89,48 +90,34 @@ namespace DeviceStandIn
                 new Thread(PtyLoop) { IsBackground = true }.Start();
             }
             if (tcpPort != 0)
-            {
                 new Thread(TcpLoop) { IsBackground = true }.Start();
-            }
             Log("ready: fw \"" + fw + "\", serial " + serial);
             UnixSignal.WaitAny(new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) });
             stopping = true;
             Log("stopping: unplug");
             if (linkPath != null)
-            {
                 ClosePty();
-            }
             return 0;
         }
 
-        static void Log(string s)
-        {
-            Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + s);
-        }
+        static void Log(string s) => Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + s);
 
-        #region pty and TCP
-
+        // A new pty in raw mode; this program keeps the slave open too, so the SDK can close and reopen it freely.
         static void OpenPty()
         {
             int m = posix_openpt(O_RDWR | O_NOCTTY);
             if (m < 0 || grantpt(m) != 0 || unlockpt(m) != 0)
-            {
                 throw new IOException("posix_openpt failed, errno " + Marshal.GetLastWin32Error());
-            }
             string slave = Marshal.PtrToStringAnsi(ptsname(m));
             int s = open(slave, O_RDWR | O_NOCTTY);
             byte[] t = new byte[256];
             if (s < 0 || tcgetattr(s, t) != 0)
-            {
                 throw new IOException("cannot open " + slave + ", errno " + Marshal.GetLastWin32Error());
-            }
             cfmakeraw(t);
             tcsetattr(s, 0, t);
             unlink(linkPath);
             if (symlink(slave, linkPath) != 0)
-            {
                 throw new IOException("cannot link " + linkPath + ", errno " + Marshal.GetLastWin32Error());
-            }
             lock (ptyLock)
             {
                 masterFd = m;
@@ -146,13 +133,9 @@ namespace DeviceStandIn
             {
                 unlink(linkPath);
                 if (masterFd >= 0)
-                {
                     close(masterFd);
-                }
                 if (slaveFd >= 0)
-                {
                     close(slaveFd);
-                }
                 masterFd = slaveFd = -1;
             }
             Log("pty closed, " + linkPath + " removed");
@@ -169,23 +152,15 @@ namespace DeviceStandIn
                 {
                     if (masterFd >= 0)
                     {
-                        p[0].fd = masterFd;
-                        p[0].events = POLLIN;
-                        p[0].revents = 0;
+                        p[0] = new PollFd { fd = masterFd, events = POLLIN };
                         if (poll(p, 1, 0) > 0 && (p[0].revents & POLLIN) != 0)
-                        {
                             n = (int)read(masterFd, buf, (IntPtr)buf.Length);
-                        }
                     }
                 }
                 if (n > 0)
-                {
                     Feed(pty, buf, n);
-                }
                 else
-                {
                     Thread.Sleep(20);
-                }
             }
         }
 
@@ -211,9 +186,7 @@ namespace DeviceStandIn
             {
                 int n;
                 while ((n = l.Sock.Receive(buf)) > 0)
-                {
                     Feed(l, buf, n);
-                }
             }
             catch (Exception)
             {
@@ -225,42 +198,23 @@ namespace DeviceStandIn
         // Collects bytes and hands each whole frame to Handle (frames may come split or joined).
         static void Feed(Link l, byte[] b, int n)
         {
-            for (int i = 0; i < n; i++)
-            {
-                l.Buf.Add(b[i]);
-            }
+            l.Buf.AddRange(b.Take(n));
             while (true)
             {
                 int h = IndexOfHeader(l.Buf);
-                if (h < 0)
+                int skip = h < 0 ? Math.Max(0, l.Buf.Count - Header.Length + 1) : h;
+                if (skip > 0)
                 {
-                    if (l.Buf.Count >= Header.Length)
-                    {
-                        Log(l.Name + " <- skipped " + Hex(l.Buf.Take(l.Buf.Count - Header.Length + 1).ToArray()));
-                        l.Buf.RemoveRange(0, l.Buf.Count - Header.Length + 1);
-                    }
+                    Log(l.Name + " <- skipped " + Hex(l.Buf.Take(skip).ToArray()));
+                    l.Buf.RemoveRange(0, skip);
+                }
+                if (h < 0 || l.Buf.Count < 14 || l.Buf.Count < 16 + (l.Buf[12] << 8 | l.Buf[13]))
                     return;
-                }
-                if (h > 0)
-                {
-                    Log(l.Name + " <- skipped " + Hex(l.Buf.Take(h).ToArray()));
-                    l.Buf.RemoveRange(0, h);
-                }
-                if (l.Buf.Count < 14)
-                {
-                    return;
-                }
                 int total = 16 + (l.Buf[12] << 8 | l.Buf[13]);
-                if (l.Buf.Count < total)
-                {
-                    return;
-                }
                 byte[] f = l.Buf.Take(total).ToArray();
                 l.Buf.RemoveRange(0, total);
                 lock (handleLock)
-                {
                     Handle(l, f);
-                }
             }
         }
 
@@ -270,13 +224,9 @@ namespace DeviceStandIn
             {
                 int j = 0;
                 while (j < Header.Length && buf[i + j] == Header[j])
-                {
                     j++;
-                }
                 if (j == Header.Length)
-                {
                     return i;
-                }
             }
             return -1;
         }
@@ -307,17 +257,15 @@ namespace DeviceStandIn
             }
             lock (ptyLock)
             {
-                int done = 0;
-                while (masterFd >= 0 && done < frame.Length)
+                for (int done = 0, w; masterFd >= 0 && done < frame.Length; done += w)
                 {
                     byte[] rest = frame.Skip(done).ToArray();
-                    int w = (int)write(masterFd, rest, (IntPtr)rest.Length);
+                    w = (int)write(masterFd, rest, (IntPtr)rest.Length);
                     if (w <= 0)
                     {
                         Log("pty write failed, errno " + Marshal.GetLastWin32Error());
                         break;
                     }
-                    done += w;
                 }
             }
         }
@@ -336,13 +284,10 @@ namespace DeviceStandIn
             ClosePty();
             Thread.Sleep(2000);
             if (!stopping)
-            {
                 OpenPty();
-            }
         }
 
-        #endregion
-
+        // CRC-16/CCITT-FALSE: poly 0x1021, init 0xFFFF.
         static ushort Crc(byte[] d, int n)
         {
             int crc = 0xFFFF;
@@ -350,31 +295,15 @@ namespace DeviceStandIn
             {
                 crc ^= d[i] << 8;
                 for (int k = 0; k < 8; k++)
-                {
                     crc = (crc & 0x8000) != 0 ? (crc << 1) ^ 0x1021 : crc << 1;
-                }
             }
-            return (ushort)(crc & 0xFFFF);
+            return (ushort)crc;
         }
 
-        static string Hex(byte[] b)
-        {
-            return BitConverter.ToString(b).Replace("-", "").ToLower();
-        }
+        static string Hex(byte[] b) => BitConverter.ToString(b).Replace("-", "").ToLower();
 
-        static byte[] Bytes(string hex)
-        {
-            byte[] b = new byte[hex.Length / 2];
-            for (int i = 0; i < b.Length; i++)
-            {
-                b[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
-            }
-            return b;
-        }
+        static byte[] Bytes(string hex) => Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
 
-        static byte[] Ascii(string s)
-        {
-            return Encoding.ASCII.GetBytes(s);
-        }
+        static byte[] Ascii(string s) => Encoding.ASCII.GetBytes(s);
     }
 }

@@ -547,6 +547,62 @@ namespace GardaTia
             }
         }
 
+        /// <summary>
+        /// Wakes a reader that device_enterStandbyMode put to sleep: a Wake-on-LAN packet (6 x FF,
+        /// then the MAC 16 times) to UDP port 9 of its address. Without an address, the address is
+        /// taken from the path (IP:port) under which the controller keeps that MAC.
+        /// </summary>
+        public static RETURN_CODE device_wakeDevice(string macAddress, string ipAddress)
+        {
+            if (String.IsNullOrEmpty(macAddress))
+            {
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+            }
+            string macHex = macAddress.Replace(":", "").Replace("-", "").ToUpper();
+            byte[] mac = Common.getByteArray(macHex);
+            if (mac == null || mac.Length != 6)
+            {
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+            }
+            List<string> paths = new List<string>();
+            lock (IDT_Device.StandbyDictionary)
+            {
+                foreach (string path in IDT_Device.StandbyDictionary.Keys)
+                {
+                    if (IDT_Device.SharedController.getMacFromDict(path).ToUpper() == macHex)
+                    {
+                        paths.Add(path);
+                    }
+                }
+                if (String.IsNullOrEmpty(ipAddress) && paths.Count > 0)
+                {
+                    ipAddress = paths[0].Split(':')[0];
+                }
+                if (String.IsNullOrEmpty(ipAddress))
+                {
+                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
+                }
+                byte[] packet = new byte[6 + 16 * 6];
+                for (int i = 0; i < 6; i++)
+                {
+                    packet[i] = 0xFF;
+                }
+                for (int i = 0; i < 16; i++)
+                {
+                    Array.Copy(mac, 0, packet, 6 + i * 6, 6);
+                }
+                using (System.Net.Sockets.UdpClient client = new System.Net.Sockets.UdpClient())
+                {
+                    client.Send(packet, packet.Length, ipAddress, 9);
+                }
+                foreach (string path in paths)
+                {
+                    IDT_Device.StandbyDictionary.Remove(path);
+                }
+            }
+            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+        }
+
         #endregion
 
         #region syslog
@@ -1398,10 +1454,10 @@ namespace GardaTia
             return comm.isSRED;
         }
 
-        // spontaneous card frames (83 00) reach the callback only while getEvent is set (MilaRex_parse)
+        // the per-device form of IDT_Device.monitorNetworkForDevices
         public void device_listenForNotifications(bool enable)
         {
-            comm.getEvent = enable;
+            IDT_Device.monitorNetworkForDevices(enable);
         }
 
         /// <summary>
@@ -1435,20 +1491,31 @@ namespace GardaTia
             }
         }
 
+        /// <summary>
+        /// Polls the ICC reader status until the card is taken out (as MilaRex_parse waits for it),
+        /// then marks the removal and, on the Augusta, turns its ICC LED off.
+        /// </summary>
         public void device_listenForCardRemoval()
         {
-            // card removal is reported by the parser while the reader is polled
             MilaRexComm c = comm;
-            byte[] status = null;
-            for (int i = 0; i < 60 && c.cardSwiped == false; i++)
+            byte present = 1;
+            for (int j = 0; j < 60 && present > 0; j++)
             {
                 c.bypassCheck = true;
-                if (device_pollCardReader(ref status) != RETURN_CODE.RETURN_CODE_DO_SUCCESS || status == null || status.Length == 0 || (status[0] & 0x02) == 0)
+                if (comm.icc.icc_getICCReaderStatus(ref present) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    break;
+                    return;
                 }
-                Common.pause(500);
+                if (present > 0)
+                {
+                    Common.pause(500);
+                }
             }
+            if (present > 0)
+            {
+                return;
+            }
+            c.cardRemoved = true;
             if (AUGUSTA && c._ledStatus > 0)
             {
                 device_controlLED_ICC(0, 0);
@@ -1567,16 +1634,6 @@ namespace GardaTia
                 }
             }
             return device_controlLED(led, (byte)(ledON ? 1 : 0), 0, 0);
-        }
-
-        public RETURN_CODE device_sendBeep(int time)
-        {
-            return device_buzzerOnOff();
-        }
-
-        public RETURN_CODE device_controlBeep(int index, int frequency, int duration)
-        {
-            return device_buzzerOnOff();
         }
 
         /// <summary>
@@ -1725,9 +1782,51 @@ namespace GardaTia
             return device_updateFirmwareType(FIRMWARE_TYPE.FIRMWARE_TYPE_External_EMV_CTL2, File.ReadAllBytes(path), address, false);
         }
 
+        /// <summary>
+        /// ADF mode (C7 C7 FF 01 on / FF 00 off); the reader reboots into the mode (MilaRexComm.willReboot).
+        /// </summary>
+        public RETURN_CODE adf_setADFMode(bool enable)
+        {
+            byte[] obuf = null;
+            if (!NEO2)
+            {
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+            }
+            return device_sendVivoCommandP2_ext(0xC7, 0xC7, new byte[] { 0xFF, (byte)(enable ? 0x01 : 0x00) }, ref obuf, 5000);
+        }
+
+        /// <summary>
+        /// Module versions of the ADF SDK (C7 C7 03 00) or application (C7 C7 03 01), as the
+        /// controller reads them before an ADF update.
+        /// </summary>
+        public RETURN_CODE adf_getModuleBytes(ADF_TYPE type, ref List<byte[]> adfInfo)
+        {
+            byte[] obuf = null;
+            if (!NEO2)
+            {
+                return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+            }
+            RETURN_CODE rETURN_CODE = device_sendVivoCommandP2_ext(0xC7, 0xC7, new byte[] { 0x03, (byte)type }, ref obuf, 5000);
+            if (rETURN_CODE == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                adfInfo = new List<byte[]> { obuf };
+            }
+            return rETURN_CODE;
+        }
+
         #endregion
 
         #region functions whose frames none of the SDK's readers here define
+
+        public RETURN_CODE device_controlBeep(int index, int frequency, int duration)
+        {
+            return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+        }
+
+        public RETURN_CODE device_sendBeep(int time)
+        {
+            return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
+        }
 
         public bool device_isTTK()
         {
@@ -2059,17 +2158,7 @@ namespace GardaTia
             return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
         }
 
-        public RETURN_CODE adf_getModuleBytes(ADF_TYPE type, ref List<byte[]> adfInfo)
-        {
-            return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
-        }
-
         public RETURN_CODE adf_getModuleInfo(ADF_TYPE type, ref List<ADF_Info> adfInfo)
-        {
-            return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
-        }
-
-        public RETURN_CODE adf_setADFMode(bool enable)
         {
             return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
         }

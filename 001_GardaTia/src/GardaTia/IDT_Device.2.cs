@@ -225,7 +225,7 @@ namespace GardaTia
 
                 return checkSDKStatus(ident);
             }
-            resetUSB();
+            _dev.resetUSB();
             setclearArrays(true);
             _dev._lastSP = 2;
             return _emv.emv_activateTransaction(timeout, tags, forceOnline, isFastEMV);
@@ -269,7 +269,7 @@ namespace GardaTia
                 return checkSDKStatus(ident);
             }
             setclearArrays(true);
-            resetUSB();
+            _dev.resetUSB();
             setclearArrays(true);
             _dev.__amount= amount;
             _dev.__amtOther= amtOther;
@@ -327,7 +327,7 @@ namespace GardaTia
 
             }
             setclearArrays(true);
-            resetUSB();
+            _dev.resetUSB();
             setclearArrays(true);
             _dev.__timeout = timeout;
             _dev.__fallbackEMV = true;

@@ -207,7 +207,7 @@ namespace GardaTia
 		   string ident = "")
         {
 			return IDT_Device.SharedController.ctls_startTransaction(amount, amtOther, exponent, type, timeout, tags, false,
-			         false, false,
+			         false,
 			         ident);
         }
 		public RETURN_CODE device_activateTransaction(int timeout, byte[] tags, byte[] options = null, bool isFastEMV = false, string ident = "")
@@ -220,7 +220,7 @@ namespace GardaTia
 		         string ident = "")
         {
 			return IDT_Device.SharedController.ctls_startTransaction(amount, amtOther, exponent, type, timeout, tags, false, 
-			   false, false,
+			   false,
 			   ident);
         }
 

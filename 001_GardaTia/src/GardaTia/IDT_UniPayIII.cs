@@ -210,7 +210,7 @@ namespace GardaTia
 	    /// <param name="tags">A string of BER-TLV tags followed by their corresponding values</param>
         /// <param name="tlv">A string of BER-TLV data containing the response</param>
         /// <returns>A value from the RETURN_CODE enum defining whether this method succeeded, and if not, the type of error</returns>
-	    public RETURN_CODE emv_retrieveTransactionResult(byte[] tags, ref byte[] tlv) { return IDT_Device.SharedController.emv_retrieveTransactionResult(tags, ref tlv); }
+	    public RETURN_CODE emv_retrieveTransactionResult(byte[] tags, ref IDTTransactionData tlv) { return IDT_Device.SharedController.emv_retrieveTransactionResult(tags, ref tlv); }
 	    /// <summary>
 	    /// Remove contact chip EMV application such that emv_retrieveAIDList(…) returns 0 applications.
 	    /// Default EMV applications are restored when all applications are removed or when emv_setApplicationData(…) is called.
@@ -356,7 +356,7 @@ namespace GardaTia
         /// <param name="name">The name for the created AID configuration</param>
         /// <param name="tlv">Additional TLV chip card AID specific configuration parameters</param>
         /// <returns>A value from the RETURN_CODE enum defining whether this method succeeded, and if not, the type of error</returns>
-	    public RETURN_CODE ctls_setApplicationData(byte[] name, byte[] tlv) { return IDT_Device.SharedController.ctls_setApplicationData(name, tlv); }
+	    public RETURN_CODE ctls_setApplicationData(byte[] name, byte[] tlv) { return IDT_Device.SharedController.ctls_setApplicationData(tlv); }
 	    /// <summary>
 	    /// Set contact chip CAPK.
 	    /// </summary>

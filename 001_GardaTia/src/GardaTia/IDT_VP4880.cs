@@ -603,7 +603,8 @@ namespace GardaTia
         //! \return The response code of this command.
         public RETURN_CODE ctls_getAllConfigurationGroups()
         {
-            return IDT_Device.SharedController.ctls_getAllConfigurationGroups();
+            byte[][] response = null;
+            return IDT_Device.SharedController.ctls_getAllConfigurationGroups(ref response);
         }
 
         //! IDG command data: 0xE0 0x06.

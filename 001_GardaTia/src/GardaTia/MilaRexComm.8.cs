@@ -297,7 +297,7 @@ namespace GardaTia
                     // Start IP LOOP
                     try
                     {
-                        ipclient.ReceiveTimeout = Timeout.Infinite;
+                        ipclient.ReceiveTimeout = 0;
                         int bytes = 0;
                         bool readMore = true;
                         int bufPosIP = 0;

@@ -39,7 +39,7 @@ namespace GardaTia
         public int _isQCKB;
         public bool isQCKB { get => _isQCKB == 1; }
         public bool qcKBMode;
-        public string PATH;
+        public string PATH = "";
         public int COM;
         private string _COM_LINUX;
         /// <summary>

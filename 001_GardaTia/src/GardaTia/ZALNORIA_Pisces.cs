@@ -149,7 +149,7 @@ namespace GardaTia
 
         public RETURN_CODE lcd_captureSignature(int timeout)
         {
-            return ZALNORIA_Device.SharedController.lcd_captureSignature(timeout);
+            return ZALNORIA_Device.SharedController.lcd_captureSignature(timeout, 1);
         }
 
         public static RETURN_CODE lcd_clearDisplay()
@@ -173,7 +173,7 @@ namespace GardaTia
 
         public static void emv_autoAuthenticate(bool authenticate, byte[] tags)
         {
-            ZALNORIA_Device.emv_autoAuthenticate(authenticate, tags);
+            ZALNORIA_Device.emv_autoAuthenticateTags(authenticate, tags);
         }
 
         public static void emv_allowFallback(bool allow)
@@ -433,7 +433,8 @@ namespace GardaTia
 
         public RETURN_CODE ctls_getAllConfigurationGroups()
         {
-            return ZALNORIA_Device.SharedController.ctls_getAllConfigurationGroups();
+            byte[][] response = null;
+            return ZALNORIA_Device.SharedController.ctls_getAllConfigurationGroups(ref response);
         }
 
         public RETURN_CODE device_setBurstMode(byte mode)

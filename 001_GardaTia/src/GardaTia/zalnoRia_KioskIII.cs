@@ -160,7 +160,7 @@ namespace GardaTia
         /// <param name="my_Callback">Delegate callback.</param>
         public static void setCallback(GardaTia.CallBack my_Callback)
         {
-            GardaTia.ZALNORIA_Device.setCallback(my_Callback);
+            ZALNORIA_Device.setCallback(my_Callback);
         }
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace GardaTia
         /// <param name="my_Callback">Delegate callback.</param>
         public static void setCallback( IntPtr my_Callback, System.Threading.SynchronizationContext context)
         {
-            GardaTia.ZALNORIA_Device.setCallback(my_Callback, context);
+            ZALNORIA_Device.setCallback(my_Callback, context);
         }
 
         /// <summary>

@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using GardaTia;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>The SDK on a real pseudo-terminal: the test plays the reader on the master side.</summary>
+    public class SerialTransportTests
+    {
+        [DllImport("libc")] private static extern int posix_openpt(int flags);
+        [DllImport("libc")] private static extern int grantpt(int fd);
+        [DllImport("libc")] private static extern int unlockpt(int fd);
+        [DllImport("libc")] private static extern IntPtr ptsname(int fd);
+        [DllImport("libc")] private static extern int read(int fd, byte[] buf, IntPtr count);
+        [DllImport("libc")] private static extern int write(int fd, byte[] buf, IntPtr count);
+        [DllImport("libc")] private static extern int poll(short[] fds, uint nfds, int timeout);
+        [DllImport("libc")] private static extern int close(int fd);
+
+        private static byte[] Reply(byte cmd, string data)
+        {
+            return Common.grsiP2Command(cmd, 0x00, Encoding.ASCII.GetBytes(data), true);
+        }
+
+        /// <summary>Answers each request frame from the SDK with what answer returns, written as the writes it lists.</summary>
+        private static void Reader(string port, Func<byte, byte, List<byte[]>> answer, Action<int> test)
+        {
+            int fd = posix_openpt(2 | 0x100); // O_RDWR | O_NOCTTY
+            Assert.True(fd >= 0 && grantpt(fd) == 0 && unlockpt(fd) == 0);
+            Environment.SetEnvironmentVariable("GARDATIA_COM" + port, Marshal.PtrToStringAnsi(ptsname(fd)));
+            bool done = false;
+            var reader = new Thread(() =>
+            {
+                var buf = new List<byte>();
+                var chunk = new byte[256];
+                var pfd = new short[] { 0, 1, 0, 0 }; // struct pollfd { int fd; short events (POLLIN); short revents; }
+                BitConverter.GetBytes(fd).CopyTo(chunk, 0);
+                pfd[0] = BitConverter.ToInt16(chunk, 0); pfd[1] = BitConverter.ToInt16(chunk, 2); pfd[2] = 1;
+                while (!done)
+                {
+                    if (poll(pfd, 1, 100) <= 0 || (pfd[3] & 1) == 0) continue;
+                    int n = read(fd, chunk, (IntPtr)chunk.Length);
+                    for (int i = 0; i < n; i++) buf.Add(chunk[i]);
+                    while (buf.Count >= 16 && buf.Count >= 16 + buf[12] * 256 + buf[13])
+                    {
+                        byte cmd = buf[10], sub = buf[11];
+                        buf.RemoveRange(0, 16 + buf[12] * 256 + buf[13]);
+                        foreach (var w in answer(cmd, sub))
+                        {
+                            Thread.Sleep(150);
+                            write(fd, w, (IntPtr)w.Length);
+                        }
+                    }
+                }
+            }) { IsBackground = true };
+            reader.Start();
+            try
+            {
+                Assert.True(IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_NEO2, int.Parse(port), 115200));
+                test(int.Parse(port));
+            }
+            finally
+            {
+                Profile.closeAllDevices();
+                done = true;
+                reader.Join();
+                close(fd);
+            }
+        }
+
+        [Fact]
+        public void SplitResponseIsReassembled()
+        {
+            Reader("91", (cmd, sub) =>
+            {
+                var frame = cmd == 0x12 ? Reply(0x12, "9876543210") : Reply(cmd, "VP3300 USB NEO v1.01.090");
+                return new List<byte[]> { frame.Subarray(0, 7), frame.Subarray(7, frame.Length - 7) };
+            }, port =>
+            {
+                string version = "";
+                Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.device_getFirmwareVersion(ref version, ""));
+                Assert.Equal("VP3300 USB NEO v1.01.090", version);
+            });
+        }
+
+        [Fact]
+        public void JoinedFramesAreSplitAndEachDelivered()
+        {
+            byte[] second = Reply(0x29, "second v1.00.002");
+            var received = new List<string>();
+            IDT_Device.setCallback((type, state, data, card, emv, rc, ident) =>
+            {
+                if (state == DeviceState.DataReceived && data != null) lock (received) received.Add(Common.getHexStringFromBytes(data));
+            });
+            Reader("92", (cmd, sub) =>
+            {
+                if (cmd == 0x12) return new List<byte[]> { Reply(0x12, "9876543210") };
+                var joined = new List<byte>(Reply(cmd, "first v1.00.001"));
+                joined.AddRange(second);
+                return new List<byte[]> { joined.ToArray() };
+            }, port =>
+            {
+                string version = "";
+                Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.device_getFirmwareVersion(ref version, ""));
+                Assert.Equal("first v1.00.001", version);
+                for (int i = 0; i < 20 && !received.Contains(Common.getHexStringFromBytes(second)); i++) Thread.Sleep(100);
+                lock (received) Assert.Contains(Common.getHexStringFromBytes(second), received);
+            });
+            IDT_Device.setCallback(null);
+        }
+    }
+
+    internal static class ByteArrayExtensions
+    {
+        public static byte[] Subarray(this byte[] a, int start, int length)
+        {
+            var r = new byte[length];
+            Array.Copy(a, start, r, 0, length);
+            return r;
+        }
+    }
+}

@@ -637,7 +637,7 @@ namespace FWUtility
 
             // Any result other than RKI_NOT_SUPPORTED counts as PKI. t then holds the certificate
             // type that populateList also uses: 0 no PKI certificate, 1 demo, 2 production.
-            bool isPKI = !(IDT_Device.SharedController.device_certificateType(out t, ident) == RETURN_CODE.RETURN_CODE_FAILED_NOT_PKI_DEVICE);
+            bool isPKI = !(IDT_Device.SharedController.device_certificateType(ref t, ident) == RETURN_CODE.RETURN_CODE_FAILED_NOT_PKI_DEVICE);
             bool isMulti = false;
             // Multi-key mode asks the server for multi-key lists and tags each label with "-M".
             if (mode == 2)
@@ -662,7 +662,7 @@ namespace FWUtility
                     bool production = false;
                     bool found = false;
                     bool multi = false;
-                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, ref errorStr, ref availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         if (errorStr != null && errorStr.Length > 0)
                         {
@@ -693,7 +693,7 @@ namespace FWUtility
                         demoP = "Production";
                         production = true;
                         availableKeys = null;
-                        if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                        if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, ref errorStr, ref availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                         {
                             if (errorStr != null && errorStr.Length > 0)
                             {
@@ -768,7 +768,7 @@ namespace FWUtility
                     }
 
 
-                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, ref errorStr, ref availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         if (errorStr != null && errorStr.Length > 0)
                         {
@@ -839,7 +839,7 @@ namespace FWUtility
                 bool production = false;
                 bool found = false;
                 bool multi = false;
-                if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, ref errorStr, ref availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     if (errorStr != null && errorStr.Length > 0)
                     {
@@ -864,7 +864,7 @@ namespace FWUtility
                     demoP = "Production";
                     production = true;
                     availableKeys = null;
-                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, out errorStr, out availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                    if (IDT_Device.SharedController.device_getRKIStatus(production, isMulti, ref errorStr, ref availableKeys, ident) == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
                         if (errorStr != null && errorStr.Length > 0)
                         {
@@ -973,13 +973,13 @@ namespace FWUtility
             // matching the pid is listed.
             if (comm.pid != 0x4470)
             {
-                RETURN_CODE code = IDT_Device.SharedController.device_certificateType(out t, ident);
+                RETURN_CODE code = IDT_Device.SharedController.device_certificateType(ref t, ident);
                 // While the reader answers RKI_IN_PROGRESS_WAIT, it is asked again up to 20 more
                 // times, 200 ms apart.
                 for (int i = 0; code == RETURN_CODE.RETURN_CODE_SDK_BUSY_RKI_UPDATE && i < 20; i++)
                 {
                     Common.pause(200);
-                    code = IDT_Device.SharedController.device_certificateType(out t, ident);
+                    code = IDT_Device.SharedController.device_certificateType(ref t, ident);
                 }
             }
 

@@ -16,6 +16,7 @@ namespace PinPadBridgeService
             svc = new PinPadBridgeService();
             AppDomain.CurrentDomain.DomainUnload += (a, b) => { svc.Stop(); };
             svc.Start();
+            if (AppDomain.CurrentDomain.IsDefaultAppDomain()) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite); // run alone: serve until stopped
         }
     }
 }

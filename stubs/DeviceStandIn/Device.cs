@@ -39,6 +39,7 @@ namespace DeviceStandIn
                 case 0x4C4C: SyslogList(l, d); return;                                 // [is1050][recursive][getFileSize]
                 case 0x4C52: SyslogRead(l, d); return;                                 // [is1050][name]
                 case 0x6201: CapturePin(l, d); return;
+                case 0x0240 when card != null: TapCard(l); return;
                 case 0xF0FC:
                 case 0xF0FD: // LCD line 1 / line 2
                     Console.WriteLine("LCD line " + (sub == 0xFC ? 1 : 2) + ": " + Encoding.ASCII.GetString(d));
@@ -65,6 +66,7 @@ namespace DeviceStandIn
                     Log(v == null ? "no version string in the image, keeping " + fw : "new firmware " + v);
                     fw = v ?? fw;
                     inBoot = false;
+                    image.Clear(); // the next update (maybe sent from the bootloader, without C7 41) starts a new image
                     SaveState();
                     Reboot(l);
                     return;
@@ -91,6 +93,8 @@ namespace DeviceStandIn
                         Reboot(l);
                     return;
             }
+            if (Rki(l, cmd, sub, d))
+                return;
             byte[] reply;
             int status = Config(cmd, sub, d, out reply);
             Send(l, cmd, (byte)Math.Max(status, 0), reply); // anything else: status 00, no data
@@ -134,6 +138,17 @@ namespace DeviceStandIn
                 byte[] head = Ascii("\0" + file.Length + type + "\0");
                 Send(l, 0x83, 0, head.Concat(file.Skip(i * chunk).Take(chunk)).ToArray());
             }
+        }
+
+        // Activate transaction with -card: no answer until the customer taps, 1.5 s later; then 02 00 with the card's TLV.
+        static void TapCard(Link l)
+        {
+            new Thread(() =>
+            {
+                Thread.Sleep(1500);
+                Log("card tapped");
+                Send(l, 0x02, 0, Bytes(card));
+            }) { IsBackground = true }.Start();
         }
 
         #region PIN

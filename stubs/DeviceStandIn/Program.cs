@@ -1,6 +1,7 @@
 // Stand-in for a card reader (ViVOtech2 frames over a pseudo-terminal or TCP), used to run the SDK here; not part of the product.
 // Usage: mono DeviceStandIn.exe -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>]
-//        [-pin:<digits>] [-pincancel] [-state:<file>]. SIGINT/SIGTERM close the pty (the SDK sees an unplug) and remove the link.
+//        [-pin:<digits>] [-pincancel] [-card:<hex TLV>] [-state:<file>]. -card is the card a customer taps after a
+//        contactless transaction starts (02 40). SIGINT/SIGTERM close the pty (the SDK sees an unplug) and remove the link.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,7 +28,7 @@ namespace DeviceStandIn
     {
         static readonly byte[] Header = Encoding.ASCII.GetBytes("ViVOtech2\0");
         static string fw = "VP3300 USB NEO v1.01.090", serial = "1234567890", hw = "VP3300 HW Rev A", bl = "V3.10.003", rt1050 = "RT1050 v1.00.000";
-        static string linkPath, syslogDir, statePath, pin = "1234";
+        static string linkPath, syslogDir, statePath, pin = "1234", card;
         static bool pinCancel, inBoot;
         static int tcpPort, ksnCounter, rtType;
         static readonly List<byte> image = new List<byte>(), rtImage = new List<byte>();
@@ -74,13 +75,14 @@ namespace DeviceStandIn
                     case "syslog": syslogDir = v; break;
                     case "pin": pin = v; break;
                     case "pincancel": pinCancel = true; break;
+                    case "card": card = v; break;
                     case "state": statePath = v; break;
                     default: Console.Error.WriteLine("unknown option " + a); return 2;
                 }
             }
             if (linkPath == null && tcpPort == 0)
             {
-                Console.Error.WriteLine("usage: DeviceStandIn -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>] [-pin:] [-pincancel] [-state:<file>]");
+                Console.Error.WriteLine("usage: DeviceStandIn -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>] [-pin:] [-pincancel] [-card:<hex TLV>] [-state:<file>]");
                 return 2;
             }
             LoadState();
@@ -201,6 +203,16 @@ namespace DeviceStandIn
             l.Buf.AddRange(b.Take(n));
             while (true)
             {
+                if (l.Buf.Count > 0 && l.Buf[0] == 0x02) // NGA frame (RevA RKI): 02, body length LE 2, body, LRC, SUM, 03
+                {
+                    if (l.Buf.Count < 3 || l.Buf.Count < 6 + (l.Buf[1] | l.Buf[2] << 8))
+                        return;
+                    byte[] body = l.Buf.Skip(3).Take(l.Buf[1] | l.Buf[2] << 8).ToArray();
+                    l.Buf.RemoveRange(0, body.Length + 6);
+                    lock (handleLock)
+                        HandleNga(l, body);
+                    continue;
+                }
                 int h = IndexOfHeader(l.Buf);
                 int skip = h < 0 ? Math.Max(0, l.Buf.Count - Header.Length + 1) : h;
                 if (skip > 0)
@@ -240,7 +252,12 @@ namespace DeviceStandIn
             ushort crc = Crc(f.ToArray(), f.Count);
             f.Add((byte)(crc >> 8));
             f.Add((byte)crc);
-            byte[] frame = f.ToArray();
+            Write(l, f.ToArray());
+        }
+
+        // Writes one whole frame to the link, after a short pause.
+        static void Write(Link l, byte[] frame)
+        {
             Thread.Sleep(100);
             Log(l.Name + " -> " + Hex(frame));
             if (l.Sock != null)

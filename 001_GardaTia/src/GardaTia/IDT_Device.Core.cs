@@ -774,7 +774,9 @@ namespace GardaTia
         /// <summary>Raw bytes read from (received) or written to the comm.</summary>
         public static void sendStreamCallback(MilaRexComm comm, byte[] data, bool received)
         {
-            sendCallback(received ? DeviceState.StreamReceived : DeviceState.StreamSent, data, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident, true, comm.getDeviceType());
+            // off the comm's thread: a host that waits for a reply on the thread its callback
+            // marshals to (002 on its UI thread) would otherwise hold up the reply itself
+            ThreadPool.QueueUserWorkItem(_ => sendCallback(received ? DeviceState.StreamReceived : DeviceState.StreamSent, data, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident, true, comm.getDeviceType()));
         }
 
         public static void sendButtonCallback(ushort screenID, ushort itemID, string screenName, string buttonName, bool isLongPress, string ident, buttonCallback callback)

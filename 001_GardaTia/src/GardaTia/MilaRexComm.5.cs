@@ -601,7 +601,7 @@ namespace GardaTia
             {
                 return;
             }
-            IDT_Device.myCallbackIP(deviceType, DeviceState.FileTransfer, data, null, null, transactionResultCode, ident);
+            IDT_Device.sendCallback(DeviceState.FileTransfer, data, null, null, transactionResultCode, ident, true, deviceType);
         }
 
         public void DataReceived(byte[] data, bool fromRemoteAPI = false, bool fromKB = false)

@@ -473,6 +473,9 @@ namespace GardaTia
                                 bytes = myPortstream.Read(buffer, (int)bufPos, buffer.Length - bufPos);
                                 if (bytes == 0)
                                 {
+                                    serialThreadRunning = false;
+                                    if (rebootPending)
+                                        return; // the reader hung up to reboot: waitForSerial reopens the port
                                     Profile.connectionDict.Remove(this);
 
                                     // to cancel read

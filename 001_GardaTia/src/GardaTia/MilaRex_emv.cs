@@ -142,7 +142,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3300;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VENDIII;
             }
         }
         private bool VENDI

@@ -286,6 +286,12 @@ namespace GardaTia
         internal static void announce(MilaRexComm comm)
         {
             IDT_Device.setDeviceType(comm.deviceType, comm.connection, comm.protocol, comm.ident, comm.pid);
+            if (IDT_Device.myCallback == null && IDT_Device.getIPCallback(comm.ident, false) == null)
+            {
+                // no host callback yet: the next discoverDevice tells the host of this reader
+                lock (unheard) { unheard.Add(comm); }
+                return;
+            }
             IDT_Device.sendCallback(DeviceState.Connected, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
         }
 
@@ -393,7 +399,18 @@ namespace GardaTia
             {
                 _indiscoverDevice = false;
             }
+            List<MilaRexComm> pending;
+            lock (unheard) { pending = new List<MilaRexComm>(unheard); unheard.Clear(); }
+            foreach (MilaRexComm c in pending)
+            {
+                bool known;
+                lock (connectionDict) { known = connectionDict.Contains(c); }
+                if (known) { announce(c); }
+            }
         }
+
+        /// <summary>Readers opened while the host had no callback set (see announce).</summary>
+        private static readonly List<MilaRexComm> unheard = new List<MilaRexComm>();
 
         public static void devListChanged(object sender, EventArgs e)
         {
@@ -572,6 +589,7 @@ namespace GardaTia
                 {
                     return;
                 }
+                if (!noUSBMonitoring) { try { scanUSB(true); } catch (Exception) { } } // readers already attached are open when setCallbackIP returns
                 monitorThread = new Thread(() =>
                 {
                     while (true)

@@ -1093,7 +1093,7 @@ namespace GardaTia.RKIWeb
                 return false;
             }
 
-            if (temp1.Substring(0, 9) != (cmdBeginIdentify + "Y"))
+            if (!temp1.StartsWith(cmdBeginIdentify + "Y"))
             {
                 strOutputLog = (strOutputLog + (DateTime.UtcNow.ToString() + ": " + temp1) + "\r\n");
                 return false;
@@ -1106,7 +1106,7 @@ namespace GardaTia.RKIWeb
             //****************************************
             cmd = "55524B4936";
 
-            temp1 = temp1.Substring(9, temp1.Length - 9);
+            temp1 = temp1.Substring(10, temp1.Length - 10);
             if (siprot == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 cmd40 = Common.getByteArray(temp1);
@@ -1175,7 +1175,7 @@ namespace GardaTia.RKIWeb
                 return false;
             }
 
-            if (temp1.Substring(0, 9) != (cmdBeginIdentify + "Y"))
+            if (!temp1.StartsWith(cmdBeginIdentify + "Y"))
             {
                 strOutputLog = (strOutputLog + (DateTime.UtcNow.ToString() + ": " + "Error receiving keys." + "\r\n"));
                 return false;
@@ -1184,7 +1184,7 @@ namespace GardaTia.RKIWeb
             strOutputLog = (strOutputLog + (DateTime.UtcNow.ToString() + ": " + "Received key from the host." + "\r\n"));
             cmd = "55524B4937";
 
-            temp1 = temp1.Substring(9, temp1.Length - 9);
+            temp1 = temp1.Substring(10, temp1.Length - 10);
             if (siprot == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 cmd40 = Common.getByteArray(temp1);
@@ -1240,7 +1240,7 @@ namespace GardaTia.RKIWeb
                 return false;
             }
 
-            if (temp1.Substring(0, 9) != (cmdBeginIdentify + "Y"))
+            if (!temp1.StartsWith(cmdBeginIdentify + "Y"))
             {
                 strOutputLog = (strOutputLog + (DateTime.UtcNow.ToString() + ": " + temp1.Substring(9, temp1.Length - 9) + "\r\n"));
                 return false;
@@ -1529,7 +1529,7 @@ namespace GardaTia.RKIWeb
                     ZALNORIA_Device.aLog("CALL DRKI Web Service FAILED 1: " + strOutputLog);
                     return false;
                 }
-                if (strHex.Substring(0, 9) != "MILAREX01Y")
+                if (!strHex.StartsWith("MILAREX01Y"))
                 {
                     strOutputLog = (strOutputLog + strHex + "\r\n");
                     strOutputLog = (strOutputLog + "Error RKI identifying device.\r\n");
@@ -1542,7 +1542,7 @@ namespace GardaTia.RKIWeb
                 //****************************************
                 // STEP 4: key request command to the device
                 //****************************************
-                strweb = strHex.Substring(9, strHex.Length - 9).ToUpper();
+                strweb = strHex.Substring(10, strHex.Length - 10).ToUpper();
                 timeOut = (int)TIME_Out.TIMEOUT_10000MS;
 
                 if (comm != null)
@@ -1656,7 +1656,7 @@ namespace GardaTia.RKIWeb
                     ZALNORIA_Device.aLog(" CALL DRKK Web Service FAILED 1" + strOutputLog);
                     return false;
                 }
-                if (strHex.Substring(0, 9) != "MILAREX02Y")
+                if (!strHex.StartsWith("MILAREX02Y"))
                 {
                     strOutputLog = (strOutputLog + "Error receiving keys.");
                     ZALNORIA_Device.aLog(" CALL DRKK Web Service FAILED 2" + strOutputLog);
@@ -1668,7 +1668,7 @@ namespace GardaTia.RKIWeb
                 //****************************************
                 // STEP 6: Send response from Host server to the device
                 //****************************************
-                strweb = strHex.Substring(9, strHex.Length - 9).ToUpper();
+                strweb = strHex.Substring(10, strHex.Length - 10).ToUpper();
                 timeOut = (int)TIME_Out.TIMEOUT_10000MS;
 
                 //For SECUREMAG the ITP Command flag is set back to TRUE
@@ -1784,7 +1784,7 @@ namespace GardaTia.RKIWeb
                     ZALNORIA_Device.aLog(" CALL DRKV Web Service FAILED 1: " + strOutputLog);
                     return false;
                 }
-                if (strHex.Substring(0, 9) != "MILAREX03Y")
+                if (!strHex.StartsWith("MILAREX03Y"))
                 {
                     strOutputLog = (strOutputLog + strHex + "\r\n");
                     strOutputLog = (strOutputLog + "Host failed to verify device key.\r\n");
@@ -1845,14 +1845,14 @@ namespace GardaTia.RKIWeb
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            if (webResponse.Substring(0, 9) != "MILAREX01Y")
+            if (!webResponse.StartsWith("MILAREX01Y"))
             {
                 strOutputLog = (strOutputLog + (webResponse.Substring(9, webResponse.Length - 9) + "\r\n"));
                 strOutputLog = (strOutputLog + "Failed to initiate RKI.\r\n");
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            numbbytes = 9;
+            numbbytes = 10;
 
             //3.1.2a	If the host server’s initial response to the device includes the optional device group string:
             int devGroupLength = 0;
@@ -1931,7 +1931,7 @@ namespace GardaTia.RKIWeb
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            if (webResponse.Substring(0, 9) != "MILAREX02Y")
+            if (!webResponse.StartsWith("MILAREX02Y"))
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
                 strOutputLog = (strOutputLog + "Host key request failed.\r\n");
@@ -1945,7 +1945,7 @@ namespace GardaTia.RKIWeb
             //****************************************
 
             timeOut = 3000;
-            webResponse = webResponse.Substring(9, webResponse.Length - 9);
+            webResponse = webResponse.Substring(10, webResponse.Length - 10);
             rmksNonce = webResponse.Substring(0, 32);
             strData = webResponse.Substring(32, webResponse.Length - 32);
 
@@ -2004,7 +2004,7 @@ namespace GardaTia.RKIWeb
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            if (webResponse.Substring(0, 9) == "MILAREX03M")
+            if (webResponse.StartsWith("MILAREX03M"))
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
 
@@ -2014,14 +2014,14 @@ namespace GardaTia.RKIWeb
 
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
-            else if (webResponse.Substring(0, 9) != "MILAREX03Y")
+            else if (!webResponse.StartsWith("MILAREX03Y"))
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
                 strOutputLog = (strOutputLog + "Host failed to verify device key.\r\n");
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            webResponse = webResponse.Substring(9, webResponse.Length - 9);
+            webResponse = webResponse.Substring(10, webResponse.Length - 10);
             rkmsBB = webResponse.Substring(0, 1);
 
             if (comm != null)
@@ -2123,14 +2123,14 @@ namespace GardaTia.RKIWeb
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            if (webResponse.Substring(0, 9) != "MILAREX01Y")
+            if (!webResponse.StartsWith("MILAREX01Y"))
             {
                 strOutputLog = (strOutputLog + (webResponse.Substring(9, webResponse.Length - 9) + "\r\n"));
                 strOutputLog = (strOutputLog + "Failed to initiate RKI.\r\n");
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            numbbytes = 9;
+            numbbytes = 10;
 
             //3.1.2a	If the host server’s initial response to the device includes the optional device group string:
             int devGroupLength = 0;
@@ -2209,7 +2209,7 @@ namespace GardaTia.RKIWeb
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            if (webResponse.Substring(0, 9) != "MILAREX02Y")
+            if (!webResponse.StartsWith("MILAREX02Y"))
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
                 strOutputLog = (strOutputLog + "Host key request failed.\r\n");
@@ -2223,7 +2223,7 @@ namespace GardaTia.RKIWeb
             //****************************************
 
             timeOut = 3000;
-            webResponse = webResponse.Substring(9, webResponse.Length - 9);
+            webResponse = webResponse.Substring(10, webResponse.Length - 10);
             rmksNonce = webResponse.Substring(0, 32);
             strData = webResponse.Substring(32, webResponse.Length - 32);
 
@@ -2283,24 +2283,24 @@ namespace GardaTia.RKIWeb
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            if (webResponse.Substring(0, 9) == "MILAREX03M")
+            if (webResponse.StartsWith("MILAREX03M"))
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
-                webResponse = webResponse.Substring(9, webResponse.Length - 9);
+                webResponse = webResponse.Substring(10, webResponse.Length - 10);
                 rkmsBB = "M";
 
                 retcode = EndSecureTask(ref webResponse);
 
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
-            else if (webResponse.Substring(0, 9) != "MILAREX03Y")
+            else if (!webResponse.StartsWith("MILAREX03Y"))
             {
                 strOutputLog = (strOutputLog + (webResponse + "\r\n"));
                 strOutputLog = (strOutputLog + "Host failed to verify device key.\r\n");
                 return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
-            webResponse = webResponse.Substring(9, webResponse.Length - 9);
+            webResponse = webResponse.Substring(10, webResponse.Length - 10);
             rkmsBB = webResponse.Substring(0, 1);
 
             retcode = EndSecureTask(ref webResponse);

@@ -241,7 +241,8 @@ namespace FWUtility
         /// <summary>
         /// Writes the ident's accumulated log to logs\success or logs\failure under the program
         /// folder, only while Enable Log is checked. For ident "A:B" finishing at 14:03:09 the file
-        /// is A_B_14-03-09.txt, because colons are not allowed in Windows file names. A second log
+        /// is A_B_14-03-09.txt, because colons are not allowed in Windows file names (nor the slashes
+        /// of a Linux tty path in the ident, "/dev/ttyS0:B" gives _dev_ttyS0_B_...). A second log
         /// for the same ident within the same second overwrites the first. Every exception is
         /// swallowed, so a failed write never interrupts update reporting.
         /// </summary>
@@ -265,10 +266,10 @@ namespace FWUtility
                     }
 
                     // The failure path is built first and replaced only when isSuccess is true.
-                    fileName = failureFolder + "\\" + ident.Replace(":", "_") + "_" + DateTime.Now.ToString("HH-mm-ss") + ".txt";
+                    fileName = failureFolder + "\\" + ident.Replace(":", "_").Replace("/", "_") + "_" + DateTime.Now.ToString("HH-mm-ss") + ".txt";
                     if (isSuccess)
                     {
-                        fileName = successFolder + "\\" + ident.Replace(":", "_") + "_" + DateTime.Now.ToString("HH-mm-ss") + ".txt";
+                        fileName = successFolder + "\\" + ident.Replace(":", "_").Replace("/", "_") + "_" + DateTime.Now.ToString("HH-mm-ss") + ".txt";
                     }
 
                     StringBuilder sb = new StringBuilder();

@@ -32,7 +32,7 @@ namespace BridgeServiceWrapper
             UpdateInterval = Convert.ToInt32(ConfigurationManager.AppSettings["UpdateInterval"]);
             ManifestUrl = ConfigurationManager.AppSettings["ManifestUrl"];
             AllowAutomaticUpdates = bool.Parse(ConfigurationManager.AppSettings["AllowAutomaticUpdates"]);
-            updaterFilePath = @"C:\ProgramData\quatanor\tmp";
+            updaterFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "quatanor", "tmp"); // C:\ProgramData\quatanor\tmp on Windows
         }
 
         public void Start()
@@ -107,10 +107,10 @@ namespace BridgeServiceWrapper
 
             try
             {
-                using (var zip = ZipFile.Read(updaterFilePath + @"\" + remoteManifestInfo.Archive))
+                using (var zip = ZipFile.Read(Path.Combine(updaterFilePath, remoteManifestInfo.Archive)))
                 {
-                    Directory.CreateDirectory(updaterFilePath + @"\extract");
-                    zip.ExtractAll(updaterFilePath + @"\extract", ExtractExistingFileAction.OverwriteSilently);
+                    Directory.CreateDirectory(Path.Combine(updaterFilePath, "extract"));
+                    zip.ExtractAll(Path.Combine(updaterFilePath, "extract"), ExtractExistingFileAction.OverwriteSilently);
                 }
             }
             catch (Exception exception)
@@ -126,7 +126,7 @@ namespace BridgeServiceWrapper
 
             try
             {
-                foreach (var newFilePath in Directory.GetFiles(updaterFilePath + @"\extract"))
+                foreach (var newFilePath in Directory.GetFiles(Path.Combine(updaterFilePath, "extract")))
                 {
                     var fileName = Path.GetFileName(newFilePath);
 
@@ -167,7 +167,7 @@ namespace BridgeServiceWrapper
                 {
                     using (var stream = new MemoryStream(webClient.DownloadData(DownloadArchiveSource + remoteManifestInfo.Archive)))
                     {
-                        using (var writeStream = new FileStream(updaterFilePath + @"\" + remoteManifestInfo.Archive, FileMode.Create, FileAccess.Write))
+                        using (var writeStream = new FileStream(Path.Combine(updaterFilePath, remoteManifestInfo.Archive), FileMode.Create, FileAccess.Write))
                         {
                             var data = new byte[stream.Length];
                             stream.Read(data, 0, (int)stream.Length);
@@ -186,10 +186,10 @@ namespace BridgeServiceWrapper
 
             try
             {
-                if (File.Exists(updaterFilePath + @"\" + remoteManifestInfo.Archive))
+                if (File.Exists(Path.Combine(updaterFilePath, remoteManifestInfo.Archive)))
                 {
                     byte[] hash;
-                    using (var openFileStream = File.OpenRead(updaterFilePath + @"\" + remoteManifestInfo.Archive))
+                    using (var openFileStream = File.OpenRead(Path.Combine(updaterFilePath, remoteManifestInfo.Archive)))
                     {
                         hash = new MD5CryptoServiceProvider().ComputeHash(openFileStream);
                     }
@@ -205,7 +205,7 @@ namespace BridgeServiceWrapper
                 }
                 else
                 {
-                    Log.Error("Unable to find file : " + updaterFilePath + @"\" + remoteManifestInfo.Archive);
+                    Log.Error("Unable to find file : " + Path.Combine(updaterFilePath, remoteManifestInfo.Archive));
                 }
             }
             catch (Exception exception)

@@ -236,6 +236,8 @@ namespace GardaTia
         private bool _captureMSR;
         private bool _WorldPayActive;
         private bool _WorldNetActive;
+        public WorldPay worldPay;
+        public bool WPLicense;
         private string _firmwareVersion;
         private int _fwResponseCode;
         private bool _lcdDisplayDetected;

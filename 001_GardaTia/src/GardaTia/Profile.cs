@@ -286,11 +286,11 @@ namespace GardaTia
         internal static void announce(MilaRexComm comm)
         {
             IDT_Device.setDeviceType(comm.deviceType, comm.connection, comm.protocol, comm.ident, comm.pid);
-            if (IDT_Device.myCallback == null && IDT_Device.getIPCallback(comm.ident, false) == null)
+            Delegate host = hostCallback(comm);
+            lock (heardBy) { heardBy[comm] = host; }
+            if (host == null)
             {
-                // no host callback yet: the next discoverDevice tells the host of this reader
-                lock (unheard) { unheard.Add(comm); }
-                return;
+                return; // no host callback yet: a later discoverDevice tells the host of this reader
             }
             IDT_Device.sendCallback(DeviceState.Connected, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS, comm.ident);
         }
@@ -399,18 +399,28 @@ namespace GardaTia
             {
                 _indiscoverDevice = false;
             }
-            List<MilaRexComm> pending;
-            lock (unheard) { pending = new List<MilaRexComm>(unheard); unheard.Clear(); }
-            foreach (MilaRexComm c in pending)
+            // a host that set its callback after a reader was opened hears of it now (002 discovers, then sets it)
+            foreach (MilaRexComm c in getAllComms())
             {
+                Delegate was;
                 bool known;
-                lock (connectionDict) { known = connectionDict.Contains(c); }
-                if (known) { announce(c); }
+                lock (heardBy) { known = heardBy.TryGetValue(c, out was); }
+                if (known && hostCallback(c) != null && !Equals(was, hostCallback(c))) { announce(c); }
             }
         }
 
-        /// <summary>Readers opened while the host had no callback set (see announce).</summary>
-        private static readonly List<MilaRexComm> unheard = new List<MilaRexComm>();
+        /// <summary>The host callback each opened reader was announced to (null: none was set).</summary>
+        private static readonly Dictionary<MilaRexComm, Delegate> heardBy = new Dictionary<MilaRexComm, Delegate>();
+
+        private static Delegate hostCallback(MilaRexComm comm)
+        {
+            return (Delegate)IDT_Device.getIPCallback(comm.ident, false) ?? IDT_Device.myCallback;
+        }
+
+        private static List<MilaRexComm> getAllComms()
+        {
+            lock (connectionDict) { return new List<MilaRexComm>(connectionDict); }
+        }
 
         public static void devListChanged(object sender, EventArgs e)
         {

@@ -1,7 +1,4 @@
-using Libs;
-using IDT_MOBILE_DEVICE;
 using Newtonsoft.Json;
-using MilaRex;
 
 namespace GardaTia
 {

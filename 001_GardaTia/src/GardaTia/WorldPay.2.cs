@@ -768,7 +768,7 @@ namespace GardaTia
 				}
             }
 		}
-        void endTransaction(IDT_DEVICE_Types sender, string reason, RETURN_CODE return_code, EMV_RESULT_CODE emvCode, string ident, IDTTransactionData _cardData, bool storedTransaction = false)
+        void endTransaction(IDT_DEVICE_Types sender, string reason, RETURN_CODE return_code, EMV_RESULT_CODE emvCode, string ident, IDTTransactionData _cardData = null, bool storedTransaction = false)
         {
             if (reason != null && reason.ToUpper().StartsWith ("ERROR")) 
 			{

@@ -692,7 +692,7 @@ namespace GardaTia
 				String kernelVersion = null;
 				IDT_Device.SharedController.emv_getEMVKernelVersion(ref kernelVersion, data.deviceID);
 				String model = null;
-				IDT_Device.SharedController.getModel(ref model, data.deviceID);
+				IDT_Device.SharedController.config_getModelNumber(ref model, data.deviceID);
 				if (kernelVersion == null)
 				{
 					kernelVersion = "";

@@ -8,11 +8,6 @@ using Newtonsoft.Json;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
-using WorldPayCommon;
-using nacs.commontypes;
-using nacs.adapter.WorldPay;
-using nacs.adapter.WorldPay.TransactionService;
-using nacs.adapter.WorldPay.PfLocalPaymentAuthorizationService;
 
 namespace GardaTia
 {
@@ -28,7 +23,7 @@ namespace GardaTia
                 {
                     if (Profile.connectionDict != null && Profile.connectionDict.Count == 1)
                     {
-                        _ident = Profile.connectionDict[0]._ident;
+                        _ident = Profile.connectionDict[0].ident;
                     }
                 }
 

@@ -306,6 +306,10 @@ namespace GardaTia
             {
                 connectionDict.Remove(comm);
             }
+            lock (usbSerialComms)
+            {
+                hostClosed.Add(comm);
+            }
             comm.deviceClose();
             if (comm.ident.Equals(IDT_Device._path))
             {
@@ -345,6 +349,7 @@ namespace GardaTia
         private static readonly object discoverLock = new object();
         /// <summary>Readers of GARDATIA_USB_SERIAL by tty path.</summary>
         private static Dictionary<string, MilaRexComm> usbSerialComms = new Dictionary<string, MilaRexComm>();
+        private static HashSet<MilaRexComm> hostClosed = new HashSet<MilaRexComm>();
         private static Thread monitorThread;
 
         private static bool isUSBSerial(MilaRexComm comm)
@@ -518,7 +523,8 @@ namespace GardaTia
                 {
                     continue;
                 }
-                if (present && !registered)
+                // a reader the host closed stays closed until it is plugged again or a discovery asks for it
+                if (present && !registered && (comm == null || !hostClosed.Contains(comm) || _indiscoverDevice))
                 {
                     MilaRexDevices r = tableRow(entry.Value);
                     MilaRexComm c = new MilaRexComm
@@ -551,6 +557,7 @@ namespace GardaTia
                     lock (usbSerialComms)
                     {
                         usbSerialComms.Remove(entry.Key);
+                        hostClosed.Remove(comm);
                     }
                     if (registered)
                     {

@@ -89,7 +89,7 @@ namespace Security.Tests
         [Fact]
         public void JoinedFramesAreSplitAndEachDelivered()
         {
-            byte[] second = Reply(0x29, "second v1.00.002");
+            byte[] first = Reply(0x29, "first v1.00.001"), second = Reply(0x29, "second v1.00.002");
             var received = new List<string>();
             IDT_Device.setCallback((type, state, data, card, emv, rc, ident) =>
             {
@@ -98,16 +98,19 @@ namespace Security.Tests
             Reader("92", (cmd, sub) =>
             {
                 if (cmd == 0x12) return new List<byte[]> { Reply(0x12, "9876543210") };
-                var joined = new List<byte>(Reply(cmd, "first v1.00.001"));
+                var joined = new List<byte>(first);
                 joined.AddRange(second);
                 return new List<byte[]> { joined.ToArray() };
             }, port =>
             {
                 string version = "";
                 Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.device_getFirmwareVersion(ref version, ""));
-                Assert.Equal("first v1.00.001", version);
-                for (int i = 0; i < 20 && !received.Contains(Common.getHexStringFromBytes(second)); i++) Thread.Sleep(100);
-                lock (received) Assert.Contains(Common.getHexStringFromBytes(second), received);
+                // each frame of the joined write arrives whole and on its own; the SDK hands them on as
+                // separate tasks, so either may answer the command and the other reaches the callback
+                Assert.Contains(version, new[] { "first v1.00.001", "second v1.00.002" });
+                string other = Common.getHexStringFromBytes(version.StartsWith("first") ? second : first);
+                for (int i = 0; i < 20 && !received.Contains(other); i++) Thread.Sleep(100);
+                lock (received) Assert.Contains(other, received);
             });
             IDT_Device.setCallback(null);
         }

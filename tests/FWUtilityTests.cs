@@ -225,11 +225,35 @@ namespace Security.Tests
                 Assert.Contains("Standby Mode Successful", app.Output(ident));
                 Assert.Contains("Wake Executed Successful", app.Output(ident));
                 lock (reader.Log) Assert.Contains("<- 5669564f746563683200f003", reader.Log.ToString()); // the standby command (F0 03)
+                // the wake packets go to 127.0.0.1:9, by IP with the MAC the reader gave at standby, then by that MAC
+                string magic = "wake: magic packet for 020000003300, this reader wakes";
+                Assert.True(app.Until(() => { lock (reader.Log) return reader.Log.ToString().Contains(magic); }, 5000), reader.Log.ToString());
+                app.Answers.Enqueue(ip);
+                app.ClickMenu("standbyModeToolStripMenuItem");
+                app.Answers.Enqueue("020000003300");
+                app.ClickMenu("wakeDeviceByMACToolStripMenuItem");
+                Assert.True(app.Until(() => { lock (reader.Log) return reader.Log.ToString().Split('\n').Count(l => l.Contains(magic)) == 2; }, 5000), reader.Log.ToString());
 
                 app.Do(() => app.Field<ListBox>("connectedDevicesList").SelectedItem = ident);
                 app.ClickMenu("disconnectToolStripMenuItem");
                 Assert.Empty(app.Devices());
                 Assert.True(app.Until(() => { lock (reader.Log) return reader.Log.ToString().Contains("closed"); }, 5000));
+            }
+        }
+
+        [Fact]
+        public void SerialPort_ConnectsOnTheListedPortAtTheChosenBaud()
+        {
+            using (var reader = new StandIn("", "/dev/ttyS57"))
+            using (var app = new FormRun("ViVOconfig Write", ""))
+            {
+                app.ClickMenu("b19200");
+                app.Answers.Enqueue("57");
+                app.ClickMenu("vP3300ToolStripMenuItem");
+                string ident = null;
+                Assert.True(app.Until(() => (ident = app.Devices().FirstOrDefault(d => d.StartsWith(reader.Tty + ":"))) != null, 10000), string.Join(",", app.Boxes));
+                Assert.Equal(19200, GardaTia.Profile.getComm(ident).baudRate);
+                Assert.DoesNotContain("No COM Ports", app.Boxes);
             }
         }
 

@@ -61,9 +61,9 @@ namespace Security.Tests
         private readonly string args;
         public readonly System.Text.StringBuilder Log = new System.Text.StringBuilder();
 
-        public StandIn(string options = "")
+        public StandIn(string options = "", string tty = null)
         {
-            Tty = Path.Combine(Dir, "ttyGT0");
+            Tty = tty ?? Path.Combine(Dir, "ttyGT0");
             args = "-link:" + Tty + " -state:" + Path.Combine(Dir, "state") + " " + options;
             Plug();
         }

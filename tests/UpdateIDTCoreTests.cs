@@ -74,11 +74,27 @@ namespace Security.Tests
             using (var reader = new StandIn("-serial:SN0080001"))
             {
                 var env = new Dictionary<string, string> { { "GARDATIA_COM7", reader.Tty } };
-                var r = Run.Program(Exe, "-device:14 -interface:1 -port:7 -baud:115200", env);
+                var r = Run.Program(Exe, "-device:14 -interface:1 -port:7 -baud:115200 -start:KB", env);
                 Assert.Equal(0, r.code);
                 Assert.Contains("Device Type: VP3300 (SERIAL)", r.output);
+                Assert.Contains("WARNING: -start parameter not valid on a device that is not connected through USB", r.output);
                 Assert.Contains("Serial Number: SN0080001", r.output);
                 Assert.Contains("Final Result Code: 0x0", r.output);
+            }
+        }
+
+        [Fact]
+        public void UsbInterfaceModeSwitchedAtStartAndFinish()
+        {
+            using (var reader = new StandIn())
+            {
+                var r = Run.Program(Exe, "-interface:0 -start:KB -finish:HID", Usb(reader));
+                Assert.Equal(0, r.code);
+                Assert.Contains("Device Type: VP3300 (USB)", r.output);
+                Assert.Contains("Switching into KB mode successful", r.output);
+                Assert.Contains("Switching into HID mode successful", r.output);
+                Assert.Matches("USB interface mode KB[\\s\\S]*USB interface mode HID", reader.Log.ToString());
+                Assert.Contains("usb=HID", reader.State);
             }
         }
 

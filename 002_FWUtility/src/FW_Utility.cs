@@ -2259,12 +2259,14 @@ namespace FWUtility
             {
                 foreach (string p in portNames)
                 {
-                    if (p != null && p.StartsWith("COM"))
+                    // Mono on Linux names port N /dev/ttyS<N>, the path the SDK opens for COM N
+                    string number = p == null ? null : p.StartsWith("COM") ? p.Substring(3) : p.StartsWith("/dev/ttyS") ? p.Substring(9) : null;
+                    if (number != null)
                     {
                         int val = 0;
                         try
                         {
-                            val = Convert.ToInt32(p.Substring(3));
+                            val = Convert.ToInt32(number);
                             if (connectedDevicesList.Items.Count > 0)
                             {
                                 foreach (object j in connectedDevicesList.Items)

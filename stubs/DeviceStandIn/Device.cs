@@ -36,6 +36,8 @@ namespace DeviceStandIn
                 case 0x2903: Send(l, cmd, 0, Ascii(BootVersion)); return;              // bootloader version
                 case 0x2904: Send(l, cmd, 0, Ascii(rt1050)); return;                   // RT1050 firmware version
                 case 0x1201: Send(l, 0x12, 0, Ascii(serial)); return;                  // serial number
+                case 0xD111:
+                case 0xD11B: Send(l, cmd, 0, Bytes(mac)); return;                      // [option] MAC address (one for all interfaces)
                 case 0x4C4C: SyslogList(l, d); return;                                 // [is1050][recursive][getFileSize]
                 case 0x4C52: SyslogRead(l, d); return;                                 // [is1050][name]
                 case 0x6201: CapturePin(l, d); return;
@@ -44,6 +46,13 @@ namespace DeviceStandIn
                 case 0xF0FD: // LCD line 1 / line 2
                     Console.WriteLine("LCD line " + (sub == 0xFC ? 1 : 2) + ": " + Encoding.ASCII.GetString(d));
                     Send(l, 0xF0, 0, null);
+                    return;
+                case 0x04F0: // USB interface mode [01 keyboard, 00 HID]; the reader re-enumerates
+                    usbMode = d.Length > 0 && d[0] == 0x01 ? "KB" : "HID";
+                    Log("USB interface mode " + usbMode);
+                    SaveState();
+                    Send(l, cmd, 0, null);
+                    Reboot(l);
                     return;
                 case 0x7705: // reboot (and the VP3300 resets)
                 case 0xD130:
@@ -383,6 +392,8 @@ namespace DeviceStandIn
                     fw = v;
                 else if (k == "rt1050")
                     rt1050 = v;
+                else if (k == "usb")
+                    usbMode = v;
                 else if (k == "ksn")
                     ksnCounter = int.Parse(v);
                 else if (k.StartsWith("cfg."))
@@ -396,7 +407,7 @@ namespace DeviceStandIn
             if (statePath == null)
                 return;
             lock (stateLock)
-                File.WriteAllLines(statePath, new[] { "fw=" + fw, "rt1050=" + rt1050, "ksn=" + ksnCounter }.Concat(cfg.Select(e => "cfg." + e.Key + "=" + e.Value)));
+                File.WriteAllLines(statePath, new[] { "fw=" + fw, "rt1050=" + rt1050, "usb=" + usbMode, "ksn=" + ksnCounter }.Concat(cfg.Select(e => "cfg." + e.Key + "=" + e.Value)));
         }
 
         #endregion

@@ -27,7 +27,7 @@ namespace DeviceStandIn
     static partial class Program
     {
         static readonly byte[] Header = Encoding.ASCII.GetBytes("ViVOtech2\0");
-        static string fw = "VP3300 USB NEO v1.01.090", serial = "1234567890", hw = "VP3300 HW Rev A", bl = "V3.10.003", rt1050 = "RT1050 v1.00.000";
+        static string fw = "VP3300 USB NEO v1.01.090", serial = "1234567890", hw = "VP3300 HW Rev A", bl = "V3.10.003", rt1050 = "RT1050 v1.00.000", usbMode = "HID", mac = "020000003300";
         static string linkPath, syslogDir, statePath, pin = "1234", card;
         static bool pinCancel, inBoot;
         static int tcpPort, ksnCounter, rtType;
@@ -92,7 +92,10 @@ namespace DeviceStandIn
                 new Thread(PtyLoop) { IsBackground = true }.Start();
             }
             if (tcpPort != 0)
+            {
                 new Thread(TcpLoop) { IsBackground = true }.Start();
+                new Thread(WakeLoop) { IsBackground = true }.Start();
+            }
             Log("ready: fw \"" + fw + "\", serial " + serial);
             UnixSignal.WaitAny(new[] { new UnixSignal(Signum.SIGINT), new UnixSignal(Signum.SIGTERM) });
             stopping = true;
@@ -178,6 +181,28 @@ namespace DeviceStandIn
                 Link l = new Link { Name = "tcp " + s.RemoteEndPoint, Sock = s };
                 Log(l.Name + " connected");
                 new Thread(() => TcpClientLoop(l)) { IsBackground = true }.Start();
+            }
+        }
+
+        // Wake-on-LAN packets (6 x FF, then a MAC 16 times) on 127.0.0.1:9; binding port 9 needs root.
+        static void WakeLoop()
+        {
+            UdpClient udp;
+            try
+            {
+                udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 9));
+            }
+            catch (SocketException e)
+            {
+                Log("no wake listener on 127.0.0.1:9: " + e.Message);
+                return;
+            }
+            IPEndPoint from = null;
+            while (!stopping)
+            {
+                byte[] p = udp.Receive(ref from);
+                string target = p.Length == 102 && p.Take(6).All(b => b == 0xFF) ? Hex(p.Skip(6).Take(6).ToArray()) : null;
+                Log(target == null ? "wake: not a magic packet" : "wake: magic packet for " + target + (target == mac.ToLower() ? ", this reader wakes" : ""));
             }
         }
 

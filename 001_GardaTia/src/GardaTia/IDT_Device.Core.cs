@@ -508,11 +508,17 @@ namespace GardaTia
         }
 
         /// <summary>
-        /// Wakes a reader in standby: a Wake-on-LAN packet to its MAC address (broadcast) and/or IP
-        /// address; with neither, the serial reader. The reader leaves the standby list.
+        /// Wakes a reader in standby: a Wake-on-LAN packet (6 x FF, then the MAC 16 times) to UDP port 9
+        /// of its IP address. With only the MAC, the packet goes to the readers put into standby under
+        /// that MAC (broadcast when none is known); with only the IP address, it carries the MAC kept
+        /// for that reader; with neither, the serial reader. The reader leaves the standby list.
         /// </summary>
         public static RETURN_CODE device_wakeDevice(string macAddress = "", string ipAddress = "")
         {
+            if (string.IsNullOrEmpty(macAddress) && !string.IsNullOrEmpty(ipAddress))
+            {
+                macAddress = SharedController.getMacFromDict(ipAddress);
+            }
             byte[] mac = string.IsNullOrEmpty(macAddress) ? null : Common.getByteArray(macAddress.Replace(":", "").Replace("-", ""));
             if (mac != null && mac.Length != 6)
             {
@@ -529,17 +535,26 @@ namespace GardaTia
                 {
                     Array.Copy(mac, 0, packet, 6 + i * 6, 6);
                 }
+                List<string> targets;
+                lock (StandbyDictionary)
+                {
+                    targets = !string.IsNullOrEmpty(ipAddress) ? new List<string> { ipAddress }
+                        : StandbyDictionary.Keys.Where(path => SharedController.getMacFromDict(path).Equals(Common.getHexStringFromBytes(mac), StringComparison.OrdinalIgnoreCase)).ToList();
+                }
                 using (UdpClient udp = new UdpClient())
                 {
                     udp.EnableBroadcast = true;
-                    if (!string.IsNullOrEmpty(ipAddress))
+                    foreach (string target in targets)
                     {
                         string host = null;
                         int port = 0;
-                        MilaRexComm.parseIP(ipAddress, false, ref host, ref port);
+                        MilaRexComm.parseIP(target, false, ref host, ref port);
                         udp.Send(packet, packet.Length, host, 9);
                     }
-                    udp.Send(packet, packet.Length, new IPEndPoint(IPAddress.Broadcast, 9));
+                    if (targets.Count == 0)
+                    {
+                        udp.Send(packet, packet.Length, new IPEndPoint(IPAddress.Broadcast, 9));
+                    }
                 }
             }
             lock (StandbyDictionary)

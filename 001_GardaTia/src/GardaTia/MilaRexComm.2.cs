@@ -109,7 +109,8 @@ namespace GardaTia
         }
         public DEVICE_INTERFACE_Types getDeviceConnection()
         {
-            return connection;
+            // a USB reader that shows up as a tty (GARDATIA_USB_SERIAL) is a USB reader on a serial transport
+            return Profile.isUSBSerial(this) ? DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB : connection;
         }
         public DEVICE_PROTOCOL_Types getDeviceProtocol()
         {

@@ -764,7 +764,7 @@ namespace GardaTia
                     this.rebootPending = false;
                 }
 
-                if (this.rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
+                if (this.rebootPending && (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                 {
                     RETURN_CODE rv2 = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     lock(MilaRexComm.rebootLock)

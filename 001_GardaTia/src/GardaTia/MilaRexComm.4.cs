@@ -171,7 +171,7 @@ namespace GardaTia
                             IDT_Device.sendDataSentCallback(deviceType, finalCmd, ident);
                         }
 
-                        if (rebootPending && (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
+                        if (rebootPending && (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
                         {
                             startRB();
                         }
@@ -723,7 +723,7 @@ namespace GardaTia
             {
                 return processCommand(data, ref response, true, timeout);
             }
-            if (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
+            if (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
             {
                 if (usbDevice == null)
                     return RETURN_CODE.RETURN_CODE_FAILED;
@@ -788,7 +788,7 @@ namespace GardaTia
                 injectedCommandByte = aucmpData[10];
             }
 
-            if (getDeviceConnection() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
+            if (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
             {
                 if (usbDevice == null)
                 {

@@ -547,62 +547,6 @@ namespace GardaTia
             }
         }
 
-        /// <summary>
-        /// Wakes a reader that device_enterStandbyMode put to sleep: a Wake-on-LAN packet (6 x FF,
-        /// then the MAC 16 times) to UDP port 9 of its address. Without an address, the address is
-        /// taken from the path (IP:port) under which the controller keeps that MAC.
-        /// </summary>
-        public static RETURN_CODE device_wakeDevice(string macAddress, string ipAddress)
-        {
-            if (String.IsNullOrEmpty(macAddress))
-            {
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
-            }
-            string macHex = macAddress.Replace(":", "").Replace("-", "").ToUpper();
-            byte[] mac = Common.getByteArray(macHex);
-            if (mac == null || mac.Length != 6)
-            {
-                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
-            }
-            List<string> paths = new List<string>();
-            lock (IDT_Device.StandbyDictionary)
-            {
-                foreach (string path in IDT_Device.StandbyDictionary.Keys)
-                {
-                    if (IDT_Device.SharedController.getMacFromDict(path).ToUpper() == macHex)
-                    {
-                        paths.Add(path);
-                    }
-                }
-                if (String.IsNullOrEmpty(ipAddress) && paths.Count > 0)
-                {
-                    ipAddress = paths[0].Split(':')[0];
-                }
-                if (String.IsNullOrEmpty(ipAddress))
-                {
-                    return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
-                }
-                byte[] packet = new byte[6 + 16 * 6];
-                for (int i = 0; i < 6; i++)
-                {
-                    packet[i] = 0xFF;
-                }
-                for (int i = 0; i < 16; i++)
-                {
-                    Array.Copy(mac, 0, packet, 6 + i * 6, 6);
-                }
-                using (System.Net.Sockets.UdpClient client = new System.Net.Sockets.UdpClient())
-                {
-                    client.Send(packet, packet.Length, ipAddress, 9);
-                }
-                foreach (string path in paths)
-                {
-                    IDT_Device.StandbyDictionary.Remove(path);
-                }
-            }
-            return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
-        }
-
         #endregion
 
         #region syslog

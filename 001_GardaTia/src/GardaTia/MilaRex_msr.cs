@@ -417,7 +417,7 @@ namespace GardaTia
         public RETURN_CODE msr_switchUSBInterfaceMode(bool bIsUSBKeyboardMode, ref string ident)
         {
             MilaRexComm c = comm;
-            if (!IDG || c.connection != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
+            if (!IDG || c.getDeviceConnection() != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
             if (c.isKB == bIsUSBKeyboardMode)
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -425,6 +425,10 @@ namespace GardaTia
             byte[] response = new byte[1];
             byte[] cmd = Common.grsiP2Command(0x04, 0xF0, new byte[] { (byte)(bIsUSBKeyboardMode ? 0x01 : 0x00) }, false);
             RETURN_CODE rt = idgStatus(response, c.processCommand(cmd, ref response, false, 3000));
+            if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                c.isKB = bIsUSBKeyboardMode;
+            }
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS && c.ident != null && c.ident.Length > 0)
             {
                 // the reopened reader may carry a new ident

@@ -352,7 +352,7 @@ namespace GardaTia
         private static HashSet<MilaRexComm> hostClosed = new HashSet<MilaRexComm>();
         private static Thread monitorThread;
 
-        private static bool isUSBSerial(MilaRexComm comm)
+        internal static bool isUSBSerial(MilaRexComm comm)
         {
             lock (usbSerialComms)
             {

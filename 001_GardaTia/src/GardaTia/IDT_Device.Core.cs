@@ -524,8 +524,14 @@ namespace GardaTia
             {
                 return RETURN_CODE.RETURN_CODE_INVALID_INPUT_PARAMETERS;
             }
+            // the readers put into standby under this MAC
+            List<string> macPaths = new List<string>();
             if (mac != null)
             {
+                lock (StandbyDictionary)
+                {
+                    macPaths = StandbyDictionary.Keys.Where(path => SharedController.getMacFromDict(path).Equals(Common.getHexStringFromBytes(mac), StringComparison.OrdinalIgnoreCase)).ToList();
+                }
                 byte[] packet = new byte[6 + 16 * 6];
                 for (int i = 0; i < 6; i++)
                 {
@@ -535,12 +541,7 @@ namespace GardaTia
                 {
                     Array.Copy(mac, 0, packet, 6 + i * 6, 6);
                 }
-                List<string> targets;
-                lock (StandbyDictionary)
-                {
-                    targets = !string.IsNullOrEmpty(ipAddress) ? new List<string> { ipAddress }
-                        : StandbyDictionary.Keys.Where(path => SharedController.getMacFromDict(path).Equals(Common.getHexStringFromBytes(mac), StringComparison.OrdinalIgnoreCase)).ToList();
-                }
+                List<string> targets = string.IsNullOrEmpty(ipAddress) ? macPaths : new List<string> { ipAddress };
                 using (UdpClient udp = new UdpClient())
                 {
                     udp.EnableBroadcast = true;
@@ -567,15 +568,9 @@ namespace GardaTia
                 {
                     StandbyDictionary.Remove(ipAddress);
                 }
-                if (mac != null)
+                foreach (string path in macPaths)
                 {
-                    foreach (string path in StandbyDictionary.Keys.ToList())
-                    {
-                        if (SharedController.getMacFromDict(path).Equals(Common.getHexStringFromBytes(mac), StringComparison.OrdinalIgnoreCase))
-                        {
-                            StandbyDictionary.Remove(path);
-                        }
-                    }
+                    StandbyDictionary.Remove(path);
                 }
             }
             return RETURN_CODE.RETURN_CODE_DO_SUCCESS;

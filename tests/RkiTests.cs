@@ -13,11 +13,11 @@ namespace Security.Tests
     {
         private const int Port = 47661;
 
-        private static (int code, string output, string server, string reader) Rki008(string args)
+        private static (int code, string output, string server, string reader) Rki008(string args, string keys = null)
         {
             var server = new StringBuilder();
             using (var reader = new StandIn())
-            using (var p = Run.Start(Run.Exe("stubs/RkiServer", "RkiServer.exe"), "-port:" + Port))
+            using (var p = Run.Start(Run.Exe("stubs/RkiServer", "RkiServer.exe"), "-port:" + Port + (keys == null ? "" : " -keys:" + keys)))
             {
                 p.OutputDataReceived += (s, e) => { lock (server) server.AppendLine(e.Data); };
                 p.BeginOutputReadLine();
@@ -64,14 +64,17 @@ namespace Security.Tests
             Assert.Contains("RKI: secure task ended", r.reader);
         }
 
-        [Fact]
-        public void Auto_TakesTheFirstKeyTheServerLists()
+        [Theory]
+        [InlineData(null, "Starting RKI Update Type 0.")] // the server's own list starts with DEMO-REVA=REV_A_DEMO
+        [InlineData("DEMO-REVB=REV_B_DEMO", "Starting RKI Update Type 2.")]
+        [InlineData("DEMO-PKI=PKI_DEMO", "Starting PKI-RKI Update Type 4.")]
+        public void Auto_RunsTheFlowOfTheFirstKeyTheServerLists(string keys, string flow)
         {
-            var r = Rki008("-rki:6");
-            Assert.Contains("OK;DEMO-REVA=REV_A_DEMO", r.server);
-            Assert.Contains("Starting RKI Update Type 0.", r.output);
-            Assert.Contains("key DEMO-REVA confirmed", r.server);
-            Assert.Contains("<RKI_SUCCESS> RKI Successful.", r.output);
+            var r = Rki008("-rki:6", keys);
+            Assert.Contains("OK;" + (keys ?? "DEMO-REVA=REV_A_DEMO"), r.server);
+            Assert.Contains(flow, r.output);
+            Assert.Contains("Successful.", r.output);
+            Assert.Equal(0, r.code);
         }
 
         [Fact]

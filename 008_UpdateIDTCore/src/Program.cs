@@ -763,22 +763,22 @@ namespace UpdateIDT_Core
                     }
                     switch (val)
                     {
-                        case RKI_KEY_TYPE.RKI_KEY_TYPE_PKI_DEMO:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_A_PROD:
                             rkiMode = 1;
                             break;
-                        case RKI_KEY_TYPE.RKI_KEY_TYPE_PKI_PROD:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_B_PROD:
                             rkiMode = 3;
                             break;
-                        case RKI_KEY_TYPE.RKI_KEY_TYPE_AUTO:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_PKI_PROD:
                             rkiMode = 5;
                             break;
                         case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_A_DEMO:
                             rkiMode = 0;
                             break;
-                        case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_A_PROD:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_B_DEMO:
                             rkiMode = 2;
                             break;
-                        case RKI_KEY_TYPE.RKI_KEY_TYPE_REV_B_PROD:
+                        case RKI_KEY_TYPE.RKI_KEY_TYPE_PKI_DEMO:
                             rkiMode = 4;
                             break;
                     }

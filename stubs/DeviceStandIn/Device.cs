@@ -41,7 +41,8 @@ namespace DeviceStandIn
                 case 0x4C4C: SyslogList(l, d); return;                                 // [is1050][recursive][getFileSize]
                 case 0x4C52: SyslogRead(l, d); return;                                 // [is1050][name]
                 case 0x6201: CapturePin(l, d); return;
-                case 0x0240 when card != null: TapCard(l); return;
+                case 0x0240 when card != null: TapCard(l, 0x02); return;
+                case 0x6010 when card != null: Send(l, 0x60, 0, null); TapCard(l, 0x60); return; // EMV start: started, then the card's result
                 case 0xF0FC:
                 case 0xF0FD: // LCD line 1 / line 2
                     Console.WriteLine("LCD line " + (sub == 0xFC ? 1 : 2) + ": " + Encoding.ASCII.GetString(d));
@@ -149,14 +150,15 @@ namespace DeviceStandIn
             }
         }
 
-        // Activate transaction with -card: no answer until the customer taps, 1.5 s later; then 02 00 with the card's TLV.
-        static void TapCard(Link l)
+        // Activate transaction with -card: no answer until the customer taps, 1.5 s later; then 02 00 with the card's TLV
+        // (the EMV start, 60 10, gets 60 00 with it).
+        static void TapCard(Link l, byte cmd)
         {
             new Thread(() =>
             {
                 Thread.Sleep(1500);
                 Log("card tapped");
-                Send(l, 0x02, 0, Bytes(card));
+                Send(l, cmd, 0, Bytes(card));
             }) { IsBackground = true }.Start();
         }
 

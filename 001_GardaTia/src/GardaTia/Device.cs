@@ -169,7 +169,7 @@ namespace GardaTia
                     HasSmartCardSettings = false;
                     LegacyTags = true;
                     break;
-                case IDT_DEVICE_Types.IDT_DEVICE_VP6000:
+                case IDT_DEVICE_Types.IDT_DEVICE_NEO2:
                     HasContact = true;
                     HasMSR = true;
                     HasContactless = true;

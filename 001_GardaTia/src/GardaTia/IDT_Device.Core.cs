@@ -430,7 +430,6 @@ namespace GardaTia
                     if (!comm.ping(comm.PATH, comm.isSecure, ipMonitorRetry))
                     {
                         Profile.closeDevice(comm.ident);
-                        sendCallbackDisconnected(comm.getDeviceType(), comm.serialNumber, comm.ident);
                         lock (droppedIP)
                         {
                             droppedIP.Add(comm);
@@ -664,18 +663,28 @@ namespace GardaTia
             startUSBMonitoring();
         }
 
-        /// <summary>The callback set for ident; unless exact, the one for every reader when ident has none.</summary>
+        /// <summary>
+        /// The host's callback for ident (else the one for every reader). Unless exact, a WorldPay sale running on
+        /// ident takes the reader's events first (wpcallbackDict); it hands on what it does not handle itself.
+        /// </summary>
         public static CallBackIP getIPCallback(string ident, bool exact)
         {
+            CallBackIP cb;
+            lock (wpcallbackDict)
+            {
+                if (!exact && ident != null && wpcallbackDict.TryGetValue(ident, out cb))
+                {
+                    return cb;
+                }
+            }
             lock (ipCallbacks)
             {
-                CallBackIP cb;
                 if (ident != null && ipCallbacks.TryGetValue(ident, out cb))
                 {
                     return cb;
                 }
             }
-            return exact ? null : myCallbackIP;
+            return myCallbackIP;
         }
 
         public static void setCardNotificationCallback(CardNotificationCallback my_Callback)

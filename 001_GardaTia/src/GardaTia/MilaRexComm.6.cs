@@ -220,7 +220,7 @@ namespace GardaTia
                 return;
             }
 
-			if (data.Length == 1 &&  data[0] > 0x20 && deviceType == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && pinpadEvent) {
+			if (data.Length == 1 &&  data[0] > 0x20 && deviceType == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && pinpadEvent) {
 				Byte[] value = { data [0] };
 
                 IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
@@ -333,7 +333,7 @@ namespace GardaTia
 			}
 
 
-            if (length > 6 || length == 1 && deviceType == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+            if (length > 6 || length == 1 && deviceType == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
             {
                 if ((data.Length == 17 && data[0] == 'V' && data[10] == 'a' && data[11] == 0x04) || (data.Length == 10 && data[4] == 'W' && data[5] == 'F' && data[6] == 'P' && data[7] == 'G'))
                 {

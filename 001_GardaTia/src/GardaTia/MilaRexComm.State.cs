@@ -394,7 +394,6 @@ namespace GardaTia
             switch (deviceType)
             {
                 case IDT_DEVICE_Types.IDT_DEVICE_KIOSK_VISTA:
-                case IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV:
                 case IDT_DEVICE_Types.IDT_DEVICE_KIOSK2000:
                 case IDT_DEVICE_Types.IDT_DEVICE_KIOSK3000:
                 case IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000:

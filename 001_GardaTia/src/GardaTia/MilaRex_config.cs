@@ -53,7 +53,7 @@ public class MilaRex_config
             }
 
             var augusta = comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA;
-            if (!augusta && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA)
+            if (!augusta && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB)
             {
                 augusta = comm.isKB && comm._isQCKB == 1;
                 if (augusta)
@@ -75,7 +75,7 @@ public class MilaRex_config
                 return false;
             }
 
-            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA && comm.isKB;
+            return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB && comm.isKB;
         }
     }
 

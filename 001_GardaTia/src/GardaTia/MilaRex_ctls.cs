@@ -224,9 +224,9 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO
-                        || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO
-                        || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUDIO_MAGSTRIPE
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG
+                        || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG
+                        || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG
                         || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG
                         || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO) ? true : false;
             }
@@ -239,7 +239,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_EDYNAMO) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREKEY) ? true : false;
             }
         }
 
@@ -261,7 +261,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BBPOS) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY) ? true : false;
             }
         }
 
@@ -272,7 +272,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUDIO_MAGSTRIPE) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG) ? true : false;
             }
         }
 
@@ -305,7 +305,7 @@ namespace GardaTia
                 if (comm == null)
                     return false;
                 else
-                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TRIDENT) ? true : false;
+                    return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_TMS) ? true : false;
             }
         }
 

@@ -96,7 +96,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_DYNAPRO && !comm.l100PassthroughEnabled("") && !comm.l80PassthroughEnabled("");
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && !comm.l100PassthroughEnabled("") && !comm.l80PassthroughEnabled("");
             }
         }
         private bool VP8800
@@ -164,7 +164,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAYI_V;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIPAY;
             }
         }
         private bool MINISMARTII
@@ -186,7 +186,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L100 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_DYNAPRO && comm.l100PassthroughEnabled(""));
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L100 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled(""));
             }
         }
 
@@ -198,7 +198,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L80 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_DYNAPRO && comm.l80PassthroughEnabled(""));
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L80 || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled(""));
             }
         }
 
@@ -232,11 +232,11 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SEDNA_ZIM ||
-                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SEDNA_ZIM ||
-                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BT_READER ||
-                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KB ||
-                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG);
+                return (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG ||
+                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG ||
+                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BTMAG ||
+                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG ||
+                    comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO);
             }
         }
         private bool SECUREKEY
@@ -247,7 +247,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SHUTTLE;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREKEY;
             }
         }
         private bool SREDKEY2
@@ -270,7 +270,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BT;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BTPAY;
             }
         }
 
@@ -282,7 +282,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BT_READER;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BTMAG;
             }
         }
         private bool UNIMAG
@@ -292,7 +292,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KB;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG;
             }
         }
 
@@ -304,7 +304,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO;
             }
         }
 
@@ -316,7 +316,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KERNEL;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_TMS;
             }
         }
 

@@ -120,7 +120,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY_II;
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY;
             }
         }
 
@@ -136,7 +136,7 @@ namespace GardaTia {
             get {
                 if (comm == null)
                     return false;
-                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled(""));
+                return comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L100 || (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled(""));
             }
         }
 

@@ -38,7 +38,7 @@ namespace GardaTia
             {
                 if (this.comm == null) { return false; }
                 bool result = (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA);
-                if (result == false && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA)
+                if (result == false && comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB)
                 {
                     result = (comm.isKB && comm._isQCKB == 1);
                     if (result)
@@ -50,22 +50,22 @@ namespace GardaTia
                 return result; 
             }
         }
-        bool AUGUSTA_KB { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA && comm.isKB == true)? true : false); } }
+        bool AUGUSTA_KB { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA_KB && comm.isKB == true)? true : false); } }
         bool VP3300 { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3300 ? true : false); } }
         bool NEO2 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled("") == false && comm.l80PassthroughEnabled("") == false) ? true : false); } }
         bool VP8800 { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP8800 ? true : false); } }
         bool UNIPAYI_V { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAYI_V ? true : false); } }
         bool KIOSKIII { get { if (this.comm == null) { return false; } return ((comm.isKiosk() || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)? true : false); } }
         bool VENDIII { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDIII ? true : false); } }
-        bool VENDI { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VP3500 ? true : false); } } //just VP3500
+        bool VENDI { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_VENDI ? true : false); } } //just VP3500
         bool UNIPAY { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY ? true : false); } }
         bool MINISMARTII { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII ? true : false); } }
-        bool L100 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled("")) ? true : false); } }
+        bool L100 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L100 || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled("")) ? true : false); } }
         bool L80 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_L80 || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled("")) ? true : false); } }
         bool K100 { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_K100 ? true : false); } }
         bool CM100 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_CM100) ? true : false); } }
         bool SECUREMAG { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG || comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO) ? true : false); } }
-        bool SECUREKEY { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY2) ? true : false); } }
+        bool SECUREKEY { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SECUREKEY) ? true : false); } }
         bool SREDKEY2 { get { if (this.comm == null) { return false; } return ((comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_SREDKEY2) ? true : false); } }
         bool BTPAY { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTPAY ? true : false); } }
         bool BTMAG { get { if (this.comm == null) { return false; } return (comm.getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_BTMAG ? true : false); } }

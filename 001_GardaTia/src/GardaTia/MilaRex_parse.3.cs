@@ -1314,14 +1314,14 @@ namespace GardaTia
                                 }
                             }
 
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (Profile.KioskIIIComm != null)
                                 {
@@ -1433,14 +1433,14 @@ namespace GardaTia
                                 }
                             }
 
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (Profile.KioskIIIComm != null)
                                 {
@@ -1615,14 +1615,14 @@ namespace GardaTia
                                 }
                             }
                             comm._bypassCompletion = false;
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (Profile.KioskIIIComm != null)
                                 {
@@ -1700,7 +1700,7 @@ namespace GardaTia
                     }
                 }
 
-                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                 {
                     if (resData != null)
                     {
@@ -1799,14 +1799,14 @@ namespace GardaTia
                                         }
                                     }
 
-                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                     {
                                         if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                         {
                                             IDT_Device.cancelSP("");
                                         }
                                     }
-                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                     {
                                         if (Profile.KioskIIIComm != null)
                                         {
@@ -1834,7 +1834,7 @@ namespace GardaTia
                                     return;
                                 }
                             }
-                            else if (resData.Length > 3 && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            else if (resData.Length > 3 && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 //This is GET TAGS RESPONSE
                                 int length = resData[2] * 256 + resData[1];
@@ -1931,14 +1931,14 @@ namespace GardaTia
                                         }
                                     }
 
-                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                     {
                                         if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                         {
                                             IDT_Device.cancelSP("");
                                         }
                                     }
-                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                    if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                     {
                                         if (Profile.KioskIIIComm != null)
                                         {
@@ -2048,7 +2048,7 @@ namespace GardaTia
                     }
 
                     transData.captureEncryptType = CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
-                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && resData.Length == 35)
+                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && resData.Length == 35)
                     {
                         transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                         byte[] pinData = new byte[8];
@@ -2116,14 +2116,14 @@ namespace GardaTia
                                 transData.msr_track3 = "";
                             }
                         }
-                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 IDT_Device.cancelSP("");
                             }
                         }
-                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             if (Profile.KioskIIIComm != null)
                             {
@@ -2146,7 +2146,7 @@ namespace GardaTia
                         return;
                     }
 
-                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && resData.Length == 12)
+                    if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && resData.Length == 12)
                     {
                         transData.Event = EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                         IDT_Device.resetSDKStatus(ident);
@@ -2260,14 +2260,14 @@ namespace GardaTia
                                         transData.msr_track3 = "";
                                     }
                                 }
-                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                 {
                                     if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                     {
                                         IDT_Device.cancelSP("");
                                     }
                                 }
-                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                 {
                                     if (Profile.KioskIIIComm != null)
                                     {
@@ -2683,14 +2683,14 @@ namespace GardaTia
                                 transData.msr_track3 = "";
                             }
                         }
-                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 IDT_Device.cancelSP("");
                             }
                         }
-                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             if (Profile.KioskIIIComm != null)
                             {
@@ -2853,14 +2853,14 @@ namespace GardaTia
                                     }
                                 }
 
-                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                 {
                                     if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                     {
                                         IDT_Device.cancelSP("");
                                     }
                                 }
-                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                 {
                                     if (Profile.KioskIIIComm != null)
                                     {
@@ -2888,7 +2888,7 @@ namespace GardaTia
                             skip = 1;
                         }
                         byte[] fallbackData = new byte[resData.Length - 10 - skip];
-                        if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             skip = 2;
                             fallbackData = new byte[resData[7] + resData[8] * 256];
@@ -2993,14 +2993,14 @@ namespace GardaTia
                                 transData.msr_track3 = "";
                             }
                         }
-                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 IDT_Device.cancelSP("");
                             }
                         }
-                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             if (Profile.KioskIIIComm != null)
                             {
@@ -3021,7 +3021,7 @@ namespace GardaTia
 
                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO ||
                     sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_MOB ||
-                    sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
+                    sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
                 {
                     if (resData.Length > 10)
                     {
@@ -3156,7 +3156,7 @@ namespace GardaTia
                 }
 
                 Profile.DebugWriteLine(comm.ident, "processReceivedData step4", 0);
-                if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                 {
                     if (resData.Length > (14 + offset) && resData[10] == 0x03 && resData[11 + offset] == 0x00)
                     {
@@ -3371,14 +3371,14 @@ namespace GardaTia
                             }
                         }
 
-                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                             {
                                 IDT_Device.cancelSP("");
                             }
                         }
-                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                        if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                         {
                             if (Profile.KioskIIIComm != null)
                             {
@@ -3732,14 +3732,14 @@ namespace GardaTia
                                     transData.msr_track3 = "";
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (Profile.KioskIIIComm != null)
                                 {
@@ -3879,14 +3879,14 @@ namespace GardaTia
                                     transData.msr_track3 = "";
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (Profile.KioskIIIComm != null)
                                 {
@@ -4079,14 +4079,14 @@ namespace GardaTia
                                         }
                                     }
                                 }
-                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                 {
                                     if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                     {
                                         IDT_Device.cancelSP("");
                                     }
                                 }
-                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                                 {
                                     if (Profile.KioskIIIComm != null)
                                     {
@@ -4287,14 +4287,14 @@ namespace GardaTia
                                     transData.msr_track3 = "";
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (Profile.KioskIIIComm != null)
                                 {
@@ -4477,14 +4477,14 @@ namespace GardaTia
                                     transData.msr_track3 = "";
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (Profile.KioskIIIComm != null)
                                 {
@@ -5005,14 +5005,14 @@ namespace GardaTia
                                 }
                             }
 
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (Profile.KioskIIIComm != null)
                                 {
@@ -5287,7 +5287,7 @@ namespace GardaTia
                                     transData.msr_track3 = "";
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                             {
                                 if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                                 {
@@ -5295,7 +5295,7 @@ namespace GardaTia
                                     IDT_Device.cancelSP("");
                                 }
                             }
-                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && Profile.KioskIIIComm != null)
+                            if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && Profile.KioskIIIComm != null)
                             {
                                 Profile.DebugWriteLine(comm.ident, "### Marker 19", 0);
                                 IDT_Device.cancelKIII();
@@ -5561,7 +5561,7 @@ namespace GardaTia
 
                         if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO ||
                             sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_MOB ||
-                            sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
+                            sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM || sender == IDT_DEVICE_Types.IDT_DEVICE_MINISMARTII || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA)
                         {
                             if (resData.Length > 10)
                             {
@@ -5832,7 +5832,7 @@ namespace GardaTia
                         }
 
                         if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_6 || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK4000_12 || sender == IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_SPECTRUM
-                            || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_MOB || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA)
+                            || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_MOB || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_ACCESS_REGATTA || sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII || sender == IDT_DEVICE_Types.IDT_DEVICE_ADYNAMO || sender == IDT_DEVICE_Types.IDT_DEVICE_AUGUSTA)
                         {
                             if (resData.Length > 10)
                             {
@@ -5877,7 +5877,7 @@ namespace GardaTia
                                             {
                                                 responseCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                                             }
-                                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && statusCode == 0x01)
+                                            if (sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && statusCode == 0x01)
                                             {
                                                 transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_FAILED;
                                             }
@@ -6345,14 +6345,14 @@ namespace GardaTia
                         transData.msr_track3 = "";
                     }
                 }
-                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                 {
                     if (sender == IDT_DEVICE_Types.IDT_DEVICE_VP8800 || sender == IDT_DEVICE_Types.IDT_DEVICE_VP3300)
                     {
                         IDT_Device.cancelSP("");
                     }
                 }
-                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSK_IV)
+                if (type == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII && sender == IDT_DEVICE_Types.IDT_DEVICE_KIOSKIII)
                 {
                     if (Profile.KioskIIIComm != null)
                     {

@@ -211,7 +211,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled()));
+                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L100) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l100PassthroughEnabled()));
             }
         }
 
@@ -223,7 +223,7 @@ namespace GardaTia.RKIWeb
                 {
                     return false;
                 }
-                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled()));
+                return ((comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_L80) || (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NEO2 && comm.l80PassthroughEnabled()));
             }
         }
 
@@ -249,7 +249,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_KIOSKIII;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_CM100;
             }
         }
 
@@ -281,7 +281,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_IMAG);
+                return (comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREMAG || comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BTMAG);
             }
         }
 
@@ -297,7 +297,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREKEY;
             }
         }
 
@@ -339,7 +339,7 @@ namespace GardaTia.RKIWeb
                     return false;
                 }
 
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_IMAG;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_BTMAG;
             }
         }
 
@@ -377,7 +377,7 @@ namespace GardaTia.RKIWeb
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350TMS;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_TMS;
             }
         }
 
@@ -389,7 +389,7 @@ namespace GardaTia.RKIWeb
                 {
                     return false;
                 }
-                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_NINJA;
+                return comm.getDeviceType() == ZALNORIA_DEVICE_Types.IDT_DEVICE_IMAG;
             }
         }
 
@@ -1354,7 +1354,7 @@ namespace GardaTia.RKIWeb
                             calcNxtITP = false;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_UNIMAG:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_SECUREKEY:
                         {
                             secureKey = true;
                             wrapNGA = true;
@@ -1369,8 +1369,8 @@ namespace GardaTia.RKIWeb
                             calcNxtITP = false;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350:
-                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_L100:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_L80:
                         {
                             wrapNGA = true;
                             calcNxtNGA = true;
@@ -2358,13 +2358,13 @@ namespace GardaTia.RKIWeb
             }
             switch (mtktype)
             {
-                case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_L100:
                     {
                         ethernet_bridge = "0x75";
                         Timing = true;
                         break;
                     }
-                case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
+                case ZALNORIA_DEVICE_Types.IDT_DEVICE_L80:
                     {
                         ethernet_bridge = "0x75";
                         Timing = true;
@@ -2468,13 +2468,13 @@ namespace GardaTia.RKIWeb
             {
                 switch (mtktype)
                 {
-                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_L100:
                         {
                             ethernet_bridge = "0x75";
                             eth_key_req_bridge23 = "0x37";
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_L80:
                         {
                             ethernet_bridge = "0x75";
                             eth_key_req_bridge23 = "0x37";
@@ -2636,14 +2636,14 @@ namespace GardaTia.RKIWeb
             {
                 switch (mtktype)
                 {
-                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP3350:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_L100:
                         {
                             ethernet_bridge = "0x75";
                             eth_key_req_bridge23 = "0x39";
                             timeOut = (int)TIME_Out.TIMEOUT_120000MS;
                             break;
                         }
-                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_VP5300:
+                    case ZALNORIA_DEVICE_Types.IDT_DEVICE_L80:
                         {
                             ethernet_bridge = "0x75";
                             eth_key_req_bridge23 = "0x39";

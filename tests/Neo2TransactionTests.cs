@@ -1,0 +1,70 @@
+using System;
+using System.Threading;
+using GardaTia;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>Transactions on a reader opened as NEO2 on a serial port: the stand-in with a card the customer presents.</summary>
+    public class Neo2TransactionTests
+    {
+        private const string Card = "57134761739001010010D2212201114380440000005A084761739001010010";
+
+        private static void OnNeo2(StandIn reader, Action test)
+        {
+            Environment.SetEnvironmentVariable("GARDATIA_COM61", reader.Tty);
+            try
+            {
+                Assert.True(IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_NEO2, 61, 115200));
+                test();
+                lock (reader.Log) Assert.Contains("<- 5669564f7465636832006010", reader.Log.ToString()); // the EMV start went to the reader
+            }
+            finally
+            {
+                Profile.closeAllDevices();
+            }
+        }
+
+        [Fact]
+        public void EmvTransactionIsSentAndItsResultReachesTheCallback()
+        {
+            using (var reader = new StandIn("-card:" + Card))
+            {
+                var result = new ManualResetEventSlim();
+                IDT_Device.setCallbackIP((type, state, data, card, emv, rc, ident) => { if (state == DeviceState.TransactionData && type == IDT_DEVICE_Types.IDT_DEVICE_NEO2) result.Set(); }, "");
+                OnNeo2(reader, () =>
+                {
+                    Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.emv_startTransaction(1.00, 0, 2, 0, 30, null, false));
+                    Assert.True(result.Wait(10000), "no transaction result");
+                });
+            }
+        }
+
+        [Fact]
+        public void WorldPaySimulatedSaleReportsToTheCallerCallback()
+        {
+            using (var reader = new StandIn("-card:" + Card))
+            {
+                var done = new ManualResetEventSlim();
+                string response = null;
+                IDT_Device.setCallbackIP((type, state, data, card, emv, rc, ident) => { }, "");
+                WorldPay.bypassNetworkChecking = true;
+                try
+                {
+                    OnNeo2(reader, () =>
+                    {
+                        var sale = new WorldPay.WorldPayData { isTest = true, isSimulated = true, amount = "1.00", timeout = 30 };
+                        WorldPay.WorldPayCallback callback = (type, xml, rc, emv, ident) => { response = xml; done.Set(); };
+                        Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, new WorldPay().executeTransaction(sale, callback, false));
+                        Assert.True(done.Wait(10000), "no sale result");
+                        Assert.NotNull(response);
+                    });
+                }
+                finally
+                {
+                    WorldPay.bypassNetworkChecking = false;
+                }
+            }
+        }
+    }
+}

@@ -82,7 +82,7 @@ namespace Security.Tests
             /// <summary>Clicks a menu item of the form (by its field name), as the user does.</summary>
             public void ClickMenu(string item) => Do(() => Field<ToolStripMenuItem>(item).PerformClick());
 
-            private TabPage Tab(string ident) => Field<TabControl>("Devices").TabPages.Cast<TabPage>().FirstOrDefault(t => t.Text == ident);
+            public TabPage Tab(string ident) => Field<TabControl>("Devices").TabPages.Cast<TabPage>().FirstOrDefault(t => t.Text == ident);
             public Button TabButton(string ident) => Tab(ident)?.Controls.OfType<Button>().FirstOrDefault();
             public string Output(string ident) => Do(() => Tab(ident)?.Controls.OfType<TextBox>().FirstOrDefault(t => ((string)t.Tag).StartsWith("1"))?.Text ?? "");
             public string[] Devices() => Do(() => Field<ListBox>("connectedDevicesList").Items.Cast<string>().ToArray());
@@ -160,8 +160,10 @@ namespace Security.Tests
             }
         }
 
-        [Fact]
-        public void Firmware_TabButtonUpdatesTheReaderFromThePackage_WithBypassAndLog()
+        [Theory]
+        [InlineData(true, "1.02.000")]
+        [InlineData(false, "1.01.090")] // the reader's version is at the package's BypassWhenVersionGreaterOrEqualTo: skipped
+        public void Firmware_TabButtonUpdatesTheReaderFromThePackage_OrSkipsIt_WithLog(bool bypass, string version)
         {
             using (var reader = new StandIn())
             using (var folder = new ProgramFolder())
@@ -171,14 +173,14 @@ namespace Security.Tests
                 {
                     string ident = app.ReaderTab(reader.Tty);
                     Assert.Equal("VP3300_FW_1.02.000", app.Do(() => app.TabButton(ident).Parent.Controls.OfType<ComboBox>().First().Text));
-                    app.ClickMenu("bypassVersionChecking");
+                    if (bypass) app.ClickMenu("bypassVersionChecking");
                     app.ClickMenu("enableLog");
                     app.Do(() => app.TabButton(ident).PerformClick());
                     Assert.True(app.Until(() => app.Output(ident).Contains("Update From Archive Completed"), 90000), app.Output(ident));
                     Assert.Contains("Update From Archive Completed Successfully", app.Output(ident));
                     Assert.Contains("Log Enabled", app.Boxes);
                 }
-                Assert.Contains("fw=VP3300 USB NEO v1.02.000", reader.State);
+                Assert.Contains("fw=VP3300 USB NEO v" + version, reader.State);
                 string log = Directory.GetFiles(Path.Combine(folder.Dir, "logs", "success")).Single();
                 Assert.Contains("Update From Archive Completed Successfully", File.ReadAllText(log));
             }
@@ -202,6 +204,26 @@ namespace Security.Tests
                     Assert.Contains("Verfied device command \"Read terminal data\"", app.Output(ident));
                 }
                 Assert.Contains("ctls-term|=9f1a020840", reader.State);
+            }
+        }
+
+        [Fact]
+        public void ViVOconfig_AWriteWhoseReadBackDiffersIsReportedWithErrors()
+        {
+            using (var reader = new StandIn())
+            using (var folder = new ProgramFolder())
+            {
+                folder.Add("BadTerminalType.json", Encoding.ASCII.GetBytes(
+                    "{\"version\":\"1.0.0\",\"install_rules\":{\"install_Mode_terminal_data\":\"OVERWRITE\"}," +
+                    "\"contact\":{\"terminal\":{\"configuration\":\"0C\",\"data\":\"5F360102\"}}}"));
+                using (var app = new FormRun("ViVOconfig Write", reader.Tty + "=13616"))
+                {
+                    string ident = app.ReaderTab(reader.Tty);
+                    app.Do(() => app.TabButton(ident).PerformClick());
+                    Assert.True(app.Until(() => app.Boxes.Contains("Write with Errors"), 20000), string.Join(",", app.Boxes) + "\n" + app.Output(ident));
+                    Assert.DoesNotContain("Write Success", app.Boxes);
+                    Assert.Contains("Verification Failed: Terminal Type 0C", app.Output(ident));
+                }
             }
         }
 
@@ -238,6 +260,15 @@ namespace Security.Tests
                 app.ClickMenu("disconnectToolStripMenuItem");
                 Assert.Empty(app.Devices());
                 Assert.True(app.Until(() => { lock (reader.Log) return reader.Log.ToString().Contains("closed"); }, 5000));
+                Assert.True(app.Until(() => app.Do(() => app.Tab(ident)) == null, 5000), "the tab stays");
+
+                // connecting again brings a working tab back
+                app.Answers.Enqueue(ip);
+                app.ClickMenu("connectWithoutTLS12ToolStripMenuItem");
+                Assert.True(app.Until(() => (ident = app.Devices().FirstOrDefault(d => d.StartsWith(ip + ":"))) != null && app.Do(() => app.Tab(ident)) != null, 20000), "no tab again");
+                app.Answers.Enqueue(ip);
+                app.ClickMenu("standbyModeToolStripMenuItem");
+                Assert.True(app.Until(() => app.Output(ident).Contains("Standby Mode Successful"), 10000), app.Output(ident));
             }
         }
 

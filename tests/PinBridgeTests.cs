@@ -5,6 +5,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -88,38 +89,60 @@ namespace Security.Tests
             }
         }
 
+        /// <summary>GET api/PinTest of the service on port, or null while it does not answer.</summary>
+        private static string PinTest(int port)
+        {
+            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
+            try { using (var web = new WebClient()) return web.DownloadString("https://127.0.0.1:" + port + "/api/PinTest"); }
+            catch (WebException) { return null; }
+        }
+
         [Fact]
         public void WrapperRefusesAWrongChecksumAndInstallsAGoodUpdate()
         {
+            EnsureCert(47635);
             var srv = Run.TempDir();
-            var zip = Path.Combine(srv, "bridge.zip");
-            using (var z = ZipFile.Open(zip, ZipArchiveMode.Create))
-                using (var w = new StreamWriter(z.CreateEntry("update.txt").Open())) w.Write("new bridge files");
-            string md5 = string.Concat(MD5.Create().ComputeHash(File.ReadAllBytes(zip)).Select(b => b.ToString("x2")));
-            Action<string> manifest = sum => File.WriteAllText(Path.Combine(srv, "manifest.json"),
-                "{\"Version\":\"1.0.1.0\",\"Archive\":\"bridge.zip\",\"PubDate\":\"2026-12-18\",\"Checksum\":\"" + sum + "\"}");
-            manifest(new string('0', 32));
-
             var dir = CopyBin("004_BridgeServiceWrapper", "BridgeServiceWrapper.exe.config",
                 ("127.0.0.1:8000", "127.0.0.1:47636"), ("\"60000\"", "\"1000\""), ("\"8443\"", "\"47635\""));
+            // the new build answers PinTest with its own version
+            var service = Path.Combine(dir, "PinPadBridgeService.exe");
+            byte[] build = File.ReadAllBytes(service), was = Encoding.Unicode.GetBytes("Running Service 1.0.1.0"), next = Encoding.Unicode.GetBytes("Running Service 1.0.2.0");
+            int at = Enumerable.Range(0, build.Length - was.Length).First(i => build.Skip(i).Take(was.Length).SequenceEqual(was));
+            next.CopyTo(build, at);
+            var zip = Path.Combine(srv, "bridge.zip");
+            using (var z = ZipFile.Open(zip, ZipArchiveMode.Create))
+            {
+                using (var w = z.CreateEntry("PinPadBridgeService.exe").Open()) w.Write(build, 0, build.Length);
+                using (var w = new StreamWriter(z.CreateEntry("update.txt").Open())) w.Write("new bridge files");
+            }
+            string md5 = string.Concat(MD5.Create().ComputeHash(File.ReadAllBytes(zip)).Select(b => b.ToString("x2")));
+            Action<string, string> manifest = (version, sum) => File.WriteAllText(Path.Combine(srv, "manifest.json"),
+                "{\"Version\":\"" + version + "\",\"Archive\":\"bridge.zip\",\"PubDate\":\"2026-12-18\",\"Checksum\":\"" + sum + "\"}");
+            manifest("1.0.1.0", new string('0', 32));
+
             var http = Process.Start(new ProcessStartInfo("python3", "-m http.server --bind 127.0.0.1 47636") { WorkingDirectory = srv, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
             var wrapper = Run.Start(Path.Combine(dir, "BridgeServiceWrapper.exe"), "");
             var log = new StringBuilder();
             wrapper.OutputDataReceived += (s, e) => { lock (log) log.AppendLine(e.Data); };
             wrapper.BeginOutputReadLine();
-            Func<string, bool> waitFor = text =>
+            Func<Func<bool>, bool> until = done =>
             {
-                for (var i = 0; i < 100; i++) { lock (log) if (log.ToString().Contains(text)) return true; Thread.Sleep(100); }
+                for (var i = 0; i < 100; i++) { if (done()) return true; Thread.Sleep(100); }
                 return false;
             };
+            Func<string, bool> waitFor = text => until(() => { lock (log) return log.ToString().Contains(text); });
             try
             {
                 Assert.True(waitFor("Checksum Failed"), log.ToString());
                 Assert.False(File.Exists(Path.Combine(dir, "update.txt")));
-                manifest(md5);
-                Assert.True(waitFor("Preparing to update the Bridge Service"), log.ToString());
+                Assert.Equal("\"Running Service 1.0.1.0\"", PinTest(47635));
+                manifest("1.0.1.0", md5);
                 Assert.True(waitFor("Stopped Bridge Service"), log.ToString());
+                // once installed, the manifest names the installed version, so the wrapper stays on it
+                manifest(AssemblyName.GetAssemblyName(service).Version.ToString(), md5);
                 Assert.Equal("new bridge files", File.ReadAllText(Path.Combine(dir, "update.txt")));
+                Assert.True(until(() => PinTest(47635) == "\"Running Service 1.0.2.0\""), log.ToString());
+                lock (log) Assert.DoesNotContain("Update Failed", log.ToString());
             }
             finally
             {

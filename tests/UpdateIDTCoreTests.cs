@@ -185,6 +185,64 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ConfigurationOnANeo2Reader_VerifiedBeforeAndAfterTheWrite()
+        {
+            using (var reader = new StandIn("-tcp:47612"))
+            {
+                string config = Path.Combine(reader.Dir, "neo2.json");
+                File.WriteAllText(config, @"{ ""version"": ""1.0.0"",
+                  ""install_rules"": { ""install_Mode_AID"": ""ADD"", ""install_Mode_AID_CTLS"": ""ADD"" },
+                  ""contact"": { ""aid"": [ { ""name"": ""A0000000031010"", ""value"": ""9F0607A00000000310105F570100"" } ] },
+                  ""contactless"": { ""aid"": [ { ""name"": ""A0000000041010"", ""value"": ""9F0607A0000000041010DFEE2D0100"" } ] } }");
+                string neo2 = "-device:19 -interface:2 -port:127.0.0.1:47612 -config:" + config;
+
+                var before = Run.Program(Exe, neo2 + " -configType:1");
+                Assert.Equal(0x33, before.code);
+                Assert.Contains("Verification Failed: Missing  Contact AID A0000000031010", before.output);
+                Assert.Contains("ViVOconfig > Finished verifying profile on device", before.output);
+                Assert.DoesNotContain("emv-aid", reader.State);
+
+                var write = Run.Program(Exe, neo2 + " -configType:0");
+                Assert.Equal(0, write.code);
+                Assert.Contains("cfg.emv-aid|a0000000031010=", reader.State);
+                Assert.Contains("cfg.ctls-aid|a0000000041010=", reader.State);
+
+                var after = Run.Program(Exe, neo2 + " -configType:1");
+                Assert.Equal(0, after.code);
+                Assert.Contains("ViVOconfig > Verfied CTLS AID A0000000041010", after.output);
+            }
+        }
+
+        [Fact]
+        public void ConfigurationWriteWhoseReadBackDiffersEndsWithTheWarning()
+        {
+            using (var reader = new StandIn())
+            {
+                string config = Path.Combine(reader.Dir, "badtype.json");
+                File.WriteAllText(config, @"{ ""version"": ""1.0.0"", ""install_rules"": { ""install_Mode_terminal_data"": ""OVERWRITE"" },
+                  ""contact"": { ""terminal"": { ""configuration"": ""0C"", ""data"": ""5F360102"" } } }");
+                var r = Run.Program(Exe, "-config:" + config + " -configType:0", Usb(reader));
+                Assert.Equal(0x38, r.code);
+                Assert.Contains("Verification Failed: Terminal Type 0C", r.output);
+                Assert.Contains("Final Result Code: 0x38", r.output);
+            }
+        }
+
+        [Fact]
+        public void TruncatedFirmwareImageLeavesTheReaderInItsApplication()
+        {
+            using (var reader = new StandIn())
+            {
+                string fw = Path.Combine(reader.Dir, "short.bin");
+                File.WriteAllBytes(fw, new byte[100]);
+                var r = Run.Program(Exe, "-fwName:" + fw + " -fwType:255", Usb(reader));
+                Assert.Equal(0x21, r.code);
+                Assert.Contains("<FW_ERROR> Firmware Update Failed Error Code: 0x21", r.output);
+                lock (reader.Log) Assert.DoesNotContain("5669564f746563683200c741", reader.Log.ToString()); // never sent to its bootloader
+            }
+        }
+
+        [Fact]
         public void MissingConfigurationFileExits89()
         {
             using (var reader = new StandIn())

@@ -274,7 +274,7 @@ namespace BridgeServiceWrapper
                     ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
                     ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile,
                     ShadowCopyFiles = "true", // This prevents the assembly files from being locked
-                    ShadowCopyDirectories = AppDomain.CurrentDomain.BaseDirectory
+                    ShadowCopyDirectories = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) // a trailing separator keeps Mono from shadow-copying
                 };
 
                 childDomain = AppDomain.CreateDomain(

@@ -1027,9 +1027,21 @@ namespace GardaTia
                                                 break;
                                         }
                                     }
-                                    if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
+                                    if (allUSB)
                                     {
-                                        sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
+                                        callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
+                                        if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
+                                        {
+                                            callback(Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
+                                        if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
+                                        {
+                                            sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
+                                        }
                                     }
                                     if (comm == null)
                                     {

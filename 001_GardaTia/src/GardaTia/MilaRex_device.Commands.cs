@@ -766,6 +766,12 @@ namespace GardaTia
         // C7 41 to the bootloader, C7 43 two 256-byte header blocks, the 1 KB blocks, the last 256 bytes with FFFFFFFF (reboot)
         private RETURN_CODE updateFirmwareMainIDG(FIRMWARE_TYPE type, byte[] firmwareFile)
         {
+            // the whole image is checked before the reader leaves its application: 64-byte header, 512, the blocks, 256
+            if (firmwareFile.Length < 64 || firmwareFile.Length < 64 + 512 + (firmwareFile[16] + firmwareFile[17] * 256) * 1024 + 256)
+            {
+                fwCallback(null, RETURN_CODE.RETURN_CODE_FW_BLOCK_MISMATCH);
+                return RETURN_CODE.RETURN_CODE_FW_BLOCK_MISMATCH;
+            }
             byte[] strData = new byte[] { 0x00, 0x00, firmwareFile[17], firmwareFile[16], (byte)type };
             string version = "";
             RETURN_CODE rt = device_getFirmwareVersion(ref version);
@@ -977,12 +983,7 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_VIVOCONFIG_FAILED_FILE_ERROR;
             }
 
-            if (type == VC_OPERATION_TYPE.VC_OPERATION_TYPE_VERIFY)
-            {
-                // format 1.0.0 profiles are only loaded, never read back as a whole
-                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_FAILED + "ViVOconfig format 1.0.0 cannot be verified", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_VERIFY_FAILED);
-                return RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_VERIFY_FAILED;
-            }
+            config.IsVerify = type == VC_OPERATION_TYPE.VC_OPERATION_TYPE_VERIFY;
 
             if (matchFW && config.ConfigMeta != null && !String.IsNullOrEmpty(config.ConfigMeta.firmwareVersion))
             {
@@ -1004,7 +1005,7 @@ namespace GardaTia
             return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
-        private RETURN_CODE loadProfile(IBaseFormat config, string ident)
+        private RETURN_CODE loadProfile(Format1_0_0.DeviceConfig config, string ident)
         {
             MilaRexComm c = comm;
             c.verifyWarning = false;
@@ -1016,7 +1017,11 @@ namespace GardaTia
                 return RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_FAILED;
             }
             c = Profile.getComm(ident) ?? c;
-            return c.verifyWarning ? RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING : RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            if (!c.verifyWarning)
+            {
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            }
+            return config.IsVerify ? RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_VERIFY_FAILED : RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING;
         }
 
         public RETURN_CODE device_sendConfigurationFromZip(byte[] zip, string filename, VC_OPERATION_TYPE type, bool matchFW, bool isForeground = false)

@@ -302,9 +302,10 @@ namespace GardaTia
             {
                 return false;
             }
+            bool removed;
             lock (connectionDict)
             {
-                connectionDict.Remove(comm);
+                removed = connectionDict.Remove(comm);
             }
             lock (usbSerialComms)
             {
@@ -314,6 +315,10 @@ namespace GardaTia
             if (comm.ident.Equals(IDT_Device._path))
             {
                 IDT_Device._path = "";
+            }
+            if (removed)
+            {
+                IDT_Device.sendCallbackDisconnected(comm.getDeviceType(), comm.serialNumber, comm.ident);
             }
             return true;
         }

@@ -66,13 +66,13 @@ namespace GardaTia
                     }
                 }
             }
-            if (myCallback != null)
+            if (callback != null)
             {
                 _myCallback = null;
                 __myCallback = null;
             }
 
-            if (data == null || (myCallback == null && _myCallback == null && __myCallback == null))
+            if (data == null || (callback == null && _myCallback == null && __myCallback == null))
             {
                 return RETURN_CODE.RETURN_CODE_P2_NO_PAYMENT_TRANSACTION;
             }

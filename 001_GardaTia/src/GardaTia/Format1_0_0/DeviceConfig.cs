@@ -87,6 +87,13 @@ namespace GardaTia.Format1_0_0
         private DeviceCommand xDeviceCommand = new DeviceCommand();
 
         /// <summary>
+        /// VERIFY operation: nothing is removed or written; each listed item is read back from the
+        /// reader and compared, and a difference sets the comm's verifyWarning.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsVerify { get; set; }
+
+        /// <summary>
         /// Returns true only when every enabled step ran without a cancel; false on a missing comm,
         /// a failed mode switch or a cancel seen between steps. A step's own result is not checked,
         /// so true does not prove each write succeeded.
@@ -133,7 +140,7 @@ namespace GardaTia.Format1_0_0
                 {
                     //capk operations
 
-                    if (InstallRules.RemoveAllCAPK)
+                    if (InstallRules.RemoveAllCAPK && !IsVerify)
                     {
                         // Cancel is checked before and after each device operation, so a cancel
                         // takes effect between steps, never inside one.
@@ -158,7 +165,7 @@ namespace GardaTia.Format1_0_0
                         {
                             return false;
                         }
-                        string mode = InstallRules.InstallModeCAPK;
+                        string mode = VerifyMode(InstallRules.InstallModeCAPK);
 
                         // Only "ADD", "OVERWRITE" and "REMOVE" act, matched case-sensitively; any
                         // other value, including null, installs nothing but still checks for
@@ -170,7 +177,7 @@ namespace GardaTia.Format1_0_0
                                 break;
 
                             case "OVERWRITE":
-                                xCapk.OverwriteCAPKS(Contact.Capk, false, ident);
+                                xCapk.OverwriteCAPKS(Contact.Capk, false, ident, IsVerify);
                                 break;
 
                             case "REMOVE":
@@ -184,7 +191,7 @@ namespace GardaTia.Format1_0_0
                     }
 
                     //aid operations
-                    if (InstallRules.RemoveAllAID)
+                    if (InstallRules.RemoveAllAID && !IsVerify)
                     {
                         if(Profile.checkVivoCancel(comm))
                         {
@@ -203,7 +210,7 @@ namespace GardaTia.Format1_0_0
                         {
                             return false;
                         }
-                        string mode = InstallRules.InstallModeAID;
+                        string mode = VerifyMode(InstallRules.InstallModeAID);
 
                         switch (mode)
                         {
@@ -212,7 +219,7 @@ namespace GardaTia.Format1_0_0
                                 break;
 
                             case "OVERWRITE":
-                                xAID.OverwriteAIDS(Contact.AID, false, ident);
+                                xAID.OverwriteAIDS(Contact.AID, false, ident, IsVerify);
                                 break;
 
                             case "REMOVE":
@@ -226,7 +233,7 @@ namespace GardaTia.Format1_0_0
                     }
 
                     //terminal data operations
-                    if (InstallRules.RemoveAllTerminalData)
+                    if (InstallRules.RemoveAllTerminalData && !IsVerify)
                     {
                         if (Profile.checkVivoCancel(comm))
                         {
@@ -247,7 +254,7 @@ namespace GardaTia.Format1_0_0
                         {
                             return false;
                         }
-                        string mode = InstallRules.InstallModeTerminalData;
+                        string mode = VerifyMode(InstallRules.InstallModeTerminalData);
 
                         switch (mode)
                         {
@@ -256,7 +263,7 @@ namespace GardaTia.Format1_0_0
                                 break;
 
                             case "OVERWRITE":
-                                xTerminal.OverwriteTerminalData(Contact.Terminal, ident);
+                                xTerminal.OverwriteTerminalData(Contact.Terminal, ident, IsVerify);
                                 break;
 
                             case "REMOVE":
@@ -279,7 +286,7 @@ namespace GardaTia.Format1_0_0
                 {
                     //capk CTLS operations
 
-                    if (InstallRules.RemoveAllCAPKCTLS)
+                    if (InstallRules.RemoveAllCAPKCTLS && !IsVerify)
                     {
                         if(Profile.checkVivoCancel(comm))
                         {
@@ -299,7 +306,7 @@ namespace GardaTia.Format1_0_0
                         {
                             return false;
                         }
-                        string mode = InstallRules.InstallModeCAPKCTLS;
+                        string mode = VerifyMode(InstallRules.InstallModeCAPKCTLS);
 
                         switch (mode)
                         {
@@ -308,7 +315,7 @@ namespace GardaTia.Format1_0_0
                                 break;
 
                             case "OVERWRITE":
-                                xCapk.OverwriteCAPKS(Contactless.Capk, true, ident);
+                                xCapk.OverwriteCAPKS(Contactless.Capk, true, ident, IsVerify);
                                 break;
 
                             case "REMOVE":
@@ -322,7 +329,7 @@ namespace GardaTia.Format1_0_0
                     }
 
                     //configuration group operations
-                    if (InstallRules.RemoveAllConfigurationGroups)
+                    if (InstallRules.RemoveAllConfigurationGroups && !IsVerify)
                     {
                         if(Profile.checkVivoCancel(comm))
                         {
@@ -342,7 +349,7 @@ namespace GardaTia.Format1_0_0
                         {
                             return false;
                         }
-                        string mode = InstallRules.InstallModeConfigurationGroups;
+                        string mode = VerifyMode(InstallRules.InstallModeConfigurationGroups);
 
                         // REMOVE is not handled here; group removal runs only after the AIDs
                         // below.
@@ -353,7 +360,7 @@ namespace GardaTia.Format1_0_0
                                 break;
 
                             case "OVERWRITE":
-                                xConfigGroup.OverwriteConfigGroups(Contactless.ConfigurationGroups, ident);
+                                xConfigGroup.OverwriteConfigGroups(Contactless.ConfigurationGroups, ident, IsVerify);
                                 break;
                         }
                         if (Profile.checkVivoCancel(comm))
@@ -370,7 +377,7 @@ namespace GardaTia.Format1_0_0
                         {
                             return false;
                         }
-                        string mode = InstallRules.InstallModeAIDCTLS;
+                        string mode = VerifyMode(InstallRules.InstallModeAIDCTLS);
 
                         switch (mode)
                         {
@@ -379,7 +386,7 @@ namespace GardaTia.Format1_0_0
                                 break;
 
                             case "OVERWRITE":
-                                xAID.OverwriteAIDS(Contactless.AID, true, ident);
+                                xAID.OverwriteAIDS(Contactless.AID, true, ident, IsVerify);
                                 break;
 
                             case "REMOVE":
@@ -400,7 +407,7 @@ namespace GardaTia.Format1_0_0
                         {
                             return false;
                         }
-                        if (InstallRules.InstallModeConfigurationGroups == "REMOVE")
+                        if (InstallRules.InstallModeConfigurationGroups == "REMOVE" && !IsVerify)
                         {
                             xConfigGroup.RemoveConfigGroups(Contactless.ConfigurationGroups, ident);
                         }
@@ -414,7 +421,7 @@ namespace GardaTia.Format1_0_0
 
             if (Device.HasMSRSettings)
             {
-                if (InstallRules.SetMsrSettings)
+                if (InstallRules.SetMsrSettings && !IsVerify)
                 {
                     if (MsrSettings != null && MsrSettings.Count > 0)
                     {
@@ -434,7 +441,7 @@ namespace GardaTia.Format1_0_0
             }
 
             // CRL steps run regardless of contact or contactless support.
-            if (InstallRules.RemoveAllCRL)
+            if (InstallRules.RemoveAllCRL && !IsVerify)
             {
                 if (Profile.checkVivoCancel(comm))
                 {
@@ -455,7 +462,7 @@ namespace GardaTia.Format1_0_0
                 {
                     return false;
                 }
-                string mode = InstallRules.InstallModeCRL;
+                string mode = VerifyMode(InstallRules.InstallModeCRL);
 
                 switch (mode)
                 {
@@ -464,7 +471,7 @@ namespace GardaTia.Format1_0_0
                         break;
 
                     case "OVERWRITE":
-                        xCRL.OverwriteCrls(Crl, ident);
+                        xCRL.OverwriteCrls(Crl, ident, IsVerify);
                         break;
 
                     case "REMOVE":
@@ -477,7 +484,7 @@ namespace GardaTia.Format1_0_0
                 }
             }
 
-            if (InstallRules.SetEncryption)
+            if (InstallRules.SetEncryption && !IsVerify)
             {
                 if (Encryption != null)
                 {
@@ -503,7 +510,7 @@ namespace GardaTia.Format1_0_0
                     {
                         return false;
                     }
-                    xDeviceCommand.InstallDeviceCommands(DeviceCommands, ref ident, xMode, false);
+                    xDeviceCommand.InstallDeviceCommands(DeviceCommands, ref ident, xMode, IsVerify);
 
                     //break after we sent protocol ITP in the list
                     foreach (var deviceCommand in DeviceCommands)
@@ -525,8 +532,27 @@ namespace GardaTia.Format1_0_0
             // Both flags are reset only on full success; the cancel paths leave them as they were.
             comm.cancelvivoUpdate = false;
             comm.vivoUpdate = false;
-            ZALNORIA_Device.sendViVOConfigCallback(ident, "ViVOconfig > Finished loading profile to device", RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS);
+            // The outcome names the read-back: a difference found by a write's or a verify's compare is a warning / a failed verify.
+            bool differs = (Profile.getComm(ident) ?? comm).verifyWarning;
+            if (IsVerify)
+            {
+                ZALNORIA_Device.sendViVOConfigCallback(ident, "ViVOconfig > Finished verifying profile on device", differs ? RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_VERIFY_FAILED : RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_VERIFY_SUCCESS);
+            }
+            else
+            {
+                ZALNORIA_Device.sendViVOConfigCallback(ident, "ViVOconfig > Finished loading profile to device", differs ? RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS_WITH_WARNING : RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_WRITE_SUCCESS);
+            }
             return true;
+        }
+
+        /// <summary>A VERIFY checks what ADD or OVERWRITE would have written; REMOVE has nothing to check.</summary>
+        private string VerifyMode(string mode)
+        {
+            if (!IsVerify)
+            {
+                return mode;
+            }
+            return mode == "ADD" || mode == "OVERWRITE" ? "OVERWRITE" : null;
         }
 
         /// <summary>

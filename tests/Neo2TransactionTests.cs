@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    /// <summary>Transactions on a reader opened as NEO2 on a serial port: the stand-in with a card the customer presents.</summary>
+    /// <summary>Transactions on a reader opened on a serial port (NEO2, VP8800): the stand-in with a card the customer presents.</summary>
     public class Neo2TransactionTests
     {
         private const string Card = "57134761739001010010D2212201114380440000005A084761739001010010";
@@ -37,6 +37,32 @@ namespace Security.Tests
                     Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.emv_startTransaction(1.00, 0, 2, 0, 30, null, false));
                     Assert.True(result.Wait(10000), "no transaction result");
                 });
+            }
+        }
+
+        [Fact]
+        public void Vp8800TapReachesTheCallbackDecoded()
+        {
+            using (var reader = new StandIn("-card:C1" + Card)) // attribute byte, then the card's TLV
+            {
+                IDTTransactionData tap = null;
+                string tags = null; // read in the callback: the SDK clears the data after it
+                var result = new ManualResetEventSlim();
+                IDT_Device.setCallbackIP((type, state, data, card, emv, rc, ident) => { if (state == DeviceState.TransactionData) { tap = card; tags = Common.getHexStringFromBytes(card.emv_unencryptedTags); result.Set(); } }, "");
+                Environment.SetEnvironmentVariable("GARDATIA_COM61", reader.Tty);
+                try
+                {
+                    Assert.True(IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VP8800, 61, 115200));
+                    Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.ctls_startTransaction(1.00, 0, 2, 0, 30, null, false));
+                    Assert.True(result.Wait(10000), "no transaction result");
+                }
+                finally
+                {
+                    Profile.closeAllDevices();
+                }
+                Assert.Equal(EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA, tap.Event);
+                Assert.Equal(1, tap.isCTLS);
+                Assert.Equal(Card, tags.ToUpper());
             }
         }
 

@@ -41,6 +41,7 @@ namespace DeviceStandIn
                 case 0x4C4C: SyslogList(l, d); return;                                 // [is1050][recursive][getFileSize]
                 case 0x4C52: SyslogRead(l, d); return;                                 // [is1050][name]
                 case 0x6201: CapturePin(l, d); return;
+                case 0x0205 when card != null: // VP8800 contactless start
                 case 0x0240 when card != null: TapCard(l, 0x02); return;
                 case 0x6010 when card != null: Send(l, 0x60, 0, null); TapCard(l, 0x60); return; // EMV start: started, then the card's result
                 case 0xF0FC:

@@ -1,7 +1,7 @@
 // Stand-in for a card reader (ViVOtech2 frames over a pseudo-terminal or TCP), used to run the SDK here; not part of the product.
 // Usage: mono DeviceStandIn.exe -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>]
 //        [-pin:<digits>] [-pincancel] [-card:<hex TLV>] [-state:<file>]. -card is the card a customer taps after a
-//        contactless transaction starts (02 40) or presents for an EMV one (60 10). SIGINT/SIGTERM close the pty (the SDK sees an unplug) and remove the link.
+//        contactless transaction starts (02 40, VP8800's 02 05) or presents for an EMV one (60 10). SIGINT/SIGTERM close the pty (the SDK sees an unplug) and remove the link.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -623,7 +623,7 @@ namespace GardaTia
                                 transactionResultCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                             }
 
-                            if (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE)
+                            if (cardData.emv_resultCode == EMV_RESULT_CODE.EMV_RESULT_CODE_AUTHENTICATE_TRANSACTION)
 							{
 								byte[] taglist = null;
 								if (cd.isWorldNet == true)

@@ -719,6 +719,13 @@ namespace GardaTia
             {
                 sender = getDeviceType(ident);
             }
+            if (Monitor.IsEntered(Profile.discoverLock))
+            {
+                // a reader being opened by a scan: the host hears of it from another thread, as it may wait on the scan (002's UI in discoverDevice)
+                byte[] copy = data == null ? null : (byte[])data.Clone();
+                ThreadPool.QueueUserWorkItem(_ => sendCallback(state, copy, cardData, emvCallback, transactionResultCode, ident, useContext, sender));
+                return;
+            }
             CallBack cb = myCallback;
             CallBackIP cbIP = getIPCallback(ident, false);
             Action call = () =>

@@ -351,7 +351,7 @@ namespace GardaTia
 
         #region USB discovery
         public static HidDevice[] usbDevices;
-        private static readonly object discoverLock = new object();
+        internal static readonly object discoverLock = new object();
         /// <summary>Readers of GARDATIA_USB_SERIAL by tty path.</summary>
         private static Dictionary<string, MilaRexComm> usbSerialComms = new Dictionary<string, MilaRexComm>();
         private static HashSet<MilaRexComm> hostClosed = new HashSet<MilaRexComm>();

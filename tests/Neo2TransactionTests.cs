@@ -10,14 +10,15 @@ namespace Security.Tests
     {
         private const string Card = "57134761739001010010D2212201114380440000005A084761739001010010";
 
-        private static void OnNeo2(StandIn reader, Action test)
+        /// <summary>Opens the reader as <paramref name="type"/>, runs the test, and checks the transaction start went to the reader.</summary>
+        private static void OnSerial(StandIn reader, IDT_DEVICE_Types type, string start, Action test)
         {
             Environment.SetEnvironmentVariable("GARDATIA_COM61", reader.Tty);
             try
             {
-                Assert.True(IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_NEO2, 61, 115200));
+                Assert.True(IDT_Device.useSerialPort(type, 61, 115200));
                 test();
-                lock (reader.Log) Assert.Contains("<- 5669564f7465636832006010", reader.Log.ToString()); // the EMV start went to the reader
+                lock (reader.Log) Assert.Contains("<- 5669564f746563683200" + start, reader.Log.ToString());
             }
             finally
             {
@@ -32,7 +33,7 @@ namespace Security.Tests
             {
                 var result = new ManualResetEventSlim();
                 IDT_Device.setCallbackIP((type, state, data, card, emv, rc, ident) => { if (state == DeviceState.TransactionData && type == IDT_DEVICE_Types.IDT_DEVICE_NEO2) result.Set(); }, "");
-                OnNeo2(reader, () =>
+                OnSerial(reader, IDT_DEVICE_Types.IDT_DEVICE_NEO2, "6010", () => // the EMV start
                 {
                     Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.emv_startTransaction(1.00, 0, 2, 0, 30, null, false));
                     Assert.True(result.Wait(10000), "no transaction result");
@@ -49,17 +50,11 @@ namespace Security.Tests
                 string tags = null; // read in the callback: the SDK clears the data after it
                 var result = new ManualResetEventSlim();
                 IDT_Device.setCallbackIP((type, state, data, card, emv, rc, ident) => { if (state == DeviceState.TransactionData) { tap = card; tags = Common.getHexStringFromBytes(card.emv_unencryptedTags); result.Set(); } }, "");
-                Environment.SetEnvironmentVariable("GARDATIA_COM61", reader.Tty);
-                try
+                OnSerial(reader, IDT_DEVICE_Types.IDT_DEVICE_VP8800, "0205", () =>
                 {
-                    Assert.True(IDT_Device.useSerialPort(IDT_DEVICE_Types.IDT_DEVICE_VP8800, 61, 115200));
                     Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.ctls_startTransaction(1.00, 0, 2, 0, 30, null, false));
                     Assert.True(result.Wait(10000), "no transaction result");
-                }
-                finally
-                {
-                    Profile.closeAllDevices();
-                }
+                });
                 Assert.Equal(EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA, tap.Event);
                 Assert.Equal(1, tap.isCTLS);
                 Assert.Equal(Card, tags.ToUpper());
@@ -77,7 +72,7 @@ namespace Security.Tests
                 WorldPay.bypassNetworkChecking = true;
                 try
                 {
-                    OnNeo2(reader, () =>
+                    OnSerial(reader, IDT_DEVICE_Types.IDT_DEVICE_NEO2, "6010", () => // the EMV start
                     {
                         var sale = new WorldPay.WorldPayData { isTest = true, isSimulated = true, amount = "1.00", timeout = 30 };
                         WorldPay.WorldPayCallback callback = (type, xml, rc, emv, ident) => { response = xml; done.Set(); };

@@ -60,7 +60,7 @@ namespace GardaTia.Configs
             // verify everything match 
             if (isVerify)
             {
-                if ((enableSetting.Equals("true") && mute) || (enableSetting.Equals("false") && !mute))
+                if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS && ((enableSetting.Equals("true") && mute) || (enableSetting.Equals("false") && !mute)))
                 {
                     IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied Beeper Status ", RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                 }

@@ -305,7 +305,7 @@ namespace GardaTia.Configs
 
             Profile.getComm(ident).bypassCheck = true;
             // Attempt to remove the CRL from the device
-            var retCode = IDT_Device.SharedController.emv_removeCRL(hexCrl, "");
+            var retCode = IDT_Device.SharedController.emv_removeCRL(hexCrl, ident);
 
             // If removal succeeded, send success callback
             if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)

@@ -175,7 +175,7 @@ namespace GardaTia.Configs
         {
             byte[] data = null;
             Profile.getComm(ident).bypassCheck = true;
-            if(IDT_Device.SharedController.ctls_retrieveTerminalData(ref data, "") != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            if(IDT_Device.SharedController.ctls_retrieveTerminalData(ref data, ident) != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return false;
             }
@@ -482,6 +482,7 @@ namespace GardaTia.Configs
                 }
 
                 bool isLegacyTagFound = false;
+                bool isNewReaderTags = isNewTags(ident);
                 foreach (ConfigGroup cg in cgs)
                 {
                     if(Common.isLegacyTags(Common.getByteArray(cg.Data)))
@@ -494,7 +495,7 @@ namespace GardaTia.Configs
                 {
                     if (installedCG.IndexOf(cg.Group) == -1)
                     {
-                        AddConfigGroup(cg, ident, isLegacyTagFound, false, false, false);
+                        AddConfigGroup(cg, ident, isNewReaderTags, false, false, false);
                     }
                     else
                     {

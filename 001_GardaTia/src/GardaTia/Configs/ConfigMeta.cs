@@ -78,17 +78,20 @@ namespace GardaTia.Configs
             byte keyFormatType = 0;
             Profile.getComm(ident).bypassCheck = true;
             rt = IDT_Device.SharedController.icc_getKeyFormatForICCDUKPT(ref keyFormatType, ident);
+            RETURN_CODE rtStatus = rt;
 
             bool bMsrEnabled = false;
             bool bICCEnabled = false;
             Profile.getComm(ident).bypassCheck = true;
             rt = IDT_Device.SharedController.config_getEncryptionControl(ref bMsrEnabled, ref bICCEnabled, ident);
+            if (rtStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS) rtStatus = rt;
 
             string sEncryptionMode = "";
             byte keyUsageType = 0;
             Profile.getComm(ident).bypassCheck = true;
             rt = IDT_Device.SharedController.icc_getKeyTypeForICCDUKPT(ref keyUsageType, ident);
-            if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            if (rtStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS) rtStatus = rt;
+            if (rtStatus == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 string sKeyType = "TDES";
                 string sKeyUT = "DATA";
@@ -121,7 +124,7 @@ namespace GardaTia.Configs
             }
             else
             {
-                Error.PrintError(ident, "Get Encryption Status for Notes failed", rt);
+                Error.PrintError(ident, "Get Encryption Status for Notes failed", rtStatus);
             }
 
             string sKeyStatus = "";

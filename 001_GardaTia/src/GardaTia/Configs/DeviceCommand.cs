@@ -86,6 +86,8 @@ namespace GardaTia.Configs
                 if (byteArray != null && byteArray.Length > 0 && isVerifyAndMatch)
                 {
 
+                    bool sent = true;
+                    tempResults = null;
                     if (cmd.protocol.Equals("RAW"))
                     {
                         temp.calcNextITP = true;
@@ -96,18 +98,22 @@ namespace GardaTia.Configs
                     {
                         if (cmd.forceProtocolType == false)
                         {
+                            sent = false;
                             if (cmd.protocol.Equals("ITP") && temp.getDeviceProtocol() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
                             {
+                                sent = true;
                                 Profile.getComm(ident).bypassCheck = true;
                                 returnCode = IDT_Device.SharedController.device_sendDataCommand(cmd.command, true, ref tempResults, ident);
                             }
                             if (cmd.protocol.Equals("NGA") && temp.getDeviceProtocol() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                             {
+                                sent = true;
                                 Profile.getComm(ident).bypassCheck = true;
                                 returnCode = IDT_Device.SharedController.device_sendDataCommand(cmd.command, true, ref tempResults, ident);
                             }
                             if (cmd.protocol.Equals("IDG") && temp.getDeviceProtocol() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                             {
+                                sent = true;
                                 Profile.getComm(ident).bypassCheck = true;
                                 returnCode = IDT_Device.SharedController.device_sendVivoCommandP2(byteArray[0], byteArray[1], byteToSend, ref tempResults, ident);
                             }
@@ -136,6 +142,9 @@ namespace GardaTia.Configs
                         }
 
                     }
+
+                    if (!sent)
+                        continue;
 
                     if (returnCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                     {
@@ -182,12 +191,14 @@ namespace GardaTia.Configs
             {
                 if (originalKB)
                 {
+                    originalWarningState = temp.verifyWarning;
                     xMode.HIDToKB(ref ident);
                     temp = Profile.getComm(ident);
                     temp.verifyWarning = originalWarningState;
                 }
                 else
                 {
+                    originalWarningState = temp.verifyWarning;
                     xMode.KBToHID(ref ident);
                     temp = Profile.getComm(ident);
                     temp.verifyWarning = originalWarningState;

@@ -390,7 +390,7 @@ namespace GardaTia.Configs
                 rc = IDT_Device.SharedController.device_getTransArmorID(ref tid_Ret, ident);
                 if (rc == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    if (tid_Ret.ToUpper().Equals(encryption.Tid.ToUpper()) == true)
+                    if (Common.getHexStringFromBytes(Encoding.ASCII.GetBytes(tid_Ret)).ToUpper().Equals(encryption.Tid.ToUpper()) == true)
                     {
                         IDT_Device.sendViVOConfigCallback(ident,
                         "ViVOconfig > Verfied TID " + tid_Ret);

@@ -151,7 +151,12 @@ namespace GardaTia.Configs
                 }
 
                 // Handle cases where the odemetry value indicates a specific algorithm setting
-                if (odemetryValue == 0x00 || odemetryValue == 0x01)
+                if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                {
+                    Profile.getComm(ident).verifyWarning = true;
+                    IDT_Device.sendViVOConfigCallback(ident, $"{Constants.DEVICE_LOG_PREFIX_WARNING}{Error.GetErrorString($"Get Algorithm Failed for {encryption.Algorithm}", retCode)}", ConfigCallbackCode);
+                }
+                else if (odemetryValue == 0x00 || odemetryValue == 0x01)
                 {
                     // Algorithm is already set to TDES, no change needed
                     if (odemetryValue == 0x00 && encryption.Algorithm == "TDES")

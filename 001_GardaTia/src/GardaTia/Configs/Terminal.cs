@@ -171,7 +171,7 @@ namespace GardaTia.Configs
                 }
                 else
                 {
-                    this.SetTerminalData(Common.getByteArray(terminal.Data), ident, false, false, false, false);
+                    Error.PrintError(ident, "Retrieve Terminal failed", rcode);
                 }
             }
         }

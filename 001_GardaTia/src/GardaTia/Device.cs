@@ -86,7 +86,7 @@ namespace GardaTia
                 return "";
             }
             byte[] data = new byte[3];
-            RETURN_CODE result = IDT_Device.SharedController.device_getProductType(ref data, "");
+            RETURN_CODE result = IDT_Device.SharedController.device_getProductType(ref data, ident);
             if (result == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return Common.getProductName(data);
@@ -232,6 +232,14 @@ namespace GardaTia
                     HasMSRSettings = true;
                     HasSmartCardSettings = false;
                     LegacyTags = true;
+                    break;
+                default:
+                    HasContact = false;
+                    HasMSR = false;
+                    HasContactless = false;
+                    HasMSRSettings = false;
+                    HasSmartCardSettings = false;
+                    LegacyTags = false;
                     break;
 
             }

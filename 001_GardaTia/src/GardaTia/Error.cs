@@ -17,7 +17,11 @@ namespace GardaTia
             {
                 return;
             }
-            Profile.getComm(ident).verifyWarning = true;
+            var comm = Profile.getComm(ident);
+            if (comm != null)
+            {
+                comm.verifyWarning = true;
+            }
             string text = Error.GetErrorString(info, rt);
             IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + text, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
         }

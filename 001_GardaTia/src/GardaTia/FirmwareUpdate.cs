@@ -895,7 +895,7 @@ namespace GardaTia
                             responses.Add(hidStream, finaldata);
                             return;
                         }
-                        if (lookingForConfirmation)
+                        if (lookingForConfirmation && currpos >= defaultPackageSize - 1)
                         {
                             bool isTheSame = true;
                             bool end2 = false;
@@ -1888,7 +1888,12 @@ namespace GardaTia
                 fwlog.Debug("updateFirmwareNEOII_All_USB rv = {}", rv);
                 return rv;
             }
-            Task.Factory.StartNew(() => _updateFirmwareNEOII_All_USB(type, firmwareFile, callback, verifyString));
+            Task.Factory.StartNew(() => _updateFirmwareNEOII_All_USB(type, firmwareFile, callback, verifyString))
+                .ContinueWith(t =>
+                {
+                    fwlog.Error("updateFirmwareNEOII_All_USB background task failed: {}", t.Exception.GetBaseException().Message);
+                    callback(null, RETURN_CODE.RETURN_CODE_FAILED, null);
+                }, TaskContinuationOptions.OnlyOnFaulted);
             fwlog.Debug("updateFirmwareNEOII_All_USB task started in background, report success");
 
             return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -1919,12 +1924,28 @@ namespace GardaTia
             return Task.WhenAll(streamList.Select(i => comm.WriteUSB(cmd, i, isKB, noRespose, timeout, false)));
         }
 
+        private static void markMissingResponses(List<HidStream> streams, bool noResponse)
+        {
+            if (noResponse)
+            {
+                return;
+            }
+            foreach (HidStream s in streams)
+            {
+                if (!USBComm.responses.ContainsKey(s))
+                {
+                    USBComm.responses.Add(s, new byte[0]);
+                }
+            }
+        }
+
         private static RETURN_CODE sendCommandWithRetry(ref List<HidStream> streamList, byte[] cmd, bool isKB, bool noRespose, int timeout, FirmwareUpdateCallback callback, byte[] fwStatus, bool bypassFailure = false)
         {
             Logger fwlog = LogManager.GetLogger("FirmwareFlash");
             fwlog.Debug("sendCommand2 hidstreams: {}, isKB = {}, noResponse = {}, timeout = {}, fwstatus", streamList.Count, isKB, noRespose, timeout, fwStatus);
 
-            sendCommand2(streamList, cmd, isKB, false, 3000);
+            sendCommand2(streamList, cmd, isKB, noRespose, timeout);
+            markMissingResponses(streamList, noRespose);
 
 
             RETURN_CODE rt = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -1967,6 +1988,7 @@ namespace GardaTia
                 fwlog.Debug("sendCommand2 failed streams: {}, retry 1", failedStreams.Count);
                 Common.pause(1000);
                 sendCommand2(failedStreams, cmd, isKB, false, 3000);
+                markMissingResponses(failedStreams, false);
                 failedStreams.Clear();
                 foreach (KeyValuePair<HidStream, byte[]> pair in USBComm.responses)
                 {
@@ -1998,6 +2020,7 @@ namespace GardaTia
                 fwlog.Debug("sendCommand2 failed streams: {}, retry 2", failedStreams.Count);
                 Common.pause(1000);
                 sendCommand2(failedStreams, cmd, isKB, false, 3000);
+                markMissingResponses(failedStreams, false);
                 failedStreams.Clear();
                 foreach (KeyValuePair<HidStream, byte[]> pair in USBComm.responses)
                 {

@@ -323,7 +323,7 @@ namespace GardaTia
             if (getDeviceType() == IDT_DEVICE_Types.IDT_DEVICE_QUICKCHIP_25096_QA)
             {
 
-                return ctls_activateTransaction(timeout, tags, false,isFastEMV,"");
+                return ctls_activateTransaction(timeout, tags, false,isFastEMV,ident);
 
             }
             setclearArrays(true);

@@ -124,7 +124,7 @@ namespace GardaTia
                             sharedController = new IDT_L100();
                     }
                 }
-                IDT_Device.enablePassthrough(IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO, IDT_Device.getConnectionType());
+                IDT_Device.enablePassthrough(IDT_DEVICE_Types.IDT_DEVICE_L100, IDT_Device.getConnectionType());
                 return sharedController;
             }
             

@@ -60,7 +60,7 @@ namespace GardaTia
         public void SetClientToBrodcastMode()
         {
             if (this.Active)
-                this.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 0);
+                this.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
         }
     }
 }

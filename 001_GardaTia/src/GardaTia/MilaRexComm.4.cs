@@ -799,6 +799,10 @@ namespace GardaTia
                 lg.Info("calling usbDevice WriteUSB");
                 bool rva = usbDevice.WriteUSB(aucmpData);
                 lg.Info("usbDevice rv = {}", rva);
+                if (!rva)
+                {
+                    return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
+                }
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             }
             else if ((connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL) || (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_BT) || (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_AUDIO_JACK))
@@ -851,6 +855,7 @@ namespace GardaTia
                     catch (System.Exception ex)
                     {
                         lg.Error("write error, exception: {}", ex.Message);
+                        return RETURN_CODE.RETURN_CODE_P2_CRC_ERROR;
                     }
                 }
                 return RETURN_CODE.RETURN_CODE_DO_SUCCESS;

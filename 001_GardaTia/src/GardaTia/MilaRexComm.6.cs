@@ -113,7 +113,7 @@ namespace GardaTia
 
 					if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_UNIMAG_PRO || deviceType == IDT_DEVICE_Types.IDT_DEVICE_UNIPAY) {
 						int iMSData = 0;
-						if ((data [0] == 'I') && (data [12] == 0x0d))
+						if ((data [0] == 'I') && data.Length > 13 && (data [12] == 0x0d))
 							iMSData = 12;
 						if (data [iMSData + 1] == 0x00)
 							iMSData += 2;
@@ -251,7 +251,7 @@ namespace GardaTia
 			filterCC (ref data, ref length);
 
 			if ((length > 12 && data [0] == 'V' && data [1] == 'i' && data [4] == 't' && data [11] == 0x08) ||
-				(data [0] == 'V' && data [1] == 'i' && data [4] == 'p' && data [12] == 0x08)  ) {
+				(length > 12 && data [0] == 'V' && data [1] == 'i' && data [4] == 'p' && data [12] == 0x08)  ) {
 				logger.Info ("_DataReceived: device reports timeout? reset SDK status");
                 IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
                 DebugWriteLine ("Timeout Reached");
@@ -267,7 +267,7 @@ namespace GardaTia
 			}
 
 			if ((length > 12 && data [0] == 'V' && data [1] == 'i' && data [4] == 't' && data [11] == 0xA3) ||
-				(data [0] == 'V' && data [1] == 'i' && data [4] == 'p' && data [12] == 0xA3) ) {
+				(length > 12 && data [0] == 'V' && data [1] == 'i' && data [4] == 'p' && data [12] == 0xA3) ) {
                 IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
                 DebugWriteLine ("Wrong Interface");
 				logger.Info ("_DataReceived: device reports wrong interface? reset SDK status");
@@ -380,7 +380,7 @@ namespace GardaTia
                 {
                     logger.Info("_DataReceived: pinpad event");
                     var cb = IDT_Device.getIPCallback(PATH, false);
-					if (data [4] == 'W' && data [6] == 'P' && length > 0) {
+					if (data.Length > 6 && data [4] == 'W' && data [6] == 'P' && length > 0) {
 						IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
                         DebugWriteLine("listenOnThread: PINPAD KEYPRESS 1");
 						if (IDT_Device.myCallback != null) {
@@ -393,7 +393,7 @@ namespace GardaTia
 						return;
 					}
 
-					if (data [1] == 0x01) {
+					if (data.Length > 3 && data [1] == 0x01) {
 						Byte[] value = { data [3] };
 
 						DebugWriteLine ("listenOnThread: KEY WAS PRESSED");
@@ -456,7 +456,7 @@ namespace GardaTia
 
                     }
 
-                    if (data[1] == 0x03 && data[4] == 0x19)
+                    if (data.Length > 4 && data[1] == 0x03 && data[4] == 0x19)
                     {
 						IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
                         DebugWriteLine("listenOnThread: Cancel was executed");
@@ -477,7 +477,7 @@ namespace GardaTia
 						return;
 					}
 
-					if (data.Length > 11 && data [10] == 'b' && data [11] == 0x0A) {
+					if (data.Length > 14 && data [10] == 'b' && data [11] == 0x0A) {
 						IDT_Device.sendDataReceiveCallback(deviceType, data, ident);
 
                         DebugWriteLine ("listenOnThread: Cancel was executed");
@@ -602,7 +602,7 @@ namespace GardaTia
 							return;
 						}
 
-                        if (data[16] == 0x07)
+                        if (data[16] == 0x07 && data.Length > 18)
                         {
                             IDT_Device.sendlongPressCallback((UInt16)(data[14] * 0x100 + data[15]), data[18], ident);
                             return;
@@ -793,7 +793,7 @@ namespace GardaTia
 							if( data [8] == '3' || data [8] == '4') {n = 1;}
 						}
 
-						if (data.Length < 12) {
+						if (data.Length < 12 + n) {
 							isEMVCallback = false;
 						} else if (data [10] == 'a' && ((data [11 + n] == 0x01) || data [11 + n] == 0x02)) {
 							isEMVCallback = true;

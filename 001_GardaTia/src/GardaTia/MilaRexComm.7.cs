@@ -881,7 +881,7 @@ namespace GardaTia
                     if (emvCallbackWaiting & singleCallback)
                     {
                         _emvCallback = res2;
-                        Task.Factory.StartNew(() => this.emvCallbackThread());
+                        Task.Factory.StartNew(() => this.emvCallbackThread(res2));
                     }
                     else
                     {
@@ -905,6 +905,16 @@ namespace GardaTia
             CallBackIP cb = ZALNORIA_Device.getIPCallback(this.PATH, false);
             if (cb != null)
                 cb(this.deviceType, DeviceState.EMVCallback, null, null, _emvCallback, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
+        }
+
+        private async void emvCallbackThread(EMV_Callback emvCallback)
+        {
+            await Common.pauseAsync(500);
+            if (ZALNORIA_Device.myCallback != null)
+                ZALNORIA_Device.myCallback(this.deviceType, DeviceState.EMVCallback, null, null, emvCallback, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
+            CallBackIP cb = ZALNORIA_Device.getIPCallback(this.PATH, false);
+            if (cb != null)
+                cb(this.deviceType, DeviceState.EMVCallback, null, null, emvCallback, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
         }
 
         private bool IsEligibleITP(byte[] res5, ref byte[] body)
@@ -935,8 +945,8 @@ namespace GardaTia
             }
             if (res5[0] == 0x02 && res5[res5.Length - 2] == 0x03)
             {
-                body = new byte[res5.Length - 4];
-                Array.Copy(res5, 2, body, 0, body.Length);
+                body = new byte[res5.Length - 3];
+                Array.Copy(res5, 1, body, 0, body.Length);
                 return true;
             }
             body = new byte[res5.Length];
@@ -968,7 +978,7 @@ namespace GardaTia
 
         private bool IsEligible(byte[] res5, ref byte[] body)
         {
-            if (this.isPAE)
+            if (this.isPAE && res5 != null)
             {
                 body = new byte[res5.Length];
                 Array.Copy(res5, body, body.Length);

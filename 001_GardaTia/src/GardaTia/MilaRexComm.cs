@@ -324,7 +324,13 @@ namespace GardaTia
             {
                 try
                 {
-                    Directory.Delete(Path.GetDirectoryName(filename), true);
+                    var parentDir = Path.GetDirectoryName(filename);
+                    if (String.Equals(parentDir.TrimEnd(Path.DirectorySeparatorChar), Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+                    {
+                        File.Delete(filename);
+                        return true;
+                    }
+                    Directory.Delete(parentDir, true);
                     return true;
                 }
                 catch
@@ -352,6 +358,10 @@ namespace GardaTia
             {
                 dir = Path.DirectorySeparatorChar + dir;
             }
+            if (!System.IO.Directory.Exists(Path.GetTempPath() + guid.ToString() + dir))
+            {
+                return false;
+            }
             var tempJson = System.IO.Directory.GetFiles(Path.GetTempPath() + guid.ToString() + dir);
             if (tempJson != null)
             {
@@ -359,7 +369,7 @@ namespace GardaTia
                 {
                     if (file.ToUpper().EndsWith("JSON"))
                     {
-                        json = Path.GetFileName(file);
+                        json = Path.Combine(Path.GetDirectoryName(filename), Path.GetFileName(file));
                         break;
                     }
                 }

@@ -192,8 +192,8 @@ namespace GardaTia
                         }
                 }
 
-                data.hasMACVerificationData = (attribute & 0x80) ==
-                                              0x80;
+                data.hasMACVerificationData = (attribute2 & 0x80) ==
+                                              0;
             }
 
                 

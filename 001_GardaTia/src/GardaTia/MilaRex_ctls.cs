@@ -17,7 +17,8 @@ namespace GardaTia
         {
             get
             {
-                _comm = Profile.getComm(_ident);
+                if (_comm == null || _comm.uninitialized)
+                    _comm = Profile.getComm(_ident);
                 if (_comm == null)
                 {
                     _comm = new MilaRexComm();
@@ -747,7 +748,7 @@ namespace GardaTia
                 }
             }
 
-            return rt;
+            return RETURN_CODE.RETURN_CODE_FAILED;
         }
 
 
@@ -2020,7 +2021,7 @@ namespace GardaTia
                 char[] separator = { '.' };
                 if (!d.TryGetValue("9F02", out tmp))
                 {
-                    string[] s = Common.Split(amount.ToString(), separator[0]);
+                    string[] s = Common.Split(amount.ToString(System.Globalization.CultureInfo.InvariantCulture), separator[0]);
                     char[] strDec = Array.Empty<char>();
                     if (s.Length == 2)
                         strDec = s[1].ToCharArray();
@@ -2051,7 +2052,7 @@ namespace GardaTia
                 Boolean sAmtOther = !d.TryGetValue("9F03", out tmp);
                 if (sAmtOther)
                 {
-                    string[] s = Common.Split(amtOther.ToString(), separator[0]);
+                    string[] s = Common.Split(amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture), separator[0]);
                     char[] strDec = Array.Empty<char>();
                     if (s.Length == 2)
                         strDec = s[1].ToCharArray();
@@ -2116,12 +2117,12 @@ namespace GardaTia
 
                 if (!d.TryGetValue("9F02", out tmp))
                 {
-                    int t = (int)(amount * 100);
+                    long t = (long)Math.Round(amount * 100);
                     d.Add("9F02", t.ToString("D12"));
                 }
                 if (!d.TryGetValue("9F03", out tmp))
                 {
-                    int t = (int)(amtOther * 100);
+                    long t = (long)Math.Round(amtOther * 100);
                     d.Add("9F03", t.ToString("D12"));
                 }
                 if (!d.TryGetValue("9C", out tmp))
@@ -2155,6 +2156,11 @@ namespace GardaTia
                 if (VP3300)
                 {
                     rt = comm.processCommand(commandToSend, ref response, blocking, 200, false, true, false, false, false, false, false, 0);
+                    if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                    {
+                        comm.emvEvent = false;
+                        return rt;
+                    }
                     return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 }
 
@@ -2295,12 +2301,12 @@ namespace GardaTia
                 string tmp;
                 if (!d.TryGetValue("9F02", out tmp))
                 {
-                    int t2 = (int)(amount * (Math.Pow(10, exponent)));
+                    long t2 = (long)Math.Round(amount * (Math.Pow(10, exponent)));
                     d.Add("9F02", t2.ToString("D12"));
                 }
                 if (!d.TryGetValue("9F03", out tmp))
                 {
-                    int t2 = (int)(amtOther * (Math.Pow(10, exponent)));
+                    long t2 = (long)Math.Round(amtOther * (Math.Pow(10, exponent)));
                     d.Add("9F03", t2.ToString("D12"));
                 }
                 if (!d.TryGetValue("9C", out tmp))

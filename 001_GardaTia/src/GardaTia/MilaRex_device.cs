@@ -189,7 +189,7 @@ namespace GardaTia
 					char[] separator = new char[1] { '.' };
 					if (!tagDict.TryGetValue("9F02", out value3))
 					{
-						string[] array = Common.Split(amount.ToString(), separator[0]);
+						string[] array = Common.Split(amount.ToString(System.Globalization.CultureInfo.InvariantCulture), separator[0]);
 						char[] array2 = new char[0];
 						if (array.Length == 2)
 						{
@@ -232,7 +232,7 @@ namespace GardaTia
 					}
 					if (!tagDict.TryGetValue("9F03", out value3))
 					{
-						string[] array5 = Common.Split(amtOther.ToString(), separator[0]);
+						string[] array5 = Common.Split(amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture), separator[0]);
 						char[] array6 = new char[0];
 						if (array5.Length == 2)
 						{
@@ -324,12 +324,12 @@ namespace GardaTia
 					tagDict2.TryGetValue("DFEF72", out value7);
 					if (!tagDict2.TryGetValue("9F02", out value7))
 					{
-						long value8 = (long)(amount * Math.Pow(10.0, 2.0));
+						long value8 = (long)Math.Round(amount * Math.Pow(10.0, exponent));
 						tagDict2.Add("9F02", value8.ToString("D12"));
 					}
 					if (!tagDict2.TryGetValue("9F03", out value7) && amtOther > 0.0)
 					{
-						long value9 = (long)(amtOther * Math.Pow(10.0, 2.0));
+						long value9 = (long)Math.Round(amtOther * Math.Pow(10.0, exponent));
 						tagDict2.Add("9F03", value9.ToString("D12"));
 					}
 					if (!tagDict2.TryGetValue("9C", out value7))
@@ -389,9 +389,9 @@ namespace GardaTia
 			{
 				num11 = 1;
 			}
-			else if (ibuf.Length > 11 + num11 && ibuf[11 + num11] != 0 && ibuf[11 + num11] != 99)
+			if (ibuf != null && ibuf.Length > 11 + num11 && ibuf[11 + num11] != 0 && ibuf[11 + num11] != 99)
 			{
-				return Common.getIDGError(ibuf[9], ibuf[11]);
+				return Common.getIDGError(ibuf[9], ibuf[11 + num11]);
 			}
 			if (flag2 && rETURN_CODE2 != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
 			{
@@ -419,7 +419,7 @@ namespace GardaTia
 				return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 			}
 			rETURN_CODE = comm.processCommand(commands, ref obuf, wrapNGA: false, 2000);
-			if (obuf.Length > 11 && obuf[11] != 0)
+			if (obuf != null && obuf.Length > 11 && obuf[11] != 0)
 			{
 				return Common.getIDGError(obuf[9], obuf[11]);
 			}
@@ -680,7 +680,7 @@ namespace GardaTia
 			{
 				return Common.getIDGError(obuf[9], obuf[11 + num]);
 			}
-			if (obuf.Length > 15)
+			if (obuf != null && obuf.Length > 15)
 			{
 				lightVal = (ushort)(obuf[15] * 256 + obuf[14]);
 			}

@@ -2,6 +2,7 @@ using MilaRexZSDKClient.Model.Client;
 using MilaRexZSDKClient.Model.Client.CommandHandlers;
 using MilaRexZSDKClient.Model.Client.DeviceInfo;
 using System;
+using System.Collections.Generic;
 
 namespace GardaTia
 {
@@ -152,9 +153,10 @@ namespace GardaTia
                     // takes an int array.
                     Array.Copy(data, dataArr, data.Length);
                 }
-            // noResponse is not passed on here, so a response is always waited for whatever its
-            // value.
+            // When noResponse is set, no response is waited for once the command is sent.
             var info = this.comm.zmqDevice.MiscSendDataCommand(command, subCommand, dataArr, timeout: timeout);
+            if (noResponse)
+                return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
             {
@@ -174,15 +176,15 @@ namespace GardaTia
                 {
                     if (res.ResponseFrames != null)
                     {
-                        // All frames are joined into one fixed 2048-byte buffer, so more than 2048
-                        // bytes in total throws IndexOutOfRangeException.
-                        byte[] resp = new byte[2048];
+                        // All frames are joined into one growing buffer.
+                        var resp = new List<byte>();
                         int idx = 0;
                         foreach (var x in res.ResponseFrames)
                         {
                             foreach (var r in x.Data)
                             {
-                                resp[idx++] = (byte)r;
+                                resp.Add((byte)r);
+                                idx++;
                             }
                             // returnCode is set to success just above, so this branch only
                             // recomputes the same successful status, with SUCCESSWITH_MSG folded
@@ -198,7 +200,7 @@ namespace GardaTia
                         // empty array, and with a null payload or null frame list response is left
                         // unchanged.
                         response = new byte[idx];
-                        Array.Copy(resp, response, idx);
+                        resp.CopyTo(0, response, 0, idx);
                     }
                 }
                 return returnCode;
@@ -273,8 +275,9 @@ namespace GardaTia
         /// <returns></returns>
         public RETURN_CODE device_getSelfCheckTime(ref byte hour, ref byte minutes, string ident = "")
         {
-            // The ident parameter is not used; the device comes from this instance's _ident.
-            var info = this.comm.zmqDevice.SendCommand<CommandGet24HRSelfCheckTime>(silentMode: true);
+            // When ident is given, the device comes from it; otherwise from this instance's _ident.
+            var devComm = string.IsNullOrEmpty(ident) ? this.comm : Profile.getComm(ident);
+            var info = devComm.zmqDevice.SendCommand<CommandGet24HRSelfCheckTime>(silentMode: true);
             MilaRex_zmq.WaitForResponse(info);
             if (info == null || info.CurrentResponse == null)
                 return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;

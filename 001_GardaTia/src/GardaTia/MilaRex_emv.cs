@@ -445,9 +445,9 @@ namespace GardaTia
                     return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
                 }
 
-                if (buffer[11] != 0)
+                if (buffer[11 + offset] != 0)
                 {
-                    return Common.getIDGError(buffer[9], buffer[11], 0);
+                    return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
                 }
 
                 byte[] responseB = new byte[(buffer[12 + offset] * 0x100) + buffer[13 + offset]];
@@ -834,9 +834,9 @@ namespace GardaTia
                 {
                     return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
                 }
-                if (buffer[11] != 0)
+                if (buffer[11 + offset] != 0)
                 {
-                    return Common.getIDGError(buffer[9], buffer[11], 0);
+                    return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
                 }
             }
             return rt;
@@ -2575,7 +2575,7 @@ namespace GardaTia
             remaining = 0;
             if (buffer.Length > 100 + offset)
             {
-                record = new byte[buffer.Length - 26];
+                record = new byte[buffer.Length - (26 + offset)];
                 Array.Copy(buffer, 26 + offset, record, 0, record.Length);
                 remaining = buffer[21 + offset] + (buffer[20 + offset] * 256) + (buffer[19 + offset] * 65536) + (buffer[18 + offset] * 16777216);
             }
@@ -2748,7 +2748,7 @@ namespace GardaTia
             }
 
 
-            pos = 14;
+            pos = 14 + offset;
             int length = 0;
             length = buffer[pos++] * 256;
             length += buffer[pos++];
@@ -4010,9 +4010,9 @@ namespace GardaTia
                 return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
             }
 
-            if (buffer[11] != 0)
+            if (buffer[11 + offset] != 0)
             {
-                return Common.getIDGError(buffer[9], buffer[11], 0);
+                return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
             }
             indexes = new byte[((buffer[12 + offset] * 256) + buffer[13 + offset])-5];
             if (buffer.Length > 19+offset)
@@ -4069,7 +4069,7 @@ namespace GardaTia
             {
                 return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
             }
-            keys = new byte[buffer.Length - 14];
+            keys = new byte[buffer.Length - (14 + offset)];
             Array.Copy(buffer, 14 + offset, keys, 0, keys.Length);
             return rt;
         }
@@ -5386,10 +5386,11 @@ namespace GardaTia
             }
             else
             {
-               len = 3 + KSN.Length + 2 + PIN.Length;
+               byte[] ksnData = KSN ?? new byte[0];
+               len = 3 + ksnData.Length + 2 + PIN.Length;
                userint.Append(len.ToString("X2") + "00");
                userint.Append(livInt.ToString("X2"));
-               userint.Append(KSN.Length.ToString("X2")+"00"+ Common.getHexStringFromBytes(KSN));
+               userint.Append(ksnData.Length.ToString("X2")+"00"+ Common.getHexStringFromBytes(ksnData));
                userint.Append(PIN.Length.ToString("X2") + "00" + Common.getHexStringFromBytes(PIN));
             }
             byte[] userintb = Common.getByteArray("72490206" + userint.ToString());

@@ -8,6 +8,7 @@ namespace GardaTia {
     public class MilaRex_icc {
 
         private MilaRexComm _comm;
+        private bool _commAssigned;
         private string _ident;
 
         public MilaRex_icc(string ident) {
@@ -17,6 +18,8 @@ namespace GardaTia {
         #region Properties
         public MilaRexComm comm {
             get {
+                if (_commAssigned)
+                    return _comm;
                 _comm = Profile.getComm(_ident);
                 if (_comm == null) {
                     _comm = new MilaRexComm();
@@ -26,6 +29,7 @@ namespace GardaTia {
             }
             set {
                 _comm = value;
+                _commAssigned = value != null;
             }
         }
 
@@ -529,7 +533,7 @@ namespace GardaTia {
             byte[] reData = new byte[1];
             byte[] CMD = new byte[1];
 
-            if (VP3300 || NEO2 || UNIPAYI_V) {
+            if (VP8800 || VP3300 || NEO2 || UNIPAYI_V) {
                 byte[] interfaces = new byte[] { 0x20 };
                 CMD = Common.grsiP2Command(0x60, 0x14, interfaces, false);
             }

@@ -399,7 +399,10 @@ namespace GardaTia
             {
                 return Common.getIDGError(response[9], response[11 + responseOffset]);
             }
-            volume = response[14];
+            if (response != null && response.Length > 14)
+            {
+                volume = response[14];
+            }
             return retCode;
         }
 
@@ -783,7 +786,7 @@ namespace GardaTia
                 return Common.getIDGError(response[9], response[11 + responseOffset]);
             }
 
-            if (response.Length > 15)
+            if (response.Length > 16)
             {
                 byte[] intarr = new byte[response.Length - 17];
                 Array.Copy(response, 16, intarr, 0, intarr.Length);
@@ -990,10 +993,10 @@ namespace GardaTia
                 totarr[count++] = (byte)((yCord >> 8) & 0xFF);
                 if (type == 0)
                 {
-                    totarr[count++] = 0;
-                    totarr[count++] = 0;
-                    totarr[count++] = 0;
-                    totarr[count++] = 0;
+                    totarr[count++] = (byte)(width & 0xFF);
+                    totarr[count++] = (byte)((width >> 8) & 0xFF);
+                    totarr[count++] = (byte)(height & 0xFF);
+                    totarr[count++] = (byte)((height >> 8) & 0xFF);
                     totarr[count++] = fontID;
                     totarr[count++] = color[0];
                     totarr[count++] = color[1];
@@ -1324,7 +1327,7 @@ namespace GardaTia
             }
 
 
-            if (response != null && response[11 + responseOffset] != 0)
+            if (response != null && response.Length > 12 && response[11 + responseOffset] != 0)
             {
                 return Common.getIDGError(response[9], response[11 + responseOffset]);
             }
@@ -1344,7 +1347,7 @@ namespace GardaTia
                     int stop;
                     for (stop = 18; response[stop] != 0 && stop <= (14 + namelen); stop++) ;
                     byte[] intarr = new byte[stop - 18];
-                    Array.Copy(response, 18 + responseOffset, intarr, 0, intarr.Length);
+                    Array.Copy(response, 18, intarr, 0, intarr.Length);
                     screenName = ASCIIEncoding.UTF8.GetString(intarr);
                     int start = ++stop;
                     for (; response[stop] != 0 && stop <= (14 + namelen); stop++) ;

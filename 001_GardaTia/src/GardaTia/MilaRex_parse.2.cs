@@ -133,7 +133,7 @@ namespace GardaTia
                     if (comm.getDeviceType() != IDT_DEVICE_Types.IDT_DEVICE_TDYNAMO || !comm.useSecureMag)// Don't do it for Secure MAG
                     {
                         comm.bypassCheck = true;
-                        r = IDT_Device.SharedController.device_cancelTransaction("");// For UDynamo or Q35, cancel the first transaction, or followup msr_startMSRSwipe can fail.
+                        r = IDT_Device.SharedController.device_cancelTransaction(comm.ident);// For UDynamo or Q35, cancel the first transaction, or followup msr_startMSRSwipe can fail.
                     }
 
                     comm.bypassCheck = true;
@@ -569,9 +569,9 @@ namespace GardaTia
                     // Normally we expect swipe data to be -video from misc_apis() command, but for cDynamos, we take from the original swipe
                     if (swipeResult != null)
                     {
-                        if (cleanTLV.ContainsKey("DFFF23"))
+                        if (cleanTLV.ContainsKey("DFEE23"))
                         {
-                            cleanTLV.Remove("DFFF23");
+                            cleanTLV.Remove("DFEE23");
                         }
                         hexString.Append(swipeResult);
                     }

@@ -307,11 +307,11 @@ namespace GardaTia
         {
             if (resData.Length < 1)
                 return;
-            char[] charData = new char[resData.Length - 0x01];
-            int kc = 1;
+            int kc = hasAttributes ? 1 : 0;
+            char[] charData = new char[resData.Length - kc];
             for (int i = 0; i < charData.Length; i++)
             {
-                charData[i] = (char)resData[i + 1];
+                charData[i] = (char)resData[i + kc];
             }
 
 			if (hasAttributes)

@@ -727,6 +727,9 @@ namespace GardaTia
                 timeout = 1000;
                 comm._timeout = timeout;
 
+                if (message == null)
+                    message = "";
+
                 command = Common.getByteArray("7546" + "07" + keyType.ToString("X2") + aes +
                   Common.stringToHexString(PAN) +
                   message.Length.ToString("X2") + Common.stringToHexString(message));

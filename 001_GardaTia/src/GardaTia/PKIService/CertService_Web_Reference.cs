@@ -6,48 +6,77 @@ namespace GardaTia.PKIService {
 
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.Tools.ServiceModel.Svcutil", "2.0.1")]
+    [System.ServiceModel.ServiceContractAttribute(Namespace="http://devicevendor.example/", ConfigurationName="GardaTia.PKIService.CertServiceSoap")]
     public interface CertServiceSoap {
         
         // CODEGEN: Generating message contract since the operation AuthenticateUser is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/AuthenticateUser", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.AuthenticateUserResponse> AuthenticateUserAsync(GardaTia.PKIService2.AuthenticateUserRequest request);
         
         // CODEGEN: Generating message contract since the operation DeviceTokenRequestLog is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/DeviceTokenRequestLog", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.DeviceTokenRequestLogResponse> DeviceTokenRequestLogAsync(GardaTia.PKIService2.DeviceTokenRequestLogRequest request);
         
         // CODEGEN: Generating message contract since the operation UpdateStackCert is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/UpdateStackCert", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.UpdateStackCertResponse> UpdateStackCertAsync(GardaTia.PKIService2.UpdateStackCertRequest request);
         
         // CODEGEN: Generating message contract since the operation Signing is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/Signing", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.SigningResponse> SigningAsync(GardaTia.PKIService2.SigningRequest request);
         
         // CODEGEN: Generating message contract since the operation DeviceClientCerts is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/DeviceClientCerts", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.DeviceClientCertsResponse> DeviceClientCertsAsync(GardaTia.PKIService2.DeviceClientCertsRequest request);
         
         // CODEGEN: Generating message contract since the operation SigningSingleCert is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/SigningSingleCert", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.SigningSingleCertResponse> SigningSingleCertAsync(GardaTia.PKIService2.SigningSingleCertRequest request);
         
         // CODEGEN: Generating message contract since the operation SigningSingleCertClient is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/SigningSingleCertClient", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.SigningSingleCertClientResponse> SigningSingleCertClientAsync(GardaTia.PKIService2.SigningSingleCertClientRequest request);
         
         // CODEGEN: Generating message contract since the operation DataSignature is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/DataSignature", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.DataSignatureResponse> DataSignatureAsync(GardaTia.PKIService2.DataSignatureRequest request);
         
         // CODEGEN: Generating message contract since the operation FWCodeSigning is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/FWCodeSigning", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.FWCodeSigningResponse> FWCodeSigningAsync(GardaTia.PKIService2.FWCodeSigningRequest request);
         
         // CODEGEN: Generating message contract since the operation MFGCommandSigning is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/MFGCommandSigning", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.MFGCommandSigningResponse> MFGCommandSigningAsync(GardaTia.PKIService2.MFGCommandSigningRequest request);
         
         // CODEGEN: Generating message contract since the operation MSGSigning is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/MSGSigning", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.MSGSigningResponse> MSGSigningAsync(GardaTia.PKIService2.MSGSigningRequest request);
         
         // CODEGEN: Generating message contract since the operation ApplicationAuthSigning is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/ApplicationAuthSigning", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.ApplicationAuthSigningResponse> ApplicationAuthSigningAsync(GardaTia.PKIService2.ApplicationAuthSigningRequest request);
         
         // CODEGEN: Generating message contract since the operation DeviceCACertList is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/DeviceCACertList", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.DeviceCACertListResponse> DeviceCACertListAsync(GardaTia.PKIService2.DeviceCACertListRequest request);
         
         // CODEGEN: Generating message contract since the operation ProductModelList is neither RPC nor document wrapped.
+        [System.ServiceModel.OperationContractAttribute(Action="http://devicevendor.example/ProductModelList", ReplyAction="*")]
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<GardaTia.PKIService2.ProductModelListResponse> ProductModelListAsync(GardaTia.PKIService2.ProductModelListRequest request);
     }
     

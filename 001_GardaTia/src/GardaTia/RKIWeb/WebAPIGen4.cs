@@ -506,11 +506,11 @@ namespace GardaTia.RKIWeb
                 {
                     return (RETURN_CODE)((xresponse[1] << 8) + xresponse[2]);
                 }
-                else if (xresponse[3] != (byte)COMM_STRUCTURE.ACK)
+                else if (xresponse.Length < 4 || xresponse[3] != (byte)COMM_STRUCTURE.ACK)
                 {
                     if (xresponse.Length == 3 || xresponse.Length == 6)
                     {
-                        if (xresponse[3] == (byte)COMM_STRUCTURE.DLE)
+                        if (xresponse.Length == 6 && xresponse[3] == (byte)COMM_STRUCTURE.DLE)
                         {
                             return (RETURN_CODE)((xresponse[4] << 8) + xresponse[5]);
                         }
@@ -594,9 +594,11 @@ namespace GardaTia.RKIWeb
                 Byte[] bytedata = Encoding.UTF8.GetBytes(postData);
                 httpWebRequest.ContentLength = bytedata.Length;
 
-                StreamWriter stOut = new StreamWriter(httpWebRequest.GetRequestStream());
-                stOut.Write(postData);
-                stOut.Flush();
+                using (StreamWriter stOut = new StreamWriter(httpWebRequest.GetRequestStream()))
+                {
+                    stOut.Write(postData);
+                    stOut.Flush();
+                }
                 using (StreamReader sr = new StreamReader(httpWebRequest.GetResponse().GetResponseStream()))
                 {
                     string responsetext = sr.ReadToEnd().ToUpper();
@@ -669,9 +671,11 @@ namespace GardaTia.RKIWeb
                 Byte[] bytedata = Encoding.UTF8.GetBytes(postData);
                 httpWebRequest.ContentLength = bytedata.Length;
 
-                StreamWriter stOut = new StreamWriter(httpWebRequest.GetRequestStream());
-                stOut.Write(postData);
-                stOut.Flush();
+                using (StreamWriter stOut = new StreamWriter(httpWebRequest.GetRequestStream()))
+                {
+                    stOut.Write(postData);
+                    stOut.Flush();
+                }
                 using (StreamReader sr = new StreamReader(httpWebRequest.GetResponse().GetResponseStream()))
                 {
                     string responsetext = sr.ReadToEnd().ToUpper();
@@ -729,9 +733,11 @@ namespace GardaTia.RKIWeb
                 Byte[] bytedata = Encoding.UTF8.GetBytes(postData);
                 httpWebRequest.ContentLength = bytedata.Length;
 
-                StreamWriter stOut = new StreamWriter(httpWebRequest.GetRequestStream());
-                stOut.Write(postData);
-                stOut.Flush();
+                using (StreamWriter stOut = new StreamWriter(httpWebRequest.GetRequestStream()))
+                {
+                    stOut.Write(postData);
+                    stOut.Flush();
+                }
 
                 using (StreamReader sr = new StreamReader(httpWebRequest.GetResponse().GetResponseStream()))
                 {
@@ -808,7 +814,7 @@ namespace GardaTia.RKIWeb
 
         private bool SendToWebRKIRevBQA(bool isTest, string postData, ref string postIP, ref string responseText, string ident)
         {
-            string webAddr = Gen4UrlConfig.GetGen4Url(isTest, RKIType.RevA, ident);
+            string webAddr = Gen4UrlConfig.GetGen4Url(isTest, RKIType.RevB, ident);
             if ((ZALNORIA_Device.getURLOverride(ident) != null) && (ZALNORIA_Device.getURLOverride(ident)).Length > 0)
             {
                 webAddr = ZALNORIA_Device.getURLOverride(ident);
@@ -1048,7 +1054,7 @@ namespace GardaTia.RKIWeb
 
             strweb = Common.getHexStringFromBytes(xresponse).ToUpper();
             lendata = strweb.Length;
-            if (strweb.Substring(1, 2) == "06")
+            if (strweb.Substring(0, 2) == "06")
             {
                 lendata = lendata - 2;
             }
@@ -1141,7 +1147,7 @@ namespace GardaTia.RKIWeb
 
             strweb = Common.getHexStringFromBytes(xresponse).ToUpper();
             lendata = strweb.Length;
-            if (strweb.Substring(1, 2) == "06")
+            if (strweb.Substring(0, 2) == "06")
             {
                 lendata = lendata - 2;
             }
@@ -1801,6 +1807,7 @@ namespace GardaTia.RKIWeb
             {
                 strOutputLog = (strOutputLog + ex.Message.ToString());
                 ZALNORIA_Device.aLog(" General Failure Exception: " + strOutputLog);
+                return false;
             }
 
             return xret;

@@ -226,7 +226,7 @@ namespace GardaTia
             }
 
             string result = null;
-            if (xml != null)
+            if (!string.IsNullOrEmpty(xml))
             {
                 result = Common.getXMLValue(xml, "ExpressResponseMessage");
                 if (result != null && (result.ToUpper().Equals("APPROVED") || result.ToUpper().Equals("SUCCESS")))
@@ -327,7 +327,11 @@ namespace GardaTia
                 {
                     if (name.Length > 0)
                     {
-                        tags_encrypted = Common.processTLVUnencrypted(Common.getByteArray(name), false);
+                        foreach (var pair in Common.processTLVUnencrypted(Common.getByteArray(name), false))
+                        {
+                            if (tags_encrypted.ContainsKey(pair.Key)) tags_encrypted.Remove(pair.Key);
+                            tags_encrypted.Add(pair.Key, pair.Value);
+                        }
                         tags_encrypted.TryGetValue("5F20", out name);
                         if (name != null)
                         {

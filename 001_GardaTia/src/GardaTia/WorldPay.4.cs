@@ -46,16 +46,16 @@ namespace GardaTia
 
             bool onlySwipe = false;
             bool setOnline = false;
-            if(!string.IsNullOrEmpty(data.paymentAccountID))
+            if(data != null && !string.IsNullOrEmpty(data.paymentAccountID))
             {
                 setOnline = true;
             }
-            if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_COMPLETION ||
+            if (data != null && (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_COMPLETION ||
                 data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_VOID ||
                 data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_RETURN ||
                 data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_REVERSAL_FULL ||
                 data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_REVERSAL_PARTIAL ||
-                data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_QUICK_CHIP_FINISH)
+                data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_QUICK_CHIP_FINISH))
             {
                 onlySwipe = true;
                 lock (Profile.connectionDict)
@@ -866,7 +866,7 @@ namespace GardaTia
             sb.Append(data.transactionID);
             sb.AppendLine("</TransactionID>");
             sb.Append("        <TransactionAmount>");
-            sb.Append(data.amount);
+            sb.Append(data.amount.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."));
             sb.AppendLine("</TransactionAmount>");
             sb.Append("        <OriginalAuthorizedAmount>");
             sb.Append(data.originalAmount);
@@ -987,7 +987,10 @@ namespace GardaTia
                         nvp.Remove(key);
                     }
                 }
-                nvp.Add(key, element.Value);
+                if (!nvp.ContainsKey(key))
+                {
+                    nvp.Add(key, element.Value);
+                }
             }
             
             StringBuilder result = new StringBuilder();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Security;
 using System.Text.RegularExpressions;
@@ -193,7 +194,7 @@ namespace GardaTia
 			if (!string.IsNullOrEmpty(data.amount))
 			{
 				data.amount = String.Format("{0:F2}", Decimal.Parse(data.amount));
-				xml.Append("        <TransactionAmount>").Append(data.amount).AppendLine("</TransactionAmount>");
+				xml.Append("        <TransactionAmount>").Append(data.amount.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".")).AppendLine("</TransactionAmount>");
 			}
 			xml.Append("        <ReferenceNumber>");
 			if (data.referenceNumber == null || data.referenceNumber.Length == 0)
@@ -311,7 +312,8 @@ namespace GardaTia
 			}
 
 			StringBuilder json = new StringBuilder();
-			data.amount = String.Format("{0:F2}", Decimal.Parse(data.amount));
+			if (!string.IsNullOrEmpty(data.amount))
+				data.amount = String.Format("{0:F2}", Decimal.Parse(data.amount));
 			json.AppendLine("{");
 			if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_COMPLETION)
 			{
@@ -320,13 +322,13 @@ namespace GardaTia
 				if (string.IsNullOrEmpty(data.theTperator))
 					json.Append("VP3300");
 				else
-					json.Append(data.theTperator);
+					json.Append(escapeJson(data.theTperator));
 				json.AppendLine("\",");
 				json.Append("\"terminal\": \"");
 				json.Append(data.accountID);
 				json.AppendLine("\",");
 				json.Append("   \"captureAmount\": ");
-				json.AppendLine(data.amount);
+				json.AppendLine(data.amount?.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."));
 			}
 			if(data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_VOID||
                 data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_REVERSAL_PARTIAL ||
@@ -336,7 +338,7 @@ namespace GardaTia
 				if (string.IsNullOrEmpty(data.theTperator))
 					json.Append("VP3300");
 				else
-					json.Append(data.theTperator);
+					json.Append(escapeJson(data.theTperator));
 				json.AppendLine("\"");
 			}
 			if (data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_RETURN)
@@ -345,16 +347,16 @@ namespace GardaTia
 				if (string.IsNullOrEmpty(data.theTperator))
 					json.Append("VP3300");
 				else
-					json.Append(data.theTperator);
+					json.Append(escapeJson(data.theTperator));
 				json.AppendLine("\",");
 				json.Append("\"refundReason\": \"");
 				if (string.IsNullOrEmpty(data.refundReason))
-					json.Append("Refund for " + data.transactionID);
+					json.Append(escapeJson("Refund for " + data.transactionID));
 				else
-					json.Append(data.refundReason);
+					json.Append(escapeJson(data.refundReason));
 				json.AppendLine("\",");
 				json.Append("   \"refundAmount\": ");
-				json.AppendLine(data.amount);
+				json.AppendLine(data.amount?.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."));
 			}
 			json.AppendLine("}");
 
@@ -381,7 +383,7 @@ namespace GardaTia
 			json.AppendLine("\",");
 			json.AppendLine("   \"currency\": \"USD\",");
 			json.Append("   \"totalAmount\": ");
-			json.AppendLine(data.amount);
+			json.AppendLine(data.amount?.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."));
 			json.AppendLine("},");
 			json.AppendLine("\"customerAccount\": {");
 			json.AppendLine("   \"payloadType\": \"RAW\",");
@@ -558,7 +560,7 @@ namespace GardaTia
 			}
 			// transaction
 			xml.AppendLine("    <Transaction>");
-			xml.Append("        <TransactionAmount>").Append(data.amount).AppendLine("</TransactionAmount>");
+			xml.Append("        <TransactionAmount>").Append(data.amount.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".")).AppendLine("</TransactionAmount>");
 			if (cardIsClustered)
             {
 				data.marketCode = MARKET_CODE.MARKET_CODE_ECOMMERCE;
@@ -741,6 +743,25 @@ namespace GardaTia
 		private static string escapeXml(object value)
 		{
 			return value == null ? null : SecurityElement.Escape(value.ToString());
+		}
+
+		private static string escapeJson(string value)
+		{
+			if (value == null)
+			{
+				return null;
+			}
+			StringBuilder sb = new StringBuilder();
+			foreach (char c in value)
+			{
+				if (c == '"' || c == '\\')
+					sb.Append('\\').Append(c);
+				else if (c < 0x20)
+					sb.Append("\\u").Append(((int)c).ToString("x4"));
+				else
+					sb.Append(c);
+			}
+			return sb.ToString();
 		}
 
 	}

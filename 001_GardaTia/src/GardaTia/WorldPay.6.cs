@@ -820,7 +820,7 @@ namespace GardaTia
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(wp.worldNetURL);
             request.Headers.Set(HttpRequestHeader.Authorization, "Bearer " + getToken(wp.accountToken, wp.isTest));
             request.Headers.Set(HttpRequestHeader.AcceptLanguage, "en");
-            byte[] requestData = Encoding.ASCII.GetBytes(requestJson);
+            byte[] requestData = Encoding.UTF8.GetBytes(requestJson);
             request.Accept = "application/json";
             request.ContentType = "application/json";
             request.ContentLength = requestData.Length;
@@ -841,10 +841,15 @@ namespace GardaTia
 
             try
             {
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Created)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    return new StreamReader(response.GetResponseStream()).ReadToEnd();
+                    if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Created)
+                    {
+                        using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                        {
+                            return reader.ReadToEnd();
+                        }
+                    }
                 }
             }
             catch (WebException ex)
@@ -858,7 +863,7 @@ namespace GardaTia
         public string postXMLData(string destinationUrl, string requestXml, int timeout)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(destinationUrl);
-            byte[] bytes = Encoding.ASCII.GetBytes(requestXml);
+            byte[] bytes = Encoding.UTF8.GetBytes(requestXml);
             request.ContentType = "text/xml; encoding='utf-8'";
             request.ContentLength = bytes.Length;
             request.Method = "POST";
@@ -877,10 +882,15 @@ namespace GardaTia
 
             try
             {
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                if (response.StatusCode == HttpStatusCode.OK)
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    return new StreamReader(response.GetResponseStream()).ReadToEnd();
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                        {
+                            return reader.ReadToEnd();
+                        }
+                    }
                 }
             }
             catch (WebException ex)

@@ -14,6 +14,7 @@ namespace GardaTia
     public partial class WorldPay
     {
         private MilaRexComm _comm;
+        private bool _commSet = false;
 
         public MilaRexComm comm
         {
@@ -27,7 +28,10 @@ namespace GardaTia
                     }
                 }
 
-                _comm = Profile.getComm(_ident);
+                if (!_commSet)
+                {
+                    _comm = Profile.getComm(_ident);
+                }
 
                 if (_comm == null)
                 {
@@ -37,7 +41,7 @@ namespace GardaTia
 
                 return _comm;
             }
-            set { _comm = value; }
+            set { _comm = value; _commSet = value != null; }
         }
 
         private string _ident = "";

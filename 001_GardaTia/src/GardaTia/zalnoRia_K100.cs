@@ -235,7 +235,7 @@ namespace GardaTia
 
         public RETURN_CODE pin_getEncryptedPIN(int keyType, string PAN, string message, int timeout, bool isAES = false, string ident = "")
         {
-            return ZALNORIA_Device.SharedController.pin_getEncryptedPIN(keyType, PAN, message, 1000,isAES,ident);
+            return ZALNORIA_Device.SharedController.pin_getEncryptedPIN(keyType, PAN, message, timeout,isAES,ident);
         }
 
         public RETURN_CODE pin_getFunctionKey()

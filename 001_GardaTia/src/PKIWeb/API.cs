@@ -64,6 +64,8 @@ namespace PKIWeb
             if (!isTest)
             {
                 errString = "CA Signing (PRODUCTION)\r\n";
+                lock (webSvcP)
+                {
                 webSvcP.PreInvoke();
 
                
@@ -101,12 +103,15 @@ namespace PKIWeb
                 {
                     webSvcP.PosInvoke();
                 }
-                errString = webSvcP.ErrorString;
+                errString = errString + webSvcP.ErrorString;
                 responseString = webSvcP.ResultString;
+                }
 
             }
             else
             {
+                lock (webSvc)
+                {
                 webSvc.PreInvoke();
 
 
@@ -145,6 +150,7 @@ namespace PKIWeb
                 }
                 errString = webSvc.ErrorString;
                 responseString = webSvc.ResultString;
+                }
 
             }
 
@@ -304,12 +310,16 @@ namespace PKIWeb
                     {
                         for (int i = 0; i < certlist.Length; i++)
                         {
-                             if (certlist[0].Contains(serialnum))
+                             if (certlist[i] != null && certlist[i].Contains(serialnum))
                             {
-                                deviceCert = GardaTia.Common.getByteArray(certvalue[0].ToString());
+                                deviceCert = GardaTia.Common.getByteArray(certvalue[i].ToString());
                                 break;
                             }
                         }
+                    }
+                    else
+                    {
+                        retval = GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
                     }
                 }
             }
@@ -777,7 +787,7 @@ namespace PKIWeb
                     APIMethod = "MFGCommandSigning"
 
                 }, isTest, ref errString);
-
+                response = signdata;
 
                 if (signdata.Contains("errorlist"))
                 {
@@ -790,7 +800,6 @@ namespace PKIWeb
                     response = errString;
                 }
 
-                response = signdata;
             }
             catch (Exception resopnseString)
             {
@@ -1058,6 +1067,7 @@ namespace PKIWeb
                 parm.APIMethod = "MFGCommandSigning";
              
                 signdata = Signing(parm, isTest, ref errString);
+                response = signdata;
 
           
 

@@ -131,7 +131,16 @@ namespace PKIWeb
                     authHeader.ProductName = "NEO2";
                     authHeader.SupervisorSecurity = _supervisorSecurity;
                     authHeader.OperatorSecurity = _operatorSecurity;
-                    strServiceResult = client.AuthenticateUser(authHeader);
+                    try
+                    {
+                        strServiceResult = client.AuthenticateUser(authHeader);
+                        client.Close();
+                    }
+                    catch
+                    {
+                        client.Abort();
+                        throw;
+                    }
                 }
                 else
                     return false;
@@ -251,6 +260,12 @@ namespace PKIWeb
                 return false;
             }
 
+            if (!result)
+            {
+                strOutputLog = serviceResult + "\r\n";
+                return false;
+            }
+
             plainText = CryptorEngine.Decrypt(serviceResult, true);
 
 
@@ -347,9 +362,11 @@ namespace PKIWeb
                 httpWebRequest.ContentLength = data.Length;
 
 
-                var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream());
-                streamWriter.Write(postData);
-                streamWriter.Flush();
+                using (var streamWriter = new StreamWriter(httpWebRequest.GetRequestStream()))
+                {
+                    streamWriter.Write(postData);
+                    streamWriter.Flush();
+                }
 
                 var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 

@@ -12,13 +12,14 @@ namespace PKIWeb
         public static RETURN_CODE DeviceClientCerts(String serialnum, ref String[] certlist, ref String[] certvalue, ref String response)
         {
             RETURN_CODE result = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            GardaTia.PKIService.CertServiceSoapClient client = null;
             try
             {
                 String serviceResult = "";
 
                 String operatorName = Environment.UserDomainName + "\\" + Environment.UserName;
 
-                GardaTia.PKIService.CertServiceSoapClient client = new GardaTia.PKIService.CertServiceSoapClient();
+                client = new GardaTia.PKIService.CertServiceSoapClient();
                 GardaTia.PKIService2.SecuredWebServiceHeader authHeader;
 
                 //init auth
@@ -52,6 +53,14 @@ namespace PKIWeb
             {
                 response = "Error: " + e1.Message.ToString();
                 result = RETURN_CODE.RETURN_CODE_FAILED;
+            }
+            finally
+            {
+                if (client != null)
+                {
+                    try { client.Close(); }
+                    catch { client.Abort(); }
+                }
             }
 
             return result;

@@ -43,7 +43,8 @@ namespace PKIWeb
                 count++;
             }
             rString = sb.ToString();
-            rString = rString.Substring(0, rString.ToString().Length - 1);
+            if (rString.Length > 0)
+                rString = rString.Substring(0, rString.ToString().Length - 1);
 
             return rString;
         }

@@ -87,8 +87,8 @@ namespace RKIUtility
 
                 int listCount = element.ChildNodes.Count;
 
-                Array.Resize(ref fieldlist, listCount);
-                Array.Resize(ref valuelist, listCount);
+                Array.Resize(ref fieldlist, i + listCount);
+                Array.Resize(ref valuelist, i + listCount);
 
                 for (int count = 0; count <= element.ChildNodes.Count - 1; count++)
                 {

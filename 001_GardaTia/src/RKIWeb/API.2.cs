@@ -77,9 +77,11 @@ namespace RKIWeb
                 // StreamWriter writes because its default encoding is UTF-8 without a byte-order
                 // mark.
                 httpWebRequestUsername.ContentLength = byteArray.Length;
-                StreamWriter streamWriter = new StreamWriter(httpWebRequestUsername.GetRequestStream());
-                streamWriter.Write(data);
-                streamWriter.Flush();
+                using (StreamWriter streamWriter = new StreamWriter(httpWebRequestUsername.GetRequestStream()))
+                {
+                    streamWriter.Write(data);
+                    streamWriter.Flush();
+                }
 
                 using (StreamReader streamReader = new StreamReader(((HttpWebResponse) httpWebRequestUsername.GetResponse()).GetResponseStream()))
                 {
@@ -256,9 +258,11 @@ namespace RKIWeb
                 byte[] byteArray = Encoding.UTF8.GetBytes(postData);
                 httpWebRequest.ContentLength = byteArray.Length;
                 //Write the data to the request
-                StreamWriter streamWriter1 = new StreamWriter(httpWebRequest.GetRequestStream());
-                streamWriter1.Write(postData);
-                streamWriter1.Flush();
+                using (StreamWriter streamWriter1 = new StreamWriter(httpWebRequest.GetRequestStream()))
+                {
+                    streamWriter1.Write(postData);
+                    streamWriter1.Flush();
+                }
 
                 //Get the response to be back in the string
                 using (StreamReader streamReader = new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream()))
@@ -321,10 +325,12 @@ namespace RKIWeb
                 // request fails.
                 httpWebRequest.ContentLength = byteArray.Length;
                 //Write the data to the request
-                StreamWriter streamWriter1 = new StreamWriter(httpWebRequest.GetRequestStream());
+                using (StreamWriter streamWriter1 = new StreamWriter(httpWebRequest.GetRequestStream()))
+                {
 
-                streamWriter1.Write(postData);
-                streamWriter1.Flush();
+                    streamWriter1.Write(postData);
+                    streamWriter1.Flush();
+                }
 
 
                 using (StreamReader streamReader = new StreamReader(((HttpWebResponse)httpWebRequest.GetResponse()).GetResponseStream()))
@@ -582,9 +588,9 @@ namespace RKIWeb
             {
                 if (response.Length != 0)
                 {
-                    // A reply that does not start with 0x02, or is shorter than 0x0C bytes, is
+                    // A reply that does not start with 0x02, or is not longer than 0x0C bytes, is
                     // returned exactly as the device sent it.
-                    if (response[0] != 0x02 || response.Length < 0x0C)
+                    if (response[0] != 0x02 || response.Length <= 0x0C)
                     {
                         return rc;
                     }
@@ -593,7 +599,7 @@ namespace RKIWeb
                     // untouched.
                     if (response[0x0C] == 0x40)
                     {
-                        byte[] newResponse = new byte[response.Length - 2];
+                        byte[] newResponse = new byte[response.Length - 0x05];
                         Array.Copy(response, 0x05, newResponse, 0x00, newResponse.Length);
                         response = new byte[newResponse.Length];
                         Array.Copy(newResponse, response, response.Length);

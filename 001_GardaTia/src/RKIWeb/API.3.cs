@@ -158,7 +158,7 @@ namespace RKIWeb
             if (bufferLength < 62)
             {
                 strOutputLog = strOutputLog + "Invalid Response length \r\n" + returnable + "\r\n";
-                strOutputLog = "Invalid Response length";
+                strOutputLog = strOutputLog + "Invalid Response length";
                 return false;
             }
 
@@ -210,9 +210,8 @@ namespace RKIWeb
 
             // The reply must carry the request keyword plus CRLF at characters 5 to 14, so this
             // check only works for an 8-character url. "LOADKEYS" and "KEYCHECK" are both 8
-            // characters. A reply shorter than 15 characters makes Substring throw instead of
-            // returning false.
-            if (errMsg.Substring(5, 10) != url + "\r\n")
+            // characters. A reply shorter than 15 characters also returns false.
+            if (errMsg.Length < 15 || errMsg.Substring(5, 10) != url + "\r\n")
             {
                 strOutputLog = strOutputLog + DateTime.UtcNow.ToString() + "\r\n" + errMsg + "\r\n";
                 return false;
@@ -275,7 +274,7 @@ namespace RKIWeb
             if (bufferLength < 62)
             {
                 strOutputLog = strOutputLog + DateTime.UtcNow.ToString() + " Reader response:\r\n" + returnable + "\r\n";
-                strOutputLog = "Invalid Response length";
+                strOutputLog = strOutputLog + "Invalid Response length";
                 return false;
             }
 
@@ -313,7 +312,7 @@ namespace RKIWeb
 
             // This is the same rule as the first round: characters 5 to 14 must equal
             // "LOADKEYS\r\n" before the payload is taken from index 15.
-            if (errMsg.Substring(5, 10) != url + "\r\n")
+            if (errMsg.Length < 15 || errMsg.Substring(5, 10) != url + "\r\n")
             {
                 strOutputLog = strOutputLog + DateTime.UtcNow.ToString() + " Unexpected server response\r\n";
                 return false;

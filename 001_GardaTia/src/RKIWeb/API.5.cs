@@ -214,9 +214,9 @@ namespace RKIWeb
                             {
                                 if ((received_buffer.Length == 2))
                                 {
-                                    // Reads the status as big-endian from bytes 1 and 2. For
-                                    // example, 0x01, 0x02 gives 0x0102, which is 258.
-                                    short iCmdStatus = (short)(received_buffer[1] * 256 + received_buffer[2]);
+                                    // Reads the status from byte 1, the only byte after the
+                                    // 0x44 marker. For example, 0x02 gives 0x2, which is 2.
+                                    short iCmdStatus = (short)(received_buffer[1]);
                                     strOutputLog += $"{DateTime.UtcNow.ToString()} : cardStatus : START ERROR" + " : " + string.Format("0x{0:X}", (UInt16)iCmdStatus) + " : ";
                                     strOutputLog += errorCode.getErrorString((RETURN_CODE)iCmdStatus) + "\n";
                                     return true;
@@ -346,7 +346,7 @@ namespace RKIWeb
                         }
                         else if (received_buffer.Length == 2)
                         {
-                            short iCmdStatus = (short)(received_buffer[1] * 256 + received_buffer[2]);
+                            short iCmdStatus = (short)(received_buffer[1]);
                             strOutputLog += DateTime.UtcNow.ToString() + " : cardStatus : START ERROR" + " : " + String.Format("0x{0:X}", (UInt16)iCmdStatus) + " : ";
                             strOutputLog += errorCode.getErrorString((RETURN_CODE)iCmdStatus);
                             return true;
@@ -440,7 +440,7 @@ namespace RKIWeb
                     sendData = GardaTia.Common.getByteArray(strDataB16 + strData);
                     // Augusta UR passes its PIN and ITP flags through on the status command and
                     // uses a fixed 30-second timeout.
-                    rtError = commprocessCommand(sendData, ref received_buffer, false, 30, isPIN, isPINACT, isPINRKI, isCalcITP, calcNextNGA, calcNextITP, true, isQA, false, 5000, false);
+                    rtError = commprocessCommand(sendData, ref received_buffer, isPIN, 30, isPINACT, isPINRKI, isCalcITP, calcNextNGA, calcNextITP, true, false, isQA, false, 5000, false);
                 }
                 else if (protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                 {
@@ -474,7 +474,7 @@ namespace RKIWeb
                         }
                         else if (received_buffer.Length == 2)
                         {
-                            short iCmdStatus = (short)(received_buffer[1] * 256 + received_buffer[2]);
+                            short iCmdStatus = (short)(received_buffer[1]);
                             strOutputLog += "\n" + DateTime.UtcNow.ToString() + " : cardStatus : START ERROR" + " : " + String.Format("0x{0:X}", (UInt16)iCmdStatus) + " : ";
                             strOutputLog += errorCode.getErrorString((RETURN_CODE)iCmdStatus);
                             GardaTia.ZALNORIA_Device.aLog("Send Card Status Command Result ERROR" + strOutputLog);

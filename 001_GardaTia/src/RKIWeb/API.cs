@@ -276,14 +276,14 @@ namespace RKIWeb
                         if (RXData[1] == 0x45 || RXData[1] == 0x62)
                         {
                             ipos = 1;
-                            if (RXData[2] == 0x45 || RXData[2] == 0x62)
+                            if (RXData.Length > 2 && (RXData[2] == 0x45 || RXData[2] == 0x62))
                             {
                                 ipos = 2;
                             }
                         }
                     // ipos skips up to two leading 0x45/0x62 marker bytes, so the status byte
                     // checked is the first byte after them.
-                    if (RXData != null && RXData.Length > 1 && RXData[1 + ipos] != 0x00)
+                    if (RXData != null && RXData.Length > 1 + ipos && RXData[1 + ipos] != 0x00)
                     {
                         // A non-zero status byte after the markers is passed to Common.getIDGError
                         // together with the first marker byte.

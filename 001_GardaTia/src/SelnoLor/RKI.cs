@@ -31,6 +31,7 @@ namespace SelnoLor
                 }
             }
 
+            cert.Reset();
             bool isProduction = true;
             if (n1.SequenceEqual(cert_aki_store))
             {
@@ -107,6 +108,7 @@ namespace SelnoLor
                     return RETURN_CODE.RETURN_CODE_COMMAND_UNAVAILABLE;
                 }
                 returnValue = MilaRexComm.sendCommand(cmd, ref nonce, true, 10000, "");
+                response = nonce;
                 if (returnValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     return returnValue;
@@ -496,6 +498,7 @@ namespace SelnoLor
                         {
                             txt = Common.getHexStringFromBytes(nonce);
                             responselog = "NGA - Device keys verification failed:\r\n";
+                            returnValue = RETURN_CODE.RETURN_CODE_RKI_FAILURE;
                             responselog += txt + "\r\n";
                         }
                     }

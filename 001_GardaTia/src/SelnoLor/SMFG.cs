@@ -408,6 +408,10 @@ namespace SelnoLor
                 
                 byte[] commandToSign = Common.getByteArray(dataTosign);
                 result = SMFG.pki_SecureMFG(true, commandToSign, serialnum, ref signdata, ref strResponse);
+                if (result != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                {
+                    return result;
+                }
 
                 if (String.IsNullOrEmpty(signdata))
                 {
@@ -720,7 +724,7 @@ namespace SelnoLor
                         string hex = "";
 
 
-                        _commandHelper.createSignCommandStringWithSignData(fileContent_t, _head, "0x2F", ref hex, ReplyString);
+                        _commandHelper.createSignCommandStringWithSignData(fileContent_t, _head, "0x2F", ref hex, signdata);
 
                         System.Byte[] response1 = new System.Byte[1];
                         System.Byte[] ISRresponse = new System.Byte[1];
@@ -738,7 +742,7 @@ namespace SelnoLor
                         _result = MilaRexComm.sendCommand(commandToSend, ref response1, true, _timeOut, "");
                         strResponse = Common.getHexStringFromBytes(response1);
 
-                        if (response1[0] != 0x06 || response1.Length < 2)
+                        if (response1.Length < 2 || response1[0] != 0x06)
                         {
                             if (response1.Length == 3 ||
                                 response1.Length == 6 ||
@@ -898,7 +902,7 @@ namespace SelnoLor
                 byte[] subcommand = new byte[1];
                 subcommand[0] = 0x02;
 
-                _result = SMFG_SendCommandNonceWithUser(isTest, username, encryptedpwd, command, subcommand, serialnum, fileContent, ref dataTosign, ref signdata, ref strResponse, 3000);
+                _result = SMFG_SendCommandNonceWithUser(isTest, username, encryptedpwd, command, subcommand, serialnum, fileContent, ref dataTosign, ref signdata, ref strResponse, timeout);
             }
             return _result;
         }
@@ -991,7 +995,7 @@ namespace SelnoLor
                 _result = MilaRexComm.sendCommand(commandToSend, ref response1, true, _timeOut, "");
                 strResponse = Common.getHexStringFromBytes(response1);
 
-                if (response1[0] != 0x06 || response1.Length < 2)
+                if (response1.Length < 2 || response1[0] != 0x06)
                 {
                     if (response1.Length == 3 ||
                         response1.Length == 6 ||
@@ -1266,12 +1270,12 @@ namespace SelnoLor
             {
                 RKIUtility.RKIUtil util = new RKIUtility.RKIUtil();
                 string[] fileContent_t = { "0F" };
-                string hex = "76463401000f0";
+                string hex = "76463401000F";
 
                 _result = MilaRexComm.sendCommand(Common.getByteArray(hex), ref data, true, timeout, "");
                 strResponse = "Command: " + hex + "\r\n";
                 strResponse += "Response: " + System.Text.Encoding.UTF8.GetString(data);
-                if (data[0] != 0x06 || data.Length < 2)
+                if (data.Length < 2 || data[0] != 0x06)
                 {
                     if (data.Length == 3 ||
                         data.Length == 6 ||

@@ -365,7 +365,7 @@ namespace SelnoLor
                     retVal = UMFG_ActivateDeviceSecurityNGA(ref certCSK, ref strResponse, ref strCommand);
                 }
                 else
-                    retVal = ActivateDeviceSecuritNGA_L100(ref certCSK, ref certCEK, ref strResponse);
+                    retVal = ActivateDeviceSecuritNGA_L100(ref certCEK, ref certCSK, ref strResponse);
             }
             return retVal;
         }
@@ -443,7 +443,7 @@ namespace SelnoLor
                     retVal = UMFG_ActivateDeviceSecurityNGA(ref certCSK, ref strResponse, ref strCommand);
                 }
                 else
-                    retVal = ActivateDeviceSecuritNGA_L100(ref certCSK, ref certCEK, ref strResponse);
+                    retVal = ActivateDeviceSecuritNGA_L100(ref certCEK, ref certCSK, ref strResponse);
             }
 
             return retVal;
@@ -650,7 +650,7 @@ namespace SelnoLor
             RETURN_CODE retVal = RETURN_CODE.RETURN_CODE_FAILED;
             DEVICE_PROTOCOL_Types protocol = IDT_Device.getProtocolType();
 
-            retVal = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            retVal = RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
             try
             {
                 if ((protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG) || (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB))
@@ -667,7 +667,7 @@ namespace SelnoLor
             }
             catch (Exception ex)
             {
-
+                retVal = RETURN_CODE.RETURN_CODE_FAILED;
             }
             return retVal;
         }
@@ -1112,20 +1112,20 @@ namespace SelnoLor
                 int Start = 0;
                 byte[] certCSK_CEK = new byte[1];
 
-                certCSK = new byte[result[4] + result[5] * 256];
-                offset = (int)certCSK.Length;
-
                 if (result.Length < 100)
                 {
                     strResponse = "No device CSR or length of device response is too short.";
-                    return RETURN_CODE.RETURN_CODE_FAILED;
+                    return (retVal != RETURN_CODE.RETURN_CODE_DO_SUCCESS) ? retVal : RETURN_CODE.RETURN_CODE_FAILED;
                 }
+
+                certCSK = new byte[result[4] + result[5] * 256];
+                offset = (int)certCSK.Length;
 
                 Array.Copy(result, 6, certCSK, 0, (certCSK.Length));
 
                 string strCSR = Common.getHexStringFromBytes(certCSK);
 
-                Start = offset + 4;
+                Start = offset + 6;
 
                 if ((int)result.Length > (Start + 6))
                 {

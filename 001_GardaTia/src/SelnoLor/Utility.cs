@@ -19,7 +19,7 @@ namespace SelnoLor
             utcdate.Year.ToString();
             string strYY = "";
 
-            strYY = Int16.Parse(strYear.Substring(2, strYear.Length - 2)).ToString();
+            strYY = Int16.Parse(strYear.Substring(2, strYear.Length - 2)).ToString("00");
             Int16.Parse(strYear.Substring(0, strYear.Length - 2)).ToString();
 
             string strMM = Int16.Parse(utcdate.Month.ToString()).ToString();

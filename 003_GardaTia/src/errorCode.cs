@@ -549,7 +549,7 @@ namespace GardaTia
                 // The text areas overlap on the screen        
                 case (EXTENDED_STATUS_CODES)(0x00030007): return "Text areas overlap on screen - not allowed";
                 // The graphic areas overlap on the screen        
-                case (EXTENDED_STATUS_CODES)(0x00030008): return "Text areas overlap on screen - not allowed";
+                case (EXTENDED_STATUS_CODES)(0x00030008): return "Graphic areas overlap on screen - not allowed";
                 // The line items overlap on the screen        
                 case (EXTENDED_STATUS_CODES)(0x00030009): return "Line item areas overlap on screen - not allowed";
                 // The checkboxes overals on screen        

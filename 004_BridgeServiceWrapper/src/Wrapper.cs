@@ -20,6 +20,8 @@ namespace BridgeServiceWrapper
         private static int UpdateInterval;
         private static bool AllowAutomaticUpdates;
         private bool updateInProgress;
+        private readonly object updateLock = new object();
+        private Timer timer;
 
         private readonly string updaterFilePath;
         private AppDomain childDomain;
@@ -46,7 +48,7 @@ namespace BridgeServiceWrapper
                 Log.Error(e);
             }
 
-            var timer = new Timer
+            timer = new Timer
             {
                 Interval = UpdateInterval
             };
@@ -72,21 +74,31 @@ namespace BridgeServiceWrapper
 
         public void OnTimer(object sender, ElapsedEventArgs args)
         {
+            lock (updateLock)
+            {
+                if (updateInProgress)
+                {
+                    return;
+                }
+
+                updateInProgress = true;
+            }
+
             try
             {
-                if (AllowAutomaticUpdates && !updateInProgress)
+                if (AllowAutomaticUpdates)
                 {
                     if (IsServiceUpToDate())
                     {
+                        updateInProgress = false;
                         return;
                     }
-
-                    updateInProgress = true;
 
                     if (AssemblyDownloaded() && ServiceUpdated())
                     {
                         Stop();
                         StartService();
+                        timer.Start();
                     }
                 }
             }
@@ -139,6 +151,7 @@ namespace BridgeServiceWrapper
             }
             catch (Exception exception)
             {
+                bSuccess = false;
                 Log.Error("Error Copying File: " + exception);
             }
 
@@ -240,7 +253,7 @@ namespace BridgeServiceWrapper
         {
             try
             {
-                var currentVersion = Assembly.Load(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PinPadBridgeService.exe"))).GetName().Version;
+                var currentVersion = AssemblyName.GetAssemblyName(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PinPadBridgeService.exe")).Version;
 
                 using (var webClient = new WebClient())
                 {
@@ -297,6 +310,11 @@ namespace BridgeServiceWrapper
 
         public void Stop()
         {
+            if (timer != null)
+            {
+                timer.Stop();
+            }
+
             if (childDomain != null)
             {
                 AppDomain.Unload(childDomain);

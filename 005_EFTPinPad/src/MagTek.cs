@@ -109,6 +109,18 @@ namespace EFT.PinPad
       {
         log.Error($"An error occurred while getting Device Configuration Data : {DateTime.Now}\n");
         var strResult = sbResult + "Error: " + ex.StackTrace;
+        try
+        {
+          if (IsDeviceReady())
+          {
+            mIPAD.endSession(0);
+            mIPAD.closeDevice();
+          }
+        }
+        catch (Exception)
+        {
+          log.Error($"An error occurred while closing the device : {DateTime.Now}\n");
+        }
         pinResult = new PinPadResult
         {
           EncryptedPinBlock = "",

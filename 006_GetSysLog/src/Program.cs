@@ -202,7 +202,7 @@ namespace GetSysLog
             currentDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             if (currentDirectory.Contains("\\")) { slash = "\\"; }
 
-            if (currentDirectory.ToUpper().StartsWith("NET")) { currentDirectory = currentDirectory + slash + ".." + slash + ".." + slash + ".."; }
+            if (System.IO.Path.GetFileName(currentDirectory).ToUpper().StartsWith("NET")) { currentDirectory = currentDirectory + slash + ".." + slash + ".." + slash + ".."; }
 
             String sdkVersion = IDT_Device.SDK_Version();
             String appVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();

@@ -16,7 +16,7 @@ namespace PinPadBridgeService
             }
             catch(Exception e)
             {
-
+                throw;
             }
         }
 

@@ -69,7 +69,7 @@ namespace UpdateVP3300
                         case RETURN_CODE.RETURN_CODE_ERASING_SPI:
                             // Any other length reads percent from the first byte only.
                             int percent = (int)data[0];
-                            int status = (int)data[1];
+                            int status = data.Length > 1 ? (int)data[1] : 0;
                             // A four-byte payload carries percent as a two-byte big-endian value.
                             // For example, 0x00 0x64 gives 100.
                             if (data.Length == 4)

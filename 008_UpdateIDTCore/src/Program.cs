@@ -158,7 +158,7 @@ namespace UpdateIDT_Core
 
                         case RETURN_CODE.RETURN_CODE_ERASING_SPI:
                             int percent = data[0];
-                            int devInd = data[1];
+                            int devInd = data.Length > 1 ? data[1] : 0;
                             if (data.Length == 4)
                             {
                                 percent = data[0] * 256 + data[1];

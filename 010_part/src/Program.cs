@@ -116,7 +116,7 @@ class Program
                        
                         case RETURN_CODE.RETURN_CODE_ERASING_SPI:
                             int p = data[0];
-                            int s = data[1];
+                            int s = data.Length > 1 ? data[1] : 0;
                             if (data.Length == 4)
                             {
                                 // With exactly four bytes, the percentage is a big-endian 16-bit

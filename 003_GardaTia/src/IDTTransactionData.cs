@@ -159,7 +159,7 @@ namespace GardaTia
 
                 // hasMACVerificationData is only written on this branch. On the other branches it
                 // keeps its previous value.
-                data.hasMACVerificationData = (attribute & (byte)(0x80)) == 0x80;
+                data.hasMACVerificationData = (attribute2 & (byte)(0x80)) == 0;
             }
 
             // Determine Card Type

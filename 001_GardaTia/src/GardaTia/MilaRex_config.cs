@@ -17,7 +17,8 @@ public class MilaRex_config
     {
         get
         {
-            _comm = Profile.getComm(_ident);
+            if (_comm == null || _comm.uninitialized)
+                _comm = Profile.getComm(_ident);
             if (_comm == null)
             {
                 _comm = new MilaRexComm();

@@ -38,7 +38,8 @@ namespace GardaTia
         {
             get
             {
-                _comm = Profile.getComm(_ident);
+                if (_comm == null || _comm.uninitialized)
+                    _comm = Profile.getComm(_ident);
 
                 if (_comm == null)
                 {

@@ -2484,9 +2484,9 @@ namespace GardaTia
             {
                 return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
             }
-            if (buffer[11] != 0)
+            if (buffer[11 + offset] != 0)
             {
-                return Common.getIDGError(buffer[9], buffer[11], 0);
+                return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
             }
             if (buffer.Length > 36 + offset)
             {
@@ -2826,10 +2826,10 @@ namespace GardaTia
 
             int length = 0;
 
-            length = buffer[12] * 256;
-            length += buffer[13];
+            length = buffer[12 + offset] * 256;
+            length += buffer[13 + offset];
             key = new byte[length];
-            Array.Copy(buffer, 14, key, 0, length);
+            Array.Copy(buffer, 14 + offset, key, 0, length);
             return rt;
         }
         /// <summary>
@@ -2922,9 +2922,9 @@ namespace GardaTia
                 {
                     return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
                 }
-                if (buffer[11] != 0)
+                if (buffer[11 + offset] != 0)
                 {
-                    return Common.getIDGError(buffer[9], buffer[11], 0);
+                    return Common.getIDGError(buffer[9], buffer[11 + offset], 0);
                 }
             }
             else
@@ -4591,7 +4591,7 @@ namespace GardaTia
             }
             if (!taglist.TryGetValue("9F02", out value))
             {
-                string[] amounts = Common.Split(amount.ToString(), r[0]);
+                string[] amounts = Common.Split(amount.ToString(System.Globalization.CultureInfo.InvariantCulture), r[0]);
                 char[] cents = new char[] { };
                 if (amounts.Length == 2)
                 {
@@ -4635,7 +4635,7 @@ namespace GardaTia
             }
             if (!taglist.TryGetValue("9F03", out value))
             {
-                string[] amounts = Common.Split(amtOther.ToString(), r[0]);
+                string[] amounts = Common.Split(amtOther.ToString(System.Globalization.CultureInfo.InvariantCulture), r[0]);
                 char[] cents = new char[] { };
                 if (amounts.Length == 2)
                 {
@@ -4833,14 +4833,14 @@ namespace GardaTia
                 if (!taglist.TryGetValue("9F02", out value))
                 {
 
-                    int yc=(int)(amount * 100);
+                    long yc = (long)Math.Round(amount * 100);
                     taglist.Add("9F02", yc.ToString("D12"));
 
                 }
 
                 if (!taglist.TryGetValue("9F03", out value))
                 {
-                    int yc = (int)(amtOther * 100);
+                    long yc = (long)Math.Round(amtOther * 100);
                     taglist.Add("9F03", yc.ToString("D12"));
 
                 }

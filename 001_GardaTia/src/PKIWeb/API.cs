@@ -148,7 +148,7 @@ namespace PKIWeb
                 {
                     webSvc.PosInvoke();
                 }
-                errString = webSvc.ErrorString;
+                errString = errString + webSvc.ErrorString;
                 responseString = webSvc.ResultString;
                 }
 
@@ -397,12 +397,16 @@ namespace PKIWeb
                     {
                         for (int i = 0; i < certlist.Length; i++)
                         {
-                            if (certlist[0].Contains(serialnum))
+                            if (certlist[i] != null && certlist[i].Contains(serialnum))
                             {
-                                deviceCert = GardaTia.Common.getByteArray(certvalue[0].ToString());
+                                deviceCert = GardaTia.Common.getByteArray(certvalue[i].ToString());
                                 break;
                             }
                         }
+                    }
+                    else
+                    {
+                        retval = GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
                     }
                 }
             }
@@ -480,12 +484,16 @@ namespace PKIWeb
                     {
                         for (int i = 0; i < certlist.Length; i++)
                         {
-                            if (certlist[0].Contains(serialnum))
+                            if (certlist[i] != null && certlist[i].Contains(serialnum))
                             {
-                                deviceCert = GardaTia.Common.getByteArray(certvalue[0].ToString());
+                                deviceCert = GardaTia.Common.getByteArray(certvalue[i].ToString());
                                 break;
                             }
                         }
+                    }
+                    else
+                    {
+                        retval = GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
                     }
                 }
             }
@@ -560,12 +568,16 @@ namespace PKIWeb
                 {
                     for (int i = 0; i < certlist.Length; i++)
                     {
-                        if (certlist[0].Contains(serialnum))
+                        if (certlist[i] != null && certlist[i].Contains(serialnum))
                         {
-                            deviceCert = GardaTia.Common.getByteArray(certvalue[0].ToString());
+                            deviceCert = GardaTia.Common.getByteArray(certvalue[i].ToString());
                             break;
                         }
                     }
+                }
+                else
+                {
+                    retval = GardaTia.RETURN_CODE.RETURN_CODE_FAILED;
                 }
             }
             }
@@ -953,7 +965,16 @@ namespace PKIWeb
                     header.AuthenticatedToken = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
                     header.EchoMsg = nouce;
                     header.DataContent = commandWithnouce.ToUpper();
-                    signdata = client.MSGSigning(header).ToString();
+                    try
+                    {
+                        signdata = client.MSGSigning(header).ToString();
+                        client.Close();
+                    }
+                    catch
+                    {
+                        client.Abort();
+                        throw;
+                    }
                 }
                 else
                 {
@@ -1010,7 +1031,16 @@ namespace PKIWeb
                     header.AuthenticatedToken = AuthenticatedToken;
                     header.EchoMsg = AuthenticatedToken;
                     header.DataContent = commandWithnouce.ToUpper();
-                    signdata = client.MSGSigning(header).ToString();
+                    try
+                    {
+                        signdata = client.MSGSigning(header).ToString();
+                        client.Close();
+                    }
+                    catch
+                    {
+                        client.Abort();
+                        throw;
+                    }
                 }
                 else
                 {
@@ -1112,7 +1142,16 @@ namespace PKIWeb
                     header.EchoMsg = HexSerialnumber;
                     header.DataContent = commandWithnouce.ToUpper();
 
-                    signdata = client.MSGSigning(header).ToString();
+                    try
+                    {
+                        signdata = client.MSGSigning(header).ToString();
+                        client.Close();
+                    }
+                    catch
+                    {
+                        client.Abort();
+                        throw;
+                    }
                 }
                 else
                 {

@@ -190,7 +190,8 @@ namespace PKIWeb
                 parsedStringWithComma = parsedStringWithComma + returnedStringPair + ",";
                 returnCharPtr = returnCharPtr + 2;						//point to next pair in hexString
             }
-            parsedStringWithComma = parsedStringWithComma.Substring(0, parsedStringWithComma.Length - 1);
+            if (parsedStringWithComma.Length > 0)
+                parsedStringWithComma = parsedStringWithComma.Substring(0, parsedStringWithComma.Length - 1);
             return parsedStringWithComma;			//return parsed and spaced string 
         }
 

@@ -397,9 +397,9 @@ namespace RKIWeb
 
             // The payload after index 15 is logged only on a keyword mismatch. It is not sent to
             // the reader, because this is the final round.
-            if (errMsg.Substring(5, 10) != url + "\r\n")
+            if (errMsg.Length < 15 || errMsg.Substring(5, 10) != url + "\r\n")
             {
-                strOutputLog = strOutputLog + DateTime.UtcNow.ToString() + "\r\n" + errMsg.Substring(15, errMsg.Length - 15) + "\r\n";
+                strOutputLog = strOutputLog + DateTime.UtcNow.ToString() + "\r\n" + errMsg.Substring(Math.Min(15, errMsg.Length)) + "\r\n";
                 return false;
             }
 

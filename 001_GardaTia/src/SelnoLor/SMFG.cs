@@ -488,6 +488,10 @@ namespace SelnoLor
                 
                 byte[] commandToSign = Common.getByteArray(dataTosign);
                 result = SMFG.pki_SecureMFG(true, commandToSign, serialnum, ref signdata, ref strResponse);
+                if (result != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                {
+                    return result;
+                }
 
                 if (String.IsNullOrEmpty(signdata))
                 {
@@ -616,6 +620,10 @@ namespace SelnoLor
                 dataTosign = Common.getHexStringFromBytes(commandbyte) + Common.getHexStringFromBytes(subcommandbyte) + timeStamp + fileContent;
                 byte[] commandToSign = Common.getByteArray(dataTosign);
                 result = SMFG.pki_SecureMFG(true, commandToSign, serialnum, ref signdata, ref strResponse);
+                if (result != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                {
+                    return result;
+                }
 
                 if (String.IsNullOrEmpty(signdata))
                 {
@@ -829,7 +837,7 @@ namespace SelnoLor
                     _result = MilaRexComm.sendCommand(commandToSend, ref response1, true, _timeOut, "");
                     strResponse = Common.getHexStringFromBytes(response1);
 
-                    if (response1[0] != 0x06 || response1.Length < 2)
+                    if (response1.Length < 2 || response1[0] != 0x06)
                     {
                         if (response1.Length == 3 ||
                             response1.Length == 6 ||
@@ -1144,7 +1152,7 @@ namespace SelnoLor
                 _result = MilaRexComm.sendCommand(commandToSend, ref response1, true, timeout1, "");
                 strResponse = Common.getHexStringFromBytes(response1);
 
-                if (response1[0] != 0x06 || response1.Length < 2)
+                if (response1.Length < 2 || response1[0] != 0x06)
                 {
                     if (response1.Length == 3 ||
                         response1.Length == 6 ||
@@ -1210,7 +1218,7 @@ namespace SelnoLor
                 _result = MilaRexComm.sendCommand(commandToSend, ref response1, true, timeout, "");
                 strResponse = Common.getHexStringFromBytes(response1);
 
-                if (response1[0] != 0x06 || response1.Length < 2)
+                if (response1.Length < 2 || response1[0] != 0x06)
                 {
                     if (response1.Length == 3 ||
                         response1.Length == 6 ||
@@ -1314,7 +1322,7 @@ namespace SelnoLor
                 _result = MilaRexComm.sendCommand(Common.getByteArray(hex), ref data, true, timeout, "");
                 strResponse = "Command: " + hex + "\r\n";
                 strResponse += "Response: " + System.Text.Encoding.UTF8.GetString(data);
-                if (data[0] != 0x06 || data.Length < 2)
+                if (data.Length < 2 || data[0] != 0x06)
                 {
                     if (data.Length == 3 ||
                         data.Length == 6 ||

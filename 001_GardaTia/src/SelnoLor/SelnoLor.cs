@@ -217,7 +217,17 @@ namespace SelnoLor
                 hd.AuthenticatedToken = tolken;
                 hd.EchoMsg = tolken;
                 hd.DataContent = hex.ToUpper();
-                string result = ws.MSGSigning(hd).ToString();
+                string result;
+                try
+                {
+                    result = ws.MSGSigning(hd).ToString();
+                    ws.Close();
+                }
+                catch
+                {
+                    ws.Abort();
+                    throw;
+                }
                 response = result;
                 if (result.Contains("errorlist"))
                 {
@@ -313,7 +323,8 @@ namespace SelnoLor
                 index++;
             }
             newStr = newStringBuilder.ToString();
-            newStr = newStr.Substring(0, newStr.ToString().Length - 1);
+            if (newStr.Length > 0)
+                newStr = newStr.Substring(0, newStr.ToString().Length - 1);
             return newStr;
         }
         public byte[] GetBytes(string hexString)
@@ -439,7 +450,8 @@ namespace SelnoLor
                 finalStr = finalStr + tube1 + ",";
                 cnt1 += 2;
             }
-            finalStr = finalStr.Substring(0, finalStr.Length - 1);
+            if (finalStr.Length > 0)
+                finalStr = finalStr.Substring(0, finalStr.Length - 1);
             return finalStr;
 
         }

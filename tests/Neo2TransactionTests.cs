@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using GardaTia;
 using Xunit;
@@ -9,6 +10,7 @@ namespace Security.Tests
     public class Neo2TransactionTests
     {
         private const string Card = "57134761739001010010D2212201114380440000005A084761739001010010";
+        private const string Amount = "9f0206000000000115"; // 1.15 in minor units, as the reader is sent it
 
         /// <summary>Opens the reader as <paramref name="type"/>, runs the test, and checks the transaction start went to the reader.</summary>
         private static void OnSerial(StandIn reader, IDT_DEVICE_Types type, string start, Action test)
@@ -26,6 +28,15 @@ namespace Security.Tests
             }
         }
 
+        /// <summary>Runs the test with a comma as the decimal mark, as on a German system.</summary>
+        internal static void WithCommaDecimals(Action test)
+        {
+            CultureInfo was = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { test(); }
+            finally { Thread.CurrentThread.CurrentCulture = was; }
+        }
+
         [Fact]
         public void EmvTransactionIsSentAndItsResultReachesTheCallback()
         {
@@ -33,11 +44,12 @@ namespace Security.Tests
             {
                 var result = new ManualResetEventSlim();
                 IDT_Device.setCallbackIP((type, state, data, card, emv, rc, ident) => { if (state == DeviceState.TransactionData && type == IDT_DEVICE_Types.IDT_DEVICE_NEO2) result.Set(); }, "");
-                OnSerial(reader, IDT_DEVICE_Types.IDT_DEVICE_NEO2, "6010", () => // the EMV start
+                OnSerial(reader, IDT_DEVICE_Types.IDT_DEVICE_NEO2, "6010", () => WithCommaDecimals(() => // the EMV start
                 {
-                    Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.emv_startTransaction(1.00, 0, 2, 0, 30, null, false));
+                    Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.emv_startTransaction(1.15, 0, 2, 0, 30, null, false));
                     Assert.True(result.Wait(10000), "no transaction result");
-                });
+                }));
+                lock (reader.Log) Assert.Contains(Amount, reader.Log.ToString());
             }
         }
 
@@ -50,11 +62,12 @@ namespace Security.Tests
                 string tags = null; // read in the callback: the SDK clears the data after it
                 var result = new ManualResetEventSlim();
                 IDT_Device.setCallbackIP((type, state, data, card, emv, rc, ident) => { if (state == DeviceState.TransactionData) { tap = card; tags = Common.getHexStringFromBytes(card.emv_unencryptedTags); result.Set(); } }, "");
-                OnSerial(reader, IDT_DEVICE_Types.IDT_DEVICE_VP8800, "0205", () =>
+                OnSerial(reader, IDT_DEVICE_Types.IDT_DEVICE_VP8800, "0205", () => WithCommaDecimals(() =>
                 {
-                    Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.ctls_startTransaction(1.00, 0, 2, 0, 30, null, false));
+                    Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.ctls_startTransaction(1.15, 0, 2, 0, 30, null, false));
                     Assert.True(result.Wait(10000), "no transaction result");
-                });
+                }));
+                lock (reader.Log) Assert.Contains(Amount, reader.Log.ToString());
                 Assert.Equal(EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA, tap.Event);
                 Assert.Equal(1, tap.isCTLS);
                 Assert.Equal(Card, tags.ToUpper());

@@ -13,7 +13,7 @@ namespace GardaTia
         MilaRexComm _comm;
         string _ident;
 
-        // setting ids of the MSR readers: MSR reading (531A0131 in MilaRex_device / MilaRexComm.7) is from the code, the others are assumed
+        // setting ids of the MSR readers: MSR reading (531A0131 in MilaRex_device / MilaRexComm.Notifications) is from the code, the others are assumed
         private const byte SETTING_MSR_READING = 0x1A;
         private const byte SETTING_CAPTURE_MODE = 0x1B;
         private const byte SETTING_TRACK_SELECT = 0x13;

@@ -481,15 +481,7 @@ namespace GardaTia.Configs
                     }
                 }
 
-                bool isLegacyTagFound = false;
                 bool isNewReaderTags = isNewTags(ident);
-                foreach (ConfigGroup cg in cgs)
-                {
-                    if(Common.isLegacyTags(Common.getByteArray(cg.Data)))
-                    {
-                        isLegacyTagFound = true;
-                    }
-                }
 
                 foreach (ConfigGroup cg in cgs)
                 {

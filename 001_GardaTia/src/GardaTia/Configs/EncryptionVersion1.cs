@@ -140,33 +140,33 @@ namespace GardaTia.Configs
             // Check if the encryption algorithm is specified as "TDES" or "AES"
             if (encryption.Algorithm == "TDES" || encryption.Algorithm == "AES")
             {
-                // Determine the current odemetry value
-                byte odemetryValue = 0;
+                // Determine the current key format
+                byte keyFormat = 0;
                 Profile.getComm(ident).bypassCheck = true;
-                retCode = IDT_Device.SharedController.icc_getKeyFormatForICCDUKPT(ref odemetryValue, ident);
+                retCode = IDT_Device.SharedController.icc_getKeyFormatForICCDUKPT(ref keyFormat, ident);
                 if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     Profile.getComm(ident).bypassCheck = true;
-                    retCode = IDT_Device.SharedController.icc_getKeyFormatForICCDUKPT(ref odemetryValue, ident);
+                    retCode = IDT_Device.SharedController.icc_getKeyFormatForICCDUKPT(ref keyFormat, ident);
                 }
 
-                // Handle cases where the odemetry value indicates a specific algorithm setting
+                // Handle cases where the key format indicates a specific algorithm setting
                 if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
                     Profile.getComm(ident).verifyWarning = true;
                     IDT_Device.sendViVOConfigCallback(ident, $"{Constants.DEVICE_LOG_PREFIX_WARNING}{Error.GetErrorString($"Get Algorithm Failed for {encryption.Algorithm}", retCode)}", ConfigCallbackCode);
                 }
-                else if (odemetryValue == 0x00 || odemetryValue == 0x01)
+                else if (keyFormat == 0x00 || keyFormat == 0x01)
                 {
                     // Algorithm is already set to TDES, no change needed
-                    if (odemetryValue == 0x00 && encryption.Algorithm == "TDES")
+                    if (keyFormat == 0x00 && encryption.Algorithm == "TDES")
                     {
                         IDT_Device.sendViVOConfigCallback(ident,
                             $"{Constants.DEVICE_LOG_PREFIX_SUCCESS}Algorithm Previously Set to TDES. No Change Required.", ConfigCallbackCode);
                     }
 
                     // Algorithm is already set to AES, but TDES was requested
-                    if (odemetryValue == 0x01 && encryption.Algorithm == "TDES")
+                    if (keyFormat == 0x01 && encryption.Algorithm == "TDES")
                     {
                         Profile.getComm(ident).verifyWarning = true;
                         IDT_Device.sendViVOConfigCallback(ident,
@@ -174,14 +174,14 @@ namespace GardaTia.Configs
                     }
 
                     // Algorithm is already set to AES, no change needed
-                    if (odemetryValue == 0x01 && encryption.Algorithm == "AES")
+                    if (keyFormat == 0x01 && encryption.Algorithm == "AES")
                     {
                         IDT_Device.sendViVOConfigCallback(ident,
                             $"{Constants.DEVICE_LOG_PREFIX_SUCCESS}Algorithm Previously Set to AES. No Change Required.", ConfigCallbackCode);
                     }
 
                     // Algorithm is already set to TDES, but AES was requested
-                    if (odemetryValue == 0x00 && encryption.Algorithm == "AES")
+                    if (keyFormat == 0x00 && encryption.Algorithm == "AES")
                     {
                         Profile.getComm(ident).verifyWarning = true;
                         IDT_Device.sendViVOConfigCallback(ident,

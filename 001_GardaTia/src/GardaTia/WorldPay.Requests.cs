@@ -194,7 +194,7 @@ namespace GardaTia
 			if (!string.IsNullOrEmpty(data.amount))
 			{
 				data.amount = String.Format("{0:F2}", Decimal.Parse(data.amount));
-				xml.Append("        <TransactionAmount>").Append(data.amount.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".")).AppendLine("</TransactionAmount>");
+				xml.Append("        <TransactionAmount>").Append(amountWithPoint(data.amount)).AppendLine("</TransactionAmount>");
 			}
 			xml.Append("        <ReferenceNumber>");
 			if (data.referenceNumber == null || data.referenceNumber.Length == 0)
@@ -328,7 +328,7 @@ namespace GardaTia
 				json.Append(data.accountID);
 				json.AppendLine("\",");
 				json.Append("   \"captureAmount\": ");
-				json.AppendLine(data.amount?.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."));
+				json.AppendLine(amountWithPoint(data.amount));
 			}
 			if(data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_VOID||
                 data.transactionType == TRANSACTION_TYPE.TRANSACTION_TYPE_REVERSAL_PARTIAL ||
@@ -356,7 +356,7 @@ namespace GardaTia
 					json.Append(escapeJson(data.refundReason));
 				json.AppendLine("\",");
 				json.Append("   \"refundAmount\": ");
-				json.AppendLine(data.amount?.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."));
+				json.AppendLine(amountWithPoint(data.amount));
 			}
 			json.AppendLine("}");
 
@@ -383,7 +383,7 @@ namespace GardaTia
 			json.AppendLine("\",");
 			json.AppendLine("   \"currency\": \"USD\",");
 			json.Append("   \"totalAmount\": ");
-			json.AppendLine(data.amount?.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."));
+			json.AppendLine(amountWithPoint(data.amount));
 			json.AppendLine("},");
 			json.AppendLine("\"customerAccount\": {");
 			json.AppendLine("   \"payloadType\": \"RAW\",");
@@ -560,7 +560,7 @@ namespace GardaTia
 			}
 			// transaction
 			xml.AppendLine("    <Transaction>");
-			xml.Append("        <TransactionAmount>").Append(data.amount.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".")).AppendLine("</TransactionAmount>");
+			xml.Append("        <TransactionAmount>").Append(amountWithPoint(data.amount)).AppendLine("</TransactionAmount>");
 			if (cardIsClustered)
             {
 				data.marketCode = MARKET_CODE.MARKET_CODE_ECOMMERCE;
@@ -743,6 +743,12 @@ namespace GardaTia
 		private static string escapeXml(object value)
 		{
 			return value == null ? null : SecurityElement.Escape(value.ToString());
+		}
+
+		// The host reads the amount with a point, whatever the machine's decimal mark.
+		private static string amountWithPoint(string amount)
+		{
+			return amount?.Replace(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, ".");
 		}
 
 		private static string escapeJson(string value)

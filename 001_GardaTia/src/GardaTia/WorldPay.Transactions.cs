@@ -866,7 +866,7 @@ namespace GardaTia
             sb.Append(data.transactionID);
             sb.AppendLine("</TransactionID>");
             sb.Append("        <TransactionAmount>");
-            sb.Append(data.amount.Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, "."));
+            sb.Append(amountWithPoint(data.amount));
             sb.AppendLine("</TransactionAmount>");
             sb.Append("        <OriginalAuthorizedAmount>");
             sb.Append(data.originalAmount);

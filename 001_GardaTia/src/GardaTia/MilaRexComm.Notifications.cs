@@ -897,19 +897,11 @@ namespace GardaTia
             return true;
         }
 
-        private async void emvCallbackThread()
+        // Without a callback given, the one last stored in _emvCallback is sent.
+        private async void emvCallbackThread(EMV_Callback emvCallback = null)
         {
             await Common.pauseAsync(500);
-            if (ZALNORIA_Device.myCallback != null)
-                ZALNORIA_Device.myCallback(this.deviceType, DeviceState.EMVCallback, null, null, _emvCallback, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
-            CallBackIP cb = ZALNORIA_Device.getIPCallback(this.PATH, false);
-            if (cb != null)
-                cb(this.deviceType, DeviceState.EMVCallback, null, null, _emvCallback, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
-        }
-
-        private async void emvCallbackThread(EMV_Callback emvCallback)
-        {
-            await Common.pauseAsync(500);
+            emvCallback = emvCallback ?? _emvCallback;
             if (ZALNORIA_Device.myCallback != null)
                 ZALNORIA_Device.myCallback(this.deviceType, DeviceState.EMVCallback, null, null, emvCallback, RETURN_CODE.RETURN_CODE_DO_SUCCESS, this.ident);
             CallBackIP cb = ZALNORIA_Device.getIPCallback(this.PATH, false);

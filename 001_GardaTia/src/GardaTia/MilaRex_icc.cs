@@ -8,7 +8,6 @@ namespace GardaTia {
     public class MilaRex_icc {
 
         private MilaRexComm _comm;
-        private bool _commAssigned;
         private string _ident;
 
         public MilaRex_icc(string ident) {
@@ -18,9 +17,8 @@ namespace GardaTia {
         #region Properties
         public MilaRexComm comm {
             get {
-                if (_commAssigned)
-                    return _comm;
-                _comm = Profile.getComm(_ident);
+                if (_comm == null || _comm.uninitialized)
+                    _comm = Profile.getComm(_ident);
                 if (_comm == null) {
                     _comm = new MilaRexComm();
                     _comm.uninitialized = true;
@@ -29,7 +27,6 @@ namespace GardaTia {
             }
             set {
                 _comm = value;
-                _commAssigned = value != null;
             }
         }
 

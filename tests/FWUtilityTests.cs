@@ -138,7 +138,7 @@ namespace Security.Tests
         /// the block count and address, two 256-byte blocks, one 1 KB block, the last 256 bytes).
         /// Its script is skipped while the reader runs 1.01.000 or later, unless versions are bypassed.
         /// </summary>
-        private static byte[] Package(string version)
+        private static byte[] Package(string version, string config = null)
         {
             var header = new byte[64];
             header[16] = 1;
@@ -148,7 +148,8 @@ namespace Security.Tests
             Array.Copy(text, body, text.Length);
             string manifest = "{\"TargetDevice\":\"VP3300\",\"RequiredPID\":[13616],\"StartScript\":\"Main\",\"CompleteSuccessMessage\":\"Reader updated\"," +
                 "\"Scripts\":[{\"ScriptName\":\"Main\",\"ScriptType\":\"SCRIPT_TYPE_FIRMWARE_DOWNLOAD\",\"Type\":\"FIRMWARE_TYPE_K81\",\"Filename\":\"fw.fm\"," +
-                "\"BypassWhenVersionGreaterOrEqualTo\":\"1.01.000\",\"ResultScripts\":[]}]}";
+                "\"BypassWhenVersionGreaterOrEqualTo\":\"1.01.000\",\"ResultScripts\":[]}]" +
+                (config == null ? "" : ",\"VivoDescription\":{\"fname\":\"" + config + "\"}") + "}";
             using (var ms = new MemoryStream())
             {
                 using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true))
@@ -161,14 +162,15 @@ namespace Security.Tests
         }
 
         [Theory]
-        [InlineData(true, "1.02.000")]
-        [InlineData(false, "1.01.090")] // the reader's version is at the package's BypassWhenVersionGreaterOrEqualTo: skipped
-        public void Firmware_TabButtonUpdatesTheReaderFromThePackage_OrSkipsIt_WithLog(bool bypass, string version)
+        [InlineData(true, "1.02.000", null)]
+        [InlineData(false, "1.01.090", null)] // the reader's version is at the package's BypassWhenVersionGreaterOrEqualTo: skipped
+        [InlineData(false, "1.01.090", "missing.json")] // skipped, then the package's configuration file cannot be sent
+        public void Firmware_TabButtonUpdatesTheReaderFromThePackage_OrSkipsIt_WithLog(bool bypass, string version, string config)
         {
             using (var reader = new StandIn())
             using (var folder = new ProgramFolder())
             {
-                folder.Add("VP3300_FW_1.02.000.zip", Package("1.02.000"));
+                folder.Add("VP3300_FW_1.02.000.zip", Package("1.02.000", config));
                 using (var app = new FormRun("Firmware Update", reader.Tty + "=13616"))
                 {
                     string ident = app.ReaderTab(reader.Tty);
@@ -177,12 +179,46 @@ namespace Security.Tests
                     app.ClickMenu("enableLog");
                     app.Do(() => app.TabButton(ident).PerformClick());
                     Assert.True(app.Until(() => app.Output(ident).Contains("Update From Archive Completed"), 90000), app.Output(ident));
+                    if (config != null)
+                    {
+                        Assert.Contains("Update From Archive Completed With Failure", app.Output(ident));
+                        Assert.DoesNotContain("Update From Archive Completed Successfully", app.Output(ident));
+                        return;
+                    }
                     Assert.Contains("Update From Archive Completed Successfully", app.Output(ident));
                     Assert.Contains("Log Enabled", app.Boxes);
                 }
                 Assert.Contains("fw=VP3300 USB NEO v" + version, reader.State);
                 string log = Directory.GetFiles(Path.Combine(folder.Dir, "logs", "success")).Single();
                 Assert.Contains("Update From Archive Completed Successfully", File.ReadAllText(log));
+            }
+        }
+
+        [Fact]
+        public void RkiSingleKey_TheChosenDemoKeyOfASymmetricReaderIsInjected()
+        {
+            string oldUrl = Environment.GetEnvironmentVariable("GARDATIA_RKI_URL");
+            Environment.SetEnvironmentVariable("GARDATIA_RKI_URL", "http://127.0.0.1:47662/rki");
+            using (var reader = new StandIn("-nocert"))
+            using (var server = Run.Start(Run.Exe("stubs/RkiServer", "RkiServer.exe"), "-port:47662"))
+            using (var app = new FormRun("RKI Single Key", reader.Tty + "=13616"))
+            {
+                try
+                {
+                    string ident = app.ReaderTab(reader.Tty);
+                    ComboBox keys = app.Do(() => app.Tab(ident).Controls.OfType<ComboBox>().First());
+                    string label = null;
+                    Assert.True(app.Until(() => (label = app.Do(() => keys.Items.Cast<object>().Select(i => i.ToString()).FirstOrDefault(i => i.StartsWith("Demo: ")))) != null, 20000),
+                        string.Join(",", app.Do(() => keys.Items.Cast<object>().Select(i => i.ToString()).ToArray())));
+                    app.Do(() => keys.SelectedItem = label);
+                    app.Do(() => app.TabButton(ident).PerformClick());
+                    Assert.True(app.Until(() => { lock (reader.Log) return reader.Log.ToString().Contains("key injected"); }, 30000), reader.Log.ToString());
+                }
+                finally
+                {
+                    server.Kill();
+                    Environment.SetEnvironmentVariable("GARDATIA_RKI_URL", oldUrl);
+                }
             }
         }
 

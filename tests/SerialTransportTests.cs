@@ -114,6 +114,41 @@ namespace Security.Tests
             });
             IDT_Device.setCallback(null);
         }
+
+        [Fact]
+        public void SegmentedResponseIsJoinedBeforeItAnswers()
+        {
+            const string full = "VP3300 USB NEO v1.01.090 build 0123456789abcdef";
+            Reader("93", (cmd, sub) =>
+            {
+                if (cmd == 0x12) return new List<byte[]> { Reply(0x12, "9876543210") };
+                // the answer in two segments: status 63 (more follows), then the last with status 00
+                return new List<byte[]> { Common.grsiP2Command(cmd, 0x63, Encoding.ASCII.GetBytes(full.Substring(0, 40)), true),
+                    Common.grsiP2Command(cmd, 0x00, Encoding.ASCII.GetBytes(full.Substring(40)), true) };
+            }, port =>
+            {
+                string version = "";
+                Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.device_getFirmwareVersion(ref version, ""));
+                Assert.Equal(full, version);
+            });
+        }
+
+        [Fact]
+        public void ReaderClosingItsIpConnectionEndsTheReadLoop()
+        {
+            using (var reader = new StandIn("-tcp:47651"))
+            {
+                for (int i = 0; i < 50 && !reader.Log.ToString().Contains("listening"); i++) Thread.Sleep(100); // the stand-in listens once its pty is linked
+                Assert.True(IDT_Device.SharedController.ip_connectToSocket("127.0.0.1:47651", false, 1, IDT_DEVICE_Types.IDT_DEVICE_NEO2, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG));
+                reader.Unplug();
+                Thread.Sleep(1000);
+                var before = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+                Thread.Sleep(3000);
+                double busyMs = (System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - before).TotalMilliseconds;
+                Profile.closeAllDevices();
+                Assert.True(busyMs < 1500, "CPU time over 3 s after the reader hung up: " + busyMs + " ms");
+            }
+        }
     }
 
     internal static class ByteArrayExtensions

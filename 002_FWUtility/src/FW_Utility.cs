@@ -1932,6 +1932,8 @@ namespace FWUtility
                 keyname = keyname.Replace("Production-M: ", "");
                 keyname = keyname.Replace("Demo Key: ", "");
                 keyname = keyname.Replace("Production Key: ", "");
+                keyname = keyname.Replace("Demo: ", "");
+                keyname = keyname.Replace("Production: ", "");
                 if (rkiDict.ContainsKey(ident))
                 {
                     Dictionary<string, RKI_KEY_TYPE> d = rkiDict[ident];

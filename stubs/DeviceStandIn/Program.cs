@@ -1,6 +1,6 @@
 // Stand-in for a card reader (ViVOtech2 frames over a pseudo-terminal or TCP), used to run the SDK here; not part of the product.
 // Usage: mono DeviceStandIn.exe -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>]
-//        [-pin:<digits>] [-pincancel] [-card:<hex TLV>] [-state:<file>]. -card is the card a customer taps after a
+//        [-pin:<digits>] [-pincancel] [-nocert] [-card:<hex TLV>] [-state:<file>]. -nocert: a symmetric-key reader, without a PKI certificate. -card is the card a customer taps after a
 //        contactless transaction starts (02 40, VP8800's 02 05) or presents for an EMV one (60 10). SIGINT/SIGTERM close the pty (the SDK sees an unplug) and remove the link.
 using System;
 using System.Collections.Generic;
@@ -29,7 +29,7 @@ namespace DeviceStandIn
         static readonly byte[] Header = Encoding.ASCII.GetBytes("ViVOtech2\0");
         static string fw = "VP3300 USB NEO v1.01.090", serial = "1234567890", hw = "VP3300 HW Rev A", bl = "V3.10.003", rt1050 = "RT1050 v1.00.000", usbMode = "HID", mac = "020000003300";
         static string linkPath, syslogDir, statePath, pin = "1234", card;
-        static bool pinCancel, inBoot;
+        static bool pinCancel, inBoot, noCert;
         static int tcpPort, ksnCounter, rtType;
         static readonly List<byte> image = new List<byte>(), rtImage = new List<byte>();
         static readonly object ptyLock = new object(), handleLock = new object(), stateLock = new object();
@@ -75,6 +75,7 @@ namespace DeviceStandIn
                     case "syslog": syslogDir = v; break;
                     case "pin": pin = v; break;
                     case "pincancel": pinCancel = true; break;
+                    case "nocert": noCert = true; break;
                     case "card": card = v; break;
                     case "state": statePath = v; break;
                     default: Console.Error.WriteLine("unknown option " + a); return 2;
@@ -82,7 +83,7 @@ namespace DeviceStandIn
             }
             if (linkPath == null && tcpPort == 0)
             {
-                Console.Error.WriteLine("usage: DeviceStandIn -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>] [-pin:] [-pincancel] [-card:<hex TLV>] [-state:<file>]");
+                Console.Error.WriteLine("usage: DeviceStandIn -link:<path> [-tcp:<port>] [-fw:] [-serial:] [-hw:] [-bl:] [-rt1050:] [-syslog:<folder>] [-pin:] [-pincancel] [-nocert] [-card:<hex TLV>] [-state:<file>]");
                 return 2;
             }
             LoadState();

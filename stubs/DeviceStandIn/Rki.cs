@@ -27,7 +27,7 @@ namespace DeviceStandIn
                 case 0x9009: reply = SymKeyRequest(d); break;
                 case 0x900A: reply = SymSetKey(d); break;
                 case 0x9007: Log("RKI: secure task ended"); reply = new byte[0]; break; // end secure task
-                case 0x9200: reply = DeviceCert(); break;
+                case 0x9200: reply = noCert ? null : DeviceCert(); break;
                 case 0x9201: // host certificate
                     try { new System.Security.Cryptography.X509Certificates.X509Certificate2(d); rkiHostCert = d; reply = new byte[0]; }
                     catch (Exception) { reply = null; }

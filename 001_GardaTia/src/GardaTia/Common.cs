@@ -33,10 +33,10 @@ namespace GardaTia
         [System.Runtime.InteropServices.FieldOffset(12)] public Int32 transactionResultCode;//used
         
         /// <summary>IntPtr to the transaction pointer to support nested EMV operation behaviors.</summary>
-        [System.Runtime.InteropServices.FieldOffset(20)] public IntPtr emvCallback;
+        [System.Runtime.InteropServices.FieldOffset(24)] public IntPtr emvCallback;
 
         /// <summary>IntPtr to the strcture of EMV_SRED_CARD to support swipe behavior.</summary>
-        [System.Runtime.InteropServices.FieldOffset(24)] public IntPtr card;
+        [System.Runtime.InteropServices.FieldOffset(32)] public IntPtr card;
     }
 
     /// <summary>

@@ -70,7 +70,7 @@ namespace GardaTia
                             }
                         }
 
-                        if (i == 5) return RETURN_CODE.RETURN_CODE_FAILED;
+                        if (ping) return RETURN_CODE.RETURN_CODE_FAILED;
                     }
                 }
 
@@ -266,13 +266,13 @@ namespace GardaTia
 
                 if (forceBootload)
                 {
-                    if (pFWVer.ToUpper().Contains("BOOTLOADER FW 1"))    // bootloader A
+                    if (pFWVer != null && pFWVer.ToUpper().Contains("BOOTLOADER FW 1"))    // bootloader A
                     {
                         log.Warn("forced switch to bootloader A script");
                         forcenexdtload = true;
                         currentScript_CSV = manifest.bootloaderAScript;
                     }
-                    else if (pFWVer.ToUpper().Contains("BOOTLOADER FW 2"))   // bootloader B
+                    else if (pFWVer != null && pFWVer.ToUpper().Contains("BOOTLOADER FW 2"))   // bootloader B
                     {
                         log.Warn("forced switch to bootloader B script");
                         forcenexdtload = true;
@@ -1029,7 +1029,7 @@ namespace GardaTia
                                     }
                                     if (allUSB)
                                     {
-                                        callback(null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
+                                        callback(null, failedFlag ? RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE : RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
                                         if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                                         {
                                             callback(Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
@@ -1037,7 +1037,7 @@ namespace GardaTia
                                     }
                                     else
                                     {
-                                        sendFirmwareUpdateCallback(deviceType, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
+                                        sendFirmwareUpdateCallback(deviceType, null, failedFlag ? RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_FAILURE : RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_SUCCESS, ident);
                                         if (manifest.completedSuccessMessage != null && manifest.completedSuccessMessage.Length > 0)
                                         {
                                             sendFirmwareUpdateCallback(deviceType, Encoding.ASCII.GetBytes(manifest.completedSuccessMessage), RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_MESSAGE, ident);
@@ -1057,6 +1057,11 @@ namespace GardaTia
 
                                     restoreADF(switchToNewSerialMode, comm);
 
+                                    if (failedFlag)
+                                    {
+                                        sendCallback(DeviceState.FirmwareUpdateCompletedFailure, null, null, null, RETURN_CODE.RETURN_CODE_FAILED, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);
+                                        return RETURN_CODE.RETURN_CODE_FAILED;
+                                    }
                                     if (comm != null && comm.errorTriggered || dtError)
                                     {
                                         sendCallback(DeviceState.FirmwareUpdateCompletedWithErrors, null, null, null, RETURN_CODE.RETURN_CODE_FW_FIRMWARE_ARCHIVE_UPDATE_COMPLETED_WITH_ERRORS, ident, false, IDT_DEVICE_Types.IDT_DEVICE_NONE);

@@ -1148,7 +1148,7 @@ namespace GardaTia
             time = this.lastCardStatusDate;
             if (this.lastCardStatus == null || this.lastCardStatus.Length != 6)
             {
-                this.lastCardStatus = new byte[6];
+                status = new byte[6];
                 return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
             }
 

@@ -23,7 +23,7 @@ namespace GardaTia
 
         public void delay(int ms)
         {
-            Task.Delay(ms);
+            Task.Delay(ms).Wait();
         }
 
         public RETURN_CODE Read(ref byte[] data, int timeout, bool fromThread = false)
@@ -699,10 +699,6 @@ namespace GardaTia
 
 
 
-                Task.Factory.StartNew(() =>
-                {
-                    _DataReceived(data, fromKB, false);
-                }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
 
 
 
@@ -751,6 +747,13 @@ namespace GardaTia
                 if (Profile.XamarinAndroid || Profile.MauiAndroid)
                 {
                     _DataReceived(data, fromKB, false);
+                }
+                else
+                {
+                    Task.Factory.StartNew(() =>
+                    {
+                        _DataReceived(data, fromKB, false);
+                    }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
                 }
 
             }

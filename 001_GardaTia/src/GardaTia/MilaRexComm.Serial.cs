@@ -324,6 +324,8 @@ namespace GardaTia
                             if (bytes > 0 && buffer[0] == 0x56 && buffer[1] == 0x69 && 16 + (buffer[12] * 256) + buffer[13] > bufPosIP)
                                 readMore = true;
                         }
+                        if (bufPosIP == 0)
+                            throw new System.IO.IOException("The reader closed the connection");
 
                         if (bytes == 4 && buffer[2] == 0x5b && buffer[3] == 0x2f)
                         {
@@ -458,6 +460,7 @@ namespace GardaTia
                             }
                             else if (COM == 100)
                             {
+                                bytes = 0;
                                 byte[] bytesResult = getReadDataQueue();
                                 if (bytesResult != null && bytesResult.Length > 0)
                                 {

@@ -1972,7 +1972,7 @@ public class MilaRex_config
         if (response.Length < 2) return RETURN_CODE.RETURN_CODE_UNSUPPORTED_COMMAND;
 
         var rCode = comm.processCommand(response, ref buffer, true, 3000);
-        if (buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
+        if (buffer != null && buffer.Length == 1 && buffer[0] == 0) return RETURN_CODE.RETURN_CODE_NO_DATA_AVAILABLE;
 
         int tResponse = 0;
         if (buffer != null && buffer.Length > 8)
@@ -1983,7 +1983,7 @@ public class MilaRex_config
             }
         }
 
-        if (buffer.Length > 12 && buffer[11 + tResponse] != 0x00)
+        if (buffer != null && buffer.Length > 12 && buffer[11 + tResponse] != 0x00)
             return Common.getIDGError(buffer[9], buffer[11 + tResponse]);
 
         return rCode;
@@ -2060,7 +2060,7 @@ public class MilaRex_config
             }
         }
 
-        if (buffer.Length > 12 && buffer[11 + tResponse] != 0x00)
+        if (buffer != null && buffer.Length > 12 && buffer[11 + tResponse] != 0x00)
             return Common.getIDGError(buffer[9], buffer[11 + tResponse]);
 
         return rCode;

@@ -339,6 +339,10 @@ namespace GardaTia
                     cmd = Common.getByteArray(tempstring);
 
                     rt = comm.processCommand(cmd, ref res1, true, timeout, false);
+                    if (rt != errorCodeSDK.rT_SUCCESS)
+                    {
+                        return rt;
+                    }
                     string outputStr = Common.getHexStringFromBytes(res1);
                     int outputlen = outputStr.Length;
                     if (res1[0] != '\x06' || res1.Length < 2)
@@ -467,6 +471,10 @@ namespace GardaTia
                     cmd = Common.getByteArray(tempstring);
 
                     rt = comm.processCommand(cmd, ref res1, true, timeout, false);
+                    if (rt != errorCodeSDK.rT_SUCCESS)
+                    {
+                        return rt;
+                    }
                     if (res1[0] != '\x06' || res1.Length < 2)
                     {
                         if ((res1.Length == 3 || res1.Length == 6 || res1.Length == 7)
@@ -750,6 +758,10 @@ namespace GardaTia
 
                 timeout = 10000;
                 rt = comm.processCommand(cmd, ref rspRaw, true, timeout, false, false, false, false, false, false, false, 0, false);
+                if (rt != errorCodeSDK.rT_SUCCESS)
+                {
+                    return rt;
+                }
                 if (rspRaw[0] != '\x06' || rspRaw.Length < 2)
                 {
                     if ((rspRaw.Length == 3 || rspRaw.Length == 6 || rspRaw.Length == 7)
@@ -854,6 +866,10 @@ namespace GardaTia
                     cmd = Common.getByteArray(tempstring);
 
                     rt = comm.processCommand(cmd, ref res1, true, timeout, false, false, false, false, false, false, false, 0, false);
+                    if (rt != errorCodeSDK.rT_SUCCESS)
+                    {
+                        return rt;
+                    }
                     if (res1[0] != '\x06' || res1.Length < 2)
                     {
                         if ((res1.Length == 3 || res1.Length == 6 || res1.Length == 7)

@@ -70,7 +70,7 @@ namespace GardaTia
 
                 if (resData != null && resData.Length > 14 && resData.Length < 20)
                 {
-                    if (resData[10] != 0x60 && resData[10] != 0x62 && resData[10] != 0x02)
+                    if (resData[10] != 0x60 && resData[10] != 0x62 && resData[10] != 0x02 && resData[10] != 0xF2 && resData[10] != 0xC7 && resData[10] != 0x83 && resData[10] != 0x61)
                         return;
                 }
 
@@ -4890,7 +4890,7 @@ namespace GardaTia
                                 {
                                     if (resData[11 + offset] == 0x0A)
                                     {
-                                        transData.emv_resultCode = EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE;
+                                        emvResult = EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE;
                                     }
                                     else
                                     {

@@ -655,7 +655,11 @@ namespace GardaTia
                     return Common.getIDGError(@in[9], @in[11 + offset], (byte)0);
                 }
             }
-            showKeyValue = (@in[14] == (byte)0x01);
+            if (@in == null || @in.Length <= 14 + offset)
+            {
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
+            }
+            showKeyValue = (@in[14 + offset] == (byte)0x01);
             return cardStatus;
         }
 

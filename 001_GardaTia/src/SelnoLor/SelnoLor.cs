@@ -124,6 +124,10 @@ namespace SelnoLor
                                             + Common.getHexStringFromBytes(commandbyte) + Common.getHexStringFromBytes(subcommandbyte)
                                             + fileContent).ToUpper();
                 rt = pki_SecureMSG(Common.getByteArray(dataTosign), ref signdata);
+                if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+                {
+                    return rt;
+                }
                 if (string.IsNullOrEmpty(signdata))
                 {
                     strResponse = "No signature found.";
@@ -175,6 +179,10 @@ namespace SelnoLor
             dataTosign = (Common.getHexStringFromBytes(commandbyte) + Common.getHexStringFromBytes(subcommandbyte)
                                        + timeStamp + fileContent).ToUpper();
             rt = pki_SecureMSG(Common.getByteArray(dataTosign), ref signdata);
+            if (rt != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                return rt;
+            }
             if (string.IsNullOrEmpty(signdata))
             {
                 strResponse = "No signature found.";

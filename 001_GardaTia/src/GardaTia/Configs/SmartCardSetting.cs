@@ -125,18 +125,18 @@ namespace GardaTia.Configs
                                     Error.PrintError(ident, "Set ICC Settings Failed: " + setting.FunctionID + " - " + setting.Value, rcode);
                                 }
                             }
-                            byte b = 0;
+                            byte[] b = null;
                             Profile.getComm(ident).bypassCheck = true;
-                            rcode = IDT_Device.SharedController.icc_getSetting(byteArray[0], ref b, ident);
+                            rcode = IDT_Device.SharedController.icc_getSettings(byteArray[0], ref b, ident);
                             if (rcode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                             {
-                                if (buffer2[0] == b)
+                                if (Common.getHexStringFromBytes(buffer2) == Common.getHexStringFromBytes(b))
                                 {
                                     IDT_Device.sendViVOConfigCallback(ident, "ViVOconfig > Verfied ICC Setting " + setting.FunctionID + " - " + setting.Value, RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                                     continue;
                                 }
                                 c.verifyWarning = true;
-                                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: ICC Setting " + setting.FunctionID + " - " + setting.Value + ". Device Value = " + b.ToString("X2"), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
+                                IDT_Device.sendViVOConfigCallback(ident, Constants.DEVICE_LOG_PREFIX_WARNING + "Verification Failed: ICC Setting " + setting.FunctionID + " - " + setting.Value + ". Device Value = " + Common.getHexStringFromBytes(b), RETURN_CODE.RETURN_CODE_SDK_VIVOCONFIG_MESSAGE);
                                 continue;
                             }
                             c.verifyWarning = true;

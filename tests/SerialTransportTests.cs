@@ -25,6 +25,8 @@ namespace Security.Tests
             return Common.grsiP2Command(cmd, 0x00, Encoding.ASCII.GetBytes(data), true);
         }
 
+        private static byte[] request; // the frame being answered
+
         /// <summary>Answers each request frame from the SDK with what answer returns, written as the writes it lists.</summary>
         private static void Reader(string port, Func<byte, byte, List<byte[]>> answer, Action<int> test)
         {
@@ -47,6 +49,7 @@ namespace Security.Tests
                     while (buf.Count >= 16 && buf.Count >= 16 + buf[12] * 256 + buf[13])
                     {
                         byte cmd = buf[10], sub = buf[11];
+                        request = buf.GetRange(0, 16 + buf[12] * 256 + buf[13]).ToArray();
                         buf.RemoveRange(0, 16 + buf[12] * 256 + buf[13]);
                         foreach (var w in answer(cmd, sub))
                         {
@@ -130,6 +133,45 @@ namespace Security.Tests
                 string version = "";
                 Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.device_getFirmwareVersion(ref version, ""));
                 Assert.Equal(full, version);
+            });
+        }
+
+        [Fact]
+        public void EncryptionControlReadsBackAsItWasSet()
+        {
+            byte control = 0xFF;
+            Reader("94", (cmd, sub) =>
+            {
+                if (cmd != 0xC7) return new List<byte[]> { Reply(cmd, cmd == 0x12 ? "9876543210" : "VP3300 USB NEO v1.01.090") };
+                if (sub == 0x36) control = request[14];
+                return new List<byte[]> { Common.grsiP2Command(cmd, 0x00, sub == 0x37 ? new[] { control } : new byte[0], true) };
+            }, port =>
+            {
+                bool msr = false, icc = true;
+                Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.config_setEncryptionControl(true, false, ""));
+                Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.config_getEncryptionControl(ref msr, ref icc, ""));
+                Assert.True(msr, "card-swipe encryption was set");
+                Assert.False(icc, "chip encryption was not set");
+            });
+        }
+
+        [Fact]
+        public void KeyLoadReplyWithTheAlternateProtocolByteIsReadAfterItsStatus()
+        {
+            Reader("95", (cmd, sub) =>
+            {
+                if (cmd != 0x90) return new List<byte[]> { Reply(cmd, cmd == 0x12 ? "9876543210" : "VP3300 USB NEO v1.01.090") };
+                // ViVOtech3: command, subcommand, status, length, then key check value (3), nonce (8), HMAC (32)
+                var frame = new List<byte>(Encoding.ASCII.GetBytes("ViVOtech3\0")) { cmd, sub, 0x00, 0x00, 43, 0xA1, 0xB2, 0xC3 };
+                frame.AddRange(new byte[40]);
+                ushort crc = Common.CalculateCRC(frame.ToArray(), frame.Count);
+                frame.AddRange(new[] { (byte)(crc >> 8), (byte)crc });
+                return new List<byte[]> { frame.ToArray() };
+            }, port =>
+            {
+                byte[] kv = null, nonce = null, hmac = null;
+                Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, IDT_Device.SharedController.config_setRKLKeys(1, new byte[16], new byte[8], new byte[32], ref kv, ref nonce, ref hmac, ""));
+                Assert.Equal("a1b2c3", Common.getHexStringFromBytes(kv).ToLower());
             });
         }
 

@@ -1921,7 +1921,7 @@ namespace GardaTia
                             }
                             var t = device_getFirmwareVersion(ref pFWVer, ident);
                             log.Debug("verification, getFirmwareVersion rt: {}", t);
-                            verificationFailed = !pFWVer.Contains(scriptElement.versionVerificationString);
+                            verificationFailed = pFWVer == null || !pFWVer.Contains(scriptElement.versionVerificationString);
                         }
 
                         if ((int)scriptElement.firmwareType == 253 || (int)scriptElement.firmwareType == 254 || (int)scriptElement.firmwareType == 252)
@@ -1937,7 +1937,7 @@ namespace GardaTia
                             }
                             var t = device_getBootloaderVersion(ref blVer, ident);
                             log.Debug("verification, getBootloaderVersion: {}", t);
-                            verificationFailed = !blVer.Contains(scriptElement.versionVerificationString);
+                            verificationFailed = blVer == null || !blVer.Contains(scriptElement.versionVerificationString);
                         }
 
                         if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050)
@@ -1953,7 +1953,7 @@ namespace GardaTia
                             }
                             var t = device_getRT1050FirmwareVersion(ref ver1050, ident);
                             log.Debug("verification, RT1050fwVer: {}", t);
-                            verificationFailed = !ver1050.Contains(scriptElement.versionVerificationString);
+                            verificationFailed = ver1050 == null || !ver1050.Contains(scriptElement.versionVerificationString);
                         }
 
                         if (scriptElement.firmwareType == FIRMWARE_TYPE.FIRMWARE_TYPE_1050_DEVICE_TREE)
@@ -1969,7 +1969,7 @@ namespace GardaTia
                             }
                             var t = device_getDeviceTreeVersion(ref devtreever, true, ident);
                             log.Debug("verification, devuce tree: {}", t);
-                            verificationFailed = !devtreever.Contains(scriptElement.versionVerificationString);
+                            verificationFailed = devtreever == null || !devtreever.Contains(scriptElement.versionVerificationString);
                         }
 
                         if ((int)scriptElement.firmwareType <= 10)
@@ -1985,7 +1985,7 @@ namespace GardaTia
                             }
                             var t = device_getModuleVer(ref modVer, ident);
                             log.Debug("verification, ModuleVersion: {}", t);
-                            verificationFailed = !modVer.Contains(scriptElement.versionVerificationString);
+                            verificationFailed = modVer == null || !modVer.Contains(scriptElement.versionVerificationString);
                         }
                     }
 

@@ -474,7 +474,7 @@ namespace GardaTia
                         retVal = true;
                     }else if (lastCommand == 0x53 || lastCommand == 0x50) {
                         if (res == 1 && (data[0] == 0x06 || data[0] == 0x15)) {
-                            retVal = true;
+                            return true;
                         }
                     }else if (lastCommand == 0x52 || lastCommand == 0x55 || lastCommand == 0x41) {
                         if (res > 3 && data[0] == 0x02 && data[res - 2] == 0x03) {

@@ -558,7 +558,7 @@ namespace GardaTia
                     }
                     catch
                     {
-                        if (IDT_Device.isUnix() && bufPos == 0)
+                        if (bufPos == 0)
                             Common.pause(200);
                     }
                     verifyBufferSize = 0;

@@ -1310,9 +1310,9 @@ public class MilaRex_config
             return Common.getIDGError(data[9], data[11 + tResponse]);
 
         rCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
-        offset = 14;
+        offset = 14 + tResponse;
         if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
-        var len = data[12 + tResponse] * 0x100 + data[13];
+        var len = data[12 + tResponse] * 0x100 + data[13 + tResponse];
         if (len < 40 || len > data.Length - offset) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         kv = new byte[len - 40];
         Array.Copy(data, offset, kv, 0, kv.Length);
@@ -1555,9 +1555,9 @@ public class MilaRex_config
             return Common.getIDGError(data[9], data[11 + tResponse]);
 
         if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
-        if (data[13 + tResponse] > data.Length - 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
+        if (data[13 + tResponse] > data.Length - 14 - tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         val = new byte[data[13 + tResponse]];
-        Array.Copy(data, 14, val, 0, val.Length);
+        Array.Copy(data, 14 + tResponse, val, 0, val.Length);
 
         rCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         return rCode;
@@ -1611,9 +1611,9 @@ public class MilaRex_config
             return Common.getIDGError(data[9], data[11 + tResponse]);
 
         if (data == null || data.Length < 14 + tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
-        if (data[13 + tResponse] > data.Length - 14) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
+        if (data[13 + tResponse] > data.Length - 14 - tResponse) return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
         val = new byte[data[13 + tResponse]];
-        Array.Copy(data, 14, val, 0, val.Length);
+        Array.Copy(data, 14 + tResponse, val, 0, val.Length);
 
         rCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         return rCode;
@@ -2436,8 +2436,8 @@ public class MilaRex_config
         }
         else if (VP3300 || NEO2 || UNIPAYI_V)
         {
-            if (msr) buffer[0] += 2;
-            if (icc) buffer[0]++;
+            if (msr) buffer[0]++;
+            if (icc) buffer[0] += 2;
             buffer = Common.grsiP2Command(0xC7, 0x36, buffer);
         }
 

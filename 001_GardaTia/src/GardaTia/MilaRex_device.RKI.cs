@@ -187,7 +187,7 @@ namespace GardaTia
             int timeout = 30000;
             RETURN_CODE rt;
 
-            if (comm.getDeviceProtocol() != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
+            if (comm.getDeviceProtocol() != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && comm.getDeviceProtocol() != DEVICE_PROTOCOL_Types.PROTOCOL_SPEC3_IDG)
             {
                 rt = errorCodeSDK.rT_CMD_IS_NOT_AVAILABLE;
 
@@ -226,11 +226,13 @@ namespace GardaTia
 
                 if (res1[0] != '\x06' || res1.Length < 2)
                 {
+                    rt = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     if ((res1.Length == 3 || res1.Length == 6 || res1.Length == 7)
                             && res1[0] == 0x15)
                     {
                         rt = (RETURN_CODE)(((int)res1[1] << 8) + ((int)res1[2]));
                     }
+                    return rt;
                 }
                 certCSK = new byte[(int)res1[4] + ((int)res1[5]) * 256];
                 Array.Copy(res1, 6, certCSK, 0, certCSK.Length);
@@ -347,12 +349,14 @@ namespace GardaTia
                     int outputlen = outputStr.Length;
                     if (res1[0] != '\x06' || res1.Length < 2)
                     {
+                        rt = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                         if ((res1.Length == 3 || res1.Length == 6 || res1.Length == 7)
                                 && res1[0] == 0x15)
                         {
                             rt = (RETURN_CODE)(((int)res1[1] << 8)
                                     + ((int)res1[2]));
                         }
+                        return rt;
                     }
                     if (SPECTRUMPRO)
                     {
@@ -477,12 +481,14 @@ namespace GardaTia
                     }
                     if (res1[0] != '\x06' || res1.Length < 2)
                     {
+                        rt = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                         if ((res1.Length == 3 || res1.Length == 6 || res1.Length == 7)
                                 && res1[0] == 0x15)
                         {
                             rt = (RETURN_CODE)(((int)res1[1] << 8)
                                     + ((int)res1[2]));
                         }
+                        return rt;
                     }
                     if (deviceType == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                     {
@@ -675,6 +681,7 @@ namespace GardaTia
                         }
                         else
                         {
+                            result = errorCodeSDK.rT_RKI_KEY_VERIFICATION_ERROR;
                             ResponseKeyVerifiction = Common.getHexStringFromBytes(responseRaw);
                             responselog = "NGA - Device keys verification failed:\r\n";
                             responselog += ResponseKeyVerifiction + "\r\n";
@@ -764,12 +771,14 @@ namespace GardaTia
                 }
                 if (rspRaw[0] != '\x06' || rspRaw.Length < 2)
                 {
+                    rt = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     if ((rspRaw.Length == 3 || rspRaw.Length == 6 || rspRaw.Length == 7)
                             && rspRaw[0] == 0x15)
                     {
                         rt = (RETURN_CODE)(((int)rspRaw[1] << 8)
                                 + ((int)rspRaw[2]));
                     }
+                    return rt;
                 }
 
                 certCSK = new byte[(int)rspRaw[4] + ((int)rspRaw[5]) * 256];
@@ -872,12 +881,14 @@ namespace GardaTia
                     }
                     if (res1[0] != '\x06' || res1.Length < 2)
                     {
+                        rt = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                         if ((res1.Length == 3 || res1.Length == 6 || res1.Length == 7)
                                 && res1[0] == 0x15)
                         {
                             rt = (RETURN_CODE)(((int)res1[1] << 8)
                                     + ((int)res1[2]));
                         }
+                        return rt;
                     }
                     if ( deviceType == IDT_DEVICE_Types.IDT_DEVICE_SPECTRUM_PRO)
                     {

@@ -50,7 +50,7 @@ namespace Security.Tests
                     {
                         byte cmd = buf[10], sub = buf[11];
                         request = buf.GetRange(0, 16 + buf[12] * 256 + buf[13]).ToArray();
-                        buf.RemoveRange(0, 16 + buf[12] * 256 + buf[13]);
+                        buf.RemoveRange(0, request.Length);
                         foreach (var w in answer(cmd, sub))
                         {
                             Thread.Sleep(150);
